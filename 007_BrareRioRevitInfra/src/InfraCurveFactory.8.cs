@@ -1,0 +1,10 @@
+using Autodesk.Revit.DB;
+using System;
+using TolUtilities = BrareRio.Utils.Math;
+
+namespace BrareRio.Revit.Infra
+{
+    public static partial class InfraCurveFactory
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace BrareRio.Revit.Infra
+{
+    /// <summary>
+    /// Values follow declaration order from 0.
+    /// </summary>
+    public enum ParametrizationMode
+    {
+        UniformDistribution,
+        DistanceOnCurve,
+        HorizontalProjection
+    }
+}
