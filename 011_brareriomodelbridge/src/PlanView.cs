@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Bond;
-using Bond.IO.Unsafe;
 
 namespace brarerio.model.bridge
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Bond;
-using Bond.IO.Unsafe;
 
 namespace brarerio.model.bridge
 {

@@ -1,5 +1,4 @@
 using Bond;
-using Bond.IO.Unsafe;
 
 namespace brarerio.model.bridge
 {
