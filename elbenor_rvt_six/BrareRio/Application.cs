@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB.Events;
 
 namespace BrareRio
 {
@@ -22,11 +24,29 @@ namespace BrareRio
 
         public string LogFilePath { get; }
 
+        public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
+        public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
+        public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
+        public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
+
+        /// <summary>
+        /// Passes Revit's document events on to this application's events; the add-in's start calls
+        /// it with the application Revit hands over.
+        /// </summary>
+        public void attachDocumentEvents(ControlledApplication revitApplication)
+        {
+            revitApplication.DocumentSaving += (sender, e) => DocumentSaving?.Invoke(sender, e);
+            revitApplication.DocumentSavedAs += (sender, e) => DocumentSavedAs?.Invoke(sender, e);
+            revitApplication.DocumentClosing += (sender, e) => DocumentClosing?.Invoke(sender, e);
+            revitApplication.DocumentClosed += (sender, e) => DocumentClosed?.Invoke(sender, e);
+        }
+
         public void logMessage(string message) => log("Message", message);
 
         public void logWarning(string message) => log("Warning", message);
 
-        public void logError(string message) => log("Error", message);
+        public void logError(string message, Exception error = null)
+            => log("Error", error == null ? message : message + " " + error);
 
         public void logCritical(string message, Exception error = null)
             => log("Critical", error == null ? message : message + " " + error);

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace BrareRio.DB
 {
-    public class CdbErrorMessages
+    public partial class CdbErrorMessages
     {
         public CdbErrorMessages()
         {

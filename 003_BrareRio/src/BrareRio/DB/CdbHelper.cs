@@ -71,7 +71,7 @@ namespace BrareRio.DB
             }
         }
 
-        public static bool hasSystemInfoData(ICdb cdb)
+        public static bool hasSystemInfoData(this ICdb cdb)
         {
             if (cdb == null)
             {

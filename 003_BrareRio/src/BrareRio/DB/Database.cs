@@ -5,20 +5,15 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
 using BrareRio.Brarerio;
-using BrareRio.DB.Cdbsul;
-using BrareRio.Helper;
-using BrareRio.Detailling.D431;
 using BrareRio.Revit;
-using BrareRio.ED;
 using System.Linq;
-using BrareRio.Detailling;
 
 
 namespace BrareRio.DB {
     /// <summary>
     /// Allows to access/synchronize Cdb entries of a Revit document.
     /// </summary>
-    public sealed class Database : IDisposable {
+    public sealed partial class Database : IDisposable {
         #region public methods
         /// <summary>
         /// Return the database corresponding to a document.

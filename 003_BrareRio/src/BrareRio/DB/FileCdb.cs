@@ -1,5 +1,4 @@
 using System;
-using BrareRio.Vector;
 using System.IO;
 using System.Runtime.InteropServices;
 

@@ -1,5 +1,3 @@
-using BrareRio.Interop.Attributes;
-
 using kwlen = System.Int32;
 
 using System;
@@ -7,7 +5,6 @@ using System.IO;
 using System.Collections.Generic;
 
 using Autodesk.Revit.DB;
-using BrareRio.Helper;
 using BrareRio.Revit.ED;
 
 namespace BrareRio.DB {
@@ -18,7 +15,7 @@ namespace BrareRio.DB {
     /// - nod
     /// 
     /// </summary>
-    public abstract class ICdb : IDisposable {
+    public abstract partial class ICdb : IDisposable {
         /// <summary>
         /// Opens the Cdb.
         /// </summary>

@@ -1,6 +1,4 @@
-using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.Creation;
 
 namespace BrareRio.Revit
 {

@@ -2,12 +2,10 @@ using System;
 using System.Dynamic;
 using System.Text;
 
-using BrareRio.Interop.Attributes;
 
 
 using nod = System.UInt32;
 using Autodesk.Revit.DB;
-using BrareRio.Helper;
 
 namespace BrareRio.Revit {
     /// <summary>
@@ -45,6 +43,12 @@ namespace BrareRio.Revit {
             /// Successful login
             /// </summary>
             Success = 0,
+
+            /// <summary>
+            /// Successful login, as the callers name it.
+            /// </summary>
+            Ok = Success,
+            G_SUCCESS = Success,
 
             /// <summary>
             /// User does not have the license.

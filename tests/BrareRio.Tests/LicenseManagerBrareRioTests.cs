@@ -1,0 +1,24 @@
+using BrareRio.Revit;
+using Xunit;
+using LicenseStatus = BrareRio.Revit.LicenseManagerBrareRio.LicenseStatus;
+
+namespace BrareRio.Tests
+{
+    public class LicenseManagerBrareRioTests
+    {
+        [Fact]
+        public void LoginIsRefusedAndTryLoginOnUnknownLicenceLeavesTheMessage()
+        {
+            var manager = LicenseManagerBrareRio.Instance;
+            string message = string.Empty;
+            Assert.Equal(LicenseStatus.NoEntitilement, manager.login("SIX", ref message));
+            Assert.Contains("SIX", message);
+            Assert.Contains("SIX", manager.DebugMessage);
+            Assert.Equal(string.Empty, manager.tryGetExpirationDate());
+
+            message = "unchanged";
+            Assert.Equal(LicenseStatus.NoEntitilement, manager.tryLogin("SIX", ref message, 1));
+            Assert.Equal("unchanged", message);
+        }
+    }
+}
