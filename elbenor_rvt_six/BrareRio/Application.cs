@@ -22,6 +22,11 @@ namespace BrareRio
 
         public string LogFilePath { get; }
 
+        /// <summary>
+        /// The host's UI application, as the running command got it.
+        /// </summary>
+        public Autodesk.Revit.UI.UIApplication RevitUIApplication { get; set; }
+
         public void logMessage(string message) => log("Message", message);
 
         public void logWarning(string message) => log("Warning", message);

@@ -9,7 +9,7 @@ namespace BrareRio.Revit.Infra.Infra_dll
         protected override void subOnAssemblyLoaded(UIControlledApplication application)
         {
             // The environment variable decides whether the Qt application is started below.
-            AQS.melvoza_aqs = Environment.GetEnvironmentVariable("MELVOZA_AQS");
+            AQS.sof_rvt_aqs = Environment.GetEnvironmentVariable("MELVOZA_AQS");
 
             if (!AQS.IsAQS)
             {

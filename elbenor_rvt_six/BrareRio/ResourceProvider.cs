@@ -1,0 +1,48 @@
+using System.Globalization;
+using System.Reflection;
+using System.Resources;
+
+namespace BrareRio
+{
+    /// <summary>
+    /// Reads the localised strings of one resource set in the culture the add-in runs in.
+    /// </summary>
+    public class ResourceProvider
+    {
+        /// <summary>
+        /// The add-ins that share these libraries.
+        /// </summary>
+        public enum RevitAddin
+        {
+            createTool,
+            Structural
+        }
+
+        private readonly ResourceManager m_resourceManager;
+        private readonly CultureInfo m_culture;
+
+        private ResourceProvider(ResourceManager resourceManager, CultureInfo culture)
+        {
+            m_resourceManager = resourceManager;
+            m_culture = culture;
+        }
+
+        public static ResourceProvider create(string baseName, Assembly assembly, RevitAddin addin)
+        {
+            return new ResourceProvider(new ResourceManager(baseName, assembly), ResourceHelper.getCurrentCulture());
+        }
+
+        public string GetString(string key)
+        {
+            return m_resourceManager.GetString(key, m_culture);
+        }
+
+        /// <summary>
+        /// The default is given for a key the resources do not hold.
+        /// </summary>
+        public string GetString(string key, string defaultValue)
+        {
+            return GetString(key) ?? defaultValue;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the Revit API: a plan view.
+namespace Autodesk.Revit.DB
+{
+    public class ViewPlan : View
+    {
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Revit API: a command that a ribbon button runs.
+using Autodesk.Revit.DB;
+
+namespace Autodesk.Revit.UI
+{
+    public interface IExternalCommand
+    {
+        Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
+    }
+}

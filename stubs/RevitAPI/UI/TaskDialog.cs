@@ -1,0 +1,27 @@
+// Stand-in for the Revit API: a message dialog; with no user to answer it, it writes its text to
+// the console and is closed.
+using System;
+
+namespace Autodesk.Revit.UI
+{
+    public class TaskDialog
+    {
+        public TaskDialog(string title) { Title = title; }
+
+        public string Title { get; }
+
+        public string MainInstruction { get; set; }
+
+        public string MainContent { get; set; }
+
+        public string ExpandedContent { get; set; }
+
+        public TaskDialogIcon MainIcon { get; set; }
+
+        public TaskDialogResult Show()
+        {
+            Console.WriteLine("[{0}] {1}: {2} {3} {4}", MainIcon, Title, MainInstruction, MainContent, ExpandedContent);
+            return TaskDialogResult.Close;
+        }
+    }
+}
