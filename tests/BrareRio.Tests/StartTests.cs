@@ -1,0 +1,84 @@
+using System.IO;
+using System.Reflection;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using BrareRio.Revit.Infra;
+using Xunit;
+
+namespace BrareRio.Tests
+{
+    public class StartTests
+    {
+        // Starts the way the host starts an add-in, then loads one library as CreateToolbar does.
+        class LoadingApplication : ExternalApplicationBase
+        {
+            private readonly string m_path;
+
+            public LoadingApplication(string path) { m_path = path; }
+
+            public Assembly Loaded { get; private set; }
+
+            protected override Result subOnStartup()
+            {
+                Loaded = loadAndInitAssembly(m_path, BasePath);
+                return Result.Succeeded;
+            }
+        }
+
+        static string newLogLines(System.Action action)
+        {
+            var log = Application.Instance.LogFilePath;
+            var start = File.Exists(log) ? new FileInfo(log).Length : 0;
+            action();
+            using (var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(start, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public void LoadingAMissingLibraryGivesNullAndALogLine()
+        {
+            var missing = Path.Combine(Path.GetTempPath(), "no_such_library_six.dll");
+            var app = new LoadingApplication(missing);
+
+            var log = newLogLines(() => app.OnStartup(new UIControlledApplication(new ControlledApplication())));
+
+            Assert.Null(app.Loaded);
+            Assert.Contains("Library not found: " + missing, log);
+        }
+
+        [Fact]
+        public void LoadingTheAddInRunsItsInitializer()
+        {
+            var addIn = typeof(ExternalApplicationBase).Assembly;
+            var app = new LoadingApplication(addIn.Location);
+
+            var log = newLogLines(() => app.OnStartup(new UIControlledApplication(new ControlledApplication())));
+
+            Assert.Same(addIn, app.Loaded);
+            Assert.Contains("Library initialized: BrareRio.Revit.Infra.Infra_dll.AssemblyInitializer", log);
+        }
+
+        [Fact]
+        public void AvailabilityFollowsTheDocumentAndView()
+        {
+            UIApplication app(bool family, View view) => new UIApplication(new Autodesk.Revit.ApplicationServices.Application())
+            {
+                ActiveUIDocument = new UIDocument(new Document { IsFamilyDocument = family, ActiveView = view })
+            };
+            var none = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
+
+            Assert.True(new SixProjectAvailability().IsCommandAvailable(app(false, new View()), null));
+            Assert.False(new SixProjectAvailability().IsCommandAvailable(app(true, new View()), null));
+            Assert.False(new SixProjectAvailability().IsCommandAvailable(none, null));
+            Assert.True(new SixFamilyAvailability().IsCommandAvailable(app(true, new View()), null));
+            Assert.False(new SixFamilyAvailability().IsCommandAvailable(app(false, new View()), null));
+            Assert.True(new SixPlanViewAvailability().IsCommandAvailable(app(false, new ViewPlan()), null));
+            Assert.False(new SixPlanViewAvailability().IsCommandAvailable(app(false, new View()), null));
+            Assert.False(new SixPlanViewAvailability().IsCommandAvailable(app(true, new ViewPlan()), null));
+        }
+    }
+}
