@@ -24,6 +24,11 @@ namespace BrareRio
 
         public string LogFilePath { get; }
 
+        /// <summary>
+        /// The host's UI application, as the running command got it.
+        /// </summary>
+        public Autodesk.Revit.UI.UIApplication RevitUIApplication { get; set; }
+
         public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
         public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;

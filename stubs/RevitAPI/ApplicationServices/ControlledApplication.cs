@@ -8,6 +8,8 @@ namespace Autodesk.Revit.ApplicationServices
 {
     public class ControlledApplication
     {
+        public string VersionNumber { get; set; } = "2020";
+
         public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
         public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
