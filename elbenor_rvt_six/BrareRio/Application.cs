@@ -46,6 +46,18 @@ namespace BrareRio
             revitApplication.DocumentClosed += (sender, e) => DocumentClosed?.Invoke(sender, e);
         }
 
+        /// <summary>
+        /// The main analysis database of the document's project: a file named after the document,
+        /// in a folder of that name beside it. Empty while the document has no file.
+        /// </summary>
+        public string MainSystemPathName(Autodesk.Revit.DB.Document document)
+        {
+            if (string.IsNullOrEmpty(document.PathName))
+                return string.Empty;
+            var name = Path.GetFileNameWithoutExtension(document.PathName);
+            return Path.Combine(Path.GetDirectoryName(document.PathName), name, name + ".cdb");
+        }
+
         public void logMessage(string message) => log("Message", message);
 
         public void logWarning(string message) => log("Warning", message);

@@ -1,4 +1,6 @@
 using BrareRio.Revit;
+using BrareRio.Revit.Entitlement;
+using BrareRio.Revit.Infra;
 using Xunit;
 using LicenseStatus = BrareRio.Revit.LicenseManagerBrareRio.LicenseStatus;
 
@@ -19,6 +21,17 @@ namespace BrareRio.Tests
             message = "unchanged";
             Assert.Equal(LicenseStatus.NoEntitilement, manager.tryLogin("SIX", ref message, 1));
             Assert.Equal("unchanged", message);
+        }
+
+        [Fact]
+        public void InfraLicenceCheckRefusesAndNamesTheApp()
+        {
+            string message = string.Empty, date = string.Empty;
+
+            var status = LicenseManagerInfra.Create().checkLicense(ref message, ref date);
+
+            Assert.Equal(LicenseManager.LicenseStatus.G_OTHER_ERROR, status);
+            Assert.Contains(InfraResources.Instance.Provider.GetString("SIX_APP_NAME_LONG") + ":\n", message);
         }
     }
 }

@@ -80,5 +80,20 @@ namespace BrareRio.Tests
             Assert.False(new SixPlanViewAvailability().IsCommandAvailable(app(false, new View()), null));
             Assert.False(new SixPlanViewAvailability().IsCommandAvailable(app(true, new ViewPlan()), null));
         }
+
+        [Fact]
+        public void OpenCurrentFolderFailsOnAnUnsavedDocument()
+        {
+            var uiApplication = new UIApplication(new Autodesk.Revit.ApplicationServices.Application())
+            {
+                ActiveUIDocument = new UIDocument(new Document())
+            };
+            var command = (IExternalCommand)System.Activator.CreateInstance(
+                typeof(ExternalCommandBase).Assembly.GetType("BrareRio.Revit.Infra.OpenCurrentFolderCmd"), true);
+            var message = string.Empty;
+
+            Assert.Equal(Result.Failed, command.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet()));
+            Assert.Equal(string.Empty, message);
+        }
     }
 }
