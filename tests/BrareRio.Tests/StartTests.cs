@@ -88,8 +88,7 @@ namespace BrareRio.Tests
             {
                 ActiveUIDocument = new UIDocument(new Document())
             };
-            var command = (IExternalCommand)System.Activator.CreateInstance(
-                typeof(ExternalCommandBase).Assembly.GetType("BrareRio.Revit.Infra.OpenCurrentFolderCmd"), true);
+            var command = new OpenCurrentFolderCmd();
             var message = string.Empty;
 
             Assert.Equal(Result.Failed, command.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet()));
