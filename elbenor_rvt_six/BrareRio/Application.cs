@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Autodesk.Revit.DB;
 
 namespace BrareRio
 {
@@ -22,11 +23,18 @@ namespace BrareRio
 
         public string LogFilePath { get; }
 
+        /// <summary>
+        /// The document the add-in works on.
+        /// </summary>
+        public Document RevitDocument { get; set; }
+
         public void logMessage(string message) => log("Message", message);
 
         public void logWarning(string message) => log("Warning", message);
 
         public void logError(string message) => log("Error", message);
+
+        public void logError(string message, Exception error) => log("Error", message + " " + error);
 
         public void logCritical(string message, Exception error = null)
             => log("Critical", error == null ? message : message + " " + error);

@@ -1,4 +1,4 @@
-using BrareRio.Application;
+using static BrareRio.Application;
 using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;

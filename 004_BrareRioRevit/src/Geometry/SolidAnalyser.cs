@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using BrareRio.Revit.Extensions;
-using BrareRio.DB;
 using BrareRio.DBUtils;
-using BrareRio.DB.Utils;
 using MathFunc = BrareRio.Utils.Math;
 
 namespace BrareRio.Revit.Geometry
@@ -510,7 +507,7 @@ namespace BrareRio.Revit.Geometry
             if (sld == null)
                 return null;
             //recover profiles at curve positions
-            var csSet = new List<List<Curve>>();
+            var resSet = new List<List<Curve>>();
             var sl_pts = GeomFunc.getCurvePoints(curve, rule); // XYZType
             sl_pts = GeomFunc.removeCollinerarPoints(sl_pts, c_tol);
             foreach (var slpt in sl_pts)
@@ -567,9 +564,9 @@ namespace BrareRio.Revit.Geometry
                     xform = xform.Multiply(mxform);
                 }
                 outPrf = outPrf.Select(cv => cv.CreateTransformed(xform)).ToList();
-                csSet.Add(outPrf);
+                resSet.Add(outPrf);
             }
-            return csSet;
+            return resSet;
             
             
         }

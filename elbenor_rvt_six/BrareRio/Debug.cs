@@ -1,0 +1,16 @@
+namespace BrareRio
+{
+    /// <summary>
+    /// Checks of conditions the code expects; a failed check is logged and the caller goes on.
+    /// </summary>
+    public static class Debug
+    {
+        public static void rvt_assert(bool condition, string message = null)
+        {
+            if (!condition)
+            {
+                Application.Instance.logWarning("Assertion failed" + (message == null ? "." : ": " + message));
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+
+namespace BrareRio.Revit.Geometry
+{
+    /// <summary>
+    /// A curve whose parameter runs from 0 at its start to 1 at its end.
+    /// </summary>
+    public interface IGeoCurve
+    {
+        double length();
+
+        XYZ evaluate(double param);
+
+        Transform computeDerivatives(double param);
+
+        /// <summary>
+        /// The parameter of the curve point nearest pt; false when there is none.
+        /// </summary>
+        bool project(XYZ pt, out double param);
+
+        IList<XYZ> tessellate();
+
+        CurveLoop toCurveLoop();
+    }
+}

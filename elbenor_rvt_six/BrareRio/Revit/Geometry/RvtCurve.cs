@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+
+namespace BrareRio.Revit.Geometry
+{
+    /// <summary>
+    /// A single Revit curve seen as an IGeoCurve through its normalized parameter.
+    /// </summary>
+    public class RvtCurve : IGeoCurve
+    {
+        private readonly Curve m_curve;
+
+        private RvtCurve(Curve curve)
+        {
+            m_curve = curve;
+        }
+
+        public static RvtCurve create(Curve curve)
+        {
+            return curve == null ? null : new RvtCurve(curve);
+        }
+
+        public Curve BaseCurve { get { return m_curve; } }
+
+        public double length()
+        {
+            return m_curve.Length;
+        }
+
+        public XYZ evaluate(double param)
+        {
+            return m_curve.Evaluate(param, true);
+        }
+
+        public Transform computeDerivatives(double param)
+        {
+            return m_curve.ComputeDerivatives(param, true);
+        }
+
+        public bool project(XYZ pt, out double param)
+        {
+            param = -1;
+            var res = m_curve.Project(pt);
+            if (res == null)
+            {
+                return false;
+            }
+            param = m_curve.ComputeNormalizedParameter(res.Parameter);
+            return true;
+        }
+
+        public IList<XYZ> tessellate()
+        {
+            return m_curve.Tessellate();
+        }
+
+        public CurveLoop toCurveLoop()
+        {
+            return CurveLoop.Create(new List<Curve>() { m_curve });
+        }
+    }
+}

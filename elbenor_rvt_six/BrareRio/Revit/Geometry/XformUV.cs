@@ -1,0 +1,36 @@
+using Autodesk.Revit.DB;
+
+namespace BrareRio.Revit.Geometry
+{
+    /// <summary>
+    /// Affine map of the UV plane: a point (u, v) goes to Origin + u * BasisU + v * BasisV.
+    /// </summary>
+    public class XformUV
+    {
+        private readonly UV m_basisU;
+        private readonly UV m_basisV;
+        private readonly UV m_origin;
+
+        public XformUV(UV basisU, UV basisV, UV origin)
+        {
+            m_basisU = basisU;
+            m_basisV = basisV;
+            m_origin = origin;
+        }
+
+        public UV apply(UV pt)
+        {
+            return m_origin + m_basisU * pt.U + m_basisV * pt.V;
+        }
+
+        public XformUV inverse()
+        {
+            var det = m_basisU.U * m_basisV.V - m_basisV.U * m_basisU.V;
+            var iu = new UV(m_basisV.V / det, -m_basisU.V / det);
+            var iv = new UV(-m_basisV.U / det, m_basisU.U / det);
+            var inv = new XformUV(iu, iv, new UV(0, 0));
+            var o = inv.apply(m_origin);
+            return new XformUV(iu, iv, new UV(-o.U, -o.V));
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Revit API: the built-in element categories.
+namespace Autodesk.Revit.DB
+{
+    public enum BuiltInCategory
+    {
+        OST_Lines
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for the Revit API: a document, an in-memory store of elements by id.
+using System.Collections.Generic;
+
+namespace Autodesk.Revit.DB
+{
+    public class Document
+    {
+        private readonly Dictionary<int, Element> m_elements = new Dictionary<int, Element>();
+        private int m_lastId = 1000;
+
+        public View ActiveView { get; internal set; }
+
+        public Element GetElement(ElementId id) => id != null && m_elements.TryGetValue(id.IntegerValue, out var e) ? e : null;
+
+        public Element GetElement(Reference reference) => GetElement(reference.ElementId);
+
+        internal T add<T>(T element) where T : Element
+        {
+            element.Id = new ElementId(++m_lastId);
+            element.Document = this;
+            m_elements[element.Id.IntegerValue] = element;
+            return element;
+        }
+    }
+}

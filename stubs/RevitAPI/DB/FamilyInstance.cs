@@ -1,0 +1,18 @@
+// Stand-in for the Revit API: a placed family instance.
+using System.Collections.Generic;
+using Autodesk.Revit.DB.Structure;
+
+namespace Autodesk.Revit.DB
+{
+    public class FamilyInstance : Element
+    {
+        internal Transform m_transform = Transform.Identity;
+        internal AnalyticalModel m_analyticalModel;
+        internal List<ElementId> m_placementPointIds = new List<ElementId>();
+
+        public Transform GetTotalTransform() => m_transform;
+
+        /// <summary>Null when the instance has no analytical model.</summary>
+        public AnalyticalModel GetAnalyticalModel() => m_analyticalModel;
+    }
+}

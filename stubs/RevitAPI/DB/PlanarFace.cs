@@ -1,0 +1,127 @@
+// Stand-in for the Revit API: a plane region bounded by loops of curves; U and V run along the plane's axes.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public class PlanarFace : Face
+    {
+        private readonly Plane m_plane;
+        private readonly List<List<Curve>> m_loops;
+        private readonly EdgeArrayArray m_edgeLoops = new EdgeArrayArray();
+        private readonly List<List<UV>> m_polygons;
+
+        internal PlanarFace(Plane plane, IEnumerable<IList<Curve>> loops)
+        {
+            m_plane = plane;
+            m_loops = loops.Select(l => l.ToList()).ToList();
+            foreach (var loop in m_loops)
+            {
+                var edges = new EdgeArray();
+                foreach (var cv in loop)
+                    edges.add(new Edge(cv, this));
+                m_edgeLoops.add(edges);
+            }
+            m_polygons = m_loops.Select(l => l.SelectMany(cv => cv.Tessellate().Skip(1)).Select(toUV).ToList()).ToList();
+        }
+
+        /// <summary>A face through the points (repeats dropped), null for fewer than three.</summary>
+        internal static PlanarFace create(IList<XYZ> points)
+        {
+            var pts = new List<XYZ>();
+            foreach (var p in points)
+                if (!pts.Any() || !pts.Last().IsAlmostEqualTo(p))
+                    pts.Add(p);
+            if (pts.Count > 1 && pts.First().IsAlmostEqualTo(pts.Last()))
+                pts.RemoveAt(pts.Count - 1);
+            if (pts.Count < 3)
+                return null;
+            var normal = XYZ.Zero;
+            for (var i = 0; i < pts.Count; ++i)
+                normal = normal + pts[i].CrossProduct(pts[(i + 1) % pts.Count]);
+            if (normal.IsZeroLength())
+                return null;
+            var x = (pts[1] - pts[0]).Normalize();
+            var plane = Plane.CreateByOriginAndBasis(pts[0], x, normal.Normalize().CrossProduct(x));
+            var curves = pts.Select((p, i) => (Curve)Line.CreateBound(p, pts[(i + 1) % pts.Count])).ToList();
+            return new PlanarFace(plane, new[] { curves });
+        }
+
+        internal Plane plane => m_plane;
+
+        internal List<List<Curve>> loops => m_loops;
+
+        public XYZ FaceNormal => m_plane.Normal;
+
+        public XYZ Origin => m_plane.Origin;
+
+        private UV toUV(XYZ p) => new UV((p - m_plane.Origin).DotProduct(m_plane.XVec), (p - m_plane.Origin).DotProduct(m_plane.YVec));
+
+        private static double signedArea(List<UV> poly) =>
+            0.5 * poly.Select((p, i) => p.U * poly[(i + 1) % poly.Count].V - poly[(i + 1) % poly.Count].U * p.V).Sum();
+
+        /// <summary>The largest loop bounds the face; the others are holes.</summary>
+        public override double Area
+        {
+            get
+            {
+                var areas = m_polygons.Select(p => Math.Abs(signedArea(p))).OrderByDescending(a => a).ToList();
+                return areas.First() - areas.Skip(1).Sum();
+            }
+        }
+
+        public override EdgeArrayArray EdgeLoops => m_edgeLoops;
+
+        public override BoundingBoxUV GetBoundingBox()
+        {
+            var all = m_polygons.SelectMany(p => p).ToList();
+            return new BoundingBoxUV(all.Min(p => p.U), all.Min(p => p.V), all.Max(p => p.U), all.Max(p => p.V));
+        }
+
+        public override bool IsInside(UV point)
+        {
+            var inside = false;
+            foreach (var poly in m_polygons)
+            {
+                for (int i = 0, j = poly.Count - 1; i < poly.Count; j = i++)
+                {
+                    UV a = poly[j], b = poly[i], ab = b - a;
+                    var s = Math.Max(0, Math.Min(1, (point - a).DotProduct(ab) / ab.DotProduct(ab)));
+                    if ((a + ab * s).DistanceTo(point) <= XYZ.c_tol)
+                        return true;
+                    if ((a.V > point.V) != (b.V > point.V) && point.U < a.U + (point.V - a.V) / (b.V - a.V) * (b.U - a.U))
+                        inside = !inside;
+                }
+            }
+            return inside;
+        }
+
+        public override XYZ Evaluate(UV point) => m_plane.Origin + m_plane.XVec * point.U + m_plane.YVec * point.V;
+
+        public override XYZ ComputeNormal(UV point) => FaceNormal;
+
+        public override Transform ComputeDerivatives(UV point)
+        {
+            var xf = Transform.Identity;
+            xf.Origin = Evaluate(point);
+            xf.BasisX = m_plane.XVec;
+            xf.BasisY = m_plane.YVec;
+            xf.BasisZ = m_plane.Normal;
+            return xf;
+        }
+
+        public override IntersectionResult Project(XYZ point)
+        {
+            var uv = toUV(point);
+            if (!IsInside(uv))
+                return null;
+            var p = Evaluate(uv);
+            return new IntersectionResult(p, 0, p.DistanceTo(point)) { UVPoint = uv };
+        }
+
+        internal override Face transformed(Transform transform) =>
+            new PlanarFace(Plane.CreateByOriginAndBasis(transform.OfPoint(m_plane.Origin), transform.OfVector(m_plane.XVec), transform.OfVector(m_plane.YVec)),
+                m_loops.Select(l => (IList<Curve>)l.Select(cv => cv.CreateTransformed(transform)).ToList())) { MaterialElementId = MaterialElementId };
+    }
+}

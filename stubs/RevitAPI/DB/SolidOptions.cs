@@ -1,0 +1,15 @@
+// Stand-in for the Revit API: the material and graphics style of a created solid.
+namespace Autodesk.Revit.DB
+{
+    public class SolidOptions
+    {
+        public SolidOptions(ElementId materialId, ElementId graphicsStyleId)
+        {
+            MaterialId = materialId;
+            GraphicsStyleId = graphicsStyleId;
+        }
+
+        public ElementId MaterialId { get; }
+        public ElementId GraphicsStyleId { get; }
+    }
+}

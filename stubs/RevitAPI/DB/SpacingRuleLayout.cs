@@ -1,0 +1,12 @@
+// Stand-in for the Revit API: how items are laid out along a path.
+namespace Autodesk.Revit.DB
+{
+    public enum SpacingRuleLayout
+    {
+        Fixed,
+        FixedNumber,
+        FixedDistance,
+        MaximumSpacing,
+        MinimumSpacing
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Revit API: the detail level geometry is read at.
+namespace Autodesk.Revit.DB
+{
+    public enum ViewDetailLevel
+    {
+        Fine
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Revit API: what kind of object a pick asks for.
+namespace Autodesk.Revit.UI.Selection
+{
+    public enum ObjectType
+    {
+        Edge
+    }
+}
