@@ -10,8 +10,6 @@ namespace Autodesk.Revit.DB
 
         internal void add(Edge item) => m_items.Add(item);
 
-        public int Size => m_items.Count;
-
         public IEnumerator GetEnumerator() => m_items.GetEnumerator();
     }
 }

@@ -3,13 +3,6 @@ namespace Autodesk.Revit.DB
 {
     public class SolidOptions
     {
-        public SolidOptions(ElementId materialId, ElementId graphicsStyleId)
-        {
-            MaterialId = materialId;
-            GraphicsStyleId = graphicsStyleId;
-        }
-
-        public ElementId MaterialId { get; }
-        public ElementId GraphicsStyleId { get; }
+        public SolidOptions(ElementId materialId, ElementId graphicsStyleId) { }
     }
 }

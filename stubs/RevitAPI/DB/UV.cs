@@ -30,7 +30,5 @@ namespace Autodesk.Revit.DB
         public double DistanceTo(UV o) => (this - o).GetLength();
 
         public bool IsAlmostEqualTo(UV o, double tol) => DistanceTo(o) <= tol;
-
-        public override string ToString() => $"({U}, {V})";
     }
 }

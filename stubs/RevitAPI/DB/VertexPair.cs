@@ -3,13 +3,6 @@ namespace Autodesk.Revit.DB
 {
     public class VertexPair
     {
-        public VertexPair(int vertexIndexInFirstProfile, int vertexIndexInSecondProfile)
-        {
-            VertexIndexInFirstProfile = vertexIndexInFirstProfile;
-            VertexIndexInSecondProfile = vertexIndexInSecondProfile;
-        }
-
-        public int VertexIndexInFirstProfile { get; }
-        public int VertexIndexInSecondProfile { get; }
+        public VertexPair(int vertexIndexInFirstProfile, int vertexIndexInSecondProfile) { }
     }
 }

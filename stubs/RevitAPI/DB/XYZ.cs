@@ -61,7 +61,5 @@ namespace Autodesk.Revit.DB
             var angle = Math.Atan2(a.CrossProduct(b).DotProduct(n), a.DotProduct(b));
             return angle < 0 ? angle + 2 * Math.PI : angle;
         }
-
-        public override string ToString() => $"({X}, {Y}, {Z})";
     }
 }
