@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Events;
+using Autodesk.Revit.DB;
 
 namespace BrareRio
 {
@@ -23,6 +24,11 @@ namespace BrareRio
         }
 
         public string LogFilePath { get; }
+
+        /// <summary>
+        /// The document the add-in works on.
+        /// </summary>
+        public Document RevitDocument { get; set; }
 
         /// <summary>
         /// The host's UI application, as the running command got it.

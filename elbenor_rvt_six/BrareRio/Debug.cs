@@ -1,23 +1,15 @@
-using System;
-
 namespace BrareRio
 {
     /// <summary>
-    /// Checks of what the code takes for granted. A failed check is written to the add-in's log as a
-    /// warning, with where it failed, and the code goes on.
+    /// Checks of conditions the code expects; a failed check is logged and the caller goes on.
     /// </summary>
     public static class Debug
     {
-        public static void rvt_assert(bool condition)
-        {
-            rvt_assert(condition, null);
-        }
-
-        public static void rvt_assert(bool condition, string message)
+        public static void rvt_assert(bool condition, string message = null)
         {
             if (!condition)
             {
-                Application.Instance.logWarning("Assertion failed: " + message + Environment.NewLine + Environment.StackTrace);
+                Application.Instance.logWarning("Assertion failed" + (message == null ? "." : ": " + message));
             }
         }
     }

@@ -1,7 +1,7 @@
-// Stand-in for the Revit API: a view of a document.
+// Stand-in for the Revit API: a view, known here by its type only.
 namespace Autodesk.Revit.DB
 {
-    public class View
+    public class View : Element
     {
     }
 }

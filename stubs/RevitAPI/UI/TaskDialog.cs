@@ -23,5 +23,7 @@ namespace Autodesk.Revit.UI
             Console.WriteLine("[{0}] {1}: {2} {3} {4}", MainIcon, Title, MainInstruction, MainContent, ExpandedContent);
             return TaskDialogResult.Close;
         }
+
+        public static TaskDialogResult Show(string title, string mainInstruction) => new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
     }
 }

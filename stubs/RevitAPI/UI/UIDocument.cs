@@ -1,14 +1,18 @@
-// Stand-in for the Revit API: a document open in the UI.
+// Stand-in for the Revit API: a document as the user interface sees it, with its selection.
 using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI
 {
     public class UIDocument
     {
-        public UIDocument(Document document) { Document = document; }
+        public UIDocument(Document document)
+        {
+            Document = document;
+            Selection = new Selection.Selection();
+        }
 
         public Document Document { get; }
 
-        public Autodesk.Revit.UI.Selection.Selection Selection { get; } = new Autodesk.Revit.UI.Selection.Selection();
+        public Selection.Selection Selection { get; }
     }
 }

@@ -1,0 +1,8 @@
+// Stand-in for the Revit API: the material and graphics style of a created solid.
+namespace Autodesk.Revit.DB
+{
+    public class SolidOptions
+    {
+        public SolidOptions(ElementId materialId, ElementId graphicsStyleId) { }
+    }
+}
