@@ -1,5 +1,4 @@
 using Autodesk.Revit.Attributes;
-using BrareRio.Revit.ProjectData;
 using BrareRio.Revit.Infra.Dialogs;
 using BrareRio.Utils;
 using BrareRio.DBUtils;

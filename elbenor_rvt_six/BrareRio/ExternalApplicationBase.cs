@@ -92,7 +92,7 @@ namespace BrareRio
             {
                 var assembly = Assembly.LoadFrom(path);
                 Application.Instance.logMessage($"Library loaded: {path}");
-                foreach (var type in getLoadableTypes(assembly).Where(t => !t.IsAbstract && typeof(AssemblyInitializerBase).IsAssignableFrom(t)))
+                foreach (var type in getLoadableTypes(assembly).Where(isInitializer))
                 {
                     ((AssemblyInitializerBase)Activator.CreateInstance(type)).onAssemblyLoaded(RevitUiApplication);
                     Application.Instance.logMessage($"Library initialized: {type.FullName}");
@@ -104,6 +104,13 @@ namespace BrareRio
                 Application.Instance.logError($"Cannot load library {path}: {error.Message}");
                 return null;
             }
+        }
+
+        private static bool isInitializer(Type type)
+        {
+            // Only the base classes are looked at: a type whose fields need libraries missing here
+            // is not loaded for this.
+            return !type.IsAbstract && type.IsSubclassOf(typeof(AssemblyInitializerBase));
         }
 
         private static IEnumerable<Type> getLoadableTypes(Assembly assembly)

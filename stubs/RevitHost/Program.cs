@@ -66,8 +66,15 @@ namespace RevitHost
                 var uiApplication = new UIApplication(new Application()) { ActiveUIDocument = new UIDocument(new Document()) };
                 var command = (IExternalCommand)Activator.CreateInstance(assembly.GetType(commandName, true), true);
                 var message = string.Empty;
-                var result = command.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet());
-                Console.WriteLine($"{commandName}: {result}{(string.IsNullOrEmpty(message) ? "" : " - " + message)}");
+                try
+                {
+                    var result = command.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet());
+                    Console.WriteLine($"{commandName}: {result}{(string.IsNullOrEmpty(message) ? "" : " - " + message)}");
+                }
+                catch (Exception error)
+                {
+                    Console.WriteLine($"{commandName}: stopped: {error.GetType().Name}: {error.Message}");
+                }
             }
 
             Console.WriteLine($"OnShutdown: {application.OnShutdown(controlled)}");

@@ -7,12 +7,20 @@ namespace Autodesk.Revit.DB
     {
         private readonly Dictionary<int, Element> m_elements = new Dictionary<int, Element>();
         private int m_lastId = 1000;
+        private ProjectInfo m_projectInformation;
 
         public bool IsFamilyDocument { get; set; }
 
         public string PathName { get; set; } = "";
 
         public View ActiveView { get; set; }
+
+        /// <summary>True while a transaction is started.</summary>
+        public bool IsModifiable { get; internal set; }
+
+        public ProjectInfo ProjectInformation => m_projectInformation ?? (m_projectInformation = add(new ProjectInfo()));
+
+        public Units GetUnits() => new Units();
 
         public Element GetElement(ElementId id) => id != null && m_elements.TryGetValue(id.IntegerValue, out var e) ? e : null;
 

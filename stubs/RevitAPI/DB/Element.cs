@@ -1,12 +1,16 @@
-// Stand-in for the Revit API: an element of a document, with its id and its geometry.
+// Stand-in for the Revit API: an element of a document, with its id, its geometry and the
+// extensible-storage entities it carries.
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using Autodesk.Revit.DB.ExtensibleStorage;
 
 namespace Autodesk.Revit.DB
 {
     public class Element
     {
         private List<GeometryObject> m_shape;
+        private readonly Dictionary<Guid, Entity> m_entities = new Dictionary<Guid, Entity>();
 
         public ElementId Id { get; internal set; }
 
@@ -17,6 +21,13 @@ namespace Autodesk.Revit.DB
 
         public GeometryObject GetGeometryObjectFromReference(Reference reference) =>
             reference.ElementId.IntegerValue == Id.IntegerValue ? reference.geometryObject : null;
+
+        /// <summary>An invalid entity when the element carries none of the schema.</summary>
+        public Entity GetEntity(Schema schema) => m_entities.TryGetValue(schema.GUID, out var entity) ? new Entity(entity) : new Entity();
+
+        public void SetEntity(Entity entity) => m_entities[entity.Schema.GUID] = new Entity(entity);
+
+        public bool DeleteEntity(Schema schema) => m_entities.Remove(schema.GUID);
 
         /// <summary>Gives every edge of the solids in shape a reference to this element.</summary>
         internal void setShape(IEnumerable<GeometryObject> shape)
