@@ -21,7 +21,7 @@ namespace Autodesk.Revit.DB
 
         public TransactionStatus Start()
         {
-            if (m_status == TransactionStatus.Started || m_document.IsModifiable)
+            if (m_document.IsModifiable)
                 throw new InvalidOperationException("A transaction is started already.");
             m_document.IsModifiable = true;
             return m_status = TransactionStatus.Started;
