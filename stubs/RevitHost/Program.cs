@@ -64,8 +64,17 @@ namespace RevitHost
             foreach (var commandName in args.Skip(1))
             {
                 var uiApplication = new UIApplication(new Application()) { ActiveUIDocument = new UIDocument(new Document()) };
-                var command = (IExternalCommand)Activator.CreateInstance(assembly.GetType(commandName, true), true);
                 var message = string.Empty;
+                IExternalCommand command;
+                try
+                {
+                    command = (IExternalCommand)Activator.CreateInstance(assembly.GetType(commandName, true), true);
+                }
+                catch (Exception error)
+                {
+                    Console.WriteLine($"{commandName}: not found or could not load: {error.GetType().Name}: {error.Message}");
+                    continue;
+                }
                 try
                 {
                     var result = command.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet());
