@@ -15,7 +15,19 @@ namespace BrareRio
         public enum RevitAddin
         {
             createTool,
-            Structural
+            Structural,
+            generic,
+            Unknown,
+            Other,
+            IA,
+            Infra,
+            SIX,
+            Revit,
+            Rebar,
+            Brarerio,
+            OpenBrarerio,
+            ZenvaNor,
+            BrareRio_RebarInterpolation
         }
 
         private readonly ResourceManager m_resourceManager;

@@ -5,7 +5,6 @@ using Autodesk.Revit.UI;
 using brarerio.model.bridge;
 using BrareRio.Diagnostics;
 using BrareRio.Revit;
-using BrareRio.Reinforcement.FamilyExtension.Window;
 using BrareRio.Revit.Infra;
 using BrareRio.Revit.Infra.Dialogs;
 using BrareRio.UI.Shared;
