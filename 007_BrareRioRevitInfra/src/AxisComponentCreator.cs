@@ -11,7 +11,7 @@ using BrareRio.DB;
 using BrareRio.DBUtils;
 using BrareRio.Revit.Infra.Dialogs;
 using BrareRio.Revit.Infra.Utils;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using BrareRio.Revit.Common;
 using BDB = brarerio.model.bridge;
 

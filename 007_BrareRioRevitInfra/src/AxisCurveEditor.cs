@@ -9,7 +9,7 @@ using Autodesk.Revit.UI;
 using BrareRio.Analysis;
 using BrareRio.Common.AxisCollector;
 using BrareRio.DBUtils;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using BrareRio.Geometry;
 using BrareRio.Revit;
 using BrareRio.Revit.Geometry;

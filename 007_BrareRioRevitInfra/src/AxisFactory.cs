@@ -2,7 +2,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using brarerio.model.bridge;
 using BrareRio.Analysis;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using BrareRio.GE;
 using BrareRio.LoggingService;
 using static BrareRio.Revit.Common;

@@ -12,7 +12,7 @@ using BrareRio.Revit.Infra.Dialogs;
 using BrareRio.Analysis.Import;
 using BrareRio.Analysis.Import.Dialogs;
 using BrareRio.DBUtils;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 
 namespace BrareRio.Revit.Infra
 {

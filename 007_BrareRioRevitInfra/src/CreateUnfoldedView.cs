@@ -4,7 +4,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using BrareRio.Revit.Geometry;
 
 namespace BrareRio.Revit.Infra

@@ -1,7 +1,7 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using brarerio.model.bridge;
 using BrareRio.Application;
 using BrareRio.Analysis.Import;
@@ -19,7 +19,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
-using BrareRio.CollectionExtensions;
+using static BrareRio.CollectionExtensions;
 using BrareRio.Analysis.Import.Dialogs;
 using Converter = BrareRio.Converter;
 using Val = BrareRio.Scripting.Arguments;

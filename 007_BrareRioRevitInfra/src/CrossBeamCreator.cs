@@ -16,7 +16,7 @@ using brarerio.model.bridge;
 using BrareRio.Analysis;
 using BrareRio.DBUtils;
 using BrareRio.External;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using BrareRio.Revit.Curve3D;
 using BrareRio.Revit.Infra.Dialogs;
 

@@ -1,6 +1,6 @@
 using BrareRio.Revit.Infra;
 using BrareRio.Utils;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,7 @@ using Autodesk.Revit.UI;
 using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
 using BrareRio.Revit.Infra.Dialogs;
 using DBUtils = BrareRio.DBUtils;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using BrareRio.DB;
 using brarerio.model.bridge;
 

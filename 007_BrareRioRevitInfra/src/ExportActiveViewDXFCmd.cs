@@ -7,7 +7,6 @@ using Autodesk.Revit.Attributes;
 
 
 using BrareRio.Revit;
-using App = BrareRio.Application.Application;
 
 using UIFramework = BrareRio.Revit.Infra.UIFramework;
 

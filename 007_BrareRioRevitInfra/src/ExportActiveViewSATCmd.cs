@@ -1,6 +1,5 @@
 using BrareRio.Utils;
 using BrareRio.Application;
-using App = BrareRio.Application.Application;
 
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;

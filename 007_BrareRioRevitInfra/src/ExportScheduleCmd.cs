@@ -9,7 +9,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.Exceptions;
 
 using BrareRio.Revit;
-using App = BrareRio.Application.Application;
 
 using UIFramework = BrareRio.Revit.Infra.UIFramework;
 

@@ -6,7 +6,7 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 
 using BrareRio.DBUtils;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 
 using BrareRio.Revit;
 using BrareRio.Revit.ExtensionMethods;

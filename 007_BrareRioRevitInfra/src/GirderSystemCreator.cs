@@ -5,7 +5,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Bond;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using brarerio.model.bridge;
 using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Infra.Dialogs;

@@ -9,7 +9,7 @@ using BrareRio.Geometry;
 using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Infra.Dialogs;
 using DBUtils = BrareRio.DBUtils;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using BrareRio.DB;
 using brarerio.model.bridge;
 

@@ -11,7 +11,7 @@ using Autodesk.Revit.UI.Selection;
 
 using BrareRio.DBUtils;
 using BrareRio.External;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using BrareRio.Revit.Reinforcement;
 
 

@@ -7,7 +7,7 @@ using Autodesk.Revit.UI;
 
 using BrareRio.DBUtils;
 using BrareRio.Revit.Infra.Dialogs;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 namespace BrareRio.Revit.Infra
 {
     [HelpResource("content/help/en/accuracy.html", "en", true, HelpResourceAttribute.HelpResourceType.remote)]

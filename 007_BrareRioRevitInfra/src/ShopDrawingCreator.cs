@@ -13,7 +13,7 @@ using BrareRio.DBUtils;
 using BrareRio.Revit.Infra.Dialogs;
 using System.Linq;
 using BrareRio.Revit.ExtensionMethods;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 
 namespace BrareRio.Revit.Infra
 {

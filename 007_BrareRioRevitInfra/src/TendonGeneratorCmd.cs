@@ -6,7 +6,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
 using BrareRio.External;
-using BrareRio.ExternalCommandBase;
+using static BrareRio.ExternalCommandBase;
 using BrareRio.Revit.Reinforcement;
 using BrareRio.Revit.Reinforcement.Dialogs;
 

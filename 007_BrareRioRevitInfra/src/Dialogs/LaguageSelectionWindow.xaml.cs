@@ -1,6 +1,6 @@
 using Autodesk.Revit.UI;
 using Microsoft.Win32;
-using BrareRio.ResourceProvider;
+using static BrareRio.ResourceProvider;
 using System;
 using System.ComponentModel;
 using System.Windows;
