@@ -15,6 +15,9 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
         public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
 
+        /// <summary>Never raised: a stand-in document posts no failures.</summary>
+        public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
+
         /// <summary>The host's part: the document is being saved.</summary>
         public void saveDocument(Document document)
         {

@@ -1,5 +1,6 @@
-// Stand-in for the Revit API: an element of a document, with its id, its geometry and the
-// extensible-storage entities it carries.
+// Stand-in for the Revit API: an element of a document, with its id, name, category, type,
+// parameters, geometry and the extensible-storage entities it carries. An element has every
+// built-in parameter: one asked for the first time is added without a value.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,10 +12,44 @@ namespace Autodesk.Revit.DB
     {
         private List<GeometryObject> m_shape;
         private readonly Dictionary<Guid, Entity> m_entities = new Dictionary<Guid, Entity>();
+        private readonly List<Parameter> m_parameters = new List<Parameter>();
+        internal ElementId m_categoryId = ElementId.InvalidElementId;
+        internal ElementId m_typeId = ElementId.InvalidElementId;
 
         public ElementId Id { get; internal set; }
 
         public Document Document { get; set; }
+
+        public virtual string Name { get; set; } = "";
+
+        /// <summary>Null for an element without a category.</summary>
+        public Category Category => Document?.Settings.Categories.find(m_categoryId);
+
+        public ElementId GetTypeId() => m_typeId;
+
+        public ParameterSet Parameters => new ParameterSet(m_parameters);
+
+        /// <summary>Null for INVALID.</summary>
+        public Parameter get_Parameter(BuiltInParameter parameterId)
+        {
+            if (parameterId == BuiltInParameter.INVALID)
+                return null;
+            return m_parameters.FirstOrDefault(p => (p.Definition as InternalDefinition)?.BuiltInParameter == parameterId)
+                ?? addParameter(new InternalDefinition(parameterId.ToString(), parameterId), StorageType.None);
+        }
+
+        /// <summary>The shared parameter of this Guid, null when the element has none.</summary>
+        public Parameter get_Parameter(Guid guid) => m_parameters.FirstOrDefault(p => p.GUID == guid && guid != Guid.Empty);
+
+        /// <summary>The first parameter of this name, null when the element has none.</summary>
+        public Parameter LookupParameter(string name) => m_parameters.FirstOrDefault(p => p.Definition.Name == name);
+
+        internal Parameter addParameter(Definition definition, StorageType storageType)
+        {
+            var parameter = new Parameter(this, definition, storageType);
+            m_parameters.Add(parameter);
+            return parameter;
+        }
 
         /// <summary>Null for an element without geometry.</summary>
         public GeometryElement get_Geometry(Options options) => m_shape == null ? null : new GeometryElement(m_shape);

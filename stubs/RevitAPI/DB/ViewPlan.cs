@@ -3,5 +3,6 @@ namespace Autodesk.Revit.DB
 {
     public class ViewPlan : View
     {
+        public ViewPlan() : base(ViewType.FloorPlan) { }
     }
 }

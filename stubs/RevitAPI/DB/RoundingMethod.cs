@@ -1,0 +1,10 @@
+// Stand-in for the Revit API: how a length is rounded.
+namespace Autodesk.Revit.DB
+{
+    public enum RoundingMethod
+    {
+        Nearest,
+        Up,
+        Down
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Revit API: the settings of a document, here its categories.
+namespace Autodesk.Revit.DB
+{
+    public class Settings
+    {
+        internal Settings(Document document) { Categories = new Categories(document); }
+
+        public Categories Categories { get; }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the Revit API: a 3D view.
+namespace Autodesk.Revit.DB
+{
+    public class View3D : View
+    {
+        private View3D() : base(ViewType.ThreeD) { }
+
+        public bool IsSectionBoxActive { get; set; }
+
+        public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId) =>
+            document.add(new View3D { m_typeId = viewFamilyTypeId });
+    }
+}
