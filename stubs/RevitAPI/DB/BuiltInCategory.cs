@@ -3,6 +3,8 @@ namespace Autodesk.Revit.DB
 {
     public enum BuiltInCategory
     {
-        OST_Lines
+        OST_Lines,
+        OST_StructuralFraming,
+        OST_StructuralColumns
     }
 }

@@ -7,7 +7,7 @@ namespace Autodesk.Revit.DB
     {
         private DirectShape() { }
 
-        public static DirectShape CreateElement(Document document, ElementId categoryId) => document.add(new DirectShape());
+        public static DirectShape CreateElement(Document document, ElementId categoryId) => document.add(new DirectShape { Category = new Category(categoryId) });
 
         public string ApplicationId { get; set; }
 

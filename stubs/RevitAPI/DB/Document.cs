@@ -26,10 +26,13 @@ namespace Autodesk.Revit.DB
 
         public Element GetElement(Reference reference) => GetElement(reference.ElementId);
 
+        internal IEnumerable<Element> elements => m_elements.Values;
+
         internal T add<T>(T element) where T : Element
         {
             element.Id = new ElementId(++m_lastId);
             element.Document = this;
+            element.UniqueId = System.Guid.NewGuid().ToString();
             m_elements[element.Id.IntegerValue] = element;
             return element;
         }

@@ -1,5 +1,5 @@
-// Stand-in for the Revit API: an element of a document, with its id, its geometry and the
-// extensible-storage entities it carries.
+// Stand-in for the Revit API: an element of a document, with its ids, category, geometry, shared
+// parameters and the extensible-storage entities it carries.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,10 +11,23 @@ namespace Autodesk.Revit.DB
     {
         private List<GeometryObject> m_shape;
         private readonly Dictionary<Guid, Entity> m_entities = new Dictionary<Guid, Entity>();
+        private readonly Dictionary<Guid, Parameter> m_sharedParameters = new Dictionary<Guid, Parameter>();
 
         public ElementId Id { get; internal set; }
 
         public Document Document { get; set; }
+
+        /// <summary>Given by the document when the element is added, and kept for good.</summary>
+        public string UniqueId { get; internal set; }
+
+        /// <summary>Null for an element without a category.</summary>
+        public Category Category { get; internal set; }
+
+        /// <summary>
+        /// Every shared parameter is taken as bound to every element: it is there, empty, until it is set.
+        /// </summary>
+        public Parameter get_Parameter(Guid guid) =>
+            m_sharedParameters.TryGetValue(guid, out var parameter) ? parameter : m_sharedParameters[guid] = new Parameter(guid);
 
         /// <summary>Null for an element without geometry.</summary>
         public GeometryElement get_Geometry(Options options) => m_shape == null ? null : new GeometryElement(m_shape);

@@ -24,6 +24,9 @@ namespace Autodesk.Revit.DB
         /// <summary>Null when the point does not project onto the face.</summary>
         public abstract IntersectionResult Project(XYZ point);
 
+        /// <summary>The stand-in triangulates planar faces only.</summary>
+        public virtual Mesh Triangulate() => throw new System.NotSupportedException("Only planar faces are triangulated here.");
+
         internal abstract Face transformed(Transform transform);
     }
 }

@@ -10,6 +10,8 @@ namespace Autodesk.Revit.DB
         internal AnalyticalModel m_analyticalModel;
         internal List<ElementId> m_placementPointIds = new List<ElementId>();
 
+        public FamilySymbol Symbol { get; set; }
+
         public Transform GetTotalTransform() => m_transform;
 
         /// <summary>Null when the instance has no analytical model.</summary>

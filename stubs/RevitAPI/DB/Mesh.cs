@@ -12,6 +12,7 @@ namespace Autodesk.Revit.DB
         {
             m_vertices = vertices;
             m_triangles = triangles;
+            m_triangles.ForEach(t => t.m_vertices = vertices);
         }
 
         public IList<XYZ> Vertices => m_vertices;

@@ -120,6 +120,40 @@ namespace Autodesk.Revit.DB
             return new IntersectionResult(p, 0, p.DistanceTo(point)) { UVPoint = uv };
         }
 
+        /// <summary>
+        /// Cuts the face into strips between the U values of its vertices; inside a strip the loops'
+        /// edges bound trapezoids of the face (holes left out), each split into two triangles.
+        /// </summary>
+        public override Mesh Triangulate()
+        {
+            var vertices = new List<XYZ>();
+            var triangles = new List<MeshTriangle>();
+            var edges = m_polygons.SelectMany(poly => poly.Select((a, i) => (a, b: poly[(i + 1) % poly.Count])))
+                .Where(e => Math.Abs(e.a.U - e.b.U) > XYZ.c_tol).ToList();
+            var us = m_polygons.SelectMany(poly => poly.Select(p => p.U)).Distinct().OrderBy(u => u).ToList();
+            double vAt((UV a, UV b) e, double u) => e.a.V + (u - e.a.U) / (e.b.U - e.a.U) * (e.b.V - e.a.V);
+            uint add(double u, double v)
+            {
+                vertices.Add(Evaluate(new UV(u, v)));
+                return (uint)(vertices.Count - 1);
+            }
+            for (var i = 0; i + 1 < us.Count; ++i)
+            {
+                double u0 = us[i], u1 = us[i + 1], um = 0.5 * (u0 + u1);
+                if (u1 - u0 <= XYZ.c_tol)
+                    continue;
+                var crossing = edges.Where(e => Math.Min(e.a.U, e.b.U) < um && Math.Max(e.a.U, e.b.U) > um).OrderBy(e => vAt(e, um)).ToList();
+                for (var k = 0; k + 1 < crossing.Count; k += 2)
+                {
+                    uint p0 = add(u0, vAt(crossing[k], u0)), p1 = add(u1, vAt(crossing[k], u1));
+                    uint p2 = add(u1, vAt(crossing[k + 1], u1)), p3 = add(u0, vAt(crossing[k + 1], u0));
+                    triangles.Add(new MeshTriangle(p0, p1, p2));
+                    triangles.Add(new MeshTriangle(p0, p2, p3));
+                }
+            }
+            return new Mesh(vertices, triangles);
+        }
+
         internal override Face transformed(Transform transform) =>
             new PlanarFace(Plane.CreateByOriginAndBasis(transform.OfPoint(m_plane.Origin), transform.OfVector(m_plane.XVec), transform.OfVector(m_plane.YVec)),
                 m_loops.Select(l => (IList<Curve>)l.Select(cv => cv.CreateTransformed(transform)).ToList())) { MaterialElementId = MaterialElementId };

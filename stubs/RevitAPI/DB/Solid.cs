@@ -38,6 +38,17 @@ namespace Autodesk.Revit.DB
             }
         }
 
+        /// <summary>The axis-aligned box around the solid's edges.</summary>
+        public BoundingBoxXYZ GetBoundingBox()
+        {
+            var points = Edges.Cast<Edge>().SelectMany(e => e.AsCurve().Tessellate()).ToList();
+            return new BoundingBoxXYZ
+            {
+                Min = new XYZ(points.Min(p => p.X), points.Min(p => p.Y), points.Min(p => p.Z)),
+                Max = new XYZ(points.Max(p => p.X), points.Max(p => p.Y), points.Max(p => p.Z))
+            };
+        }
+
         internal Solid transformed(Transform transform) => new Solid(m_faces.Select(f => f.transformed(transform)));
     }
 }
