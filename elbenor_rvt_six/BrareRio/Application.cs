@@ -35,6 +35,19 @@ namespace BrareRio
         /// </summary>
         public Autodesk.Revit.UI.UIApplication RevitUIApplication { get; set; }
 
+        /// <summary>
+        /// The host's active UI document; null without a UI application.
+        /// </summary>
+        public Autodesk.Revit.UI.UIDocument RevitUIDocument => RevitUIApplication?.ActiveUIDocument;
+
+        /// <summary>
+        /// True for an empty path or one with characters no path may hold.
+        /// </summary>
+        public static bool IsInvalidPathName(string path)
+        {
+            return string.IsNullOrWhiteSpace(path) || path.IndexOfAny(Path.GetInvalidPathChars()) >= 0;
+        }
+
         public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
         public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;

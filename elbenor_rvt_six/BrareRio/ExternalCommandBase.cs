@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
@@ -29,12 +30,30 @@ namespace BrareRio
             public bool IsDefault { get; }
         }
 
+        private static Type s_activeCommand;
+
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
+            s_activeCommand = GetType();
             Application.Instance.RevitUIApplication = commandData.Application;
             if (!checkLicense(ref message))
                 return Result.Failed;
             return subExecute(commandData, ref message, elements);
+        }
+
+        /// <summary>
+        /// Opens the help page of the command that runs or ran last: the one in the UI culture's
+        /// language, else the default one. Nothing opens when the command has none.
+        /// </summary>
+        public static void showHelpForActiveCommand()
+        {
+            if (s_activeCommand == null)
+                return;
+            var pages = (HelpResource[])s_activeCommand.GetCustomAttributes(typeof(HelpResource), true);
+            string language = ResourceHelper.getCurrentCulture().TwoLetterISOLanguageName;
+            HelpResource page = pages.FirstOrDefault(it => it.Language == language) ?? pages.FirstOrDefault(it => it.IsDefault);
+            if (page != null)
+                System.Diagnostics.Process.Start(page.Url);
         }
 
         protected abstract bool checkLicense(ref string message);

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
@@ -18,6 +19,27 @@ namespace BrareRio
                     return null;
                 return new PngBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
             }
+        }
+
+        /// <summary>
+        /// Makes the culture the thread's UI culture, so that the form's resources load in it.
+        /// </summary>
+        public static void applyCulture(CultureInfo culture, System.Windows.Forms.Control form)
+        {
+            Thread.CurrentThread.CurrentUICulture = culture;
+        }
+
+        /// <summary>
+        /// True when the culture is the other one or one of its regional or more specific cultures.
+        /// </summary>
+        public static bool isCultureEqualOrChild(CultureInfo culture, CultureInfo other)
+        {
+            for (CultureInfo it = culture; !it.Equals(CultureInfo.InvariantCulture); it = it.Parent)
+            {
+                if (it.Equals(other))
+                    return true;
+            }
+            return other.Equals(CultureInfo.InvariantCulture);
         }
 
         public static CultureInfo getCurrentCulture()

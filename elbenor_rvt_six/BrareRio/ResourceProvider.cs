@@ -44,6 +44,26 @@ namespace BrareRio
             return new ResourceProvider(new ResourceManager(baseName, assembly), ResourceHelper.getCurrentCulture());
         }
 
+        public CultureInfo getCultureInfo()
+        {
+            return m_culture;
+        }
+
+        /// <summary>
+        /// The culture of the language the user chose for the BrareRio programs; null when the
+        /// programs follow Revit's language.
+        /// </summary>
+        public static CultureInfo getOverrideCulture(RevitAddin addin)
+        {
+            switch (Registry.readBrarerioLanguage())
+            {
+                case "0": return CultureInfo.GetCultureInfo("de");
+                case "1": return CultureInfo.GetCultureInfo("en");
+                case "2": return CultureInfo.GetCultureInfo("fr");
+                default: return null;
+            }
+        }
+
         public string GetString(string key)
         {
             return m_resourceManager.GetString(key, m_culture);

@@ -8,6 +8,7 @@ namespace BrareRio.Revit.Dialogs
     using System.Windows;
     using System.Windows.Markup;
     using System.Windows.Media;
+    using LicenseManager = BrareRio.Revit.LicenseManager;
 
     /// <summary>
     /// View model of the licence window. Only Status and Message notify, so only they refresh once

@@ -1,3 +1,4 @@
+using System.Linq;
 using Autodesk.Revit.DB;
 
 namespace BrareRio.DBUtils
@@ -17,6 +18,14 @@ namespace BrareRio.DBUtils
                 return null;
             }
             return doc.GetElement(id) as T;
+        }
+
+        /// <summary>
+        /// The element with the unique id; null when the document has none.
+        /// </summary>
+        public static Element getElement(this Document doc, string uniqueId)
+        {
+            return new FilteredElementCollector(doc).FirstOrDefault(element => element.UniqueId == uniqueId);
         }
     }
 }

@@ -11,6 +11,14 @@ namespace BrareRio.DBUtils
     {
         private const double c_tol = 1e-9;
 
+        /// <summary>
+        /// The centre of the box, in model coordinates.
+        /// </summary>
+        public static XYZ calculateBboxCG(this BoundingBoxXYZ box)
+        {
+            return box.Transform.OfPoint((box.Min + box.Max) * 0.5);
+        }
+
         public static XYZ orthoProjectIntoPlane(Plane plane, XYZ pt)
         {
             return pt - plane.Normal * (pt - plane.Origin).DotProduct(plane.Normal);

@@ -7,9 +7,13 @@ namespace BrareRio.Revit
     /// </summary>
     public class LicenseManager
     {
+        /// <summary>
+        /// Success goes by two names, as the callers write it.
+        /// </summary>
         public enum LicenseStatus
         {
             G_SUCCESS,
+            Valid = G_SUCCESS,
             G_TRIAL,
             G_OTHER_ERROR
         }

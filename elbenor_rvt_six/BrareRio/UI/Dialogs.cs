@@ -15,5 +15,17 @@ namespace BrareRio.UI
             };
             dialog.Show();
         }
+
+        public static void showWarningMsg(string title, string mainInstruction, string content, string expandedContent)
+        {
+            var dialog = new TaskDialog(title)
+            {
+                MainIcon = TaskDialogIcon.TaskDialogIconWarning,
+                MainInstruction = mainInstruction,
+                MainContent = content,
+                ExpandedContent = expandedContent
+            };
+            dialog.Show();
+        }
     }
 }
