@@ -56,6 +56,7 @@ namespace Autodesk.Revit.DB
         {
             element.Id = newId();
             element.Document = this;
+            element.UniqueId = System.Guid.NewGuid().ToString();
             m_elements[element.Id.IntegerValue] = element;
             return element;
         }
