@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using BrareRio.DBUtils;
+using BrareRio.Geometry;
 
 namespace BrareRio.Revit.Geometry
 {
@@ -526,6 +527,77 @@ namespace BrareRio.Revit.Geometry
             ds.ApplicationDataId = appDataId;
             ds.SetShape(curves.Cast<GeometryObject>().ToList());
             return ds;
+        }
+        #endregion
+
+        #region The geometry kernel's values
+        // Conversions between Revit values and the kernel's, and the out-parameter forms of the
+        // kernel's curve queries.
+
+        public static Point3d ToPoint(this XYZ pt)
+        {
+            return new Point3d(pt.X, pt.Y, pt.Z);
+        }
+
+        public static Vector3d ToVector(this XYZ v)
+        {
+            return new Vector3d(v.X, v.Y, v.Z);
+        }
+
+        public static XYZ ToXYZ(this Point3d pt)
+        {
+            return new XYZ(pt.x(), pt.y(), pt.z());
+        }
+
+        public static XYZ ToXYZ(this Vector3d v)
+        {
+            return new XYZ(v.x(), v.y(), v.z());
+        }
+
+        /// <summary>
+        /// The station of the curve point nearest pt and its distance; false when there is none.
+        /// </summary>
+        public static bool nearest(this Curve3d curve, Point3d pt, out double station, out double dist)
+        {
+            station = 0;
+            dist = 0;
+            return curve.nearest(pt, ref station, ref dist);
+        }
+
+        /// <summary>
+        /// The station where the curve crosses the plane and the distance left to it there;
+        /// false when it does not reach the plane.
+        /// </summary>
+        public static bool intersectWith(this Curve3d curve, InfinitePlane plane, out double station, out double other)
+        {
+            station = 0;
+            other = 0;
+            return curve.intersectWith(plane, ref station, ref other);
+        }
+
+        /// <summary>
+        /// The frame of the curve at the station as a Revit transform: the tangent as BasisX, the
+        /// frame's y and z axes reversed as BasisY and BasisZ (so a frame whose z points down has
+        /// BasisZ up). vertical turns it about its origin until BasisZ is the global Z. Null
+        /// when the station lies outside the curve.
+        /// </summary>
+        public static Transform getDerivativesAtStation(this Curve3d curve, double station, bool vertical)
+        {
+            var frame = new Xform();
+            if (!curve.eval(station, frame))
+            {
+                return null;
+            }
+            var res = Transform.Identity;
+            res.Origin = frame.origin().ToXYZ();
+            res.BasisX = frame.x_axis().ToXYZ();
+            res.BasisY = -frame.y_axis().ToXYZ();
+            res.BasisZ = -frame.z_axis().ToXYZ();
+            if (vertical)
+            {
+                res = GeomFunc.matchTransformation(res.BasisZ, XYZ.BasisZ, res.Origin).Multiply(res);
+            }
+            return res;
         }
         #endregion
     }

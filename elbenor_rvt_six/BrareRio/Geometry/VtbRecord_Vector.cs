@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace BrareRio.Geometry
+{
+    public class VtbRecord_Vector : List<VtbRecord>
+    {
+    }
+}
