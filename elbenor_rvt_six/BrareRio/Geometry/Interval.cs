@@ -31,5 +31,13 @@ namespace BrareRio.Geometry
         {
             return Utils.Math.isGreaterOrEqual(val, minVal()) && Utils.Math.isLessOrEqual(val, maxVal());
         }
+
+        /// <summary>
+        /// The interval widened by tol at both ends (narrowed for a negative tol) holds val.
+        /// </summary>
+        public bool contains(double val, double tol)
+        {
+            return val >= minVal() - tol && val <= maxVal() + tol;
+        }
     }
 }

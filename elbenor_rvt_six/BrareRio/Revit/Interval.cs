@@ -75,6 +75,14 @@ namespace BrareRio.Revit
         }
 
         /// <summary>
+        /// The interval widened by tol at both ends (narrowed for a negative tol) holds val.
+        /// </summary>
+        public bool contains(double val, double tol)
+        {
+            return !m_empty && val >= m_min - tol && val <= m_max + tol;
+        }
+
+        /// <summary>
         /// The division points of the interval by the rule, from I0 to I1, both ends included.
         /// Fixed keeps the two ends; FixedNumber makes NumberOfItems equal parts; FixedDistance
         /// steps by Distance from I0 and leaves the remainder at I1; MaximumSpacing and
