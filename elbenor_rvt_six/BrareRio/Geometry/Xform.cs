@@ -61,8 +61,8 @@ namespace BrareRio.Geometry
         }
 
         /// <summary>
-        /// Rotates the system in place by angle (radians, counterclockwise seen against the axis)
-        /// about the line through center along axis.
+        /// Rotates the system in place by angle (radians, by the right-hand rule about axis) about
+        /// the line through center along axis.
         /// </summary>
         public void rotate(double angle, Point3d center, Vector3d axis)
         {
