@@ -20,6 +20,29 @@ namespace Autodesk.Revit.DB
             m_y = y;
         }
 
+        public static Arc Create(Plane plane, double radius, double startAngle, double endAngle) =>
+            new Arc(plane.Origin, radius, plane.XVec, plane.YVec, startAngle, endAngle);
+
+        public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis) =>
+            new Arc(center, radius, xAxis.Normalize(), yAxis.Normalize(), startAngle, endAngle);
+
+        public XYZ Center => m_center;
+
+        public double Radius => m_radius;
+
+        public XYZ XDirection => m_x;
+
+        public XYZ YDirection => m_y;
+
+        public XYZ Normal => m_x.CrossProduct(m_y);
+
+        /// <summary>An unbound arc is its whole circle.</summary>
+        public override void MakeUnbound()
+        {
+            m_p1 = m_p0 + 2 * Math.PI;
+            m_bound = false;
+        }
+
         /// <summary>The arc from end0 through pointOnArc to end1.</summary>
         public static Arc Create(XYZ end0, XYZ end1, XYZ pointOnArc)
         {
@@ -54,10 +77,14 @@ namespace Autodesk.Revit.DB
             var t = Math.Atan2(v.DotProduct(m_y), v.DotProduct(m_x));
             while (t < m_p0) t += 2 * Math.PI;
             while (t >= m_p0 + 2 * Math.PI) t -= 2 * Math.PI;
-            if (t > m_p1)
+            if (m_bound && t > m_p1)
                 t = new[] { m_p0, m_p1 }.OrderBy(e => evaluate(e).DistanceTo(point)).First();
             return new IntersectionResult(evaluate(t), t, evaluate(t).DistanceTo(point));
         }
+
+        public override Curve CreateOffset(double offsetDist, XYZ referenceVector) =>
+            Create(offsetPoint(m_p0, offsetDist, referenceVector), offsetPoint(m_p1, offsetDist, referenceVector),
+                offsetPoint((m_p0 + m_p1) / 2, offsetDist, referenceVector));
 
         public override Curve CreateReversed() => Create(GetEndPoint(1), GetEndPoint(0), Evaluate(0.5, true));
 

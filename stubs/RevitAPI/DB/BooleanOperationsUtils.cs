@@ -1,4 +1,6 @@
-// Stand-in for the Revit API: cuts a solid of planar faces with a plane.
+// Stand-in for the Revit API: cuts a solid of planar faces with a plane, and combines two solids:
+// a union holds the faces of both; an intersection cuts the first with each face plane of the
+// second, which is exact when the second is convex.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,6 +9,24 @@ namespace Autodesk.Revit.DB
 {
     public static class BooleanOperationsUtils
     {
+        /// <summary>An empty solid when nothing is left.</summary>
+        public static Solid ExecuteBooleanOperation(Solid solid0, Solid solid1, BooleanOperationsType booleanType)
+        {
+            if (booleanType == BooleanOperationsType.Union)
+                return new Solid(solid0.faces.Concat(solid1.faces));
+            var inner = solid1.ComputeCentroid();
+            var result = solid0;
+            foreach (var face in solid1.faces.OfType<PlanarFace>())
+            {
+                // The kept side is the one the second solid's centroid lies on.
+                var normal = (inner - face.Origin).DotProduct(face.FaceNormal) > 0 ? face.FaceNormal : -face.FaceNormal;
+                result = CutWithHalfSpace(result, Plane.CreateByNormalAndOrigin(normal, face.Origin));
+                if (result == null)
+                    return new Solid(new Face[0]);
+            }
+            return result;
+        }
+
         /// <summary>The part of the solid on the side the plane's normal points to, closed by cap
         /// faces in the plane whose normal is the plane's normal reversed. Null when nothing is left.</summary>
         public static Solid CutWithHalfSpace(Solid solid, Plane plane)

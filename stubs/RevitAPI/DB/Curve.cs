@@ -1,4 +1,5 @@
-// Stand-in for the Revit API: a bounded curve, evaluated at raw parameters between its two end parameters.
+// Stand-in for the Revit API: a curve, evaluated at raw parameters; a bound curve runs between its two
+// end parameters.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +13,28 @@ namespace Autodesk.Revit.DB
         protected double m_p0;
         protected double m_p1;
 
+        protected bool m_bound = true;
+
         protected Curve(double p0, double p1) { m_p0 = p0; m_p1 = p1; }
+
+        public bool IsBound => m_bound;
+
+        public virtual void MakeUnbound() => m_bound = false;
+
+        /// <summary>The reference to the curve in its element; null for a curve of no element.</summary>
+        public Reference Reference { get; internal set; }
+
+        /// <summary>Null for a curve of no element.</summary>
+        public Reference GetEndPointReference(int index) => Reference?.endPoint(index);
+
+        public double ApproximateLength => Length;
+
+        /// <summary>The curve moved at each point by offsetDist along referenceVector x tangent.</summary>
+        public virtual Curve CreateOffset(double offsetDist, XYZ referenceVector) =>
+            HermiteSpline.Create(Enumerable.Range(0, 65).Select(i => offsetPoint(m_p0 + (m_p1 - m_p0) * i / 64, offsetDist, referenceVector)).ToList(), false);
+
+        internal XYZ offsetPoint(double t, double offsetDist, XYZ referenceVector) =>
+            evaluate(t) + referenceVector.CrossProduct(derivatives(t)[0]).Normalize() * offsetDist;
 
         /// <summary>The point at raw parameter t.</summary>
         internal abstract XYZ evaluate(double t);
@@ -93,7 +115,10 @@ namespace Autodesk.Revit.DB
         {
             m_p0 = startParameter;
             m_p1 = endParameter;
+            m_bound = true;
         }
+
+        public SetComparisonResult Intersect(Curve other) => Intersect(other, out _);
 
         /// <summary>Overlap with the points where the curves cross; two straight curves on one line
         /// give Equal, Subset or Superset; else Disjoint. UVPoint holds the parameters on this and

@@ -1,4 +1,7 @@
-// Stand-in for the Revit API: an edge of a face, held as a curve running along the face's loop.
+// Stand-in for the Revit API: an edge of a face, held as a curve running along the face's loop; in
+// a solid it knows the face on its other side.
+using System.Collections.Generic;
+
 namespace Autodesk.Revit.DB
 {
     public class Edge : GeometryObject
@@ -12,6 +15,9 @@ namespace Autodesk.Revit.DB
             m_face = face;
         }
 
+        /// <summary>The face on the other side, set by the solid; null on an open border.</summary>
+        internal Face m_otherFace;
+
         public Reference Reference { get; internal set; }
 
         public Curve AsCurve() => m_curve;
@@ -20,5 +26,16 @@ namespace Autodesk.Revit.DB
 
         /// <summary>The derivatives at a normalized parameter of the edge.</summary>
         public Transform ComputeDerivatives(double parameter) => m_curve.ComputeDerivatives(parameter, true);
+
+        /// <summary>0: the face the edge was made with; 1: the face on its other side.</summary>
+        public Face GetFace(int index) => index == 0 ? m_face : m_otherFace;
+
+        /// <summary>The face's parameters of the point at a normalized parameter of the edge.</summary>
+        public UV EvaluateOnFace(double param, Face face) => face.Project(m_curve.Evaluate(param, true))?.UVPoint;
+
+        public IList<XYZ> Tessellate() => m_curve.Tessellate();
+
+        /// <summary>Null for an edge of no element.</summary>
+        public Reference GetEndPointReference(int index) => Reference?.endPoint(index);
     }
 }

@@ -18,6 +18,26 @@ namespace Autodesk.Revit.DB
 
         public ElementId Id { get; internal set; }
 
+        public string UniqueId { get; } = Guid.NewGuid().ToString();
+
+        /// <summary>False once the element is deleted from its document.</summary>
+        public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
+
+        public ElementId LevelId { get; internal set; } = ElementId.InvalidElementId;
+
+        /// <summary>Null for an element that is not placed at a point or along a curve.</summary>
+        public Location Location { get; internal set; }
+
+        /// <summary>The view of a view-specific element, else invalid.</summary>
+        public ElementId OwnerViewId { get; internal set; } = ElementId.InvalidElementId;
+
+        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
+
+        internal Structure.AnalyticalModel m_analyticalModel;
+
+        /// <summary>Null when the element has no analytical model.</summary>
+        public Structure.AnalyticalModel GetAnalyticalModel() => m_analyticalModel;
+
         public Document Document { get; set; }
 
         public virtual string Name { get; set; } = "";
@@ -26,6 +46,12 @@ namespace Autodesk.Revit.DB
         public Category Category => Document?.Settings.Categories.find(m_categoryId);
 
         public ElementId GetTypeId() => m_typeId;
+
+        public ElementId ChangeTypeId(ElementId typeId)
+        {
+            m_typeId = typeId;
+            return Id;
+        }
 
         public ParameterSet Parameters => new ParameterSet(m_parameters);
 
@@ -64,14 +90,23 @@ namespace Autodesk.Revit.DB
 
         public bool DeleteEntity(Schema schema) => m_entities.Remove(schema.GUID);
 
-        /// <summary>Gives every edge of the solids in shape a reference to this element.</summary>
+        /// <summary>Gives every edge and face of the solids in shape, and every curve, a reference to
+        /// this element.</summary>
         internal void setShape(IEnumerable<GeometryObject> shape)
         {
             m_shape = shape.ToList();
             var index = 0;
             foreach (var solid in m_shape.OfType<Solid>())
+            {
                 foreach (Edge edge in solid.Edges)
                     edge.Reference = new Reference(this, edge, ++index);
+                foreach (Face face in solid.Faces)
+                    face.Reference = new Reference(this, face, ++index, ElementReferenceType.REFERENCE_TYPE_SURFACE);
+            }
+            foreach (var curve in m_shape.OfType<Curve>())
+                curve.Reference = new Reference(this, curve, ++index);
         }
+
+        internal IList<GeometryObject> shape => m_shape;
     }
 }

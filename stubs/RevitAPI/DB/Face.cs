@@ -1,8 +1,23 @@
-// Stand-in for the Revit API: a bounded surface of a solid, with its edge loops.
+// Stand-in for the Revit API: a bounded surface of a solid, with its edge loops and its reference.
 namespace Autodesk.Revit.DB
 {
     public abstract class Face : GeometryObject
     {
+        /// <summary>The reference to the face in its element; null for a face of no element.</summary>
+        public Reference Reference { get; internal set; }
+
+        public abstract Surface GetSurface();
+
+        /// <summary>Where the curve meets the face: Overlap with the points, Subset when it lies in
+        /// the face, Disjoint.</summary>
+        public abstract SetComparisonResult Intersect(Curve curve, out IntersectionResultArray results);
+
+        /// <summary>The curve where two faces meet.</summary>
+        public abstract FaceIntersectionFaceResult Intersect(Face face, out Curve result);
+
+        /// <summary>Triangles covering the face; the level of detail does not change them.</summary>
+        public abstract Mesh Triangulate(double levelOfDetail);
+
         public abstract double Area { get; }
 
         public abstract EdgeArrayArray EdgeLoops { get; }

@@ -10,6 +10,12 @@ namespace Autodesk.Revit.DB
 
         internal void add(Face item) => m_items.Add(item);
 
+        public int Size => m_items.Count;
+
+        public bool IsEmpty => m_items.Count == 0;
+
+        public Face get_Item(int index) => m_items[index];
+
         public IEnumerator GetEnumerator() => m_items.GetEnumerator();
     }
 }

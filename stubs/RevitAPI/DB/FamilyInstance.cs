@@ -7,12 +7,8 @@ namespace Autodesk.Revit.DB
     public class FamilyInstance : Element
     {
         internal Transform m_transform = Transform.Identity;
-        internal AnalyticalModel m_analyticalModel;
         internal List<ElementId> m_placementPointIds = new List<ElementId>();
 
         public Transform GetTotalTransform() => m_transform;
-
-        /// <summary>Null when the instance has no analytical model.</summary>
-        public AnalyticalModel GetAnalyticalModel() => m_analyticalModel;
     }
 }

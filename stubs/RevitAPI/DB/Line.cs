@@ -1,4 +1,4 @@
-// Stand-in for the Revit API: a straight bounded curve; its raw parameter is the distance from its origin.
+// Stand-in for the Revit API: a straight curve; its raw parameter is the distance from its origin.
 using System;
 using System.Collections.Generic;
 
@@ -26,6 +26,11 @@ namespace Autodesk.Revit.DB
             return new Line(endpoint1, (endpoint2 - endpoint1) / length, 0, length);
         }
 
+        /// <summary>The line through origin along direction, without ends.</summary>
+        public static Line CreateUnbound(XYZ origin, XYZ direction) => new Line(origin, direction.Normalize(), 0, 0) { m_bound = false };
+
+        public XYZ Origin => m_origin;
+
         public XYZ Direction => m_direction;
 
         internal override XYZ evaluate(double t) => m_origin + m_direction * t;
@@ -40,9 +45,14 @@ namespace Autodesk.Revit.DB
 
         public override IntersectionResult Project(XYZ point)
         {
-            var t = Math.Max(m_p0, Math.Min(m_p1, (point - m_origin).DotProduct(m_direction)));
+            var t = (point - m_origin).DotProduct(m_direction);
+            if (m_bound)
+                t = Math.Max(m_p0, Math.Min(m_p1, t));
             return new IntersectionResult(evaluate(t), t, evaluate(t).DistanceTo(point));
         }
+
+        public override Curve CreateOffset(double offsetDist, XYZ referenceVector) =>
+            CreateBound(offsetPoint(m_p0, offsetDist, referenceVector), offsetPoint(m_p1, offsetDist, referenceVector));
 
         public override Curve CreateReversed() => CreateBound(GetEndPoint(1), GetEndPoint(0));
 

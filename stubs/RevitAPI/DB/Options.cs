@@ -6,5 +6,6 @@ namespace Autodesk.Revit.DB
         public View View { get; set; }
         public bool ComputeReferences { get; set; }
         public ViewDetailLevel DetailLevel { get; set; }
+        public bool IncludeNonVisibleObjects { get; set; }
     }
 }

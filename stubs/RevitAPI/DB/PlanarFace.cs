@@ -120,6 +120,161 @@ namespace Autodesk.Revit.DB
             return new IntersectionResult(p, 0, p.DistanceTo(point)) { UVPoint = uv };
         }
 
+        public override Surface GetSurface() => m_plane;
+
+        private double side(XYZ p) => (p - m_plane.Origin).DotProduct(m_plane.Normal);
+
+        public override SetComparisonResult Intersect(Curve curve, out IntersectionResultArray results)
+        {
+            results = null;
+            var n = curve is Line ? 1 : 256;
+            var ts = Enumerable.Range(0, n + 1).Select(i => curve.GetEndParameter(0) + (curve.GetEndParameter(1) - curve.GetEndParameter(0)) * i / n).ToList();
+            if (ts.All(t => Math.Abs(side(curve.evaluate(t))) <= XYZ.c_tol))
+            {
+                var inside = ts.Count(t => IsInside(toUV(curve.evaluate(t))));
+                return inside == ts.Count ? SetComparisonResult.Subset : inside > 0 ? SetComparisonResult.Overlap : SetComparisonResult.Disjoint;
+            }
+            var hits = new IntersectionResultArray();
+            for (var i = 0; i < n; ++i)
+            {
+                double a = ts[i], b = ts[i + 1], sa = side(curve.evaluate(a)), sb = side(curve.evaluate(b));
+                if (sa * sb > 0 || (sa == 0 && i > 0))
+                    continue;
+                for (var k = 0; k < 60 && sa != 0 && sb != 0; ++k)
+                {
+                    var m = (a + b) / 2;
+                    var sm = side(curve.evaluate(m));
+                    if (sa * sm <= 0) { b = m; sb = sm; } else { a = m; sa = sm; }
+                }
+                var t = sa == 0 ? a : sb == 0 ? b : (a + b) / 2;
+                var p = curve.evaluate(t);
+                var uv = toUV(p);
+                if (IsInside(uv))
+                    hits.add(new IntersectionResult(p, t, 0) { UVPoint = uv });
+            }
+            if (hits.Size == 0)
+                return SetComparisonResult.Disjoint;
+            results = hits;
+            return SetComparisonResult.Overlap;
+        }
+
+        /// <summary>Planar faces only; where their planes meet, the first stretch inside both faces.</summary>
+        public override FaceIntersectionFaceResult Intersect(Face face, out Curve result)
+        {
+            result = null;
+            if (!(face is PlanarFace other))
+                return FaceIntersectionFaceResult.Failure;
+            XYZ n1 = FaceNormal, n2 = other.FaceNormal, dir = n1.CrossProduct(n2);
+            if (dir.GetLength() <= 1e-9)
+                return FaceIntersectionFaceResult.NonIntersecting;
+            double d1 = n1.DotProduct(Origin), d2 = n2.DotProduct(other.Origin);
+            var origin = (n2.CrossProduct(dir) * d1 + dir.CrossProduct(n1) * d2) / dir.DotProduct(dir);
+            dir = dir.Normalize();
+            var a = insideStretches(origin, dir);
+            var b = other.insideStretches(origin, dir);
+            foreach (var s in a)
+                foreach (var t in b)
+                {
+                    double lo = Math.Max(s.Item1, t.Item1), hi = Math.Min(s.Item2, t.Item2);
+                    if (hi - lo > Line.c_shortCurveTolerance)
+                    {
+                        result = Line.CreateBound(origin + dir * lo, origin + dir * hi);
+                        return FaceIntersectionFaceResult.Intersecting;
+                    }
+                }
+            return FaceIntersectionFaceResult.NonIntersecting;
+        }
+
+        /// <summary>The parameter stretches of the line (in the face's plane) that lie inside the face.</summary>
+        private List<Tuple<double, double>> insideStretches(XYZ origin, XYZ dir)
+        {
+            UV o = toUV(origin), d = toUV(origin + dir) - o;
+            var cuts = new List<double>();
+            foreach (var poly in m_polygons)
+                for (var i = 0; i < poly.Count; ++i)
+                {
+                    UV a = poly[i], e = poly[(i + 1) % poly.Count] - a;
+                    var den = d.U * e.V - d.V * e.U;
+                    if (Math.Abs(den) <= 1e-12)
+                        continue;
+                    UV w = a - o;
+                    double t = (w.U * e.V - w.V * e.U) / den, s = (w.U * d.V - w.V * d.U) / den;
+                    if (s >= -1e-12 && s <= 1 + 1e-12)
+                        cuts.Add(t);
+                }
+            cuts.Sort();
+            var res = new List<Tuple<double, double>>();
+            for (var i = 0; i + 1 < cuts.Count; ++i)
+                if (cuts[i + 1] - cuts[i] > XYZ.c_tol && IsInside(o + d * ((cuts[i] + cuts[i + 1]) / 2)))
+                    res.Add(Tuple.Create(cuts[i], cuts[i + 1]));
+            return res;
+        }
+
+        /// <summary>Ear clipping of the outer loop, with each hole joined to it by a bridge.</summary>
+        public override Mesh Triangulate(double levelOfDetail)
+        {
+            var polys = m_polygons.OrderByDescending(p => Math.Abs(signedArea(p))).Select(p => p.ToList()).ToList();
+            var ring = polys[0];
+            if (signedArea(ring) < 0)
+                ring.Reverse();
+            foreach (var hole in polys.Skip(1).OrderByDescending(h => h.Max(p => p.U)))
+            {
+                if (signedArea(hole) > 0)
+                    hole.Reverse();
+                var m = hole.IndexOf(hole.OrderByDescending(p => p.U).First());
+                var j = Enumerable.Range(0, ring.Count).OrderBy(k => ring[k].DistanceTo(hole[m]))
+                    .First(k => !polys.Concat(new[] { ring }).Any(poly => crosses(poly, ring[k], hole[m])));
+                var bridge = Enumerable.Range(0, hole.Count + 1).Select(k => hole[(m + k) % hole.Count]).ToList();
+                bridge.Add(ring[j]);
+                ring.InsertRange(j + 1, bridge);
+            }
+            var idx = Enumerable.Range(0, ring.Count).ToList();
+            var tris = new List<MeshTriangle>();
+            Func<UV, UV, UV, double> cross = (a, b, c) => (b.U - a.U) * (c.V - a.V) - (b.V - a.V) * (c.U - a.U);
+            while (idx.Count > 3)
+            {
+                var found = false;
+                for (var i = 0; i < idx.Count && !found; ++i)
+                {
+                    int ia = idx[(i + idx.Count - 1) % idx.Count], ib = idx[i], ic = idx[(i + 1) % idx.Count];
+                    UV a = ring[ia], b = ring[ib], c = ring[ic];
+                    if (cross(a, b, c) <= 1e-15)
+                        continue;
+                    if (idx.Any(k => k != ia && k != ib && k != ic && !ring[k].IsAlmostEqualTo(a, 1e-12) && !ring[k].IsAlmostEqualTo(b, 1e-12) &&
+                        !ring[k].IsAlmostEqualTo(c, 1e-12) && cross(a, b, ring[k]) >= 0 && cross(b, c, ring[k]) >= 0 && cross(c, a, ring[k]) >= 0))
+                        continue;
+                    tris.Add(new MeshTriangle((uint)ia, (uint)ib, (uint)ic));
+                    idx.RemoveAt(i);
+                    found = true;
+                }
+                if (!found)
+                {
+                    // Degenerate rest: a fan closes it.
+                    for (var i = 1; i + 1 < idx.Count; ++i)
+                        tris.Add(new MeshTriangle((uint)idx[0], (uint)idx[i], (uint)idx[i + 1]));
+                    idx.Clear();
+                }
+            }
+            if (idx.Count == 3)
+                tris.Add(new MeshTriangle((uint)idx[0], (uint)idx[1], (uint)idx[2]));
+            return new Mesh(ring.Select(Evaluate).ToList(), tris);
+        }
+
+        /// <summary>True when the open segment a-b crosses an edge of the polygon.</summary>
+        private static bool crosses(List<UV> poly, UV a, UV b)
+        {
+            Func<UV, UV, UV, double> cross = (p, q, r) => (q.U - p.U) * (r.V - p.V) - (q.V - p.V) * (r.U - p.U);
+            for (var i = 0; i < poly.Count; ++i)
+            {
+                UV c = poly[i], d = poly[(i + 1) % poly.Count];
+                if (c.IsAlmostEqualTo(a, 1e-12) || c.IsAlmostEqualTo(b, 1e-12) || d.IsAlmostEqualTo(a, 1e-12) || d.IsAlmostEqualTo(b, 1e-12))
+                    continue;
+                if (cross(a, b, c) * cross(a, b, d) < 0 && cross(c, d, a) * cross(c, d, b) < 0)
+                    return true;
+            }
+            return false;
+        }
+
         internal override Face transformed(Transform transform) =>
             new PlanarFace(Plane.CreateByOriginAndBasis(transform.OfPoint(m_plane.Origin), transform.OfVector(m_plane.XVec), transform.OfVector(m_plane.YVec)),
                 m_loops.Select(l => (IList<Curve>)l.Select(cv => cv.CreateTransformed(transform)).ToList())) { MaterialElementId = MaterialElementId };

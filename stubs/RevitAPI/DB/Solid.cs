@@ -1,4 +1,6 @@
-// Stand-in for the Revit API: a shell of faces; its edges are those of its faces.
+// Stand-in for the Revit API: a shell of faces; its edges are those of its faces, each knowing the
+// faces on its two sides. Volume, area, centroid and box are measured from the planar faces.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -11,6 +13,64 @@ namespace Autodesk.Revit.DB
         internal Solid(IEnumerable<Face> faces)
         {
             m_faces = faces.ToList();
+            // Each edge learns the face across it: the edge of another face with the same ends.
+            var byEnds = new Dictionary<string, List<Edge>>();
+            Func<XYZ, string> key = p => $"{Math.Round(p.X, 6)},{Math.Round(p.Y, 6)},{Math.Round(p.Z, 6)}";
+            foreach (var edge in edges())
+            {
+                string a = key(edge.AsCurve().GetEndPoint(0)), b = key(edge.AsCurve().GetEndPoint(1));
+                var k = string.CompareOrdinal(a, b) < 0 ? a + "|" + b : b + "|" + a;
+                if (!byEnds.TryGetValue(k, out var list))
+                    byEnds[k] = list = new List<Edge>();
+                foreach (var twin in list.Where(t => t.GetFace(0) != edge.GetFace(0) && t.m_otherFace == null))
+                {
+                    twin.m_otherFace = edge.GetFace(0);
+                    edge.m_otherFace = twin.GetFace(0);
+                    break;
+                }
+                list.Add(edge);
+            }
+        }
+
+        private IEnumerable<Edge> edges() =>
+            m_faces.SelectMany(f => f.EdgeLoops.Cast<EdgeArray>().SelectMany(loop => loop.Cast<Edge>()));
+
+        /// <summary>The signed tetrahedra from the origin to the fan triangles of the face loops.</summary>
+        private IEnumerable<Tuple<double, XYZ>> tetrahedra()
+        {
+            foreach (var face in m_faces.OfType<PlanarFace>())
+                foreach (var loop in face.loops)
+                {
+                    var pts = loop.SelectMany(cv => cv.Tessellate().Skip(1)).ToList();
+                    for (var i = 1; i + 1 < pts.Count; ++i)
+                        yield return Tuple.Create(pts[0].DotProduct(pts[i].CrossProduct(pts[i + 1])) / 6, (pts[0] + pts[i] + pts[i + 1]) / 4);
+                }
+        }
+
+        /// <summary>Positive when the faces' normals point outwards.</summary>
+        public double Volume => tetrahedra().Sum(t => t.Item1);
+
+        public double SurfaceArea => m_faces.Sum(f => f.Area);
+
+        /// <summary>The origin for a solid without volume.</summary>
+        public XYZ ComputeCentroid()
+        {
+            var volume = Volume;
+            if (System.Math.Abs(volume) <= 1e-15)
+                return XYZ.Zero;
+            return tetrahedra().Aggregate(XYZ.Zero, (sum, t) => sum + t.Item2 * t.Item1) / volume;
+        }
+
+        public BoundingBoxXYZ GetBoundingBox()
+        {
+            var pts = edges().SelectMany(e => e.Tessellate()).ToList();
+            if (!pts.Any())
+                return new BoundingBoxXYZ();
+            return new BoundingBoxXYZ
+            {
+                Min = new XYZ(pts.Min(p => p.X), pts.Min(p => p.Y), pts.Min(p => p.Z)),
+                Max = new XYZ(pts.Max(p => p.X), pts.Max(p => p.Y), pts.Max(p => p.Z))
+            };
         }
 
         internal List<Face> faces => m_faces;

@@ -3,6 +3,12 @@ namespace Autodesk.Revit.DB
 {
     public enum SpacingRuleJustification
     {
-        Uniform
+        Uniform,
+        Beginning,
+        Center,
+        End,
+        Bounds,
+        Left,
+        Right
     }
 }

@@ -3,10 +3,15 @@ namespace Autodesk.Revit.DB
 {
     public enum SpacingRuleLayout
     {
+        None,
         Fixed,
         FixedNumber,
         FixedDistance,
         MaximumSpacing,
-        MinimumSpacing
+        MinimumSpacing,
+        MinimumClearSpacing,
+        NumberWithSpacing,
+        NumberEqualSpaces,
+        Perimeter
     }
 }

@@ -7,6 +7,8 @@ namespace Autodesk.Revit.DB
     {
         private Transform(XYZ origin, XYZ x, XYZ y, XYZ z) { Origin = origin; BasisX = x; BasisY = y; BasisZ = z; }
 
+        public Transform(Transform source) : this(source.Origin, source.BasisX, source.BasisY, source.BasisZ) { }
+
         public XYZ Origin { get; set; }
         public XYZ BasisX { get; set; }
         public XYZ BasisY { get; set; }
@@ -35,6 +37,36 @@ namespace Autodesk.Revit.DB
             r.Origin = point - r.OfVector(point);
             return r;
         }
+
+        public double Determinant => BasisX.DotProduct(BasisY.CrossProduct(BasisZ));
+
+        /// <summary>True when the basis vectors are orthogonal and of one non-zero length.</summary>
+        public bool IsConformal
+        {
+            get
+            {
+                var length = BasisX.GetLength();
+                return length > XYZ.c_tol && Math.Abs(BasisY.GetLength() - length) <= 1e-9 * Math.Max(1, length) &&
+                    Math.Abs(BasisZ.GetLength() - length) <= 1e-9 * Math.Max(1, length) &&
+                    Math.Abs(BasisX.DotProduct(BasisY)) <= 1e-9 * length * length && Math.Abs(BasisY.DotProduct(BasisZ)) <= 1e-9 * length * length &&
+                    Math.Abs(BasisZ.DotProduct(BasisX)) <= 1e-9 * length * length;
+            }
+        }
+
+        /// <summary>The same map with its basis vectors scaled; the origin stays.</summary>
+        public Transform ScaleBasis(double scale) => new Transform(Origin, BasisX * scale, BasisY * scale, BasisZ * scale);
+
+        /// <summary>The mirror image in the plane.</summary>
+        public static Transform CreateReflection(Plane plane)
+        {
+            var n = plane.Normal.Normalize();
+            Func<XYZ, XYZ> mirror = v => v - n * (2 * v.DotProduct(n));
+            var r = new Transform(XYZ.Zero, mirror(XYZ.BasisX), mirror(XYZ.BasisY), mirror(XYZ.BasisZ));
+            r.Origin = n * (2 * plane.Origin.DotProduct(n));
+            return r;
+        }
+
+        public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
 
         public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
 

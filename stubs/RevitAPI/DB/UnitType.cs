@@ -3,6 +3,11 @@ namespace Autodesk.Revit.DB
 {
     public enum UnitType
     {
-        UT_Length
+        UT_Length,
+        UT_Undefined,
+        UT_Angle,
+        UT_Slope,
+        UT_Number,
+        UT_Reinforcement_Length
     }
 }

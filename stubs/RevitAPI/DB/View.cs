@@ -21,6 +21,14 @@ namespace Autodesk.Revit.DB
 
         public ViewDetailLevel DetailLevel { get; set; }
 
+        public int Scale { get; set; } = 100;
+
+        public BoundingBoxXYZ CropBox { get; set; }
+
+        public bool CropBoxActive { get; set; }
+
+        public bool CropBoxVisible { get; set; }
+
         public bool GetCategoryHidden(ElementId categoryId) => m_hiddenCategoryIds.Contains(categoryId);
 
         public void SetCategoryHidden(ElementId categoryId, bool hide)

@@ -3,6 +3,8 @@ namespace Autodesk.Revit.DB
 {
     public enum ViewDetailLevel
     {
-        Fine
+        Fine,
+        Medium,
+        Coarse
     }
 }

@@ -27,6 +27,12 @@ namespace Autodesk.Revit.DB
         public static XYZ operator *(double s, XYZ a) => a * s;
         public static XYZ operator /(XYZ a, double s) => new XYZ(a.X / s, a.Y / s, a.Z / s);
 
+        public XYZ Negate() => -this;
+
+        /// <summary>True when every coordinate is within the stand-in's model extent, 1e5 feet from the origin.</summary>
+        public static bool IsWithinLengthLimits(XYZ point) =>
+            Math.Abs(point.X) <= 1e5 && Math.Abs(point.Y) <= 1e5 && Math.Abs(point.Z) <= 1e5;
+
         public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
 
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);

@@ -1,0 +1,19 @@
+// Stand-in for the Revit API: a colour of red, green and blue bytes.
+namespace Autodesk.Revit.DB
+{
+    public class Color
+    {
+        public Color(byte red, byte green, byte blue)
+        {
+            Red = red;
+            Green = green;
+            Blue = blue;
+        }
+
+        public byte Red { get; }
+
+        public byte Green { get; }
+
+        public byte Blue { get; }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Revit API: a curve drawn in one view.
+namespace Autodesk.Revit.DB
+{
+    public class DetailCurve : CurveElement
+    {
+        internal DetailCurve() { }
+    }
+}

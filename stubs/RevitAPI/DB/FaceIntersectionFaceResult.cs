@@ -1,0 +1,10 @@
+// Stand-in for the Revit API: whether two faces meet.
+namespace Autodesk.Revit.DB
+{
+    public enum FaceIntersectionFaceResult
+    {
+        Intersecting,
+        NonIntersecting,
+        Failure
+    }
+}

@@ -1,0 +1,77 @@
+// Stand-in for the Revit API: the types and parameters of a family document. Values are set on
+// the current type.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public class FamilyManager
+    {
+        private readonly List<FamilyType> m_types = new List<FamilyType>();
+        private readonly List<FamilyParameter> m_parameters = new List<FamilyParameter>();
+
+        internal FamilyManager() { }
+
+        /// <summary>Null while the family has no type.</summary>
+        public FamilyType CurrentType { get; set; }
+
+        public FamilyTypeSet Types => new FamilyTypeSet(m_types);
+
+        public FamilyParameterSet Parameters => new FamilyParameterSet(m_parameters);
+
+        public IList<FamilyParameter> GetParameters() => new List<FamilyParameter>(m_parameters);
+
+        /// <summary>The new type becomes the current one, with the values of the type current before.</summary>
+        public FamilyType NewType(string typeName)
+        {
+            if (m_types.Any(t => t.Name == typeName))
+                throw new ArgumentException("The family has a type of this name already.", nameof(typeName));
+            var type = new FamilyType(typeName);
+            if (CurrentType != null)
+                foreach (var value in CurrentType.m_values)
+                    type.m_values[value.Key] = value.Value;
+            m_types.Add(type);
+            return CurrentType = type;
+        }
+
+        public FamilyParameter AddParameter(string parameterName, BuiltInParameterGroup parameterGroup, ParameterType parameterType, bool isInstance)
+        {
+            if (m_parameters.Any(p => p.Definition.Name == parameterName))
+                throw new ArgumentException("The family has a parameter of this name already.", nameof(parameterName));
+            var parameter = new FamilyParameter(new InternalDefinition(parameterName, BuiltInParameter.INVALID), storageTypeOf(parameterType), isInstance);
+            m_parameters.Add(parameter);
+            return parameter;
+        }
+
+        /// <summary>Null when the family has no parameter of this name.</summary>
+        public FamilyParameter get_Parameter(string parameterName) => m_parameters.FirstOrDefault(p => p.Definition.Name == parameterName);
+
+        public void Set(FamilyParameter familyParameter, double value) => set(familyParameter, value);
+
+        public void Set(FamilyParameter familyParameter, int value) => set(familyParameter, value);
+
+        public void Set(FamilyParameter familyParameter, string value) => set(familyParameter, value);
+
+        public void Set(FamilyParameter familyParameter, ElementId value) => set(familyParameter, value);
+
+        private void set(FamilyParameter familyParameter, object value)
+        {
+            if (CurrentType == null)
+                throw new InvalidOperationException("The family has no current type.");
+            CurrentType.m_values[familyParameter] = value;
+        }
+
+        private static StorageType storageTypeOf(ParameterType parameterType)
+        {
+            switch (parameterType)
+            {
+                case ParameterType.Text: return StorageType.String;
+                case ParameterType.Integer:
+                case ParameterType.YesNo: return StorageType.Integer;
+                case ParameterType.Material: return StorageType.ElementId;
+                default: return StorageType.Double;
+            }
+        }
+    }
+}

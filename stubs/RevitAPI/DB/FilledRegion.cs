@@ -1,0 +1,25 @@
+// Stand-in for the Revit API: a region filled with a pattern in a view, bounded by curve loops.
+using System.Collections.Generic;
+
+namespace Autodesk.Revit.DB
+{
+    public class FilledRegion : Element
+    {
+        private List<CurveLoop> m_boundaries;
+
+        private FilledRegion() { }
+
+        public ElementId OwnerViewId { get; private set; }
+
+        public IList<CurveLoop> GetBoundaries() => new List<CurveLoop>(m_boundaries);
+
+        public static FilledRegion Create(Document document, ElementId typeId, ElementId viewId, IList<CurveLoop> boundaries) =>
+            document.add(new FilledRegion
+            {
+                m_typeId = typeId,
+                OwnerViewId = viewId,
+                m_boundaries = new List<CurveLoop>(boundaries),
+                m_categoryId = new ElementId(BuiltInCategory.OST_FilledRegion)
+            });
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the Revit API: a grid line along a line or an arc.
+namespace Autodesk.Revit.DB
+{
+    public class Grid : Element
+    {
+        private Grid() { }
+
+        public Curve Curve { get; private set; }
+
+        public static Grid Create(Document document, Line line) => create(document, line);
+
+        public static Grid Create(Document document, Arc arc) => create(document, arc);
+
+        internal static Grid create(Document document, Curve curve) => document.add(new Grid { Curve = curve });
+    }
+}

@@ -1,0 +1,24 @@
+// Stand-in for the Revit API: a grid of several segments, one grid for each curve of its loop.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public class MultiSegmentGrid : Element
+    {
+        private readonly List<ElementId> m_gridIds = new List<ElementId>();
+
+        private MultiSegmentGrid() { }
+
+        public ElementId SketchPlaneId { get; private set; }
+
+        public ICollection<ElementId> GetGridIds() => new List<ElementId>(m_gridIds);
+
+        public static ElementId Create(Document document, ElementId typeId, CurveLoop curveLoop, ElementId sketchPlaneId)
+        {
+            var grid = document.add(new MultiSegmentGrid { m_typeId = typeId, SketchPlaneId = sketchPlaneId });
+            grid.m_gridIds.AddRange(curveLoop.Select(c => Grid.create(document, c).Id));
+            return grid.Id;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the Revit API: how a tag is turned.
+namespace Autodesk.Revit.DB
+{
+    public enum TagOrientation
+    {
+        Horizontal,
+        Vertical
+    }
+}
