@@ -18,8 +18,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId Id { get; internal set; }
 
-        public string UniqueId { get; } = Guid.NewGuid().ToString();
-
         /// <summary>False once the element is deleted from its document.</summary>
         public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
 
@@ -39,6 +37,9 @@ namespace Autodesk.Revit.DB
         public Structure.AnalyticalModel GetAnalyticalModel() => m_analyticalModel;
 
         public Document Document { get; set; }
+
+        /// <summary>Given by the document when the element is added, and kept for good.</summary>
+        public string UniqueId { get; internal set; }
 
         public virtual string Name { get; set; } = "";
 
@@ -64,8 +65,11 @@ namespace Autodesk.Revit.DB
                 ?? addParameter(new InternalDefinition(parameterId.ToString(), parameterId), StorageType.None);
         }
 
-        /// <summary>The shared parameter of this Guid, null when the element has none.</summary>
-        public Parameter get_Parameter(Guid guid) => m_parameters.FirstOrDefault(p => p.GUID == guid && guid != Guid.Empty);
+        /// <summary>
+        /// Every shared parameter is taken as bound to every element: it is there, empty, until it is set.
+        /// </summary>
+        public Parameter get_Parameter(Guid guid) =>
+            m_parameters.FirstOrDefault(p => p.GUID == guid) ?? addParameter(new ExternalDefinition(guid.ToString(), guid), StorageType.None);
 
         /// <summary>The first parameter of this name, null when the element has none.</summary>
         public Parameter LookupParameter(string name) => m_parameters.FirstOrDefault(p => p.Definition.Name == name);

@@ -16,7 +16,7 @@ namespace Autodesk.Revit.DB
         public abstract FaceIntersectionFaceResult Intersect(Face face, out Curve result);
 
         /// <summary>Triangles covering the face; the level of detail does not change them.</summary>
-        public abstract Mesh Triangulate(double levelOfDetail);
+        public Mesh Triangulate(double levelOfDetail) => Triangulate();
 
         public abstract double Area { get; }
 
@@ -38,6 +38,9 @@ namespace Autodesk.Revit.DB
 
         /// <summary>Null when the point does not project onto the face.</summary>
         public abstract IntersectionResult Project(XYZ point);
+
+        /// <summary>The stand-in triangulates planar faces only.</summary>
+        public virtual Mesh Triangulate() => throw new System.NotSupportedException("Only planar faces are triangulated here.");
 
         internal abstract Face transformed(Transform transform);
     }

@@ -9,6 +9,8 @@ namespace Autodesk.Revit.DB
         internal Transform m_transform = Transform.Identity;
         internal List<ElementId> m_placementPointIds = new List<ElementId>();
 
+        public FamilySymbol Symbol { get; set; }
+
         public Transform GetTotalTransform() => m_transform;
     }
 }

@@ -210,69 +210,38 @@ namespace Autodesk.Revit.DB
             return res;
         }
 
-        /// <summary>Ear clipping of the outer loop, with each hole joined to it by a bridge.</summary>
-        public override Mesh Triangulate(double levelOfDetail)
+        /// <summary>
+        /// Cuts the face into strips between the U values of its vertices; inside a strip the loops'
+        /// edges bound trapezoids of the face (holes left out), each split into two triangles.
+        /// </summary>
+        public override Mesh Triangulate()
         {
-            var polys = m_polygons.OrderByDescending(p => Math.Abs(signedArea(p))).Select(p => p.ToList()).ToList();
-            var ring = polys[0];
-            if (signedArea(ring) < 0)
-                ring.Reverse();
-            foreach (var hole in polys.Skip(1).OrderByDescending(h => h.Max(p => p.U)))
+            var vertices = new List<XYZ>();
+            var triangles = new List<MeshTriangle>();
+            var edges = m_polygons.SelectMany(poly => poly.Select((a, i) => (a, b: poly[(i + 1) % poly.Count])))
+                .Where(e => Math.Abs(e.a.U - e.b.U) > XYZ.c_tol).ToList();
+            var us = m_polygons.SelectMany(poly => poly.Select(p => p.U)).Distinct().OrderBy(u => u).ToList();
+            double vAt((UV a, UV b) e, double u) => e.a.V + (u - e.a.U) / (e.b.U - e.a.U) * (e.b.V - e.a.V);
+            uint add(double u, double v)
             {
-                if (signedArea(hole) > 0)
-                    hole.Reverse();
-                var m = hole.IndexOf(hole.OrderByDescending(p => p.U).First());
-                var j = Enumerable.Range(0, ring.Count).OrderBy(k => ring[k].DistanceTo(hole[m]))
-                    .First(k => !polys.Concat(new[] { ring }).Any(poly => crosses(poly, ring[k], hole[m])));
-                var bridge = Enumerable.Range(0, hole.Count + 1).Select(k => hole[(m + k) % hole.Count]).ToList();
-                bridge.Add(ring[j]);
-                ring.InsertRange(j + 1, bridge);
+                vertices.Add(Evaluate(new UV(u, v)));
+                return (uint)(vertices.Count - 1);
             }
-            var idx = Enumerable.Range(0, ring.Count).ToList();
-            var tris = new List<MeshTriangle>();
-            Func<UV, UV, UV, double> cross = (a, b, c) => (b.U - a.U) * (c.V - a.V) - (b.V - a.V) * (c.U - a.U);
-            while (idx.Count > 3)
+            for (var i = 0; i + 1 < us.Count; ++i)
             {
-                var found = false;
-                for (var i = 0; i < idx.Count && !found; ++i)
-                {
-                    int ia = idx[(i + idx.Count - 1) % idx.Count], ib = idx[i], ic = idx[(i + 1) % idx.Count];
-                    UV a = ring[ia], b = ring[ib], c = ring[ic];
-                    if (cross(a, b, c) <= 1e-15)
-                        continue;
-                    if (idx.Any(k => k != ia && k != ib && k != ic && !ring[k].IsAlmostEqualTo(a, 1e-12) && !ring[k].IsAlmostEqualTo(b, 1e-12) &&
-                        !ring[k].IsAlmostEqualTo(c, 1e-12) && cross(a, b, ring[k]) >= 0 && cross(b, c, ring[k]) >= 0 && cross(c, a, ring[k]) >= 0))
-                        continue;
-                    tris.Add(new MeshTriangle((uint)ia, (uint)ib, (uint)ic));
-                    idx.RemoveAt(i);
-                    found = true;
-                }
-                if (!found)
-                {
-                    // Degenerate rest: a fan closes it.
-                    for (var i = 1; i + 1 < idx.Count; ++i)
-                        tris.Add(new MeshTriangle((uint)idx[0], (uint)idx[i], (uint)idx[i + 1]));
-                    idx.Clear();
-                }
-            }
-            if (idx.Count == 3)
-                tris.Add(new MeshTriangle((uint)idx[0], (uint)idx[1], (uint)idx[2]));
-            return new Mesh(ring.Select(Evaluate).ToList(), tris);
-        }
-
-        /// <summary>True when the open segment a-b crosses an edge of the polygon.</summary>
-        private static bool crosses(List<UV> poly, UV a, UV b)
-        {
-            Func<UV, UV, UV, double> cross = (p, q, r) => (q.U - p.U) * (r.V - p.V) - (q.V - p.V) * (r.U - p.U);
-            for (var i = 0; i < poly.Count; ++i)
-            {
-                UV c = poly[i], d = poly[(i + 1) % poly.Count];
-                if (c.IsAlmostEqualTo(a, 1e-12) || c.IsAlmostEqualTo(b, 1e-12) || d.IsAlmostEqualTo(a, 1e-12) || d.IsAlmostEqualTo(b, 1e-12))
+                double u0 = us[i], u1 = us[i + 1], um = 0.5 * (u0 + u1);
+                if (u1 - u0 <= XYZ.c_tol)
                     continue;
-                if (cross(a, b, c) * cross(a, b, d) < 0 && cross(c, d, a) * cross(c, d, b) < 0)
-                    return true;
+                var crossing = edges.Where(e => Math.Min(e.a.U, e.b.U) < um && Math.Max(e.a.U, e.b.U) > um).OrderBy(e => vAt(e, um)).ToList();
+                for (var k = 0; k + 1 < crossing.Count; k += 2)
+                {
+                    uint p0 = add(u0, vAt(crossing[k], u0)), p1 = add(u1, vAt(crossing[k], u1));
+                    uint p2 = add(u1, vAt(crossing[k + 1], u1)), p3 = add(u0, vAt(crossing[k + 1], u0));
+                    triangles.Add(new MeshTriangle(p0, p1, p2));
+                    triangles.Add(new MeshTriangle(p0, p2, p3));
+                }
             }
-            return false;
+            return new Mesh(vertices, triangles);
         }
 
         internal override Face transformed(Transform transform) =>
