@@ -15,8 +15,10 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
         public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
 
-        /// <summary>Never raised: a stand-in document posts no failures.</summary>
+        /// <summary>Raised when a transaction that has posted failures commits.</summary>
         public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
+
+        internal void raiseFailuresProcessing(FailuresProcessingEventArgs args) => FailuresProcessing?.Invoke(this, args);
 
         /// <summary>The host's part: the document is being saved.</summary>
         public void saveDocument(Document document)
@@ -24,17 +26,22 @@ namespace Autodesk.Revit.ApplicationServices
             DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(document));
         }
 
-        /// <summary>The host's part: the document was saved under a new name, or failed to be.</summary>
+        public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
+
+        /// <summary>The host's part: the document is saved under a new name, and was, or failed to be;
+        /// a handler that cancels the saving stops it before it is done.</summary>
         public void saveDocumentAs(Document document, RevitAPIEventStatus status)
         {
-            DocumentSavedAs?.Invoke(this, new DocumentSavedAsEventArgs(document, status));
+            var saving = new DocumentSavingAsEventArgs(document);
+            DocumentSavingAs?.Invoke(this, saving);
+            DocumentSavedAs?.Invoke(this, new DocumentSavedAsEventArgs(document, saving.isCancelled ? RevitAPIEventStatus.Cancelled : status));
         }
 
         /// <summary>The host's part: the document is closing, then closed, or failed to close.</summary>
         public void closeDocument(Document document, RevitAPIEventStatus status)
         {
             DocumentClosing?.Invoke(this, new DocumentClosingEventArgs(document));
-            DocumentClosed?.Invoke(this, new DocumentClosedEventArgs(status));
+            DocumentClosed?.Invoke(this, new DocumentClosedEventArgs(document.id, status));
         }
     }
 }

@@ -5,6 +5,16 @@ namespace Autodesk.Revit.DB
 {
     public static class AdaptiveComponentInstanceUtils
     {
+        /// <summary>An instance of the symbol with a reference point for each placement point of its
+        /// family, at the origin.</summary>
+        public static FamilyInstance CreateAdaptiveComponentInstance(Document document, FamilySymbol familySymbol)
+        {
+            var instance = document.add(new FamilyInstance { Symbol = familySymbol, m_typeId = familySymbol.Id, m_categoryId = familySymbol.m_categoryId });
+            for (var i = AdaptiveComponentFamilyUtils.GetNumberOfPlacementPoints(familySymbol.Family); i > 0; --i)
+                instance.m_placementPointIds.Add(document.add(new ReferencePoint()).Id);
+            return instance;
+        }
+
         /// <summary>An instance is adaptive when it has placement points.</summary>
         public static bool IsAdaptiveComponentInstance(FamilyInstance instance) => instance.m_placementPointIds.Count > 0;
 

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public class BRepBuilder
+    public class BRepBuilder : ShapeBuilder
     {
         private class FaceData
         {
@@ -71,5 +71,7 @@ namespace Autodesk.Revit.DB
         }
 
         public Solid GetResult() => m_result;
+
+        internal override IList<GeometryObject> shape() => m_result == null ? new List<GeometryObject>() : new List<GeometryObject> { m_result };
     }
 }

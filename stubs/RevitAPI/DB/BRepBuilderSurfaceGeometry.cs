@@ -7,6 +7,7 @@ namespace Autodesk.Revit.DB
 
         internal Plane plane { get; }
 
-        public static BRepBuilderSurfaceGeometry Create(Plane plane, BoundingBoxUV bounds) => new BRepBuilderSurfaceGeometry(plane);
+        public static BRepBuilderSurfaceGeometry Create(Surface surface, BoundingBoxUV bounds) =>
+            new BRepBuilderSurfaceGeometry(surface as Plane ?? throw new System.NotSupportedException("Only planes are built here."));
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Revit API: cuts a solid of planar faces with a plane, and combines two solids:
-// a union holds the faces of both; an intersection cuts the first with each face plane of the
-// second, which is exact when the second is convex.
+// a union holds the faces of both; an intersection or a difference cuts the first with the face
+// planes of the second, which is exact when the second is convex.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,16 +15,25 @@ namespace Autodesk.Revit.DB
             if (booleanType == BooleanOperationsType.Union)
                 return new Solid(solid0.faces.Concat(solid1.faces));
             var inner = solid1.ComputeCentroid();
-            var result = solid0;
-            foreach (var face in solid1.faces.OfType<PlanarFace>())
+            // The inward planes of the second solid's faces: the kept side is its centroid's.
+            var planes = solid1.faces.OfType<PlanarFace>()
+                .Select(f => Plane.CreateByNormalAndOrigin((inner - f.Origin).DotProduct(f.FaceNormal) > 0 ? f.FaceNormal : -f.FaceNormal, f.Origin)).ToList();
+            if (booleanType == BooleanOperationsType.Intersect)
+                return planes.Aggregate(solid0, (s, p) => s == null ? null : CutWithHalfSpace(s, p)) ?? new Solid(new Face[0]);
+            // The difference is the part outside the first plane, then the part inside it and
+            // outside the second, and so on.
+            var pieces = new List<Face>();
+            var rest = solid0;
+            foreach (var plane in planes)
             {
-                // The kept side is the one the second solid's centroid lies on.
-                var normal = (inner - face.Origin).DotProduct(face.FaceNormal) > 0 ? face.FaceNormal : -face.FaceNormal;
-                result = CutWithHalfSpace(result, Plane.CreateByNormalAndOrigin(normal, face.Origin));
-                if (result == null)
-                    return new Solid(new Face[0]);
+                if (rest == null)
+                    break;
+                var outside = CutWithHalfSpace(rest, Plane.CreateByNormalAndOrigin(-plane.Normal, plane.Origin));
+                if (outside != null)
+                    pieces.AddRange(outside.faces);
+                rest = CutWithHalfSpace(rest, plane);
             }
-            return result;
+            return new Solid(pieces);
         }
 
         /// <summary>The part of the solid on the side the plane's normal points to, closed by cap

@@ -7,6 +7,10 @@ namespace Autodesk.Revit.DB
 
         internal CurveByPoints(ReferencePointArray points) { m_points = points; }
 
+        public override CurveElementType CurveElementType => CurveElementType.CurveByPoints;
+
+        public bool IsReferenceLine { get; set; }
+
         public ReferencePointArray GetPoints() => m_points;
 
         public void SetPoints(ReferencePointArray points) => m_points = points;

@@ -7,6 +7,8 @@ namespace Autodesk.Revit.DB
 
         public string Name { get; }
 
+        public UnitType UnitType { get; internal set; } = UnitType.UT_Undefined;
+
         /// <summary>The id of the parameter: its built-in value, or the parameter element's id.</summary>
         internal ElementId Id { get; set; } = ElementId.InvalidElementId;
     }

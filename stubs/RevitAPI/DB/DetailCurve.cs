@@ -3,6 +3,8 @@ namespace Autodesk.Revit.DB
 {
     public class DetailCurve : CurveElement
     {
-        internal DetailCurve() { }
+        internal DetailCurve() { m_categoryId = new ElementId(BuiltInCategory.OST_Lines); }
+
+        public override CurveElementType CurveElementType => CurveElementType.DetailCurve;
     }
 }

@@ -11,8 +11,8 @@ namespace Autodesk.Revit.DB
     public class Element
     {
         private List<GeometryObject> m_shape;
-        private readonly Dictionary<Guid, Entity> m_entities = new Dictionary<Guid, Entity>();
-        private readonly List<Parameter> m_parameters = new List<Parameter>();
+        private Dictionary<Guid, Entity> m_entities = new Dictionary<Guid, Entity>();
+        private List<Parameter> m_parameters = new List<Parameter>();
         internal ElementId m_categoryId = ElementId.InvalidElementId;
         internal ElementId m_typeId = ElementId.InvalidElementId;
 
@@ -71,8 +71,51 @@ namespace Autodesk.Revit.DB
         public Parameter get_Parameter(Guid guid) =>
             m_parameters.FirstOrDefault(p => p.GUID == guid) ?? addParameter(new ExternalDefinition(guid.ToString(), guid), StorageType.None);
 
+        /// <summary>The parameter of the definition; one of a shared or project parameter is added, empty,
+        /// when the element has none yet.</summary>
+        public Parameter get_Parameter(Definition parameterDefinition) =>
+            parameterDefinition is InternalDefinition d && d.BuiltInParameter != BuiltInParameter.INVALID ? get_Parameter(d.BuiltInParameter)
+            : m_parameters.FirstOrDefault(p => p.Definition.Name == parameterDefinition.Name) ?? addParameter(parameterDefinition, StorageType.None);
+
+        /// <summary>The box around the element's geometry; null for an element without geometry.</summary>
+        public virtual BoundingBoxXYZ get_BoundingBox(View view)
+        {
+            var pts = new List<XYZ>();
+            foreach (var g in m_shape ?? new List<GeometryObject>())
+            {
+                if (g is Solid s && s.Faces.Size > 0)
+                {
+                    var box = s.GetBoundingBox();
+                    pts.Add(box.Min);
+                    pts.Add(box.Max);
+                }
+                else if (g is Curve c)
+                    pts.AddRange(c.Tessellate());
+                else if (g is Point p)
+                    pts.Add(p.Coord);
+            }
+            if (Location is LocationPoint lp)
+                pts.Add(lp.Point);
+            else if (Location is LocationCurve lc)
+                pts.AddRange(lc.Curve.Tessellate());
+            if (pts.Count == 0)
+                return null;
+            return new BoundingBoxXYZ
+            {
+                Min = new XYZ(pts.Min(q => q.X), pts.Min(q => q.Y), pts.Min(q => q.Z)),
+                Max = new XYZ(pts.Max(q => q.X), pts.Max(q => q.Y), pts.Max(q => q.Z))
+            };
+        }
+
         /// <summary>The first parameter of this name, null when the element has none.</summary>
         public Parameter LookupParameter(string name) => m_parameters.FirstOrDefault(p => p.Definition.Name == name);
+
+        /// <summary>Sets the parameter of the definition, adding it when the element has none.</summary>
+        internal void setValue(Definition definition, StorageType storageType, object value)
+        {
+            var parameter = m_parameters.FirstOrDefault(p => p.Definition.Name == definition.Name) ?? addParameter(definition, storageType);
+            parameter.setValue(value);
+        }
 
         internal Parameter addParameter(Definition definition, StorageType storageType)
         {
@@ -112,5 +155,41 @@ namespace Autodesk.Revit.DB
         }
 
         internal IList<GeometryObject> shape => m_shape;
+
+        /// <summary>Moves the element: its location and its geometry.</summary>
+        internal virtual void transformBy(Transform transform)
+        {
+            Location?.transformBy(transform);
+            if (m_shape != null)
+                setShape(m_shape.Select(g => transformed(g, transform)).ToList());
+        }
+
+        internal static GeometryObject transformed(GeometryObject geometry, Transform transform)
+        {
+            switch (geometry)
+            {
+                case Solid s: return s.transformed(transform);
+                case Curve c: return c.CreateTransformed(transform);
+                case Point p: return Point.Create(transform.OfPoint(p.Coord));
+                default: return geometry;
+            }
+        }
+
+        /// <summary>A copy of the element, with its own parameters and entities, in no document.</summary>
+        internal Element copy()
+        {
+            var copy = (Element)MemberwiseClone();
+            copy.m_parameters = new List<Parameter>();
+            foreach (var p in m_parameters)
+            {
+                var parameter = copy.addParameter(p.Definition, p.StorageType);
+                parameter.setValue(p.value);
+                parameter.IsReadOnly = p.IsReadOnly;
+            }
+            copy.m_entities = new Dictionary<Guid, Entity>(m_entities);
+            copy.Location = Location?.copy(copy);
+            copy.Document = null;
+            return copy;
+        }
     }
 }

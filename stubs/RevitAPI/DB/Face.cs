@@ -1,4 +1,7 @@
 // Stand-in for the Revit API: a bounded surface of a solid, with its edge loops and its reference.
+using System.Collections.Generic;
+using System.Linq;
+
 namespace Autodesk.Revit.DB
 {
     public abstract class Face : GeometryObject
@@ -14,6 +17,14 @@ namespace Autodesk.Revit.DB
 
         /// <summary>The curve where two faces meet.</summary>
         public abstract FaceIntersectionFaceResult Intersect(Face face, out Curve result);
+
+        public FaceIntersectionFaceResult Intersect(Face face) => Intersect(face, out _);
+
+        public SetComparisonResult Intersect(Curve curve) => Intersect(curve, out _);
+
+        /// <summary>The edge loops as curve loops, each curve running along its loop.</summary>
+        public IList<CurveLoop> GetEdgesAsCurveLoops() =>
+            EdgeLoops.Cast<EdgeArray>().Select(loop => CurveLoop.Create(loop.Cast<Edge>().Select(e => e.AsCurveFollowingFace(this)).ToList())).ToList();
 
         /// <summary>Triangles covering the face; the level of detail does not change them.</summary>
         public Mesh Triangulate(double levelOfDetail) => Triangulate();

@@ -22,6 +22,9 @@ namespace Autodesk.Revit.DB
 
         public string MessageString { get; }
 
+        /// <summary>The message of a registered failure; empty for a failure of the host.</summary>
+        internal static string messageOf(FailureDefinitionId id) => s_registry.TryGetValue(id.Guid, out var d) ? d.MessageString : "";
+
         public static FailureDefinition CreateFailureDefinition(FailureDefinitionId id, FailureSeverity severity, string messageString)
         {
             if (s_registry.ContainsKey(id.Guid))

@@ -1,6 +1,7 @@
-// Stand-in for the Revit API: a placed family instance.
+// Stand-in for the Revit API: a placed family instance, with its location and transform; an
+// adaptive instance has a reference point for each placement point.
 using System.Collections.Generic;
-using Autodesk.Revit.DB.Structure;
+using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
@@ -12,5 +13,22 @@ namespace Autodesk.Revit.DB
         public FamilySymbol Symbol { get; set; }
 
         public Transform GetTotalTransform() => m_transform;
+
+        public Transform GetTransform() => m_transform;
+
+        /// <summary>Nested instances are not made here: none.</summary>
+        public ICollection<ElementId> GetSubComponentIds() => new List<ElementId>();
+
+        /// <summary>Null: the references named in the family document are not carried to instances here.</summary>
+        public Reference GetReferenceByName(string name) => null;
+
+        public IList<FamilyPointPlacementReference> GetFamilyPointPlacementReferences() =>
+            m_placementPointIds.Select(Document.GetElement).OfType<ReferencePoint>().Select(p => new FamilyPointPlacementReference(p)).ToList();
+
+        internal override void transformBy(Transform transform)
+        {
+            base.transformBy(transform);
+            m_transform = transform.Multiply(m_transform);
+        }
     }
 }

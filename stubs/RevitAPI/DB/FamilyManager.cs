@@ -39,13 +39,33 @@ namespace Autodesk.Revit.DB
         {
             if (m_parameters.Any(p => p.Definition.Name == parameterName))
                 throw new ArgumentException("The family has a parameter of this name already.", nameof(parameterName));
-            var parameter = new FamilyParameter(new InternalDefinition(parameterName, BuiltInParameter.INVALID), storageTypeOf(parameterType), isInstance);
+            var parameter = new FamilyParameter(new InternalDefinition(parameterName, BuiltInParameter.INVALID) { UnitType = unitTypeOf(parameterType) },
+                storageTypeOf(parameterType), isInstance);
+            m_parameters.Add(parameter);
+            return parameter;
+        }
+
+        /// <summary>The built-in parameter of the family; it is added when first asked for.</summary>
+        public FamilyParameter get_Parameter(BuiltInParameter parameterId) =>
+            m_parameters.FirstOrDefault(p => (p.Definition as InternalDefinition)?.BuiltInParameter == parameterId)
+            ?? add(new FamilyParameter(new InternalDefinition(parameterId.ToString(), parameterId), StorageType.None, false));
+
+        private FamilyParameter add(FamilyParameter parameter)
+        {
             m_parameters.Add(parameter);
             return parameter;
         }
 
         /// <summary>Null when the family has no parameter of this name.</summary>
         public FamilyParameter get_Parameter(string parameterName) => m_parameters.FirstOrDefault(p => p.Definition.Name == parameterName);
+
+        /// <summary>The element's parameter follows the family parameter: it takes its current value.</summary>
+        public void AssociateElementParameterToFamilyParameter(Parameter elementParameter, FamilyParameter familyParameter)
+        {
+            familyParameter.m_associatedParameters.Add(elementParameter);
+            if (CurrentType != null && CurrentType.m_values.TryGetValue(familyParameter, out var value))
+                elementParameter.setValue(value);
+        }
 
         public void Set(FamilyParameter familyParameter, double value) => set(familyParameter, value);
 
@@ -60,7 +80,13 @@ namespace Autodesk.Revit.DB
             if (CurrentType == null)
                 throw new InvalidOperationException("The family has no current type.");
             CurrentType.m_values[familyParameter] = value;
+            foreach (var parameter in familyParameter.m_associatedParameters)
+                parameter.setValue(value);
         }
+
+        private static UnitType unitTypeOf(ParameterType parameterType) =>
+            parameterType == ParameterType.Length ? UnitType.UT_Length : parameterType == ParameterType.Angle ? UnitType.UT_Angle
+            : parameterType == ParameterType.Number ? UnitType.UT_Number : UnitType.UT_Undefined;
 
         private static StorageType storageTypeOf(ParameterType parameterType)
         {

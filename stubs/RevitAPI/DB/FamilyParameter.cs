@@ -16,6 +16,14 @@ namespace Autodesk.Revit.DB
 
         public bool IsInstance { get; }
 
+        internal readonly System.Collections.Generic.List<Parameter> m_associatedParameters = new System.Collections.Generic.List<Parameter>();
+
         public string Formula { get; internal set; }
+
+        public bool IsDeterminedByFormula => !string.IsNullOrEmpty(Formula);
+
+        public bool IsReadOnly => false;
+
+        public bool IsReporting => false;
     }
 }

@@ -1,19 +1,16 @@
-// Stand-in for the Revit API: a named fill pattern.
+// Stand-in for the Revit API: a named fill pattern; only the host makes patterns.
 namespace Autodesk.Revit.DB
 {
     public class FillPattern
     {
-        public FillPattern(string name, FillPatternTarget target, FillPatternHostOrientation hostOrientation)
+        internal FillPattern(string name, bool isSolidFill)
         {
             Name = name;
-            Target = target;
-            HostOrientation = hostOrientation;
+            IsSolidFill = isSolidFill;
         }
 
-        public string Name { get; set; }
+        public string Name { get; }
 
-        public FillPatternTarget Target { get; set; }
-
-        public FillPatternHostOrientation HostOrientation { get; set; }
+        public bool IsSolidFill { get; }
     }
 }

@@ -12,6 +12,16 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector(Document document) { m_elements = document.elements.ToList(); }
 
+        /// <summary>The elements the view shows: those it owns and, except for a schedule, the
+        /// model elements it does not hide.</summary>
+        public FilteredElementCollector(Document document, ElementId viewId)
+        {
+            var view = document.GetElement(viewId) as View;
+            m_elements = document.elements.Where(e => e.OwnerViewId == viewId ||
+                (!(view is ViewSchedule) && e.OwnerViewId == ElementId.InvalidElementId && !(e is View) && !(e is ElementType) &&
+                 view != null && !view.IsElementHidden(e.Id) && !view.GetCategoryHidden(e.m_categoryId))).ToList();
+        }
+
         private FilteredElementCollector where(Func<Element, bool> predicate)
         {
             m_elements = m_elements.Where(predicate).ToList();

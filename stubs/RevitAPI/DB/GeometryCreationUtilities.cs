@@ -40,6 +40,10 @@ namespace Autodesk.Revit.DB
             IList<ICollection<VertexPair>> vertexPairs) =>
             CreateLoftGeometry(profileLoops, new SolidOptions(ElementId.InvalidElementId, ElementId.InvalidElementId));
 
+        public static Solid CreateSweptBlendGeometry(Curve pathCurve, IList<double> pathParameters, IList<CurveLoop> profileLoops,
+            IList<ICollection<VertexPair>> vertexPairs, SolidOptions solidOptions) =>
+            CreateLoftGeometry(profileLoops, solidOptions);
+
         /// <summary>Revolves the loops about the frame's Z axis in steps of at most 15 degrees.</summary>
         public static Solid CreateRevolvedGeometry(Frame coordinateFrame, IList<CurveLoop> profileLoops, double startAngle, double endAngle,
             SolidOptions solidOptions)

@@ -7,6 +7,16 @@ namespace Autodesk.Revit.DB
 
         public Curve Curve { get; private set; }
 
+        /// <summary>The box around the grid's curve.</summary>
+        public Outline GetExtents()
+        {
+            var pts = Curve.Tessellate();
+            var outline = new Outline(pts[0], pts[0]);
+            foreach (var p in pts)
+                outline.AddPoint(p);
+            return outline;
+        }
+
         public static Grid Create(Document document, Line line) => create(document, line);
 
         public static Grid Create(Document document, Arc arc) => create(document, arc);

@@ -15,6 +15,13 @@ namespace Autodesk.Revit.DB
 
         public XYZ TagHeadPosition { get; set; }
 
+        public LeaderEndCondition LeaderEndCondition { get; set; } = LeaderEndCondition.Attached;
+
+        public XYZ LeaderEnd { get; set; }
+
+        /// <summary>The name of the tagged element.</summary>
+        public string TagText => Document.GetElement(TaggedReference)?.Name ?? "";
+
         public static IndependentTag Create(Document document, ElementId ownerViewId, Reference referenceToTag, bool addLeader,
             TagMode tagMode, TagOrientation tagOrientation, XYZ point) =>
             document.add(new IndependentTag
@@ -23,7 +30,8 @@ namespace Autodesk.Revit.DB
                 TaggedReference = referenceToTag,
                 HasLeader = addLeader,
                 TagOrientation = tagOrientation,
-                TagHeadPosition = point
+                TagHeadPosition = point,
+                LeaderEnd = point
             });
     }
 }

@@ -14,6 +14,9 @@ namespace Autodesk.Revit.DB
 
         public IntersectionResult get_Item(int index) => m_items[index];
 
+        [System.Runtime.CompilerServices.IndexerName("Items")]
+        public IntersectionResult this[int index] => m_items[index];
+
         public IEnumerator GetEnumerator() => m_items.GetEnumerator();
     }
 }

@@ -7,6 +7,8 @@ namespace Autodesk.Revit.DB
 
         public double Elevation { get; set; }
 
+        public Reference GetPlaneReference() => new Reference(this);
+
         public static Level Create(Document document, double elevation) =>
             document.add(new Level { Elevation = elevation, m_categoryId = new ElementId(BuiltInCategory.OST_Levels) });
     }

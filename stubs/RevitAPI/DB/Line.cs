@@ -54,9 +54,11 @@ namespace Autodesk.Revit.DB
         public override Curve CreateOffset(double offsetDist, XYZ referenceVector) =>
             CreateBound(offsetPoint(m_p0, offsetDist, referenceVector), offsetPoint(m_p1, offsetDist, referenceVector));
 
-        public override Curve CreateReversed() => CreateBound(GetEndPoint(1), GetEndPoint(0));
+        public override Curve CreateReversed() =>
+            m_bound ? CreateBound(GetEndPoint(1), GetEndPoint(0)) : CreateUnbound(m_origin, -m_direction);
 
         public override Curve CreateTransformed(Transform transform) =>
-            CreateBound(transform.OfPoint(GetEndPoint(0)), transform.OfPoint(GetEndPoint(1)));
+            m_bound ? CreateBound(transform.OfPoint(GetEndPoint(0)), transform.OfPoint(GetEndPoint(1)))
+                : CreateUnbound(transform.OfPoint(m_origin), transform.OfVector(m_direction));
     }
 }

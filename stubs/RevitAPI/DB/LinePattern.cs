@@ -1,10 +1,10 @@
-// Stand-in for the Revit API: a named line pattern.
+// Stand-in for the Revit API: a named line pattern; only the host makes patterns.
 namespace Autodesk.Revit.DB
 {
     public class LinePattern
     {
-        public LinePattern(string name) { Name = name; }
+        internal LinePattern(string name) { Name = name; }
 
-        public string Name { get; set; }
+        public string Name { get; }
     }
 }

@@ -11,6 +11,9 @@ namespace Autodesk.Revit.DB
 
         public LinePattern GetLinePattern() => m_pattern;
 
+        /// <summary>Null when the id names no line pattern of the document.</summary>
+        public static LinePattern GetLinePattern(Document document, ElementId id) => (document.GetElement(id) as LinePatternElement)?.m_pattern;
+
         public static LinePatternElement Create(Document document, LinePattern linePattern) =>
             document.add(new LinePatternElement { m_pattern = linePattern, Name = linePattern.Name });
 

@@ -3,8 +3,14 @@ namespace Autodesk.Revit.DB
 {
     public class LocationCurve : Location
     {
-        internal LocationCurve(Curve curve) { Curve = curve; }
+        internal LocationCurve(Element owner, Curve curve)
+        {
+            m_owner = owner;
+            Curve = curve;
+        }
 
         public Curve Curve { get; set; }
+
+        internal override void transformBy(Transform transform) => Curve = Curve.CreateTransformed(transform);
     }
 }

@@ -12,6 +12,9 @@ namespace Autodesk.Revit.DB
 
         public ElementId SketchPlaneId { get; private set; }
 
+        /// <summary>The grid's label.</summary>
+        public string Text { get; set; } = "";
+
         public ICollection<ElementId> GetGridIds() => new List<ElementId>(m_gridIds);
 
         public static ElementId Create(Document document, ElementId typeId, CurveLoop curveLoop, ElementId sketchPlaneId)

@@ -58,6 +58,10 @@ namespace Autodesk.Revit.DB
 
         public bool Set(ElementId value) => set(StorageType.ElementId, value);
 
+        internal void setValue(object value) => m_value = value;
+
+        internal object value => m_value;
+
         /// <summary>False when the parameter is read-only or holds another kind of value.</summary>
         private bool set(StorageType storageType, object value)
         {

@@ -30,9 +30,37 @@ namespace Autodesk.Revit.DB
         /// <summary>The point picked on the element; null for a reference that was not picked.</summary>
         public XYZ GlobalPoint { get; internal set; }
 
+        /// <summary>The face parameters of the point picked on a face; null for other references.</summary>
+        public UV UVPoint { get; internal set; }
+
         internal GeometryObject geometryObject { get; }
 
-        internal Reference endPoint(int index) => new Reference(ElementId, geometryObject, $"{m_stable}/{index}", ElementReferenceType.REFERENCE_TYPE_NONE);
+        /// <summary>The end of the curve or edge an end point reference names; -1 for others.</summary>
+        private int m_end = -1;
+
+        internal Reference endPoint(int index) =>
+            new Reference(ElementId, geometryObject, $"{m_stable}/{index}", ElementReferenceType.REFERENCE_TYPE_NONE) { m_end = index };
+
+        /// <summary>A point of what is referenced: the end point, a point of the curve, edge or face,
+        /// or the element's own point; null when there is none.</summary>
+        internal XYZ point(Document document)
+        {
+            var curve = geometryObject as Curve ?? (geometryObject as Edge)?.AsCurve();
+            if (curve != null)
+                return curve.GetEndPoint(m_end < 0 ? 0 : m_end);
+            if (geometryObject is PlanarFace face)
+                return face.Origin;
+            switch (document.GetElement(ElementId))
+            {
+                case ReferencePoint p: return p.Position;
+                case ReferencePlane p: return p.BubbleEnd;
+                case CurveElement c: return c.GeometryCurve?.GetEndPoint(m_end < 0 ? 0 : m_end);
+                case Grid g: return g.Curve.GetEndPoint(0);
+                case Element e when e.Location is LocationPoint lp: return lp.Point;
+                case Element e when e.Location is LocationCurve lc: return lc.Curve.GetEndPoint(0);
+                default: return null;
+            }
+        }
 
         public string ConvertToStableRepresentation(Document document) => m_stable;
     }

@@ -19,6 +19,8 @@ namespace Autodesk.Revit.DB
 
         public XYZ Normal { get; }
 
+        public Reference GetReference() => new Reference(this);
+
         public Plane GetPlane() => Plane.CreateByNormalAndOrigin(Normal, BubbleEnd);
     }
 }

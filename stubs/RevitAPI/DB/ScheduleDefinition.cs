@@ -1,14 +1,18 @@
-// Stand-in for the Revit API: what a schedule lists: its category and its fields.
+// Stand-in for the Revit API: what a schedule lists: its category and its fields. A schedule can
+// list the parameters defined in the document (parameter elements).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
     public class ScheduleDefinition
     {
+        private readonly ViewSchedule m_schedule;
         private readonly List<ScheduleField> m_fields = new List<ScheduleField>();
 
-        internal ScheduleDefinition(ElementId categoryId, bool isKeySchedule)
+        internal ScheduleDefinition(ViewSchedule schedule, ElementId categoryId, bool isKeySchedule)
         {
+            m_schedule = schedule;
             CategoryId = categoryId;
             IsKeySchedule = isKeySchedule;
         }
@@ -20,6 +24,9 @@ namespace Autodesk.Revit.DB
         public int GetFieldCount() => m_fields.Count;
 
         public ScheduleField GetField(int index) => m_fields[index];
+
+        public IList<SchedulableField> GetSchedulableFields() =>
+            m_schedule.Document.elements.OfType<ParameterElement>().Select(p => new SchedulableField(ScheduleFieldType.Instance, p.Id)).ToList();
 
         public ScheduleField AddField(SchedulableField schedulableField)
         {

@@ -12,5 +12,7 @@ namespace Autodesk.Revit.DB
         public ScheduleFieldType FieldType { get; }
 
         public ElementId ParameterId { get; }
+
+        public string ColumnHeading { get; set; } = "";
     }
 }

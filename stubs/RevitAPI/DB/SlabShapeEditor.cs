@@ -8,5 +8,12 @@ namespace Autodesk.Revit.DB
         public bool IsEnabled { get; private set; }
 
         public SlabShapeVertexArray SlabShapeVertices { get; } = new SlabShapeVertexArray();
+
+        /// <summary>Moves the shape point up by the offset; the editor is enabled by it.</summary>
+        public void ModifySubElement(SlabShapeVertex vertex, double offset)
+        {
+            vertex.Position = vertex.Position + XYZ.BasisZ * offset;
+            IsEnabled = true;
+        }
     }
 }

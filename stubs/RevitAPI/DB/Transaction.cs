@@ -1,8 +1,11 @@
 // Stand-in for the Revit API: a transaction on a document; it records its state, and a document
 // holds one started transaction at a time. A roll back takes back the elements added or deleted
-// since the start; the values changed on elements stay.
+// since the start; the values changed on elements stay. A commit hands the failures posted in the
+// document to the failures handlers.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB.Events;
 
 namespace Autodesk.Revit.DB
 {
@@ -36,7 +39,19 @@ namespace Autodesk.Revit.DB
             return m_status = TransactionStatus.Started;
         }
 
-        public TransactionStatus Commit() => finish(TransactionStatus.Committed);
+        /// <summary>The failures posted meanwhile go to the preprocessor, then to the application's handlers.</summary>
+        public TransactionStatus Commit()
+        {
+            var failures = m_document.takeFailures();
+            if (failures.Count > 0)
+            {
+                var accessor = new FailuresAccessor(m_document,
+                    failures.Select(f => new FailureMessageAccessor(f.Id, FailureDefinition.messageOf(f.Id), f.m_failingElementIds)));
+                m_failureHandlingOptions.m_preprocessor?.PreprocessFailures(accessor);
+                m_document.Application.raiseFailuresProcessing(new FailuresProcessingEventArgs(accessor));
+            }
+            return finish(TransactionStatus.Committed);
+        }
 
         public TransactionStatus RollBack()
         {

@@ -6,6 +6,7 @@ namespace Autodesk.Revit.DB
         Uninitialized,
         Started,
         RolledBack,
-        Committed
+        Committed,
+        Error
     }
 }

@@ -7,7 +7,10 @@ namespace Autodesk.Revit.DB
 
         public bool IsSectionBoxActive { get; set; }
 
+        /// <summary>The view looks along forwardDirection.</summary>
+        public void OrientTo(XYZ forwardDirection) => ViewDirection = -forwardDirection.Normalize();
+
         public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId) =>
-            document.add(new View3D { m_typeId = viewFamilyTypeId });
+            document.add(new View3D { m_typeId = viewFamilyTypeId, ViewDirection = new XYZ(1, 1, 1).Normalize() });
     }
 }

@@ -18,6 +18,17 @@ namespace Autodesk.Revit.UI
 
         public TaskDialogIcon MainIcon { get; set; }
 
+        public string Id { get; set; }
+
+        public bool TitleAutoPrefix { get; set; } = true;
+
+        public bool AllowCancellation { get; set; }
+
+        public TaskDialogCommonButtons CommonButtons { get; set; }
+
+        public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) =>
+            MainContent = (MainContent == null ? "" : MainContent + " ") + "[" + id + ": " + mainContent + "]";
+
         public TaskDialogResult Show()
         {
             Console.WriteLine("[{0}] {1}: {2} {3} {4}", MainIcon, Title, MainInstruction, MainContent, ExpandedContent);
@@ -25,5 +36,8 @@ namespace Autodesk.Revit.UI
         }
 
         public static TaskDialogResult Show(string title, string mainInstruction) => new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
+
+        public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons) =>
+            new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons }.Show();
     }
 }

@@ -5,6 +5,7 @@ namespace Autodesk.Revit.UI
     {
         TaskDialogIconNone,
         TaskDialogIconError,
-        TaskDialogIconWarning
+        TaskDialogIconWarning,
+        TaskDialogIconInformation
     }
 }

@@ -3,6 +3,16 @@ namespace Autodesk.Revit.UI
 {
     public enum TaskDialogResult
     {
-        Close
+        None = 0,
+        Ok = 1,
+        Cancel = 2,
+        Retry = 4,
+        Yes = 6,
+        No = 7,
+        Close = 8,
+        CommandLink1 = 1001,
+        CommandLink2,
+        CommandLink3,
+        CommandLink4
     }
 }

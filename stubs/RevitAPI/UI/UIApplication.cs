@@ -8,5 +8,11 @@ namespace Autodesk.Revit.UI
         public Autodesk.Revit.ApplicationServices.Application Application { get; }
 
         public UIDocument ActiveUIDocument { get; set; }
+
+        /// <summary>The document of the file becomes the active one.</summary>
+        public UIDocument OpenAndActivateDocument(string fileName) => ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(fileName));
+
+        /// <summary>Never raised: the host shows no dialog boxes here.</summary>
+        public event System.EventHandler<Events.DialogBoxShowingEventArgs> DialogBoxShowing;
     }
 }

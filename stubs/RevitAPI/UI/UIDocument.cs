@@ -1,4 +1,5 @@
-// Stand-in for the Revit API: a document as the user interface sees it, with its selection.
+// Stand-in for the Revit API: a document as the user interface sees it, with its selection and
+// active view.
 using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI
@@ -8,11 +9,28 @@ namespace Autodesk.Revit.UI
         public UIDocument(Document document)
         {
             Document = document;
-            Selection = new Selection.Selection();
+            Selection = new Selection.Selection(document);
         }
 
         public Document Document { get; }
 
         public Selection.Selection Selection { get; }
+
+        public UIApplication Application => new UIApplication(Document.Application) { ActiveUIDocument = this };
+
+        public View ActiveView
+        {
+            get => Document.ActiveView;
+            set => Document.ActiveView = value;
+        }
+
+        public View ActiveGraphicalView => Document.ActiveView;
+
+        /// <summary>Nothing is drawn here.</summary>
+        public void RefreshActiveView() { }
+
+        /// <summary>The window of the active view; none without one.</summary>
+        public System.Collections.Generic.IList<UIView> GetOpenUIViews() =>
+            ActiveView == null ? new System.Collections.Generic.List<UIView>() : new System.Collections.Generic.List<UIView> { new UIView(ActiveView.Id) };
     }
 }

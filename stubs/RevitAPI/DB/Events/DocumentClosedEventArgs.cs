@@ -5,7 +5,15 @@ namespace Autodesk.Revit.DB.Events
 {
     public class DocumentClosedEventArgs : EventArgs
     {
-        public DocumentClosedEventArgs(RevitAPIEventStatus status) { Status = status; }
+        public DocumentClosedEventArgs(RevitAPIEventStatus status) : this(0, status) { }
+
+        public DocumentClosedEventArgs(int documentId, RevitAPIEventStatus status)
+        {
+            DocumentId = documentId;
+            Status = status;
+        }
+
+        public int DocumentId { get; }
 
         public RevitAPIEventStatus Status { get; }
     }

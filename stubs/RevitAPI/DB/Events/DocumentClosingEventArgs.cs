@@ -1,12 +1,10 @@
 // Stand-in for the Revit API: the arguments of the event raised before a document is closed.
-using System;
-
 namespace Autodesk.Revit.DB.Events
 {
-    public class DocumentClosingEventArgs : EventArgs
+    public class DocumentClosingEventArgs : RevitAPIPreDocEventArgs
     {
-        public DocumentClosingEventArgs(Document document) { Document = document; }
+        public DocumentClosingEventArgs(Document document) : base(document) { DocumentId = document.id; }
 
-        public Document Document { get; }
+        public int DocumentId { get; }
     }
 }

@@ -1,12 +1,8 @@
 // Stand-in for the Revit API: the arguments of the event raised before a document is saved.
-using System;
-
 namespace Autodesk.Revit.DB.Events
 {
-    public class DocumentSavingEventArgs : EventArgs
+    public class DocumentSavingEventArgs : RevitAPIPreDocEventArgs
     {
-        public DocumentSavingEventArgs(Document document) { Document = document; }
-
-        public Document Document { get; }
+        public DocumentSavingEventArgs(Document document) : base(document) { }
     }
 }

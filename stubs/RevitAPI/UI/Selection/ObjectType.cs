@@ -3,6 +3,10 @@ namespace Autodesk.Revit.UI.Selection
 {
     public enum ObjectType
     {
-        Edge
+        Nothing,
+        Element,
+        PointOnElement,
+        Edge,
+        Face
     }
 }

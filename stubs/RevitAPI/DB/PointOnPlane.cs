@@ -1,0 +1,26 @@
+// Stand-in for the Revit API: a point placed on a plane at a position.
+namespace Autodesk.Revit.DB
+{
+    public class PointOnPlane : PointElementReference
+    {
+        private readonly Reference m_planeReference;
+
+        private PointOnPlane(Reference planeReference, XYZ position, XYZ xvec)
+        {
+            m_planeReference = planeReference;
+            Position = position;
+            XVec = xvec;
+        }
+
+        public XYZ Position { get; set; }
+
+        public XYZ XVec { get; set; }
+
+        public Reference GetPlaneReference() => m_planeReference;
+
+        public static PointOnPlane NewPointOnPlane(Document document, Reference planeReference, XYZ position, XYZ xvec) =>
+            new PointOnPlane(planeReference, position, xvec);
+
+        internal override XYZ position(Document document) => Position;
+    }
+}

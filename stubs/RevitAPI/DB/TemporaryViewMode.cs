@@ -1,0 +1,8 @@
+// Stand-in for the Revit API: a temporary mode of a view.
+namespace Autodesk.Revit.DB
+{
+    public enum TemporaryViewMode
+    {
+        TemporaryHideIsolate
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the Revit API: the discipline a view shows.
+namespace Autodesk.Revit.DB
+{
+    public enum ViewDiscipline
+    {
+        Architectural = 1,
+        Structural = 2,
+        Mechanical = 4,
+        Electrical = 8,
+        Plumbing = 16,
+        Coordination = 4095
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for the Revit API: the snaps a point pick may use.
+using System;
+
+namespace Autodesk.Revit.UI.Selection
+{
+    [Flags]
+    public enum ObjectSnapTypes
+    {
+        None = 0,
+        Endpoints = 1,
+        Midpoints = 2,
+        Nearest = 4,
+        WorkPlaneGrid = 8,
+        Intersections = 16,
+        Centers = 32,
+        Perpendicular = 64,
+        Tangents = 128,
+        Quadrants = 256,
+        Points = 512
+    }
+}
