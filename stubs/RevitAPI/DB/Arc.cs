@@ -30,10 +30,6 @@ namespace Autodesk.Revit.DB
 
         public double Radius => m_radius;
 
-        public XYZ XDirection => m_x;
-
-        public XYZ YDirection => m_y;
-
         public XYZ Normal => m_x.CrossProduct(m_y);
 
         /// <summary>An unbound arc is its whole circle.</summary>

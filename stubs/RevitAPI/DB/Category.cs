@@ -56,7 +56,7 @@ namespace Autodesk.Revit.DB
         public GraphicsStyle GetGraphicsStyle(GraphicsStyleType graphicsStyleType)
         {
             if (!m_styles.TryGetValue(graphicsStyleType, out var style))
-                m_styles[graphicsStyleType] = style = m_document.add(new GraphicsStyle(this, graphicsStyleType));
+                m_styles[graphicsStyleType] = style = m_document.add(new GraphicsStyle(this));
             return style;
         }
     }

@@ -16,6 +16,9 @@ namespace Autodesk.Revit.DB
 
         public Face get_Item(int index) => m_items[index];
 
+        [System.Runtime.CompilerServices.IndexerName("Items")]
+        public Face this[int index] => m_items[index];
+
         public IEnumerator GetEnumerator() => m_items.GetEnumerator();
     }
 }

@@ -9,9 +9,6 @@ namespace Autodesk.Revit.DB
 
         private FilledRegion() { }
 
-        public ElementId OwnerViewId { get; private set; }
-
-        public IList<CurveLoop> GetBoundaries() => new List<CurveLoop>(m_boundaries);
 
         public static FilledRegion Create(Document document, ElementId typeId, ElementId viewId, IList<CurveLoop> boundaries) =>
             document.add(new FilledRegion

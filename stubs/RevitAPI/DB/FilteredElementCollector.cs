@@ -31,7 +31,7 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector WherePasses(ElementFilter filter) => where(filter.PassesFilter);
 
         /// <summary>Elements of the class or of a class derived from it.</summary>
-        public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
+        public FilteredElementCollector OfClass(Type type) => where(type.IsInstanceOfType);
 
         public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
 

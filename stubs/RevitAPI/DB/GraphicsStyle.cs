@@ -1,17 +1,14 @@
-// Stand-in for the Revit API: the graphics style of a category, an element of the document.
+// Stand-in for the Revit API: the graphics style of a category, an element named after it.
 namespace Autodesk.Revit.DB
 {
     public class GraphicsStyle : Element
     {
-        internal GraphicsStyle(Category category, GraphicsStyleType graphicsStyleType)
+        internal GraphicsStyle(Category category)
         {
             GraphicsStyleCategory = category;
-            GraphicsStyleType = graphicsStyleType;
             Name = category.Name;
         }
 
         public Category GraphicsStyleCategory { get; }
-
-        public GraphicsStyleType GraphicsStyleType { get; }
     }
 }

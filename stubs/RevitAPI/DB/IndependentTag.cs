@@ -5,11 +5,7 @@ namespace Autodesk.Revit.DB
     {
         private IndependentTag() { }
 
-        public ElementId OwnerViewId { get; private set; }
-
-        public Reference TaggedReference { get; private set; }
-
-        public bool HasLeader { get; set; }
+        private Reference m_taggedReference;
 
         public TagOrientation TagOrientation { get; set; }
 
@@ -20,15 +16,14 @@ namespace Autodesk.Revit.DB
         public XYZ LeaderEnd { get; set; }
 
         /// <summary>The name of the tagged element.</summary>
-        public string TagText => Document.GetElement(TaggedReference)?.Name ?? "";
+        public string TagText => Document.GetElement(m_taggedReference)?.Name ?? "";
 
         public static IndependentTag Create(Document document, ElementId ownerViewId, Reference referenceToTag, bool addLeader,
             TagMode tagMode, TagOrientation tagOrientation, XYZ point) =>
             document.add(new IndependentTag
             {
                 OwnerViewId = ownerViewId,
-                TaggedReference = referenceToTag,
-                HasLeader = addLeader,
+                m_taggedReference = referenceToTag,
                 TagOrientation = tagOrientation,
                 TagHeadPosition = point,
                 LeaderEnd = point

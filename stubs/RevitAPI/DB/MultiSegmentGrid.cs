@@ -10,7 +10,7 @@ namespace Autodesk.Revit.DB
 
         private MultiSegmentGrid() { }
 
-        public ElementId SketchPlaneId { get; private set; }
+        internal ElementId SketchPlaneId { get; private set; }
 
         /// <summary>The grid's label.</summary>
         public string Text { get; set; } = "";

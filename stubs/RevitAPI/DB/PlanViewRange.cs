@@ -19,11 +19,7 @@ namespace Autodesk.Revit.DB
             return range;
         }
 
-        public ElementId GetLevelId(PlanViewPlane planViewPlane) => m_levelIds.TryGetValue(planViewPlane, out var id) ? id : ElementId.InvalidElementId;
-
         public void SetLevelId(PlanViewPlane planViewPlane, ElementId levelId) => m_levelIds[planViewPlane] = levelId;
-
-        public double GetOffset(PlanViewPlane planViewPlane) => m_offsets.TryGetValue(planViewPlane, out var offset) ? offset : 0;
 
         public void SetOffset(PlanViewPlane planViewPlane, double offset) => m_offsets[planViewPlane] = offset;
     }

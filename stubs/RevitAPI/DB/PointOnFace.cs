@@ -13,8 +13,6 @@ namespace Autodesk.Revit.DB
 
         public UV UV { get; set; }
 
-        public Reference GetFaceReference() => m_faceReference;
-
         internal override XYZ position(Document document) => (m_faceReference?.geometryObject as Face)?.Evaluate(UV);
     }
 }

@@ -16,8 +16,6 @@ namespace Autodesk.Revit.DB
 
         public XYZ XVec { get; set; }
 
-        public Reference GetPlaneReference() => m_planeReference;
-
         public static PointOnPlane NewPointOnPlane(Document document, Reference planeReference, XYZ position, XYZ xvec) =>
             new PointOnPlane(planeReference, position, xvec);
 

@@ -9,8 +9,6 @@ namespace Autodesk.Revit.DB
 
         public XYZ Delta { get; set; } = XYZ.Zero;
 
-        public Reference GetHostPointReference() => m_hostPointReference;
-
         internal override XYZ position(Document document) =>
             document.GetElement(m_hostPointReference?.ElementId) is ReferencePoint host ? host.Position + Delta : null;
     }

@@ -3,13 +3,7 @@ namespace Autodesk.Revit.DB
 {
     public class SchedulableField
     {
-        public SchedulableField(ScheduleFieldType fieldType, ElementId parameterId)
-        {
-            FieldType = fieldType;
-            ParameterId = parameterId;
-        }
-
-        public ScheduleFieldType FieldType { get; }
+        internal SchedulableField(ElementId parameterId) { ParameterId = parameterId; }
 
         public ElementId ParameterId { get; }
     }

@@ -17,16 +17,16 @@ namespace Autodesk.Revit.DB
             IsKeySchedule = isKeySchedule;
         }
 
-        public ElementId CategoryId { get; }
+        internal ElementId CategoryId { get; }
 
-        public bool IsKeySchedule { get; }
+        internal bool IsKeySchedule { get; }
 
         public int GetFieldCount() => m_fields.Count;
 
         public ScheduleField GetField(int index) => m_fields[index];
 
         public IList<SchedulableField> GetSchedulableFields() =>
-            m_schedule.Document.elements.OfType<ParameterElement>().Select(p => new SchedulableField(ScheduleFieldType.Instance, p.Id)).ToList();
+            m_schedule.Document.elements.OfType<ParameterElement>().Select(p => new SchedulableField(p.Id)).ToList();
 
         public ScheduleField AddField(SchedulableField schedulableField)
         {

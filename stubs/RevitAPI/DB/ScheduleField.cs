@@ -3,15 +3,9 @@ namespace Autodesk.Revit.DB
 {
     public class ScheduleField
     {
-        internal ScheduleField(SchedulableField schedulableField)
-        {
-            FieldType = schedulableField.FieldType;
-            ParameterId = schedulableField.ParameterId;
-        }
+        internal ScheduleField(SchedulableField schedulableField) { ParameterId = schedulableField.ParameterId; }
 
-        public ScheduleFieldType FieldType { get; }
-
-        public ElementId ParameterId { get; }
+        internal ElementId ParameterId { get; }
 
         public string ColumnHeading { get; set; } = "";
     }

@@ -10,11 +10,9 @@ namespace Autodesk.Revit.DB
 
         internal TableSectionData(ViewSchedule schedule) { m_schedule = schedule; }
 
-        public int NumberOfRows => m_schedule == null ? 0 : m_schedule.Document.elements.Count(e => e.OwnerViewId == m_schedule.Id);
+        private int numberOfRows => m_schedule == null ? 0 : m_schedule.Document.elements.Count(e => e.OwnerViewId == m_schedule.Id);
 
-        public int LastRowNumber => NumberOfRows - 1;
-
-        public int FirstRowNumber => 0;
+        public int LastRowNumber => numberOfRows - 1;
 
         /// <summary>Adds a key element, named by its row number, to a key schedule.</summary>
         public void InsertRow(int index)
@@ -23,7 +21,7 @@ namespace Autodesk.Revit.DB
                 throw new System.InvalidOperationException("Rows are inserted in the body of a key schedule only.");
             m_schedule.Document.add(new Element
             {
-                Name = (NumberOfRows + 1).ToString(),
+                Name = (numberOfRows + 1).ToString(),
                 OwnerViewId = m_schedule.Id,
                 m_categoryId = m_schedule.Definition.CategoryId
             });

@@ -39,9 +39,9 @@ namespace Autodesk.Revit.DB
         /// <summary>Towards the viewer.</summary>
         public XYZ ViewDirection { get; internal set; } = XYZ.BasisZ;
 
-        public XYZ UpDirection { get; internal set; } = XYZ.BasisY;
+        internal XYZ UpDirection { get; set; } = XYZ.BasisY;
 
-        public XYZ RightDirection { get; internal set; } = XYZ.BasisX;
+        internal XYZ RightDirection { get; set; } = XYZ.BasisX;
 
         public XYZ Origin { get; internal set; } = XYZ.Zero;
 
@@ -57,7 +57,7 @@ namespace Autodesk.Revit.DB
 
         public void HideElements(ICollection<ElementId> elementIdSet) => m_hiddenElementIds.UnionWith(elementIdSet);
 
-        public bool IsElementHidden(ElementId elementId) => m_hiddenElementIds.Contains(elementId);
+        internal bool IsElementHidden(ElementId elementId) => m_hiddenElementIds.Contains(elementId);
 
         public ViewDisplayBackground GetBackground() => new ViewDisplayBackground();
 

@@ -8,9 +8,5 @@ namespace Autodesk.Revit.DB
         public BackgroundStyle Type { get; } = BackgroundStyle.None;
 
         public Color GroundColor { get; } = new Color(255, 255, 255);
-
-        public Color SkyColor { get; } = new Color(255, 255, 255);
-
-        public Color HorizonColor { get; } = new Color(255, 255, 255);
     }
 }

@@ -33,7 +33,7 @@ namespace Autodesk.Revit.DB
         {
             var schedule = document.add(new ViewSchedule());
             schedule.Definition = new ScheduleDefinition(schedule, categoryId, true);
-            schedule.Definition.AddField(new SchedulableField(ScheduleFieldType.Instance, ElementId.InvalidElementId));
+            schedule.Definition.AddField(new SchedulableField(ElementId.InvalidElementId));
             return schedule;
         }
     }
