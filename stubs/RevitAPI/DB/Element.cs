@@ -11,12 +11,30 @@ namespace Autodesk.Revit.DB
     public class Element
     {
         private List<GeometryObject> m_shape;
-        private readonly Dictionary<Guid, Entity> m_entities = new Dictionary<Guid, Entity>();
-        private readonly List<Parameter> m_parameters = new List<Parameter>();
+        private Dictionary<Guid, Entity> m_entities = new Dictionary<Guid, Entity>();
+        private List<Parameter> m_parameters = new List<Parameter>();
         internal ElementId m_categoryId = ElementId.InvalidElementId;
         internal ElementId m_typeId = ElementId.InvalidElementId;
 
         public ElementId Id { get; internal set; }
+
+        /// <summary>False once the element is deleted from its document.</summary>
+        public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
+
+        public ElementId LevelId { get; internal set; } = ElementId.InvalidElementId;
+
+        /// <summary>Null for an element that is not placed at a point or along a curve.</summary>
+        public Location Location { get; internal set; }
+
+        /// <summary>The view of a view-specific element, else invalid.</summary>
+        public ElementId OwnerViewId { get; internal set; } = ElementId.InvalidElementId;
+
+        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
+
+        internal Structure.AnalyticalModel m_analyticalModel;
+
+        /// <summary>Null when the element has no analytical model.</summary>
+        public Structure.AnalyticalModel GetAnalyticalModel() => m_analyticalModel;
 
         public Document Document { get; set; }
 
@@ -29,6 +47,12 @@ namespace Autodesk.Revit.DB
         public Category Category => Document?.Settings.Categories.find(m_categoryId);
 
         public ElementId GetTypeId() => m_typeId;
+
+        public ElementId ChangeTypeId(ElementId typeId)
+        {
+            m_typeId = typeId;
+            return Id;
+        }
 
         public ParameterSet Parameters => new ParameterSet(m_parameters);
 
@@ -47,8 +71,51 @@ namespace Autodesk.Revit.DB
         public Parameter get_Parameter(Guid guid) =>
             m_parameters.FirstOrDefault(p => p.GUID == guid) ?? addParameter(new ExternalDefinition(guid.ToString(), guid), StorageType.None);
 
+        /// <summary>The parameter of the definition; one of a shared or project parameter is added, empty,
+        /// when the element has none yet.</summary>
+        public Parameter get_Parameter(Definition parameterDefinition) =>
+            parameterDefinition is InternalDefinition d && d.BuiltInParameter != BuiltInParameter.INVALID ? get_Parameter(d.BuiltInParameter)
+            : m_parameters.FirstOrDefault(p => p.Definition.Name == parameterDefinition.Name) ?? addParameter(parameterDefinition, StorageType.None);
+
+        /// <summary>The box around the element's geometry; null for an element without geometry.</summary>
+        public virtual BoundingBoxXYZ get_BoundingBox(View view)
+        {
+            var pts = new List<XYZ>();
+            foreach (var g in m_shape ?? new List<GeometryObject>())
+            {
+                if (g is Solid s && s.Faces.Size > 0)
+                {
+                    var box = s.GetBoundingBox();
+                    pts.Add(box.Min);
+                    pts.Add(box.Max);
+                }
+                else if (g is Curve c)
+                    pts.AddRange(c.Tessellate());
+                else if (g is Point p)
+                    pts.Add(p.Coord);
+            }
+            if (Location is LocationPoint lp)
+                pts.Add(lp.Point);
+            else if (Location is LocationCurve lc)
+                pts.AddRange(lc.Curve.Tessellate());
+            if (pts.Count == 0)
+                return null;
+            return new BoundingBoxXYZ
+            {
+                Min = new XYZ(pts.Min(q => q.X), pts.Min(q => q.Y), pts.Min(q => q.Z)),
+                Max = new XYZ(pts.Max(q => q.X), pts.Max(q => q.Y), pts.Max(q => q.Z))
+            };
+        }
+
         /// <summary>The first parameter of this name, null when the element has none.</summary>
         public Parameter LookupParameter(string name) => m_parameters.FirstOrDefault(p => p.Definition.Name == name);
+
+        /// <summary>Sets the parameter of the definition, adding it when the element has none.</summary>
+        internal void setValue(Definition definition, StorageType storageType, object value)
+        {
+            var parameter = m_parameters.FirstOrDefault(p => p.Definition.Name == definition.Name) ?? addParameter(definition, storageType);
+            parameter.setValue(value);
+        }
 
         internal Parameter addParameter(Definition definition, StorageType storageType)
         {
@@ -70,14 +137,59 @@ namespace Autodesk.Revit.DB
 
         public bool DeleteEntity(Schema schema) => m_entities.Remove(schema.GUID);
 
-        /// <summary>Gives every edge of the solids in shape a reference to this element.</summary>
+        /// <summary>Gives every edge and face of the solids in shape, and every curve, a reference to
+        /// this element.</summary>
         internal void setShape(IEnumerable<GeometryObject> shape)
         {
             m_shape = shape.ToList();
             var index = 0;
             foreach (var solid in m_shape.OfType<Solid>())
+            {
                 foreach (Edge edge in solid.Edges)
                     edge.Reference = new Reference(this, edge, ++index);
+                foreach (Face face in solid.Faces)
+                    face.Reference = new Reference(this, face, ++index, ElementReferenceType.REFERENCE_TYPE_SURFACE);
+            }
+            foreach (var curve in m_shape.OfType<Curve>())
+                curve.Reference = new Reference(this, curve, ++index);
+        }
+
+        internal IList<GeometryObject> shape => m_shape;
+
+        /// <summary>Moves the element: its location and its geometry.</summary>
+        internal virtual void transformBy(Transform transform)
+        {
+            Location?.transformBy(transform);
+            if (m_shape != null)
+                setShape(m_shape.Select(g => transformed(g, transform)).ToList());
+        }
+
+        internal static GeometryObject transformed(GeometryObject geometry, Transform transform)
+        {
+            switch (geometry)
+            {
+                case Solid s: return s.transformed(transform);
+                case Curve c: return c.CreateTransformed(transform);
+                case Point p: return Point.Create(transform.OfPoint(p.Coord));
+                default: return geometry;
+            }
+        }
+
+        /// <summary>A copy of the element, with its own parameters and entities, in no document.</summary>
+        internal Element copy()
+        {
+            var copy = (Element)MemberwiseClone();
+            copy.m_parameters = new List<Parameter>();
+            foreach (var p in m_parameters)
+            {
+                var parameter = copy.addParameter(p.Definition, p.StorageType);
+                parameter.setValue(p.value);
+                parameter.IsReadOnly = p.IsReadOnly;
+            }
+            copy.m_entities = new Dictionary<Guid, Entity>(m_entities);
+            copy.Location = Location?.copy(copy);
+            copy.Document = null;
+            return copy;
         }
     }
 }

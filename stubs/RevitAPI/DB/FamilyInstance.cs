@@ -1,20 +1,34 @@
-// Stand-in for the Revit API: a placed family instance.
+// Stand-in for the Revit API: a placed family instance, with its location and transform; an
+// adaptive instance has a reference point for each placement point.
 using System.Collections.Generic;
-using Autodesk.Revit.DB.Structure;
+using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
     public class FamilyInstance : Element
     {
         internal Transform m_transform = Transform.Identity;
-        internal AnalyticalModel m_analyticalModel;
         internal List<ElementId> m_placementPointIds = new List<ElementId>();
 
         public FamilySymbol Symbol { get; set; }
 
         public Transform GetTotalTransform() => m_transform;
 
-        /// <summary>Null when the instance has no analytical model.</summary>
-        public AnalyticalModel GetAnalyticalModel() => m_analyticalModel;
+        public Transform GetTransform() => m_transform;
+
+        /// <summary>Nested instances are not made here: none.</summary>
+        public ICollection<ElementId> GetSubComponentIds() => new List<ElementId>();
+
+        /// <summary>Null: the references named in the family document are not carried to instances here.</summary>
+        public Reference GetReferenceByName(string name) => null;
+
+        public IList<FamilyPointPlacementReference> GetFamilyPointPlacementReferences() =>
+            m_placementPointIds.Select(Document.GetElement).OfType<ReferencePoint>().Select(p => new FamilyPointPlacementReference(p)).ToList();
+
+        internal override void transformBy(Transform transform)
+        {
+            base.transformBy(transform);
+            m_transform = transform.Multiply(m_transform);
+        }
     }
 }

@@ -120,6 +120,96 @@ namespace Autodesk.Revit.DB
             return new IntersectionResult(p, 0, p.DistanceTo(point)) { UVPoint = uv };
         }
 
+        public override Surface GetSurface() => m_plane;
+
+        private double side(XYZ p) => (p - m_plane.Origin).DotProduct(m_plane.Normal);
+
+        public override SetComparisonResult Intersect(Curve curve, out IntersectionResultArray results)
+        {
+            results = null;
+            var n = curve is Line ? 1 : 256;
+            var ts = Enumerable.Range(0, n + 1).Select(i => curve.GetEndParameter(0) + (curve.GetEndParameter(1) - curve.GetEndParameter(0)) * i / n).ToList();
+            if (ts.All(t => Math.Abs(side(curve.evaluate(t))) <= XYZ.c_tol))
+            {
+                var inside = ts.Count(t => IsInside(toUV(curve.evaluate(t))));
+                return inside == ts.Count ? SetComparisonResult.Subset : inside > 0 ? SetComparisonResult.Overlap : SetComparisonResult.Disjoint;
+            }
+            var hits = new IntersectionResultArray();
+            for (var i = 0; i < n; ++i)
+            {
+                double a = ts[i], b = ts[i + 1], sa = side(curve.evaluate(a)), sb = side(curve.evaluate(b));
+                if (sa * sb > 0 || (sa == 0 && i > 0))
+                    continue;
+                for (var k = 0; k < 60 && sa != 0 && sb != 0; ++k)
+                {
+                    var m = (a + b) / 2;
+                    var sm = side(curve.evaluate(m));
+                    if (sa * sm <= 0) { b = m; sb = sm; } else { a = m; sa = sm; }
+                }
+                var t = sa == 0 ? a : sb == 0 ? b : (a + b) / 2;
+                var p = curve.evaluate(t);
+                var uv = toUV(p);
+                if (IsInside(uv))
+                    hits.add(new IntersectionResult(p, t, 0) { UVPoint = uv });
+            }
+            if (hits.Size == 0)
+                return SetComparisonResult.Disjoint;
+            results = hits;
+            return SetComparisonResult.Overlap;
+        }
+
+        /// <summary>Planar faces only; where their planes meet, the first stretch inside both faces.</summary>
+        public override FaceIntersectionFaceResult Intersect(Face face, out Curve result)
+        {
+            result = null;
+            if (!(face is PlanarFace other))
+                return FaceIntersectionFaceResult.Failure;
+            XYZ n1 = FaceNormal, n2 = other.FaceNormal, dir = n1.CrossProduct(n2);
+            if (dir.GetLength() <= 1e-9)
+                return FaceIntersectionFaceResult.NonIntersecting;
+            double d1 = n1.DotProduct(Origin), d2 = n2.DotProduct(other.Origin);
+            var origin = (n2.CrossProduct(dir) * d1 + dir.CrossProduct(n1) * d2) / dir.DotProduct(dir);
+            dir = dir.Normalize();
+            var a = insideStretches(origin, dir);
+            var b = other.insideStretches(origin, dir);
+            foreach (var s in a)
+                foreach (var t in b)
+                {
+                    double lo = Math.Max(s.Item1, t.Item1), hi = Math.Min(s.Item2, t.Item2);
+                    if (hi - lo > Line.c_shortCurveTolerance)
+                    {
+                        result = Line.CreateBound(origin + dir * lo, origin + dir * hi);
+                        return FaceIntersectionFaceResult.Intersecting;
+                    }
+                }
+            return FaceIntersectionFaceResult.NonIntersecting;
+        }
+
+        /// <summary>The parameter stretches of the line (in the face's plane) that lie inside the face.</summary>
+        private List<Tuple<double, double>> insideStretches(XYZ origin, XYZ dir)
+        {
+            UV o = toUV(origin), d = toUV(origin + dir) - o;
+            var cuts = new List<double>();
+            foreach (var poly in m_polygons)
+                for (var i = 0; i < poly.Count; ++i)
+                {
+                    UV a = poly[i], e = poly[(i + 1) % poly.Count] - a;
+                    var den = d.U * e.V - d.V * e.U;
+                    if (Math.Abs(den) <= 1e-12)
+                        continue;
+                    UV w = a - o;
+                    double t = (w.U * e.V - w.V * e.U) / den, s = (w.U * d.V - w.V * d.U) / den;
+                    if (s >= -1e-12 && s <= 1 + 1e-12)
+                        cuts.Add(t);
+                }
+            cuts.Sort();
+            var res = new List<Tuple<double, double>>();
+            for (var i = 0; i + 1 < cuts.Count; ++i)
+                if (cuts[i + 1] - cuts[i] > XYZ.c_tol && IsInside(o + d * ((cuts[i] + cuts[i + 1]) / 2)))
+                    res.Add(Tuple.Create(cuts[i], cuts[i + 1]));
+            return res;
+        }
+
         /// <summary>
         /// Cuts the face into strips between the U values of its vertices; inside a strip the loops'
         /// edges bound trapezoids of the face (holes left out), each split into two triangles.

@@ -1,0 +1,26 @@
+// Stand-in for the Revit API: a grid line along a line or an arc.
+namespace Autodesk.Revit.DB
+{
+    public class Grid : Element
+    {
+        private Grid() { }
+
+        public Curve Curve { get; private set; }
+
+        /// <summary>The box around the grid's curve.</summary>
+        public Outline GetExtents()
+        {
+            var pts = Curve.Tessellate();
+            var outline = new Outline(pts[0], pts[0]);
+            foreach (var p in pts)
+                outline.AddPoint(p);
+            return outline;
+        }
+
+        public static Grid Create(Document document, Line line) => create(document, line);
+
+        public static Grid Create(Document document, Arc arc) => create(document, arc);
+
+        internal static Grid create(Document document, Curve curve) => document.add(new Grid { Curve = curve });
+    }
+}

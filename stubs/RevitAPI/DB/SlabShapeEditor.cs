@@ -1,0 +1,19 @@
+// Stand-in for the Revit API: the shape points of a slab.
+namespace Autodesk.Revit.DB
+{
+    public class SlabShapeEditor
+    {
+        internal SlabShapeEditor() { }
+
+        public bool IsEnabled { get; private set; }
+
+        public SlabShapeVertexArray SlabShapeVertices { get; } = new SlabShapeVertexArray();
+
+        /// <summary>Moves the shape point up by the offset; the editor is enabled by it.</summary>
+        public void ModifySubElement(SlabShapeVertex vertex, double offset)
+        {
+            vertex.Position = vertex.Position + XYZ.BasisZ * offset;
+            IsEnabled = true;
+        }
+    }
+}
