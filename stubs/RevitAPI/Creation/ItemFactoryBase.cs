@@ -67,5 +67,13 @@ namespace Autodesk.Revit.Creation
                 instance.m_transform = Transform.CreateTranslation(lp.Point);
             return m_document.add(instance);
         }
+
+        /// <summary>A structural instance of the symbol along the curve, on the level.</summary>
+        public FamilyInstance NewFamilyInstance(Curve curve, FamilySymbol symbol, Level level, Autodesk.Revit.DB.Structure.StructuralType structuralType)
+        {
+            var instance = place(symbol, null, i => new LocationCurve(i, curve));
+            instance.LevelId = level?.Id ?? ElementId.InvalidElementId;
+            return instance;
+        }
     }
 }

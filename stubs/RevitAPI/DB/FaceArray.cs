@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
 {
-    public class FaceArray : IEnumerable
+    public class FaceArray : IEnumerable<Face>
     {
         private readonly List<Face> m_items = new List<Face>();
 
@@ -19,6 +19,8 @@ namespace Autodesk.Revit.DB
         [System.Runtime.CompilerServices.IndexerName("Items")]
         public Face this[int index] => m_items[index];
 
-        public IEnumerator GetEnumerator() => m_items.GetEnumerator();
+        public IEnumerator<Face> GetEnumerator() => m_items.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
