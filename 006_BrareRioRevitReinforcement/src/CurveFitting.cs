@@ -3,7 +3,6 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using BrareRio.DBUtils;
 using BrareRio.Revit.Reinforcement;
-using BrareRio.Revit.UI.Selection;
 
 using BrareRio.Revit;
 using BrareRio.Revit.Geometry;

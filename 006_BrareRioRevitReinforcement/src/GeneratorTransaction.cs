@@ -1,7 +1,7 @@
 using Autodesk.Revit.DB;
 using System.Collections.Generic;
 using System.Linq;
-using BrareRio.Application;
+using static BrareRio.Application;
 
 namespace BrareRio.Revit.Reinforcement {
   /// <summary>

@@ -680,7 +680,7 @@ namespace BrareRio.Revit.Reinforcement
         /// Results are cached per bar index and per flag combination, so repeated calls with the
         /// same arguments return the same list instance. Callers must not modify the returned list.
         /// </summary>
-        public IList<Curve> GetCenterlineCurves(bool adjustForSelfIntersection, bool suppressHooks, bool suppressBendRadius, bool processMultiPlanarDefinition = false, int index = 0)
+        public IList<Curve> GetCenterlineCurves(bool adjustForSelfIntersection = false, bool suppressHooks = true, bool suppressBendRadius = true, bool processMultiPlanarDefinition = false, int index = 0)
         {
             IList<Curve> ret;
 

@@ -1,9 +1,7 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
-using RevitAPIDBUtils;
 using BrareRio.Revit.Geometry;
-using BrareRio.Revit.Utils;
 using BrareRio.Utils;
 
 namespace BrareRio.Revit.Reinforcement

@@ -211,7 +211,7 @@ namespace BrareRio.Revit.Reinforcement
                 { 
                     // A bar counts as suitable only if its grown box meets the box of at least one
                     // other bar; ids are compared so a box never matches itself.
-                    return tmp.Any( other => other.First.Id.IntegerValue != it.First.Id.IntegerValue && other.Second.intersects( it.Second , 1.e-6) ); 
+                    return tmp.Any( other => other.First.Id.IntegerValue != it.First.Id.IntegerValue && other.Second.intersects( it.Second , 1e-6) ); 
                 });
             suitableBars = res.ToList();
             // Bars whose grown box meets no other box go to the invalid list. The comparer matches

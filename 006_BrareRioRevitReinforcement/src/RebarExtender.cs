@@ -86,9 +86,9 @@ namespace BrareRio.Revit.Reinforcement
             // the base curves. With 4 base curves (max = 3), key 0 becomes key 3 and key 3 becomes
             // key 0. This is skipped when there is only one base curve, because then there is no
             // order to mirror.
-            if (!this.GenerateTransversal || m_curves.Count == 1) return;
+            if (!this.GenerateTransversal || m_curves_0.Count == 1) return;
 
-            int max = m_curves.Count - 1;
+            int max = m_curves_0.Count - 1;
             Dictionary<int, Curve> transCurvesReversed = new Dictionary<int, Curve>();
             foreach (KeyValuePair<int, Curve> cv in m_transCurves)
             {
@@ -185,7 +185,7 @@ namespace BrareRio.Revit.Reinforcement
             // an offset profile paired with its normal by position, and the Zip below depends on
             // both lists lining up.
             loopCurves.Add(m_extCurves.Select(cv => cv.Curve).ToList());
-            allNormals.Add(m_normal);
+            allNormals.Add(m_normal_0);
             loopCurves.AddRange(profSet);
             allNormals.AddRange(rebarNormals);
 

@@ -23,7 +23,7 @@ namespace BrareRio.Revit.Reinforcement
         #region FIELDS
         protected ST.IGeoCurve m_dCurve;     // development curve with rebar distribution rule
         private A.Solid m_geoHost;             // host solid geometry
-        private ST.Elbenor_Face<A.Face> m_geoFace;   // plane face geometryon which intersection curves are defined
+        private ST.Sof_Face<A.Face> m_geoFace;   // plane face geometryon which intersection curves are defined
         private A.Plane m_geoPlane;            // plane which defines extrapolation profile
         private A.Transform m_csys0;             // coordinate trasformation to project profile in host
         protected List<RebarCurveInFace> m_extCurves; // profile details to extrapolate
@@ -305,7 +305,7 @@ namespace BrareRio.Revit.Reinforcement
                     geoFace = geoFace_i;
             }
 
-            m_geoFace = new ST.Elbenor_Face<A.Face>(geoFace);
+            m_geoFace = new ST.Sof_Face<A.Face>(geoFace);
             m_csys0 = defineCoordinateSystem(m_geoFace);
 
             // A transform that is not conformal is not inverted; identity is used instead.
@@ -491,7 +491,7 @@ namespace BrareRio.Revit.Reinforcement
                         geoFace = geoFace_i;
             }
 
-            var geoF1 = new ST.Elbenor_Face<A.Face>(geoFace);
+            var geoF1 = new ST.Sof_Face<A.Face>(geoFace);
             var csys1 = defineCoordinateSystem(geoF1);
 
             // The mapping from the base face frame to this section's frame is used to carry each

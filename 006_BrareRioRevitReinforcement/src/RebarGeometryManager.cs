@@ -138,9 +138,9 @@ namespace BrareRio.Revit.Reinforcement
 
       m_suppressHooks = suppressHooks;
 
-      // Only non-Reinforcement classes are processed. For Reinforcement, the object stays invalid
-      // with no document set.
-      if (m_rebarclass!=IRebarElement.RebarClass.Reinforcement)
+      // Only defined classes are processed. For an undefined one, the object stays invalid with
+      // no document set.
+      if (m_rebarclass!=IRebarElement.RebarClass.Undefined)
       {
         m_baseElement = rebar.Element;
         m_revitDocument = rebar.Document;

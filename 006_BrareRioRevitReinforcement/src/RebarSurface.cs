@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Structure;
 
 using BrareRio.DBUtils;
-using BrareRio.DBUtils.Lists;
 using BrareRio.Revit.Geometry;
-using BrareRio.Revit.Reinforcement.Dialogs.ConfigRebarCreationWindow;
+using static BrareRio.Revit.Reinforcement.Dialogs.ConfigRebarCreationWindow;
 
 namespace BrareRio.Revit.Reinforcement
 {

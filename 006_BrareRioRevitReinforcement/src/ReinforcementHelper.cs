@@ -1998,7 +1998,7 @@ namespace BrareRio.Revit.Reinforcement
 
         //-------------------
 
-        public static RvtSt.RebarLayoutRule toRebarLayoutRule(RvtDB.SpacingRuleLayout rule)
+        public static RvtSt.RebarLayoutRule toRebarLayoutRule(this RvtDB.SpacingRuleLayout rule)
         {
             switch (rule)
             {

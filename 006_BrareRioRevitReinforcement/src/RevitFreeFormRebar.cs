@@ -8,7 +8,6 @@ namespace BrareRio.Revit.Reinforcement {
     using global::System.Linq;
 
     using BrareRio.Revit.Geometry;
-    using BrareRio.Revit.Document;
 
     public class RevitFreeFormRebar : RevitRebar
     {

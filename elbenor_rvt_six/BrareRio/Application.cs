@@ -95,5 +95,28 @@ namespace BrareRio
                 File.AppendAllText(LogFilePath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {level}: {message}{Environment.NewLine}");
             }
         }
+
+        /// <summary>
+        /// The view that was active before the current one. The add-in is told of no view changes
+        /// (its start subscribes to none), so it knows no earlier view: null.
+        /// </summary>
+        public View getPreviousView()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Runs the action with the host's UI application and the data, where the host allows API
+        /// calls; without a UI application it is not run and the log says so.
+        /// </summary>
+        public void executeInRevitContext(Action<Autodesk.Revit.UI.UIApplication, object> action, object data)
+        {
+            if (RevitUIApplication == null)
+            {
+                logCritical("Revit Context is not set. Cannot execute the action.");
+                return;
+            }
+            action(RevitUIApplication, data);
+        }
     }
 }

@@ -35,5 +35,60 @@ namespace BrareRio
             list[index1] = list[index2];
             list[index2] = temp;
         }
+
+        /// <summary>
+        /// The first item with the largest key; an empty source throws.
+        /// </summary>
+        public static T MaxBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> key)
+        {
+            return source.OrderByDescending(key).First();
+        }
+
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+
+        /// <summary>
+        /// The items up to and including the first that meets the predicate; all of them when none
+        /// does.
+        /// </summary>
+        public static IEnumerable<T> TakeUntil<T>(this IEnumerable<T> source, Func<T, bool> predicate)
+        {
+            foreach (var item in source)
+            {
+                yield return item;
+                if (predicate(item))
+                {
+                    yield break;
+                }
+            }
+        }
+
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> source)
+        {
+            return source == null || !source.Any();
+        }
+
+        /// <summary>
+        /// Rows become columns: item j of row i goes to row j, as far as the shortest row reaches.
+        /// </summary>
+        public static List<List<T>> Transpose<T>(this List<List<T>> rows)
+        {
+            var res = new List<List<T>>();
+            if (!rows.Any())
+            {
+                return res;
+            }
+            int n = rows.Min(r => r.Count);
+            for (int j = 0; j < n; ++j)
+            {
+                res.Add(rows.Select(r => r[j]).ToList());
+            }
+            return res;
+        }
     }
 }

@@ -12,5 +12,9 @@ namespace BrareRio
                 Application.Instance.logWarning("Assertion failed" + (message == null ? "." : ": " + message));
             }
         }
+        public static void Assert(bool condition)
+        {
+            rvt_assert(condition);
+        }
     }
 }

@@ -39,7 +39,7 @@ namespace BrareRio
             m_culture = culture;
         }
 
-        public static ResourceProvider create(string baseName, Assembly assembly, RevitAddin addin)
+        public static ResourceProvider create(string baseName, Assembly assembly, RevitAddin addin = RevitAddin.Unknown)
         {
             return new ResourceProvider(new ResourceManager(baseName, assembly), ResourceHelper.getCurrentCulture());
         }

@@ -3,11 +3,11 @@ using System.Linq;
 using BrareRio.DBUtils;
 using BrareRio.Revit.Geometry;
 using Math = BrareRio.Utils.Math;
+using Transform = Autodesk.Revit.DB.Transform;
 
 using Autodesk.Revit.DB;
 
 using System.Diagnostics.CodeAnalysis;
-using BrareRio.Revit.Units.Helpers;
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;

@@ -1,9 +1,6 @@
 using Autodesk.Revit.DB;
 
 using BrareRio.DBUtils;
-using BrareRio.Revit.Reinforcement.Elements;
-using BrareRio.Revit.Units.Controls;
-using BrareRio.Revit.Units.Helpers;
 
 using System;
 using System.Collections.Generic;

@@ -2,6 +2,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using BrareRio.Revit.Dialogs;
 using BrareRio.Utils;
+using Units = Autodesk.Revit.DB.Units;
 using System;
 using System.Xaml;
 using System.ComponentModel;

@@ -13,9 +13,6 @@ using BrareRio.DBUtils;
 using BrareRio.Revit;
 using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Reinforcement;
-using BrareRio.Revit.UI;
-using BrareRio.Revit.UI.Selection;
-using BrareRio.Revit.Utils;
 using BrareRio.Utils;
 
 namespace BrareRio.Revit.Reinforcement.Dialogs

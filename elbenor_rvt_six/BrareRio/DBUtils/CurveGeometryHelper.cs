@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
+using BrareRio.Revit.Geometry;
 
 namespace BrareRio.DBUtils
 {
@@ -84,7 +85,7 @@ namespace BrareRio.DBUtils
         /// Orders the curves, reversing some, so that each starts where the one before ends within
         /// tol. Null when they do not form one chain.
         /// </summary>
-        public static List<Curve> makeContiguous(IEnumerable<Curve> curves, double tol = c_tol)
+        public static List<Curve> makeContiguous(this IEnumerable<Curve> curves, double tol = c_tol)
         {
             var rest = curves.ToList();
             var res = new List<Curve>();
@@ -168,6 +169,144 @@ namespace BrareRio.DBUtils
             var ds = DirectShape.CreateElement(doc, new ElementId(BuiltInCategory.OST_Lines));
             ds.SetShape(curves.Cast<GeometryObject>().ToList());
             return ds;
+        }
+        /// <summary>
+        /// The points where the curve meets the plane: the crossings of its tessellation, and its
+        /// points that lie within tol of the plane.
+        /// </summary>
+        public static List<XYZ> findAllplaneIntersection(Curve cv, Plane plane, double tol)
+        {
+            var pts = cv.Tessellate();
+            var sides = pts.Select(p => (p - plane.Origin).DotProduct(plane.Normal)).ToList();
+            var res = new List<XYZ>();
+            for (int i = 0; i < pts.Count; ++i)
+            {
+                XYZ hit = null;
+                if (System.Math.Abs(sides[i]) <= tol)
+                {
+                    hit = pts[i];
+                }
+                else if (i + 1 < pts.Count && System.Math.Abs(sides[i + 1]) > tol && (sides[i] > 0) != (sides[i + 1] > 0))
+                {
+                    // The crossing of the chord, moved onto the curve.
+                    var q = pts[i] + (pts[i + 1] - pts[i]) * (sides[i] / (sides[i] - sides[i + 1]));
+                    for (int k = 0; k < 20; ++k)
+                    {
+                        q = cv.Project(GeometryHelper.orthoProjectIntoPlane(plane, q)).XYZPoint;
+                    }
+                    hit = q;
+                }
+                if (hit != null && !res.Any(p => p.IsAlmostEqualTo(hit, System.Math.Max(tol, c_tol))))
+                {
+                    res.Add(hit);
+                }
+            }
+            return res;
+        }
+
+        /// <summary>
+        /// Three of the points that span a plane: the first, the farthest from it and the farthest
+        /// from the line through both; null when the points lie on one line.
+        /// </summary>
+        public static List<XYZ> findPointsDefiningPlane(IList<XYZ> pts)
+        {
+            if (pts.Count < 3)
+            {
+                return null;
+            }
+            var p0 = pts.First();
+            var p1 = pts.OrderByDescending(p => p.DistanceTo(p0)).First();
+            var dir = (p1 - p0).Normalize();
+            var p2 = pts.OrderByDescending(p => (p - p0).CrossProduct(dir).GetLength()).First();
+            if (dir.IsZeroLength() || (p2 - p0).CrossProduct(dir).GetLength() <= c_tol)
+            {
+                return null;
+            }
+            return new List<XYZ>() { p0, p1, p2 };
+        }
+
+        /// <summary>
+        /// For each curve the parameters at which the other curves meet it.
+        /// </summary>
+        public static Dictionary<Curve, List<double>> calculateAllIntersections(IList<Curve> curves)
+        {
+            var res = curves.ToDictionary(cv => cv, cv => new List<double>());
+            for (int i = 0; i < curves.Count; ++i)
+            {
+                for (int j = 0; j < curves.Count; ++j)
+                {
+                    IntersectionResultArray hits;
+                    if (i == j || curves[i].Intersect(curves[j], out hits) != SetComparisonResult.Overlap || hits == null)
+                    {
+                        continue;
+                    }
+                    foreach (IntersectionResult hit in hits)
+                    {
+                        res[curves[i]].Add(curves[i].Project(hit.XYZPoint).Parameter);
+                    }
+                }
+            }
+            return res;
+        }
+
+        /// <summary>
+        /// The curves with each run of neighbouring lines on one straight line joined.
+        /// </summary>
+        public static IList<Curve> Simplify(IList<Curve> curves, double tol)
+        {
+            return curves.ToList().removeCollinerarCurves(tol);
+        }
+
+        /// <summary>
+        /// The point lies in the region the closed curves bound (see the polygon overload).
+        /// </summary>
+        public static bool isPointInPlanarRegion(XYZ pt, IList<Curve> curves, XYZ normal = null, double tol = c_tol)
+        {
+            return isPointInPlanarRegion(pt, toPolygon(curves), normal);
+        }
+        /// <summary>
+        /// A model curve in the document for each curve, on a sketch plane through the curve
+        /// (normal to normal when given), in the line style when one is given.
+        /// </summary>
+        public static List<ModelCurve> createAndGetModelCurves(this IList<Curve> curves, Document doc, XYZ normal = null, GraphicsStyle graphStyle = null)
+        {
+            var res = new List<ModelCurve>();
+            foreach (var cv in curves)
+            {
+                var plane = sketchPlaneOf(cv, normal);
+                var mc = doc.Create.NewModelCurve(cv, SketchPlane.Create(doc, plane));
+                if (graphStyle != null)
+                {
+                    mc.LineStyle = graphStyle;
+                }
+                res.Add(mc);
+            }
+            return res;
+        }
+
+        public static void createModelCurves(this IList<Curve> curves, Document doc, XYZ normal = null, GraphicsStyle graphStyle = null)
+        {
+            createAndGetModelCurves(curves, doc, normal, graphStyle);
+        }
+
+        /// <summary>
+        /// A plane that holds the curve: normal to normal when given, else the plane of an arc, or
+        /// of a line and a direction across it.
+        /// </summary>
+        private static Plane sketchPlaneOf(Curve cv, XYZ normal)
+        {
+            var start = cv.GetEndPoint(0);
+            if (normal != null && !normal.IsZeroLength())
+            {
+                return Plane.CreateByNormalAndOrigin(normal, start);
+            }
+            var n = GeometryHelper.calculateSurfaceNormal(cv.Tessellate().Concat(new[] { start }).ToList());
+            if (n.IsZeroLength())
+            {
+                var dir = (cv.GetEndPoint(1) - start).Normalize();
+                n = dir.CrossProduct(System.Math.Abs(dir.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX).Normalize();
+            }
+            return Plane.CreateByNormalAndOrigin(n, start);
         }
     }
 }

@@ -27,5 +27,20 @@ namespace BrareRio.DBUtils
         {
             return new FilteredElementCollector(doc).FirstOrDefault(element => element.UniqueId == uniqueId);
         }
+        /// <summary>
+        /// Null when the document has no element with that id.
+        /// </summary>
+        public static Element getElement(this Document doc, ElementId id)
+        {
+            return getElement<Element>(doc, id);
+        }
+
+        /// <summary>
+        /// The element the reference is to; null when the document has none.
+        /// </summary>
+        public static Element getElement(this Document doc, Reference reference)
+        {
+            return reference == null ? null : getElement(doc, reference.ElementId);
+        }
     }
 }

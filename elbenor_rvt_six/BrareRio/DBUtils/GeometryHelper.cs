@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using BrareRio.Revit.Geometry;
 
 namespace BrareRio.DBUtils
 {
@@ -41,7 +43,7 @@ namespace BrareRio.DBUtils
         /// <summary>
         /// Newell's normal of the polygon, of unit length.
         /// </summary>
-        public static XYZ calculateSurfaceNormal(IList<XYZ> pts)
+        public static XYZ calculateSurfaceNormal(this IList<XYZ> pts)
         {
             var sum = XYZ.Zero;
             for (int i = 0; i < pts.Count; ++i)
@@ -109,6 +111,76 @@ namespace BrareRio.DBUtils
         public static UV normalizeVector(this UV v, double factor)
         {
             return (v * factor).Normalize();
+        }
+        /// <summary>
+        /// The signed distance of the point from the plane, positive on the side its normal points
+        /// to.
+        /// </summary>
+        public static double distanceToPlane(Plane plane, XYZ pt)
+        {
+            return (pt - plane.Origin).DotProduct(plane.Normal.Normalize());
+        }
+
+        /// <summary>
+        /// Orthogonal: the cosine of the angle between them is at most tol.
+        /// </summary>
+        public static bool isOrthogonal(this XYZ a, XYZ b, double tol = c_tol)
+        {
+            return System.Math.Abs(a.Normalize().DotProduct(b.Normalize())) <= tol;
+        }
+
+        /// <summary>
+        /// The tessellation points of the curve moved into the plane.
+        /// </summary>
+        public static List<XYZ> orthoProjectIntoPlane(Plane plane, Curve cv)
+        {
+            return cv.Tessellate().Select(pt => orthoProjectIntoPlane(plane, pt)).ToList();
+        }
+
+        /// <summary>
+        /// The face bounded by the surface's outer loops; null when it has none.
+        /// </summary>
+        public static Face getAnalyticalModelFace(AnalyticalModelSurface surface)
+        {
+            var loops = surface.GetLoops(AnalyticalLoopType.External);
+            return loops.Any() ? GeomFunc.createFace(loops) : null;
+        }
+
+        /// <summary>
+        /// The model curves of the floor's boundary: the model curves that go with the floor when
+        /// it is deleted, in a subtransaction that is rolled back.
+        /// </summary>
+        public static List<ModelCurve> getFloorBoundaryModelCurves(Floor floor)
+        {
+            var doc = floor.Document;
+            ICollection<ElementId> ids;
+            using (var t = new SubTransaction(doc))
+            {
+                t.Start();
+                ids = doc.Delete(floor.Id);
+                t.RollBack();
+            }
+            return ids.Select(id => doc.getElement<ModelCurve>(id)).Where(mc => mc != null).ToList();
+        }
+
+        /// <summary>
+        /// A divided surface on the face (by its reference, or the given one), with nU and nV
+        /// divisions.
+        /// </summary>
+        public static DividedSurface creatDividedSurfaceFromFace(Document doc, Face face, int nU, int nV, Reference faceRef = null)
+        {
+            var surface = DividedSurface.Create(doc, faceRef ?? face.Reference);
+            surface.USpacingRule.SetLayoutFixedNumber(nU, SpacingRuleJustification.Center, 0.0, 0.0);
+            surface.VSpacingRule.SetLayoutFixedNumber(nV, SpacingRuleJustification.Center, 0.0, 0.0);
+            return surface;
+        }
+        /// <summary>
+        /// The points without the inner ones that lie within tol of the line through their
+        /// neighbours.
+        /// </summary>
+        public static List<XYZ> removeCollinerarPoints(this List<XYZ> pts, double tol = c_tol)
+        {
+            return GeomFunc.removeCollinerarPoints(pts, tol);
         }
     }
 }

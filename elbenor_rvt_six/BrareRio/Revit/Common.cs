@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
 using BrareRio.DB;
 
 namespace BrareRio.Revit
@@ -9,7 +13,7 @@ namespace BrareRio.Revit
     /// </summary>
     public static class Common
     {
-        public static void showErrorMsg(string mainInstruction, string title, string content, string expandedContent = "")
+        public static void showErrorMsg(string mainInstruction, string title, string content = "", string expandedContent = "")
         {
             BrareRio.UI.Dialogs.showErrorMsg(title, mainInstruction, content, expandedContent);
         }
@@ -54,6 +58,61 @@ namespace BrareRio.Revit
         public static bool hasExpired(string date, int days)
         {
             return getExpirationDays(date) <= days;
+        }
+        public static void showInfoMsg(string mainInstruction, string title, string content, string expandedContent = "")
+        {
+            new TaskDialog(title)
+            {
+                MainIcon = TaskDialogIcon.TaskDialogIconInformation,
+                MainInstruction = mainInstruction,
+                MainContent = content,
+                ExpandedContent = expandedContent
+            }.Show();
+        }
+
+        /// <summary>
+        /// Asks with a warning and the buttons; the button the user chose.
+        /// </summary>
+        public static TaskDialogResult getWarningRespond(string mainInstruction, string title, TaskDialogCommonButtons buttons, string content, string expandedContent)
+        {
+            return new TaskDialog(title)
+            {
+                MainIcon = TaskDialogIcon.TaskDialogIconWarning,
+                MainInstruction = mainInstruction,
+                MainContent = content,
+                ExpandedContent = expandedContent,
+                CommonButtons = buttons
+            }.Show();
+        }
+
+        /// <summary>
+        /// The symbol of the unit, as a length or angle label shows it.
+        /// </summary>
+        public static string GetUnitsAbbreviation(DisplayUnitType unit)
+        {
+            switch (unit)
+            {
+                case DisplayUnitType.DUT_METERS:
+                    return "m";
+                case DisplayUnitType.DUT_CENTIMETERS:
+                    return "cm";
+                case DisplayUnitType.DUT_MILLIMETERS:
+                    return "mm";
+                case DisplayUnitType.DUT_SQUARE_METERS:
+                    return "m²";
+                case DisplayUnitType.DUT_CUBIC_METERS:
+                    return "m³";
+                default:
+                    return unit.ToString();
+            }
+        }
+
+        /// <summary>
+        /// The document's elements of type T.
+        /// </summary>
+        public static List<T> collectElements<T>(this Document doc) where T : Element
+        {
+            return new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<Element>().OfType<T>().ToList();
         }
     }
 }

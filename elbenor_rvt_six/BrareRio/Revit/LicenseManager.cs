@@ -8,12 +8,13 @@ namespace BrareRio.Revit
     public class LicenseManager
     {
         /// <summary>
-        /// Success goes by two names, as the callers write it.
+        /// Success goes by three names, as the callers write it.
         /// </summary>
         public enum LicenseStatus
         {
             G_SUCCESS,
             Valid = G_SUCCESS,
+            Ok = G_SUCCESS,
             G_TRIAL,
             G_OTHER_ERROR
         }

@@ -5,14 +5,18 @@ namespace BrareRio.Revit
     /// </summary>
     public class SofPair<T1, T2>
     {
+        public SofPair()
+        {
+        }
+
         public SofPair(T1 first, T2 second)
         {
             First = first;
             Second = second;
         }
 
-        public T1 First { get; }
+        public T1 First { get; set; }
 
-        public T2 Second { get; }
+        public T2 Second { get; set; }
     }
 }

@@ -19,7 +19,7 @@ namespace BrareRio.Utils
             return isEqual(a, b, tol);
         }
 
-        public static bool isZero(double a, double tol = c_defaultTol)
+        public static bool isZero(this double a, double tol = c_defaultTol)
         {
             return isEqual(a, 0.0, tol);
         }
@@ -27,7 +27,7 @@ namespace BrareRio.Utils
         /// <summary>
         /// Greater by more than tol.
         /// </summary>
-        public static bool isGreater(double a, double b, double tol = c_defaultTol)
+        public static bool isGreater(this double a, double b, double tol = c_defaultTol)
         {
             return a > b + tol;
         }

@@ -14,7 +14,7 @@ namespace BrareRio.Revit.Geometry
         /// Drops each point that lies within tol of the last point kept, so the first point always
         /// stays and the last may go.
         /// </summary>
-        public static List<XYZ> preprocessAccordingRevitCurveTolerance(this List<XYZ> pts, double tol)
+        public static List<XYZ> preprocessAccordingRevitCurveTolerance(this List<XYZ> pts, double tol = 2.5602645572916664E-03)
         {
             var res = new List<XYZ>();
             foreach (var pt in pts)
@@ -56,6 +56,14 @@ namespace BrareRio.Revit.Geometry
         public static List<Curve> xyzSet2curveSet(IList<XYZ> pts, bool closed = false)
         {
             return CurveGeometryHelper.toCurveSet(pts, closed);
+        }
+
+        /// <summary>
+        /// The points of the curves in turn (see toPolyline).
+        /// </summary>
+        public static List<XYZ> curveSet2xyzSet(this IList<Curve> curves)
+        {
+            return curves.toPolyline();
         }
 
         /// <summary>
@@ -179,9 +187,10 @@ namespace BrareRio.Revit.Geometry
         /// Points along the curve by the rule's layout: Fixed gives both ends, FixedNumber that
         /// many points evenly spaced, FixedDistance a point every Distance from the start (the end
         /// too with BorderItems), MaximumSpacing and MinimumSpacing the fewest and the most even
-        /// gaps no longer and no shorter than Distance, both ends included.
+        /// gaps no longer and no shorter than Distance, both ends included. Distances are measured
+        /// along the curve on nSeg chords, and compared within tol.
         /// </summary>
-        public static List<XYZ> getCurvePoints(IGeoCurve curve, DistributionRule rule)
+        public static List<XYZ> getCurvePoints(IGeoCurve curve, DistributionRule rule, double tol = 1e-08, int nSeg = 1000)
         {
             var len = curve.length();
             var dists = new List<double>();
@@ -194,11 +203,11 @@ namespace BrareRio.Revit.Geometry
                     }
                     break;
                 case SpacingRuleLayout.FixedDistance:
-                    for (double d = 0; d <= len + GeomFunc_EPS; d += rule.Distance)
+                    for (double d = 0; d <= len + tol; d += rule.Distance)
                     {
                         dists.Add(Math.Min(d, len));
                     }
-                    if (rule.BorderItems && len - dists.Last() > GeomFunc_EPS)
+                    if (rule.BorderItems && len - dists.Last() > tol)
                     {
                         dists.Add(len);
                     }
@@ -207,8 +216,8 @@ namespace BrareRio.Revit.Geometry
                 case SpacingRuleLayout.MinimumSpacing:
                     var ratio = len / rule.Distance;
                     var n = rule.LayoutRule == SpacingRuleLayout.MaximumSpacing
-                        ? Math.Ceiling(ratio - GeomFunc_EPS)
-                        : Math.Floor(ratio + GeomFunc_EPS);
+                        ? Math.Ceiling(ratio - tol)
+                        : Math.Floor(ratio + tol);
                     n = Math.Max(1, n);
                     for (int i = 0; i <= n; ++i)
                     {
@@ -220,16 +229,41 @@ namespace BrareRio.Revit.Geometry
                     dists.Add(len);
                     break;
             }
-            return dists.Select(d => curve.evaluate(len > 0 ? d / len : 0)).ToList();
+            var steps = Math.Max(1, nSeg);
+            var chords = new List<double>() { 0.0 };
+            for (int i = 1; i <= steps; ++i)
+            {
+                chords.Add(chords.Last() + curve.evaluate((double)i / steps).DistanceTo(curve.evaluate((double)(i - 1) / steps)));
+            }
+            return dists.Select(d => curve.evaluate(parameterAtLength(chords, len > 0 ? d / len * chords.Last() : 0))).ToList();
+        }
+
+        /// <summary>
+        /// The normalized parameter at which the chords, cumulated from the start, reach the length.
+        /// </summary>
+        private static double parameterAtLength(List<double> chords, double length)
+        {
+            int steps = chords.Count - 1;
+            for (int i = 1; i <= steps; ++i)
+            {
+                if (chords[i] >= length || i == steps)
+                {
+                    var part = chords[i] - chords[i - 1];
+                    var f = part > 0 ? Math.Min(1.0, Math.Max(0.0, (length - chords[i - 1]) / part)) : 0.0;
+                    return (i - 1 + f) / steps;
+                }
+            }
+            return 0.0;
         }
 
         /// <summary>
         /// Starts the closed chain at the curve whose start point is nearest pt.
         /// </summary>
-        public static IEnumerable<Curve> arrangeWRTpoint(List<Curve> curves, XYZ pt)
+        public static IList<Curve> arrangeWRTpoint(IList<Curve> curves, XYZ pt)
         {
-            var first = curves.FindIndex(cv => cv == curves.MinBy(c => c.GetEndPoint(0).DistanceTo(pt)));
-            return curves.Skip(first).Concat(curves.Take(first));
+            var nearest = curves.MinBy(c => c.GetEndPoint(0).DistanceTo(pt));
+            var first = curves.IndexOf(nearest);
+            return curves.Skip(first).Concat(curves.Take(first)).ToList();
         }
         #endregion
 
@@ -243,11 +277,11 @@ namespace BrareRio.Revit.Geometry
         }
 
         /// <summary>
-        /// The directions make an acute angle.
+        /// The directions make an acute angle: their dot product exceeds tol.
         /// </summary>
-        public static bool hasSameSense(XYZ a, XYZ b)
+        public static bool hasSameSense(this XYZ a, XYZ b, double tol = 0)
         {
-            return a.DotProduct(b) > 0;
+            return a.DotProduct(b) > tol;
         }
 
         public static bool IsSameDirection(UV a, UV b)
@@ -296,7 +330,7 @@ namespace BrareRio.Revit.Geometry
         /// The curves' polyline in the coordinates of its own plane; tr maps the world into them
         /// (its inverse maps them back).
         /// </summary>
-        public static List<UV> projectCurves2Plane(List<Curve> curves, out Transform tr)
+        public static List<UV> projectCurves2Plane(this IList<Curve> curves, out Transform tr)
         {
             var pts = curves.toPolyline();
             var plane = Plane.CreateByNormalAndOrigin(GeometryHelper.calculateSurfaceNormal(pts), pts.First());
@@ -387,9 +421,10 @@ namespace BrareRio.Revit.Geometry
         /// <summary>
         /// The section of the solid in the plane taken from the part behind the plane, so its
         /// normal is the plane's normal. The solid is held in memory, so the document is not
-        /// needed for the cut.
+        /// needed for the cut, and the cut reaches the whole solid, whatever size the caller
+        /// gives it.
         /// </summary>
-        public static Face defineSolidFaceAt(Document doc, Solid solid, Plane plane)
+        public static Face defineSolidFaceAt(Document doc, Solid solid, Plane plane, double size = 0)
         {
             return defineFaceAt(solid, Plane.CreateByNormalAndOrigin(-plane.Normal, plane.Origin));
         }
@@ -519,12 +554,16 @@ namespace BrareRio.Revit.Geometry
             curves.drawCurves(doc);
         }
 
-        public static DirectShape createModelCurvesAsDirectShape(IList<Curve> curves, Document doc, BuiltInCategory category,
-            string appId, string appDataId)
+        /// <summary>
+        /// The curves as the shape of a new direct shape of the category, named by name.
+        /// </summary>
+        public static DirectShape createModelCurvesAsDirectShape(this IEnumerable<Curve> curves, Document doc, BuiltInCategory category = BuiltInCategory.OST_Lines,
+            string appId = "ApplicationId", string appDataId = "Id_", string name = "")
         {
             var ds = DirectShape.CreateElement(doc, new ElementId(category));
             ds.ApplicationId = appId;
             ds.ApplicationDataId = appDataId;
+            ds.Name = name;
             ds.SetShape(curves.Cast<GeometryObject>().ToList());
             return ds;
         }
@@ -598,6 +637,410 @@ namespace BrareRio.Revit.Geometry
                 res = GeomFunc.matchTransformation(res.BasisZ, XYZ.BasisZ, res.Origin).Multiply(res);
             }
             return res;
+        }
+        #endregion
+
+        #region Reinforcement curves
+        /// <summary>
+        /// An orthonormal frame at the origin whose X axis is the direction.
+        /// </summary>
+        public static Transform createOrthoNormalSystem(this XYZ direction)
+        {
+            var x = direction.Normalize();
+            var y = (Math.Abs(x.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX).CrossProduct(x).Normalize();
+            var res = Transform.Identity;
+            res.BasisX = x;
+            res.BasisY = y;
+            res.BasisZ = x.CrossProduct(y);
+            return res;
+        }
+
+        /// <summary>
+        /// The point moved by dist along the direction.
+        /// </summary>
+        public static XYZ OffsetPoint(XYZ pt, XYZ direction, double dist)
+        {
+            return pt + direction.Normalize() * dist;
+        }
+
+        /// <summary>
+        /// All points lie within tol of one plane; three or fewer, or points on one line, always do.
+        /// </summary>
+        public static bool arePointsCoplanar(IList<XYZ> pts, double tol)
+        {
+            if (pts.Count <= 3)
+            {
+                return true;
+            }
+            var p0 = pts.First();
+            var p1 = pts.MaxBy(pt => pt.DistanceTo(p0));
+            var dir = (p1 - p0).Normalize();
+            var p2 = pts.MaxBy(pt => (pt - p0).CrossProduct(dir).GetLength());
+            var normal = (p1 - p0).CrossProduct(p2 - p0);
+            if (dir.IsZeroLength() || (p2 - p0).CrossProduct(dir).GetLength() <= tol || normal.IsZeroLength())
+            {
+                return true;
+            }
+            normal = normal.Normalize();
+            return pts.All(pt => Math.Abs((pt - p0).DotProduct(normal)) <= tol);
+        }
+
+        /// <summary>
+        /// The tessellation points of all curves lie within tol of one plane.
+        /// </summary>
+        public static bool areCurvesCoplanar(this IList<Curve> curves, double tol = 1e-08)
+        {
+            return arePointsCoplanar(curves.SelectMany(cv => cv.Tessellate()).ToList(), tol);
+        }
+
+        /// <summary>
+        /// The lines lie on one straight line; a missing line fails.
+        /// </summary>
+        public static bool areCollinear(IEnumerable<Line> lines, double tol = 1e-08)
+        {
+            var list = lines.ToList();
+            if (list.Any(ln => ln == null))
+            {
+                return false;
+            }
+            if (!list.Any())
+            {
+                return true;
+            }
+            var origin = list.First().GetEndPoint(0);
+            var dir = list.First().Direction;
+            return list.All(ln => ln.Direction.CrossProduct(dir).GetLength() <= tol &&
+                Enumerable.Range(0, 2).All(i => (ln.GetEndPoint(i) - origin).CrossProduct(dir).GetLength() <= tol));
+        }
+
+        /// <summary>
+        /// The curve lies within tol of its chord, and the chord is relLength times the curve's
+        /// length within lengthTol of it.
+        /// </summary>
+        public static bool isAlmostLine(this Curve cv, double tol, double relLength, double lengthTol)
+        {
+            var chord = cv.GetEndPoint(0).DistanceTo(cv.GetEndPoint(1));
+            return Math.Abs(chord - relLength * cv.Length) <= lengthTol * Math.Max(1.0, cv.Length) &&
+                cv.Tessellate().ToList().isAlmostLine(tol);
+        }
+
+        /// <summary>
+        /// Each curve replaced by the lines through its tessellation points.
+        /// </summary>
+        public static List<Curve> curves2lines(this IList<Curve> curves)
+        {
+            return xyzSet2curveSet(curves.toPolyline().preprocessAccordingRevitCurveTolerance(ShortCurveTolerance));
+        }
+
+        /// <summary>
+        /// Lines that keep within tol (a share of each curve's length when relative) of the
+        /// curves; lines stay as they are.
+        /// </summary>
+        public static IList<Curve> toLines(this IList<Curve> curves, double tol, bool isRelative)
+        {
+            var res = new List<Curve>();
+            foreach (var cv in curves)
+            {
+                res.AddRange(toLines(cv, tol, isRelative));
+            }
+            return res;
+        }
+
+        public static IList<Curve> toLines(this Curve curve, double tol, bool isRelative)
+        {
+            if (curve is Line)
+            {
+                return new List<Curve>() { curve };
+            }
+            var dev = isRelative ? tol * curve.Length : tol;
+            var parms = new List<double>() { 0.0, 1.0 };
+            for (int i = 0; i + 1 < parms.Count && parms.Count < 4096;)
+            {
+                double a = parms[i], b = parms[i + 1];
+                XYZ pa = curve.Evaluate(a, true), pb = curve.Evaluate(b, true), mid = curve.Evaluate(0.5 * (a + b), true);
+                var chord = (pb - pa).Normalize();
+                var deviation = chord.IsZeroLength() ? mid.DistanceTo(pa) : (mid - pa).CrossProduct(chord).GetLength();
+                if (deviation > dev && mid.DistanceTo(pa) > ShortCurveTolerance)
+                {
+                    parms.Insert(i + 1, 0.5 * (a + b));
+                }
+                else
+                {
+                    ++i;
+                }
+            }
+            return xyzSet2curveSet(parms.Select(t => curve.Evaluate(t, true)).ToList().preprocessAccordingRevitCurveTolerance(ShortCurveTolerance));
+        }
+
+        /// <summary>
+        /// Joins each run of neighbouring lines that lie on one straight line into one line.
+        /// </summary>
+        public static List<Curve> removeCollinerarCurves(List<Curve> curves, double tol = 1e-08)
+        {
+            var res = new List<Curve>();
+            foreach (var cv in curves)
+            {
+                var last = res.LastOrDefault() as Line;
+                if (last != null && cv is Line && areCollinear(new[] { last, (Line)cv }, tol) &&
+                    last.GetEndPoint(1).IsAlmostEqualTo(cv.GetEndPoint(0), tol) && last.Direction.DotProduct(((Line)cv).Direction) > 0)
+                {
+                    res[res.Count - 1] = Line.CreateBound(last.GetEndPoint(0), cv.GetEndPoint(1));
+                }
+                else
+                {
+                    res.Add(cv);
+                }
+            }
+            return res;
+        }
+
+        public static IList<Curve> removeCollinerarCurves(this IList<Curve> curves, double tol = 1e-08)
+        {
+            return removeCollinerarCurves(curves.ToList(), tol);
+        }
+
+        /// <summary>
+        /// Lines and arcs that keep within tol (a share of each curve's length when relative) of
+        /// the curves; lines and arcs stay as they are, other curves are split into the longest
+        /// runs of their points that a line or an arc follows.
+        /// </summary>
+        public static List<Curve> toBasicCurves(this IList<Curve> curves, double tol, bool isRelative)
+        {
+            var res = new List<Curve>();
+            foreach (var cv in curves)
+            {
+                res.AddRange(toBasicCurves(cv, tol, isRelative));
+            }
+            return res;
+        }
+
+        public static List<Curve> toBasicCurves(this Curve curve, double tol, bool isRelative)
+        {
+            if (curve is Line || curve is Arc)
+            {
+                return new List<Curve>() { curve };
+            }
+            var dev = Math.Max(isRelative ? tol * curve.Length : tol, GeomFunc_EPS);
+            var pts = toLines(curve, 0.1 * dev, false).toPolyline();
+            var res = new List<Curve>();
+            int start = 0;
+            while (start < pts.Count - 1)
+            {
+                int end = start + 1;
+                Curve best = Line.CreateBound(pts[start], pts[end]);
+                for (int k = start + 2; k < pts.Count; ++k)
+                {
+                    var run = pts.GetRange(start, k - start + 1);
+                    if (run.isAlmostLine(dev))
+                    {
+                        best = Line.CreateBound(run.First(), run.Last());
+                    }
+                    else if (run.isAlmostArc(dev))
+                    {
+                        best = Arc.Create(run.First(), run.Last(), run[run.Count / 2]);
+                    }
+                    else
+                    {
+                        break;
+                    }
+                    end = k;
+                }
+                res.Add(best);
+                start = end;
+            }
+            return res;
+        }
+
+        /// <summary>
+        /// A curve through each set of points (see approximateCurve); with tryInPlane, a set that
+        /// lies within inPlaneTol of a plane is first moved into it.
+        /// </summary>
+        public static List<Curve> approximateCurves(List<List<XYZ>> pointSets, double tol, bool tryInPlane, double inPlaneTol)
+        {
+            var res = new List<Curve>();
+            foreach (var set in pointSets)
+            {
+                var pts = set;
+                if (tryInPlane && set.Count > 2 && arePointsCoplanar(set, inPlaneTol))
+                {
+                    var normal = GeometryHelper.calculateSurfaceNormal(set);
+                    if (!normal.IsZeroLength())
+                    {
+                        pts = orthoProjectIntoPlane(set, Plane.CreateByNormalAndOrigin(normal, set.First()));
+                    }
+                }
+                var cv = pts.approximateCurve(tol, false, Math.Max(tol, inPlaneTol));
+                if (cv != null)
+                {
+                    res.Add(cv);
+                }
+            }
+            return res;
+        }
+
+        public static List<XYZ> orthoProjectIntoPlane(List<XYZ> pts, Plane plane)
+        {
+            return pts.Select(pt => GeometryHelper.orthoProjectIntoPlane(plane, pt)).ToList();
+        }
+
+        /// <summary>
+        /// The curves moved into the plane normal to normal through the start of the first.
+        /// </summary>
+        public static IList<Curve> computeSequenceIn2Dspace(IList<Curve> curves, XYZ normal)
+        {
+            if (!curves.Any() || normal == null || normal.IsZeroLength())
+            {
+                return curves;
+            }
+            return ProjectToPlane(curves.ToList(), Plane.CreateByNormalAndOrigin(normal, curves.First().GetEndPoint(0)));
+        }
+        #endregion
+
+        #region Fillets
+        /// <summary>
+        /// The corner where the two lines meet, found on their infinite lines; null when they are
+        /// parallel.
+        /// </summary>
+        private static XYZ cornerOf(Line ln0, Line ln1)
+        {
+            XYZ d0 = ln0.Direction, d1 = ln1.Direction, w = ln0.GetEndPoint(0) - ln1.GetEndPoint(0);
+            double b = d0.DotProduct(d1), det = 1 - b * b;
+            if (det <= GeomFunc_EPS)
+            {
+                return null;
+            }
+            double t = (b * d1.DotProduct(w) - d0.DotProduct(w)) / det;
+            return ln0.GetEndPoint(0) + d0 * t;
+        }
+
+        /// <summary>
+        /// The lengths of the straight parts that a fillet of the given radius leaves of the two
+        /// lines meeting at a corner; null when they are not two lines or run in one direction.
+        /// </summary>
+        public static List<double> computefilletArcLengths(Curve cv0, Curve cv1, double radius, XYZ normal)
+        {
+            var ln0 = cv0 as Line;
+            var ln1 = cv1 as Line;
+            var corner = ln0 == null || ln1 == null ? null : cornerOf(ln0, ln1);
+            if (corner == null)
+            {
+                return null;
+            }
+            var angle = ln0.Direction.AngleTo(ln1.Direction);
+            var cut = radius * Math.Tan(0.5 * angle);
+            return new List<double>() { ln0.GetEndPoint(0).DistanceTo(corner) - cut, corner.DistanceTo(ln1.GetEndPoint(1)) - cut };
+        }
+
+        /// <summary>
+        /// The two lines meeting at a corner, shortened, with the arc of the given radius that
+        /// joins them tangentially between; null when they are not two lines, run in one direction
+        /// or are too short for the arc.
+        /// </summary>
+        public static List<Curve> filletArc(Curve cv0, Curve cv1, double radius, XYZ normal)
+        {
+            var lengths = computefilletArcLengths(cv0, cv1, radius, normal);
+            if (lengths == null || lengths.Any(len => len <= ShortCurveTolerance) || radius <= GeomFunc_EPS)
+            {
+                return null;
+            }
+            Line ln0 = (Line)cv0, ln1 = (Line)cv1;
+            var corner = cornerOf(ln0, ln1);
+            var cut = radius * Math.Tan(0.5 * ln0.Direction.AngleTo(ln1.Direction));
+            var p0 = corner - ln0.Direction * cut;
+            var p1 = corner + ln1.Direction * cut;
+            var bisector = (ln1.Direction - ln0.Direction).Normalize();
+            var center = corner + bisector * Math.Sqrt(cut * cut + radius * radius);
+            var mid = center + (corner - center).Normalize() * radius;
+            return new List<Curve>() { Line.CreateBound(ln0.GetEndPoint(0), p0), Arc.Create(p0, p1, mid), Line.CreateBound(p1, ln1.GetEndPoint(1)) };
+        }
+
+        public static List<Curve> roundIntersection(Line ln0, Line ln1, double radius)
+        {
+            return filletArc(ln0, ln1, radius, null);
+        }
+
+        /// <summary>
+        /// The lines before and after the arc, run on to meet at their corner; null when they are
+        /// not lines or are parallel.
+        /// </summary>
+        public static List<Curve> unfilletArc(Curve prev, Arc arc, Curve next)
+        {
+            var ln0 = prev as Line;
+            var ln1 = next as Line;
+            var corner = ln0 == null || ln1 == null || arc == null ? null : cornerOf(ln0, ln1);
+            if (corner == null)
+            {
+                return null;
+            }
+            return new List<Curve>() { Line.CreateBound(ln0.GetEndPoint(0), corner), Line.CreateBound(corner, ln1.GetEndPoint(1)) };
+        }
+        #endregion
+
+        #region Boxes, solids and transforms
+        /// <summary>
+        /// The box, in the frame's coordinates, around the curves' tessellation points.
+        /// </summary>
+        public static BoundingBoxXYZ getOrientedBoundingBox(this IEnumerable<Curve> curves, Transform frame)
+        {
+            var inverse = frame.Inverse;
+            var pts = curves.SelectMany(cv => cv.Tessellate()).Select(inverse.OfPoint).ToList();
+            return new BoundingBoxXYZ()
+            {
+                Transform = frame,
+                Min = new XYZ(pts.Min(pt => pt.X), pts.Min(pt => pt.Y), pts.Min(pt => pt.Z)),
+                Max = new XYZ(pts.Max(pt => pt.X), pts.Max(pt => pt.Y), pts.Max(pt => pt.Z))
+            };
+        }
+
+        /// <summary>
+        /// The sides of the box's bottom rectangle in world coordinates; sides too short for a line
+        /// are left out.
+        /// </summary>
+        public static List<Line> getBoundingBoxBorders(BoundingBoxXYZ box)
+        {
+            var z = box.Min.Z;
+            var corners = new List<XYZ>()
+            {
+                new XYZ(box.Min.X, box.Min.Y, z), new XYZ(box.Max.X, box.Min.Y, z),
+                new XYZ(box.Max.X, box.Max.Y, z), new XYZ(box.Min.X, box.Max.Y, z)
+            }.Select(box.Transform.OfPoint).ToList();
+            var res = new List<Line>();
+            for (int i = 0; i < corners.Count; ++i)
+            {
+                var next = corners[(i + 1) % corners.Count];
+                if (corners[i].DistanceTo(next) > ShortCurveTolerance)
+                {
+                    res.Add(Line.CreateBound(corners[i], next));
+                }
+            }
+            return res;
+        }
+
+        /// <summary>
+        /// A solid with a hole through it: some face has more than one edge loop.
+        /// </summary>
+        public static bool isHollowSolid(Solid solid)
+        {
+            return solid.Faces.Cast<Face>().Any(fc => fc.EdgeLoops.Size > 1);
+        }
+
+        /// <summary>
+        /// The face of the solid whose reference has the stable representation; null when none
+        /// has.
+        /// </summary>
+        public static Face searchFaceInSolid(Document doc, Solid solid, string stableRepresentation)
+        {
+            return solid.Faces.Cast<Face>().FirstOrDefault(fc => fc.Reference != null && fc.Reference.ConvertToStableRepresentation(doc) == stableRepresentation);
+        }
+
+        /// <summary>
+        /// The motion that turns the Z axis of from onto that of to and moves its origin onto to's
+        /// origin.
+        /// </summary>
+        public static Transform matchTransformationWrtZ(Transform from, Transform to)
+        {
+            var rotation = matchTransformation(from.BasisZ, to.BasisZ, XYZ.Zero);
+            return Transform.CreateTranslation(to.Origin - rotation.OfPoint(from.Origin)).Multiply(rotation);
         }
         #endregion
     }

@@ -22,5 +22,13 @@ namespace BrareRio.Revit.Geometry
         IList<XYZ> tessellate();
 
         CurveLoop toCurveLoop();
+        XYZ getEndPoint(int idx);
+
+        IGeoCurve createReversed();
+
+        /// <summary>
+        /// The part of the curve from parameter p0 to p1.
+        /// </summary>
+        IGeoCurve createBound(double p0, double p1);
     }
 }

@@ -58,5 +58,21 @@ namespace BrareRio.Revit.Geometry
         {
             return CurveLoop.Create(new List<Curve>() { m_curve });
         }
+        public XYZ getEndPoint(int idx)
+        {
+            return m_curve.GetEndPoint(idx);
+        }
+
+        public IGeoCurve createReversed()
+        {
+            return create(m_curve.CreateReversed());
+        }
+
+        public IGeoCurve createBound(double p0, double p1)
+        {
+            var part = m_curve.Clone();
+            part.MakeBound(m_curve.ComputeRawParameter(p0), m_curve.ComputeRawParameter(p1));
+            return create(part);
+        }
     }
 }

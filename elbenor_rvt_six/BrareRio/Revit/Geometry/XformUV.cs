@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
 
 namespace BrareRio.Revit.Geometry
@@ -31,6 +33,35 @@ namespace BrareRio.Revit.Geometry
             var inv = new XformUV(iu, iv, new UV(0, 0));
             var o = inv.apply(m_origin);
             return new XformUV(iu, iv, new UV(-o.U, -o.V));
+        }
+        public static XformUV rotation(double angle)
+        {
+            return new XformUV(new UV(System.Math.Cos(angle), System.Math.Sin(angle)), new UV(-System.Math.Sin(angle), System.Math.Cos(angle)), new UV(0, 0));
+        }
+
+        public static XformUV translation(UV offset)
+        {
+            return new XformUV(new UV(1, 0), new UV(0, 1), offset);
+        }
+
+        public static XformUV scale(double su, double sv)
+        {
+            return new XformUV(new UV(su, 0), new UV(0, sv), new UV(0, 0));
+        }
+
+        /// <summary>
+        /// This map after other: other is applied first.
+        /// </summary>
+        public XformUV multiply(XformUV other)
+        {
+            var o = apply(other.m_origin);
+            var u = apply(other.m_origin + other.m_basisU) - o;
+            var v = apply(other.m_origin + other.m_basisV) - o;
+            return new XformUV(u, v, o);
+        }
+        public List<UV> apply(IEnumerable<UV> pts)
+        {
+            return pts.Select(apply).ToList();
         }
     }
 }

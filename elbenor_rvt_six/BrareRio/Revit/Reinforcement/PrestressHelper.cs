@@ -1,0 +1,50 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using BrareRio.DBUtils;
+
+namespace BrareRio.Revit.Reinforcement
+{
+    /// <summary>
+    /// Marks bar types and bars as prestressing tendons. The mark is a flag in the element's
+    /// dictionary; setting it needs a started transaction.
+    /// </summary>
+    public static class PrestressHelper
+    {
+        private const string c_tendonKey = "BrareRio_Tendon";
+
+        /// <summary>
+        /// True when the document can take tendon marks now, that is while a transaction is
+        /// started.
+        /// </summary>
+        public static bool createTendonParameter(Document doc)
+        {
+            return doc.IsModifiable;
+        }
+
+        public static bool isTendon(Element elem)
+        {
+            bool isTendon;
+            return new ElementDictionaryAccess(elem).deserializeFromDictionary(c_tendonKey, out isTendon) && isTendon;
+        }
+
+        public static bool markAsTendon(Element elem)
+        {
+            return mark(elem, true);
+        }
+
+        public static bool markAsRebar(Element elem)
+        {
+            return mark(elem, false);
+        }
+
+        private static bool mark(Element elem, bool isTendon)
+        {
+            if (elem == null || !elem.Document.IsModifiable)
+            {
+                return false;
+            }
+            new ElementDictionaryAccess(elem).serializeToDictionary(c_tendonKey, isTendon);
+            return true;
+        }
+    }
+}
