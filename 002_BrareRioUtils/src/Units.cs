@@ -51,7 +51,7 @@ namespace BrareRio.Utils
         /// <summary>
         /// Convert from internal units to meter.
         /// </summary>
-        public static double ft2m(double val)
+        public static double ft2m(this double val)
         {
             // Example: 10 internal feet give 3.048 meters.
             return Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(
@@ -83,7 +83,7 @@ namespace BrareRio.Utils
         /// <summary>
         /// Convert meter to internal units
         /// </summary>
-        public static double m2ft(double val)
+        public static double m2ft(this double val)
         {
             return Autodesk.Revit.DB.UnitUtils.ConvertToInternalUnits(
                 val, Autodesk.Revit.DB.DisplayUnitType.DUT_METERS);
@@ -178,7 +178,7 @@ namespace BrareRio.Utils
         /// Convert deg to rad.
         /// </summary>
         /// <param name="deg">Angle in deg.</param>
-        public static double deg2rad(double deg)
+        public static double deg2rad(this double deg)
         {
             // Example: 90 gives Math.PI / 2, about 1.5708.
             return (deg / 180.0) * Math.PI;

@@ -178,7 +178,7 @@ namespace BrareRio.Revit.Reinforcement
 
         #region ElementFunctions
 
-        public static List<RvtSt.RebarBarType> findRebarTypes(RvtDB.Document revitDoc)
+        public static List<RvtSt.RebarBarType> findRebarTypes(this RvtDB.Document revitDoc)
         {
             List<RvtSt.RebarBarType> rebarBarTypes = new List<RvtSt.RebarBarType>();
             RvtDB.FilteredElementCollector fElem = new RvtDB.FilteredElementCollector(revitDoc);

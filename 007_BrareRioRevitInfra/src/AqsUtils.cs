@@ -10,7 +10,7 @@ namespace BrareRio.Revit.Infra
         /// Returns null when the key is missing from the journal or the Base64 payload does not
         /// deserialize; the failure is logged and asserted, not thrown.
         /// </summary>
-        internal static T getReplayData<T>(ExternalCommandBase command, string key) where T : class
+        internal static T getReplayData<T>(this ExternalCommandBase command, string key) where T : class
         {
             string json_str;
             if (command.RevitJournalData.TryGetValue(key, out json_str) == false)
@@ -35,7 +35,7 @@ namespace BrareRio.Revit.Infra
         /// lacks the key.
         /// </summary>
         internal static void writeReplayDataToJournal<T>(
-            ExternalCommandBase command, 
+            this ExternalCommandBase command, 
             string key,
             T data) where T : class
         {

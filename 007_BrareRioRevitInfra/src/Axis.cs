@@ -4,22 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using BrareRio.AcRevitServer;
 using BrareRio.DB;
 using BrareRio.Geometry;
-using BrareRio.Model.Bridge;
-using BrareRio.Model.FEA;
 using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Infra.Dialogs;
-using BrareRio.Revit.StructureModel;
-using BrareRio.Revit.StructureModel.Analysis;
-using BrareRio.Revit.StructureModel.Bridge;
-using BrareRio.Revit.StructureModel.Infra;
 using BrareRio.Revit;
 using BrareRio.DBUtils;
 using BrareRio.Utils;
-using BrareRio.Revit.Infra.Dialogs.ScriptEditor;
-using BrareRio.DBUtils.DataAccess;
 using bridge = brarerio.model.bridge;
 #endregion
 

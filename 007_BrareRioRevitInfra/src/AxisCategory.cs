@@ -15,6 +15,8 @@ namespace BrareRio.Revit.Infra
         Associated = 1 << 2,
         Rail = Associated | (1 << 4),
         Constrained = Associated | (1 << 5),
-        BetweenPlacements = Associated | (1 << 6)
+        BetweenPlacements = Associated | (1 << 6),
+        None = Undefined,
+        Default = Main
     }
 }

@@ -10,9 +10,8 @@ using Autodesk.Revit.UI.Selection;
 using BrareRio.DB;
 using BrareRio.DBUtils;
 using BrareRio.Revit.Infra.Dialogs;
-using BrareRio.Revit.Infra.Utils;
 using static BrareRio.ExternalCommandBase;
-using BrareRio.Revit.Common;
+using static BrareRio.Revit.Common;
 using BDB = brarerio.model.bridge;
 
 namespace BrareRio.Revit.Infra
@@ -25,7 +24,7 @@ namespace BrareRio.Revit.Infra
         /// <summary>
         /// These are the axis kinds the user may pick as the target of a component.
         /// </summary>
-        private AxisCategory Categories => AxisCategory.Main | AxisCategory.Dependent | AxisCategory.Rail | AxisCategory.Constrained | AxisCategory.BetweenPlacements;
+        private AxisCategory Categories => Infra.AxisCategory.Main | Infra.AxisCategory.Dependent | Infra.AxisCategory.Rail | Infra.AxisCategory.Constrained | Infra.AxisCategory.BetweenPlacements;
         internal const string s_ComponentDataKey = "BRARERIO_SIX_AXIS_COMPONENT_DATA";
 
         private List<Family> m_allAdaptive;

@@ -2,7 +2,7 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using BrareRio.Analysis.Import;
 using BrareRio.Analysis.Import.Dialogs;
-using BrareRio.Analysis.Import.Dialogs.TaskReporterWindow;
+using static BrareRio.Analysis.Import.Dialogs.TaskReporterWindow;
 using BrareRio.DBUtils;
 using BrareRio.Revit.ExtensionMethods;
 using System;

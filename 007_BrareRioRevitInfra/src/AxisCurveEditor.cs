@@ -7,14 +7,12 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using BrareRio.Analysis;
-using BrareRio.Common.AxisCollector;
 using BrareRio.DBUtils;
 using static BrareRio.ExternalCommandBase;
 using BrareRio.Geometry;
 using BrareRio.Revit;
 using BrareRio.Revit.Geometry;
 using brarerio.model.bridge;
-using BrareRio.Revit.Geometry.Surface;
 using Polgon3d = System.Collections.Generic.List<BrareRio.Geometry.Point3d>;
 using PolGon2d = System.Collections.Generic.List<BrareRio.Geometry.Point2d>;
 
@@ -283,8 +281,8 @@ namespace BrareRio.Revit.Infra
                     // The first placement's orientation decides the parametrization direction;
                     // with no placements it counts as forward.
                     ParametrizationMode pm = (axis.placements.FirstOrDefault()?.default_orientation ?? PlacementOrientation.forward) == PlacementOrientation.forward
-                        ? ParametrizationMode.AsBridgeAxis
-                        : ParametrizationMode.AnitBridgeAxis;
+                        ? ParametrizationMode.UniformDistribution
+                        : ParametrizationMode.HorizontalProjection;
                     Curve3d newGeo = InfraCurveFactory.CreateAsGeoCurve(cg, pm);
                     var oldGeo = InfraCurveFactory.computeSofGeoCurve(axis.geometry);
                     var exIntrvl = Interval.create(oldGeo.domain().minVal(), oldGeo.domain().maxVal());

@@ -1,7 +1,6 @@
 using BrareRio.Analysis;
 using BrareRio.DBUtils;
 using static BrareRio.ExternalCommandBase;
-using BrareRio.Revit.Geometry.Surface;
 using Polgon3d = System.Collections.Generic.List<BrareRio.Geometry.Point3d>;
 using PolGon2d = System.Collections.Generic.List<BrareRio.Geometry.Point2d>;
 using BrareRio.Revit;

@@ -3,8 +3,6 @@ using Autodesk.Revit.DB;
 using brarerio.model.bridge;
 using BrareRio.Analysis;
 using static BrareRio.ExternalCommandBase;
-using BrareRio.GE;
-using BrareRio.LoggingService;
 using static BrareRio.Revit.Common;
 using System;
 using System.Collections.Generic;
@@ -21,13 +19,13 @@ namespace BrareRio.Revit.Infra {
         /// Family documents also use GenericModel in the style getters, so as long as this stays
         /// GenericModel both document kinds put axis line styles under the same parent category.
         /// </summary>
-        public static readonly BuiltInCategory AxisCategory = BuiltInCategory.OST_GenericModel;
+        public const BuiltInCategory AxisCategory = BuiltInCategory.OST_GenericModel;
 
         protected List<DirectShape> m_allDirectShapes;
         protected List<GraphicsStyle> m_allGraphicsStyles;
         protected List<Tuple<Axis, Element>> m_allAxes;
 
-        internal static readonly string GeoID = "Axis_InfraX";
+        internal const string GeoID = "Axis_InfraX";
         internal static readonly string DependentAxisGeoID = "Dependent_Axis_InfraX";
 
         internal const string s_GraphicsStyle_MainAxis = "BrareRio-Axis-Main";

@@ -20,15 +20,14 @@ namespace BrareRio.Revit.Infra
   using DBUtils;
   using Dialogs;
   using Geometry;
-  using ExternalCommandBase;
+  using static ExternalCommandBase;
 
   using brarerio.model.bridge;
-  using brarerio.model.fea_project;
   using brarerio.model;
-  using brarerio.model.units;
   using brarerio.model.geometry;
 
   using BrareRio.Revit.ExtensionMethods;
+  using Placement = BrareRio.Analysis.Placement;
 
   [HelpResource("https://docs.example/documentation/2020/en/bridge_modeler/cmdref/create/axis.html", "en", true, HelpResourceAttribute.HelpResourceType.HTML)]
   [HelpResource("https://docs.example/documentation/2020/de/bridge_modeler/cmdref/create/axis.html", "de", false, HelpResourceAttribute.HelpResourceType.HTML)]

@@ -53,7 +53,7 @@ namespace BrareRio.Revit.Infra
             var sourceType = defineSource(filePath);
 
             // Only a CDB target is exported; every other source type fails without a message.
-            return sourceType == SourceType.CDB ? runExportEngine(filePath, ref message) : Result.Failed;
+            return sourceType == ImportAxis.SourceType.CDB ? runExportEngine(filePath, ref message) : Result.Failed;
         }
 
         private Result runExportEngine(string filePath, ref string message)

@@ -15,7 +15,7 @@ namespace BrareRio.Revit.Infra
         private CabdExportEngine              m_engine     = null;
         private readonly CabdExportEngine.CabdExportData  m_data;
 
-        public CabdExportManager(Application app, CabdExportEngine.CabdExportData data):base(app, data.Document) 
+        public CabdExportManager(Autodesk.Revit.ApplicationServices.Application app, CabdExportEngine.CabdExportData data):base(app, data.Document) 
         {
             m_data = data;
         }

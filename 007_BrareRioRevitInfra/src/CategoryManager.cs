@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using BrareRio.Revit.ExtensionMethods;
-using BrareRio.Localization;
 
 namespace BrareRio.Revit.Infra
 {

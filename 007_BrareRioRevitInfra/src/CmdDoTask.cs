@@ -19,6 +19,7 @@ using BrareRio.Utils;
 using BrareRio.Revit.Infra.Dialogs;
 using brarerio.model.bridge;
 using brarerio.model.geometry;
+using Point3d = BrareRio.Geometry.Point3d;
 
 namespace BrareRio.Revit.Infra
 {

@@ -1,7 +1,7 @@
 using Autodesk.Revit.DB;
 using BrareRio.Analysis;
-using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
-using BrareRio.Application;
+using static BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
+using static BrareRio.Application;
 using BrareRio.DBUtils;
 using BrareRio.Geometry;
 using BrareRio.Revit;
@@ -12,6 +12,7 @@ using brarerio.model.geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Placement = brarerio.model.bridge.Placement;
 
 namespace BrareRio.Revit.Infra
 {

@@ -2,13 +2,11 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using BrareRio.Revit.ExtensionMethods;
-using BrareRio.Revit.IO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using BrareRio.Analysis.Import;
 using BrareRio.DBUtils;
-using BrareRio.Revit.Categories;
 using Bond;
 
 namespace BrareRio.Revit.Infra

@@ -1,14 +1,9 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using BrareRio.Analysis.Import;
-using BrareRio.Data;
-using BrareRio.Exceptions;
 using BrareRio.Geometry;
-using BrareRio.RVT.AnalyticalModel;
-using BrareRio.Utils.Extensions;
 using brarerio.model.bridge;
 using brarerio.model.geometry;
-using brarerio.model.story;
 using System;
 using System.Collections.Generic;
 using System.Linq;

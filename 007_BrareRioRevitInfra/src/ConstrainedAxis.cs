@@ -12,19 +12,15 @@ using Autodesk.Revit.UI.Selection;
 
 using BrareRio.Geometry;
 using BrareRio.Utils;
-using BrareRio.Model;
 using BrareRio.DBUtils;
-using BrareRio.Analysis.Import.CabdModel;
+using static BrareRio.Analysis.Import.CabdModel;
 
 using BrareRio.Revit.ExtensionMethods;
 using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Dialogs;
-using BrareRio.Revit.Dialogs.Wpf;
 
 using GeometryApi      = brarerio.model.geometry;
 using BridgeApi        = brarerio.model.bridge;
-using FeaProject       = brarerio.model.project.fea;
-using Track            = BrareRio.Geometry.Path2d<BrareRio.Revit.Geometry.DifferentialGeometryExtend>;
 using System.Windows.Controls;
 
 namespace BrareRio.Revit.Infra
@@ -36,7 +32,7 @@ namespace BrareRio.Revit.Infra
 
         private AxisCategory Categories
         {
-            get { return AxisCategory.Main | AxisCategory.Constrained | AxisCategory.BetweenPlacements; }
+            get { return Infra.AxisCategory.Main | Infra.AxisCategory.Constrained | Infra.AxisCategory.BetweenPlacements; }
         }
 
         protected override string getReplayStorageKey()
@@ -44,7 +40,7 @@ namespace BrareRio.Revit.Infra
 
         protected override Element getTargetElement()
         {
-            Element axis = AxisModeler.selectModelAxis(m_UIDocument, AxisCategory.Main | AxisCategory.Constrained, null);
+            Element axis = AxisModeler.selectModelAxis(m_UIDocument, Infra.AxisCategory.Main | Infra.AxisCategory.Constrained, null);
             if (axis == null)
                 return null;
 
@@ -216,7 +212,7 @@ namespace BrareRio.Revit.Infra
 
         private AxisCategory Categories
         {
-            get { return AxisCategory.Main | AxisCategory.Constrained | AxisCategory.BetweenPlacements; }
+            get { return Infra.AxisCategory.Main | Infra.AxisCategory.Constrained | Infra.AxisCategory.BetweenPlacements; }
         }
 
         protected override string getReplayStorageKey()
@@ -419,7 +415,7 @@ namespace BrareRio.Revit.Infra
     [Transaction(TransactionMode.Manual)]
     public class UnconstrainAxis : EditAxis
     {
-        protected override AxisCategory GetAssociatedAxisCategory() { return AxisCategory.Main; }
+        protected override AxisCategory GetAssociatedAxisCategory() { return Infra.AxisCategory.Main; }
 
         protected override ChangeType getChangeType()
         {
@@ -428,7 +424,7 @@ namespace BrareRio.Revit.Infra
 
         protected override Element getTargetElement()
         {
-            Element axis = AxisModeler.selectModelAxis(m_UIDocument, AxisCategory.Rail | AxisCategory.Constrained | AxisCategory.BetweenPlacements, null);
+            Element axis = AxisModeler.selectModelAxis(m_UIDocument, Infra.AxisCategory.Rail | Infra.AxisCategory.Constrained | Infra.AxisCategory.BetweenPlacements, null);
             if (axis == null)
                 return null;
             
@@ -465,7 +461,7 @@ namespace BrareRio.Revit.Infra
             // Once unconstrained, the axis is stored as a main axis, matching
             // GetAssociatedAxisCategory.
             if (m_supData != null)
-                m_supData.Category = AxisCategory.Main;
+                m_supData.Category = Infra.AxisCategory.Main;
 
             if (m_AssociatedAxisDefinition != null)
             {

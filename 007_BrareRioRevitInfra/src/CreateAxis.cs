@@ -1,8 +1,6 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using brarerio_six;
-using BrareRio.Bridge.Model.Infra;
 using BrareRio.Revit.Infra.Dialogs;
 using System.Windows;
 
@@ -31,7 +29,7 @@ namespace BrareRio.Revit.Infra
             // result below is a failure.
             m_axisData = axisCreatrorData.RawData();
             m_dependentAxes = axisCreatrorData.RawDependentAxesData();
-            m_supData = axisCreatrorData.RawAdditionalAxisData(AxisCategory.Main);
+            m_supData = axisCreatrorData.RawAdditionalAxisData(Infra.AxisCategory.Main);
 
             // A null or false dialog result both fail.
             if (!ok.HasValue || ok.Value == false)

@@ -5,7 +5,7 @@ namespace BrareRio.Revit.Infra
     using Autodesk.Revit.UI;
     using Autodesk.Revit.UI.Selection;
     using BrareRio.Analysis;
-    using BrareRio.Analysis.Import.CabdModel;
+    using static BrareRio.Analysis.Import.CabdModel;
     using BrareRio.DBUtils;
     using BrareRio.Revit.Geometry;
     using brarerio.model.bridge;

@@ -7,7 +7,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-using BrareRio.Revit.Base;
 using BrareRio.Revit.Infra.Dialogs;
 using BrareRio.Analysis.Import;
 using BrareRio.Analysis.Import.Dialogs;
@@ -17,8 +16,8 @@ using static BrareRio.ExternalCommandBase;
 namespace BrareRio.Revit.Infra
 {
     [Transaction(TransactionMode.Manual)]
-    [HelpResource("https://help.example/documentation/2020/en/bridge_modeler/cmdref/create/component_array.html", "en", isLocal: true, type: HelpResourceAttribute.HelpResourceType.COMMAND_REFERENCE)]
-    [HelpResource("https://help.example/documentation/2020/de/bridge_modeler/cmdref/create/component_array.html", "de", isLocal: false, type: HelpResourceAttribute.HelpResourceType.COMMAND_REFERENCE)]
+    [HelpResource("https://help.example/documentation/2020/en/bridge_modeler/cmdref/create/component_array.html", "en", overridePath: true, type: HelpResourceAttribute.HelpResourceType.COMMAND_REFERENCE)]
+    [HelpResource("https://help.example/documentation/2020/de/bridge_modeler/cmdref/create/component_array.html", "de", overridePath: false, type: HelpResourceAttribute.HelpResourceType.COMMAND_REFERENCE)]
     public abstract class ComponentArrayCreator : AxisComponentCreator
     {
         private readonly static string s_ComponentArrayCreatorData = "BRARERIO_SIX_COMPONENT_ARRAY_CREATOR_DATA";

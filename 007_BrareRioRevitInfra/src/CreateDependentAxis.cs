@@ -13,23 +13,19 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.Exceptions;
 using Autodesk.Revit.UI;
 
-using BrareRio.Teddy;
-using BrareRio.Application;
+using static BrareRio.Application;
 using BrareRio.Analysis;
 using BrareRio.Revit;
 using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Infra;
 using BrareRio.Revit.Infra.Dialogs;
 using BrareRio.Utils;
-using BrareRio.Revit.GraphTopology;
-using BrareRio.Utils.Geo2D;
 using BrareRio.DBUtils;
 
 using BRIDGE = brarerio.model.bridge;
+using Units = BrareRio.Utils.Units;
 
-using UIFramework = BrareRio.Revit.Infra.UIFramework;
 
-using PDA = BrareRio.Revit.ProjectData.ProjectDataAccess;
 
 namespace BrareRio.Revit.Infra
 {

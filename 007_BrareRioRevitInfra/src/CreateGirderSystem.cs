@@ -5,7 +5,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 
-using BrareRio.Analysis.Import.CabdModel;
+using static BrareRio.Analysis.Import.CabdModel;
 using BrareRio.Revit.Infra.Dialogs;
 
 namespace BrareRio.Revit.Infra

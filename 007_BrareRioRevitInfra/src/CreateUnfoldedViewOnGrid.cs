@@ -9,10 +9,8 @@ namespace BrareRio.Revit.Infra
 	using Autodesk.Revit.UI;
 	using Autodesk.Revit.UI.Selection;
 
-	using BrareRio.Database.List;
 	using BrareRio.DBUtils;
 	using BrareRio.Revit.Geometry;
-	using BrareRio.Service;
 	using BrareRio.Utils;
 
 	[Transaction( TransactionMode.Manual )]
@@ -23,7 +21,7 @@ namespace BrareRio.Revit.Infra
 			string name = string.Format( "{0} {1}_{2}", InfraResources.Instance.Provider.GetString( "SIX_GEOMETRYPROJECTOR_VIEW_PREFIX" ), m_element.Name, m_element.Id.IntegerValue );
 			// The name carries the element id so that grids sharing a name are told apart, and it
 			// is then made unique among drafting views.
-			name = InfraExtension.makeUniqueName< ViewDrafting >( m_revitDocument, name: name );
+			name = InfraExtension.makeUniqueName< ViewDrafting >( m_revitDocument, baseName: name );
 			return name;
 		}
 

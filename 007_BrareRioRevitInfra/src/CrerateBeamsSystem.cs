@@ -3,7 +3,7 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using static BrareRio.ExternalCommandBase;
 using brarerio.model.bridge;
-using BrareRio.Application;
+using static BrareRio.Application;
 using BrareRio.Analysis.Import;
 using BrareRio.DBUtils;
 using BrareRio.Geometry;
@@ -12,8 +12,6 @@ using BrareRio.Revit.Dialogs;
 using BrareRio.Revit.ExtensionMethods;
 using BrareRio.Revit.Infra;
 using BrareRio.Revit.Infra.Dialogs;
-using BrareRio.Scripting;
-using BrareRio.Scripting.Base;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,8 +19,6 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using static BrareRio.CollectionExtensions;
 using BrareRio.Analysis.Import.Dialogs;
-using Converter = BrareRio.Converter;
-using Val = BrareRio.Scripting.Arguments;
 
 
 namespace BrareRio.Revit.Infra {
@@ -495,7 +491,7 @@ namespace BrareRio.Revit.Infra {
 
                         // Full spans are cloned as beams-system spans, while other spans are
                         // passed as the same object and can be changed by the dialog.
-                        spanDefinitions.Add(item.Definition.Type == GirderSystem.SpanItemType.Full ? item.Definition.CloneAsBeamsSystem() : item.Definition);
+                        spanDefinitions.Add(item.Definition.Type == SpanType.GirderSystem ? item.Definition.CloneAsBeamsSystem() : item.Definition);
                         if (existingBeams != null && item.BeamsSystem != null && model != item.BeamsSystem) {
                             foreach (var beamInfo in item.BeamsSystem.Beams) {
                                 if (!existingBeams.ContainsKey(beamInfo.Key) || item.Definition.Id == beamInfo.Key ) {

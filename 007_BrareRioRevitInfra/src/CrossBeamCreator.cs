@@ -15,9 +15,7 @@ using brarerio.model.bridge;
 
 using BrareRio.Analysis;
 using BrareRio.DBUtils;
-using BrareRio.External;
 using static BrareRio.ExternalCommandBase;
-using BrareRio.Revit.Curve3D;
 using BrareRio.Revit.Infra.Dialogs;
 
 using static Autodesk.Revit.DB.DirectShape;
@@ -179,7 +177,7 @@ namespace BrareRio.Revit.Infra
 		protected virtual (CrossBeamData, bool?) getCrossBeamCreatrorData(Axis ax, List<Family> families, ref string message)
 		{
 			// Defaults to the first symbol, so the list must not be empty or First throws.
-			var targetSymbols = families.getFamilySymbols(useModelFamilies: false);
+			var targetSymbols = families.getFamilySymbols(activate: false);
 
 
 			CrossBeamSystemDefinition definition = new CrossBeamSystemDefinition
@@ -292,7 +290,7 @@ namespace BrareRio.Revit.Infra
 
         protected override (CrossBeamData, bool?) getCrossBeamCreatrorData(Axis ax, List<Family> families, ref string message)
         {
-            var targetSymbols = families.getFamilySymbols(useModelFamilies: false);
+            var targetSymbols = families.getFamilySymbols(activate: false);
 
 
             // A stored definition is passed to the dialog as is; defaults are built only for axes

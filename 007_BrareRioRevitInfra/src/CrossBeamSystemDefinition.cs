@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using BrareRio.Revit.Geometry;
 using BrareRio.Utils;
+using Units = BrareRio.Utils.Units;
 
 namespace BrareRio.Revit.Infra
 {

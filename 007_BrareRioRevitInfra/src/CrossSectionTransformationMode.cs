@@ -13,5 +13,6 @@ namespace BrareRio.Revit.Infra
         Shear = 2,
         Interpolate = 16,
         AtPlacements = 32,
+        FullMatrixTransformation = Rotation,
     }
 }

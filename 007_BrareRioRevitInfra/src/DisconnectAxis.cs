@@ -41,7 +41,7 @@ namespace BrareRio.Revit.Infra
                 return Result.Succeeded;
             m_supData.AxisUid = m_axisData.uid;
 
-            if (m_supData.Category.HasFlag(AxisCategory.Associated))
+            if (m_supData.Category.HasFlag(Infra.AxisCategory.Associated))
             {
                 m_AssociatedAxisDefinition = AxisModeler.readAssociatedAxisData(m_element);
                 if (m_AssociatedAxisDefinition != null)

@@ -9,14 +9,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using DB = Autodesk.Revit.DB;
-using UI = Autodesk.Revit.UI;
 using Structure = Autodesk.Revit.DB.Structure;
 using Axis = brarerio.model.bridge.Axis;
-using Geometry = BrareRio.Geometry;
 using Mathematics = BrareRio.Utils;
 
 namespace BrareRio.Revit.Infra {
+    using DB = Autodesk.Revit.DB;
+    using UI = Autodesk.Revit.UI;
+    using Geometry = BrareRio.Geometry;
 
     // Class interfaces all methods needed to handle different scenarios where a model axis can be handled:
     // 1. Creation of completley new axes
@@ -109,7 +109,7 @@ namespace BrareRio.Revit.Infra {
 
             m_axisData = data.RawData();
             // When no supplementary data was stored, the category falls back to Default.
-            m_supData = data.RawAdditionalAxisData(m_supData?.Category ?? AxisCategory.Default);
+            m_supData = data.RawAdditionalAxisData(m_supData?.Category ?? Infra.AxisCategory.Default);
             var dependent = data.RawDependentAxesData();
             // Dependent axes that existed before the edit but have no matching Id in the dialog's
             // result are kept here, so their Revit elements and the components driven by them can
@@ -396,7 +396,7 @@ namespace BrareRio.Revit.Infra {
             m_TrussElements = new List<RelatedTrussElement>();
             // Truss elements are collected only when the edited axis carries the Associated
             // category flag. A missing supplementary record counts as not associated.
-            if (m_supData?.Category.HasFlag( AxisCategory.Associated )?? false) {
+            if (m_supData?.Category.HasFlag( Infra.AxisCategory.Associated )?? false) {
                 var trusses = m_revitDocument.collectElements<Structure.Truss>();
                 var trussList = trusses.Select(it =>
                 {
@@ -1095,7 +1095,7 @@ namespace BrareRio.Revit.Infra {
 
                 // Constrained axes take their stations from the current placements, matched by id.
                 // A placement that no longer exists keeps the station stored earlier.
-                var isConstrainedAxis = ax.Supplementary.Category.HasFlag(AxisCategory.Constrained);
+                var isConstrainedAxis = ax.Supplementary.Category.HasFlag(Infra.AxisCategory.Constrained);
 
                 ExtendenAxis source;
                 ExtendenAxis host;
@@ -1197,7 +1197,7 @@ namespace BrareRio.Revit.Infra {
 
                 // The Rail flag selects the rail variant. A null supplementary record counts as
                 // not rail.
-                var (axisData, supData, curveGeo) = editor.CreateAssociatedAxisData(ax.Definition, oldVersion, source, host, (ax.Supplementary?.Category.HasFlag(AxisCategory.Rail)??false));
+                var (axisData, supData, curveGeo) = editor.CreateAssociatedAxisData(ax.Definition, oldVersion, source, host, (ax.Supplementary?.Category.HasFlag(Infra.AxisCategory.Rail)??false));
                 // The new supplementary data keeps the associated axis's own category, not the one
                 // the editor assigns.
                 supData.Category = ax.Supplementary.Category;
@@ -1434,7 +1434,7 @@ namespace BrareRio.Revit.Infra {
         /// </summary>
         protected virtual AxisCategory GetAssociatedAxisCategory()
         {
-            return AxisCategory.Associated;
+            return Infra.AxisCategory.Associated;
         }
     }
 

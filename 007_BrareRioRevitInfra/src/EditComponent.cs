@@ -4,7 +4,7 @@ namespace BrareRio.Revit.Infra
     using Autodesk.Revit.DB;
     using Autodesk.Revit.UI;
     using Autodesk.Revit.UI.Selection;
-    using BrareRio.Analysis.Import.CabdModel;
+    using static BrareRio.Analysis.Import.CabdModel;
     using BrareRio.DBUtils;
     using BrareRio.Revit.ExtensionMethods;
     using System;

@@ -6,7 +6,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 
 using BrareRio.Analysis;
-using BrareRio.Analysis.Import.CabdModel;
+using static BrareRio.Analysis.Import.CabdModel;
 using BrareRio.DBUtils;
 using BrareRio.Revit.ExtensionMethods;
 using BrareRio.Revit.Infra.Dialogs;
@@ -170,10 +170,10 @@ namespace BrareRio.Revit.Infra
 			spans = new List<SpanDefinition>(SystemDefinition.Spans);
 			foreach (RelatedSpanItem newItem in m_relatedElements)
 			{
-				// Undefined spans are skipped. A span is carried over only when both its start and
+				// Beams system spans are skipped. A span is carried over only when both its start and
 				// end placement ids match a defined span, and then it takes that span's layout,
 				// placements and stations.
-				if (newItem.Definition.Type != SpanDefinition.ValueTypes.Undefined)
+				if (newItem.Definition.Type == SpanType.GirderSystem)
 				{
 					var ads = SystemDefinition.Spans.FirstOrDefault(sp =>
 						sp.PlacementIdAtStart.HasEqualId(newItem.Definition.PlacementIdAtStart) &&

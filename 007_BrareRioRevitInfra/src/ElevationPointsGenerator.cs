@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
+using static BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
 using BrareRio.Revit.Infra.Dialogs;
 using DBUtils = BrareRio.DBUtils;
 using static BrareRio.ExternalCommandBase;

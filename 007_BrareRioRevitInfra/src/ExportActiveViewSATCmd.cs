@@ -1,5 +1,5 @@
 using BrareRio.Utils;
-using BrareRio.Application;
+using static BrareRio.Application;
 
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -8,7 +8,6 @@ using Autodesk.Revit.Attributes;
 
 using BrareRio.Revit;
 
-using UIFramework = BrareRio.Revit.Infra.UIFramework;
 
 namespace BrareRio.Revit.Infra
 {

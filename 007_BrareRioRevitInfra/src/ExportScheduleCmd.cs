@@ -1,7 +1,7 @@
 using System;
 
 using BrareRio.Utils;
-using BrareRio.Application;
+using static BrareRio.Application;
 
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -10,7 +10,6 @@ using Autodesk.Revit.Exceptions;
 
 using BrareRio.Revit;
 
-using UIFramework = BrareRio.Revit.Infra.UIFramework;
 
 namespace BrareRio.Revit.Infra
 {

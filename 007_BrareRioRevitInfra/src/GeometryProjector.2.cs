@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using BrareRio.DBUtils;
 using BrareRio.Geometry;
-using BrareRio.Multithreading;
 using BrareRio.Revit.ExtensionMethods;
 using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Infra;
@@ -14,9 +13,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Math = BrareRio.Utils.Math;
-using TA = Autodesk.Revit.DB.Analysis;
-using r3d = BrareRio.Revit.Geometry.Rhino;
 using sgeo = BrareRio.Geometry;
+using Units = BrareRio.Utils.Units;
 
 namespace BrareRio.Revit.Infra
 {

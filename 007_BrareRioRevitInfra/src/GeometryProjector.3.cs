@@ -147,9 +147,9 @@ namespace BrareRio.Revit.Infra
                                     continue;
                                 if(liesInFace(it2, intCurve))
                                 {
-                                    var pg = computeProjectedGeometry(it, intCurve);
-                                    if (pg != null && pg.Any())
-                                        valid.AddRange(pg);
+                                    var subPg = computeProjectedGeometry(it, intCurve);
+                                    if (subPg != null && subPg.Any())
+                                        valid.AddRange(subPg);
                                 }
                             }
                         }

@@ -5,11 +5,11 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using BrareRio.Analysis.Import;
 using BrareRio.DBUtils;
-using BrareRio.Revit.ModelElement;
 using BrareRio.Revit.Reinforcement;
 
 namespace BrareRio.Revit.Infra
 {
+    using Geometry = BrareRio.Geometry;
     public partial class GeometryProjector : TaskReporter
     {
         double computeDistanceInBaseCurve(double sParam, double eParam)

@@ -9,7 +9,6 @@ using BrareRio.Analysis.Import;
 using BrareRio.DBUtils;
 using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Infra.Dialogs;
-using BrareRio.Revit.Infra.Utils;
 using BrareRio.Utils;
 
 namespace BrareRio.Revit.Infra

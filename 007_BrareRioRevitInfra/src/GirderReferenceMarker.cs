@@ -10,7 +10,6 @@ using static BrareRio.ExternalCommandBase;
 
 using BrareRio.Revit;
 using BrareRio.Revit.ExtensionMethods;
-using BrareRio.Localization;
 
 namespace BrareRio.Revit.Infra
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Analysis;
 
 using BrareRio.DBUtils;
 using BrareRio.Analysis;
@@ -855,7 +854,7 @@ namespace BrareRio.Revit.Infra
       }
       return defs;
     }
-    private static List<T> GetFamilyGeometryAtStation<T>(FamilySymbol fam, double station, List<brarerio.model.bridge.SectionParameter> parameters, ParameterEvaluator evaluator, Func<List<AssociatedCurve>, List<T>> transform)
+    internal static List<T> GetFamilyGeometryAtStation<T>(FamilySymbol fam, double station, List<brarerio.model.bridge.SectionParameter> parameters, ParameterEvaluator evaluator, Func<List<AssociatedCurve>, List<T>> transform)
     {
       if (fam == null)
         return null;
@@ -1238,7 +1237,7 @@ namespace BrareRio.Revit.Infra
         Application.Instance.logWarning("GirderSystem: Cannot define section loops");
         return null;
       }
-      var curveLoops = groupedCurver.Select(lp => lp.makeContiguous(1e-09)).ToList(); //we make a copy
+      var curveLoops = groupedCurver.Select(lp => (IList<Curve>)lp.makeContiguous(1e-09)).ToList(); //we make a copy
       // If one loop cannot be made contiguous, all loops fall back to their grouped order.
       if (curveLoops.Any(it => it == null))
         curveLoops = groupedCurver.Select(lp => lp as IList<Curve>).ToList();// if failed, fall back

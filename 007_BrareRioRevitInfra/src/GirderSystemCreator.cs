@@ -135,7 +135,7 @@ namespace BrareRio.Revit.Infra
                 def.Spans.Clear();
                 foreach (RelatedSpanItem element in m_relatedElements)
                 {
-                    if (element.Definition.Type == GirderSpanDefinitionType.Abstract &&
+                    if (element.Definition.Type == SpanType.GirderSystem &&
                         def.Locations.PlacementIds.Any(pl => element.Definition.PlacementIdAtStart.HasEqualId(pl.Value)) &&
                         def.Locations.PlacementIds.Any(pl => element.Definition.PlacementIdAtEnd.HasEqualId(pl.Value)))
                     {
@@ -246,7 +246,7 @@ namespace BrareRio.Revit.Infra
                     def.Spans.Clear();
                     foreach (RelatedSpanItem element in m_relatedElements)
                     {
-                        if (element.Definition.Type == GirderSpanDefinitionType.Abstract &&
+                        if (element.Definition.Type == SpanType.GirderSystem &&
                             placementIds.Any(pl => element.Definition.PlacementIdAtStart.HasEqualId(pl.Value)) &&
                             placementIds.Any(pl => element.Definition.PlacementIdAtEnd.HasEqualId(pl.Value)))
                         {

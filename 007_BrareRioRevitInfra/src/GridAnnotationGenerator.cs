@@ -4,7 +4,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
-using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
+using static BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
 using BrareRio.Geometry;
 using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Infra.Dialogs;
@@ -150,7 +150,7 @@ namespace BrareRio.Revit.Infra
                 var data = ShopDrawingEngine.readStationData(item);
                 // A grid already stamped as a regular placement of this axis reuses that
                 // placement's name and uid instead of a supplementary entry.
-                if (data != null && data.AxisId == m_axisData.uid && data.TypeOfStation == StationType.Placement && !data.IsSupplementary)
+                if (data != null && data.AxisId == m_axisData.uid && data.TypeOfStation == ShopDrawingStationType.Grid && !data.IsSupplementary)
                 {
                     var placement = m_axisData.placements.FirstOrDefault(t => ExtensionMethods.EqualityExtension.HasEqualId(t, data.Placement));
                     if (placement != null)

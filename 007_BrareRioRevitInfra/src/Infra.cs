@@ -5,7 +5,6 @@ using System.Windows;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.Exceptions;
@@ -21,29 +20,18 @@ using Autodesk.Revit.UI.Selection;
 using System.Windows.Controls;
 
 using Autodesk.Revit.ApplicationServices;
-using Autodesk.Revit.DB.Structure.StructuralSections;
 using System.Security.Policy;
 
 
 using Bond;
 
-using iApp = BrareRio.AppFwk.AppQuery;
 
-using static BrareRio.Revit.Util.SRvtUtil;
-using static BrareRio.Revit.Infra.InitInfra;
 
 using brarerio.model.bridge;
 using brarerio.model.geometry;
-using brarerio.model.surface;
-using brarerio.model.fea_project;
-using brarerio.model.model;
 
-using BridgeId = brarerio.model.bridge.Id;
-using Topology = brarerio.model.bridge.Topology;
 
-using BrareRio.AppFwk;
-using static BrareRio.Revit.DependentAxisDefinition;
-using static BrareRio.Revit.Infra.FwkMngHelper;
+using static BrareRio.Revit.Infra.DependentAxisDefinition;
 
 namespace BrareRio.Revit.Infra
 {

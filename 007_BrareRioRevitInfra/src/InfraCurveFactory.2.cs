@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrareRio.Bridge.Data.Support.ObjectFactory;
 using BrareRio.DBUtils;
 using BrareRio.Geometry;
 using BrareRio.Revit.Geometry;
@@ -9,9 +8,9 @@ using Autodesk.Revit.DB;
 using brarerio.model.bridge;
 using brarerio.model.geometry;
 using BrareRio.Revit;
-using BrareRio.Infra;
 using System.Xml.Serialization;
 using static BrareRio.Utils.Math;
+using Point3d = BrareRio.Geometry.Point3d;
 
 namespace BrareRio.Revit.Infra
 {
@@ -219,7 +218,7 @@ namespace BrareRio.Revit.Infra
          };
          // Stations that differ by less than c_rad_eps are treated as equal when duplicates are
          // merged.
-         var doublecomp = new Doublecomparer(c_rad_eps);
+         var doublecomp = new Revit.ExtensionMethods.DoubleEqualityComparer(c_rad_eps);
 
          // since the midpoints insertions are not final we need to iterate
          var final = false;
@@ -553,7 +552,7 @@ namespace BrareRio.Revit.Infra
       #endregion
 
       #region utils
-      internal static IGeoCurve toGeoCurve(Curve3d algnmt, bool createByInterpolation = true,
+      internal static IGeoCurve toGeoCurve(this Curve3d algnmt, bool createByInterpolation = true,
                                            double tol = c_eps, double approxTol = 0.0005, bool considerStations = false)
       {
          if (algnmt == null)

@@ -9,7 +9,6 @@ using Autodesk.Revit.DB;
 using RvtTrans = Autodesk.Revit.DB.Transform;
 using SOFGeometry = BrareRio.Geometry;
 using static BrareRio.Analysis.StructuralHelper;
-using static BrareRio.Revit.Geometry.UnitConverter;
 
 
 namespace BrareRio.Revit.Infra

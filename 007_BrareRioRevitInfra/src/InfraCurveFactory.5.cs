@@ -8,6 +8,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Curve3d = BrareRio.Geometry.Curve3d;
+using Point3d = BrareRio.Geometry.Point3d;
+using PolyCurve = brarerio.model.geometry.PolyCurve;
 
 namespace BrareRio.Revit.Infra
 {

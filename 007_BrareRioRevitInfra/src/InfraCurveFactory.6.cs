@@ -228,7 +228,7 @@ namespace BrareRio.Revit.Infra
             return ToAxisDefinition(axisGeometry, md, rvtDoc);
         }
 
-        public static brarerio.model.bridge.Axis ToAxisDefinition(List<XYZ> interpolation, ParametrizationMode mode = ParametrizationMode.UniformDistribution, Document rvtDoc = null)
+        public static brarerio.model.bridge.Axis ToAxisDefinition(this List<XYZ> interpolation, ParametrizationMode mode = ParametrizationMode.UniformDistribution, Document rvtDoc = null)
         {
             BrareRio.Geometry.IFCurve3d axisGeometry = CreateAsGeoCurve(interpolation, mode);
             if (axisGeometry == null)
@@ -241,7 +241,7 @@ namespace BrareRio.Revit.Infra
             return ToAxisDefinition(axisGeometry, md, rvtDoc);
         }
 
-        public static brarerio.model.bridge.Axis ToAxisDefinition(BrareRio.Geometry.Curve3d axisGeometry, PlacementOrientation md = PlacementOrientation.PO_CIVIL, Document rvtDoc = null)
+        public static brarerio.model.bridge.Axis ToAxisDefinition(this BrareRio.Geometry.Curve3d axisGeometry, PlacementOrientation md = PlacementOrientation.PO_CIVIL, Document rvtDoc = null)
         {
             // Each call creates a new uid and takes a new axis name from the given document, or
             // from the application's current document when none is given.

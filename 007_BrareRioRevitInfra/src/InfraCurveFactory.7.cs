@@ -12,6 +12,7 @@ namespace BrareRio.Revit.Infra
     using Arc = brarerio.model.geometry.Arc;
     using Line = brarerio.model.geometry.Line;
     using Point3d = brarerio.model.geometry.Point3d;
+    using PolyCurve = brarerio.model.geometry.PolyCurve;
 
     public static partial class InfraCurveFactory
     {
@@ -73,7 +74,7 @@ namespace BrareRio.Revit.Infra
             return amy;
         }
 
-        public static Axis ToAxisDefinition(AxisGeometry axisGeometry, PlacementOrientation md = PlacementOrientation.RIGHT, Document rvtDoc = null)
+        public static Axis ToAxisDefinition(this AxisGeometry axisGeometry, PlacementOrientation md = PlacementOrientation.RIGHT, Document rvtDoc = null)
         {
             double toInternal(double i)
             {
@@ -415,7 +416,7 @@ namespace BrareRio.Revit.Infra
             return new BrareRio.Geometry.Point3d(s, pt.z(), 0);
         }
 
-        internal static bool hasGeometricData(BridgeCurveData data)
+        internal static bool hasGeometricData(this BridgeCurveData data)
         {
             List<Point3d> points = data.points;
             // A null point list counts as having no geometric data, the same as an empty list.

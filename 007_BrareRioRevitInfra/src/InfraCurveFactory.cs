@@ -7,11 +7,9 @@ using BrareRio.Revit;
 using BrareRio.Revit.Geometry;
 using BrareRio;
 using BrareRio.Geometry;
-using BrareRio.Model;
-using BrareRio.Revit.Model;
+using static BrareRio.Utils.Math;
 using B = brarerio.model;
 using BG = brarerio.model.geometry;
-using BF = brarerio.model.feaproject;
 using BB = brarerio.model.bridge;
 
 
@@ -79,7 +77,7 @@ namespace BrareRio.Revit.Infra {
 
 		}
 
-		internal static AlignmentCurve3d computeSofGeoCurve(BB.PlanView hdata, BB.ElevationView vdata) {
+		internal static AlignmentCurve3d computeSofGeoCurve(BB.PlanView hdata, BB.ElevationView vdata = null) {
 			using (var maker = new AlignmentCurve3dMaker()) {
 				setHorizontalAlignmentData(hdata, maker);
 				double z = getStartElevation(vdata);
@@ -158,7 +156,7 @@ namespace BrareRio.Revit.Infra {
 			}
 		}
 
-		internal static Curve3d computeSofGeoCurve(B.bridge.AxisGeometry geometry) {
+		internal static Curve3d computeSofGeoCurve(this B.bridge.AxisGeometry geometry) {
 			if (hasAlignmentData(geometry.plan_view)) {
 				return computeSofGeoCurve(geometry.plan_view, geometry.elevation_view);
 			} else {
@@ -178,7 +176,7 @@ namespace BrareRio.Revit.Infra {
 			return computeSofGeoCurve(anycurve, geometry.kind, NurbsMode.Nurbs | NurbsMode.SkipParameterScaling, station);
 		}
 
-		internal static bool hasAlignmentData(B.bridge.AxisGeometry geometry) {
+		internal static bool hasAlignmentData(this B.bridge.AxisGeometry geometry) {
 			return hasAlignmentData(geometry.plan_view);
 		}
 
@@ -186,7 +184,7 @@ namespace BrareRio.Revit.Infra {
 			return hdata != null && hdata.curves.Any();
 		}
 
-		internal static bool isGeometryBased(B.bridge.AxisGeometry geometry) {
+		internal static bool isGeometryBased(this B.bridge.AxisGeometry geometry) {
 			return isGeometryBased(geometry.plan_view, geometry.curve);
 		}
 
@@ -295,13 +293,13 @@ namespace BrareRio.Revit.Infra {
 
 		public static IGeoCurve computeCurve(B.bridge.AxisGeometry geometry) {
 			var geo = computeSofGeoCurve(geometry);
-			var res = toGeoCurve(geo, reevaluatePoints: true, epsilon: c_eps, approx: c_appx, forceCorrection: false);
+			var res = toGeoCurve(geo, createByInterpolation: true, tol: c_eps, approxTol: c_appx, considerStations: false);
 			return res;
 		}
 
 		public static IGeoCurve computeCurve(B.bridge.PlanView hdata, B.bridge.ElevationView vdata = null) {
 			var geo = computeSofGeoCurve(hdata, vdata);
-			var res = toGeoCurve(geo, reevaluatePoints: true, epsilon: c_eps, approx: c_appx, forceCorrection: false);
+			var res = toGeoCurve(geo, createByInterpolation: true, tol: c_eps, approxTol: c_appx, considerStations: false);
 			return res;
 		}
 
@@ -321,7 +319,7 @@ namespace BrareRio.Revit.Infra {
 					// The plan curve is created before any elevation points are added, so it stays
 					// flat at the z passed to setHorizontalAlignmentData.
 					var curve3d = maker.create(c_OrientationOfGravity);
-					var c2d = toGeoCurve(curve3d, reevaluatePoints: true, epsilon: c_eps, approx: c_appx, forceCorrection: false);
+					var c2d = toGeoCurve(curve3d, createByInterpolation: true, tol: c_eps, approxTol: c_appx, considerStations: false);
 					if (c2d != null)
 						res[AlignmentMode.Curve2D | AlignmentMode.PlanView] = c2d;
 				}
@@ -353,7 +351,7 @@ namespace BrareRio.Revit.Infra {
 				}
 
 				if (mode.HasFlag(AlignmentMode.Curve3D)) {
-					var c3d = toGeoCurve(geo, reevaluatePoints: true, epsilon: c_eps, approx: c_appx, forceCorrection: false);
+					var c3d = toGeoCurve(geo, createByInterpolation: true, tol: c_eps, approxTol: c_appx, considerStations: false);
 					if (c3d != null)
 						res[AlignmentMode.Curve3D] = c3d;
 				}

@@ -3,10 +3,8 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using BrareRio.Analysis;
-using BrareRio.ExceptionHandling;
 using BrareRio.Revit.Dialogs;
 using BrareRio.Revit.Infra.Dialogs;
-using BrareRio.Revit.Infra.Extensions;
 using static BrareRio.Revit.LicenseManager;
 using static BrareRio.ResourceProvider;
 using System;
@@ -400,8 +398,8 @@ namespace BrareRio.Revit.Infra
         private List<PlacementEdge> selectEdge()
         {
             var selectionFilter = new EdgeSelectionFilter();
-            var sh = new SelectionHandler(m_UIDocument);
-            var hrec = sh.selectObjects(ObjectType.Edge, selectionFilter, InfraResources.Instance.Provider.GetString("SIX_CREATE_COMPONENT_SELECT_EDGES"), false);
+            var sh = new SelectionAssistant(m_UIDocument);
+            var hrec = sh.PickObjects(ObjectType.Edge, selectionFilter, InfraResources.Instance.Provider.GetString("SIX_CREATE_COMPONENT_SELECT_EDGES"), false);
             // When nothing is picked, or any picked reference cannot be resolved to an element,
             // the result is null, and select reports Failed.
             if (hrec == null || !hrec.Any())

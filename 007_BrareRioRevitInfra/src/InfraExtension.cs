@@ -20,7 +20,6 @@ using System.Windows.Media.Imaging;
 using BitmapSizeOptions = System.Windows.Media.Imaging.BitmapSizeOptions;
 using Color = Autodesk.Revit.DB.Color;
 using Transform = Autodesk.Revit.DB.Transform;
-using Autodesk.Revit.DB.Visual;
 using System.Drawing;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Exceptions;
@@ -28,15 +27,17 @@ using System.Reflection;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
 using Autodesk.Revit.DB.ExtensibleStorage;
+using Placement = brarerio.model.bridge.Placement;
 
 namespace BrareRio.Revit.Infra
 {
-    internal static class InfraExtension
+    internal static partial class InfraExtension
     {
         public enum IncrementUnits
         {
             Kilometers,
-            Miles
+            Miles,
+            metric = Kilometers
         }
         public class CopyElementsNamesHandler : IDuplicateTypeNamesHandler
         {
@@ -390,7 +391,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <returns></returns>
 
-        public static string getWorkingDirectory(Document rvtDoc = null)
+        public static string getWorkingDirectory(this Document rvtDoc)
         {
             string mainFolder;
             // Unsaved or missing documents use the temporary folder. Saved ones use the folder of
@@ -412,7 +413,7 @@ namespace BrareRio.Revit.Infra
             return dirInfo.Exists ? workingDirectory : mainFolder;
         }
 
-        public static string getWorkingDirectory(Autodesk.Revit.ApplicationServices.Application app)
+        public static string getWorkingDirectory(this Autodesk.Revit.ApplicationServices.Application app)
         {
             var uidoc = new UIApplication(app);
             var rvtDoc = uidoc.ActiveUIDocument.Document;
@@ -443,7 +444,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="doc"></param>
         /// <param name="familyTemplatePath"></param>
         /// <returns></returns>
-        public static Document createAdaptiveFamily(Autodesk.Revit.ApplicationServices.Application app, string instanceName = null, string familyTemplatePath = null)
+        public static Document createAdaptiveFamily(this Autodesk.Revit.ApplicationServices.Application app, string instanceName = null, string familyTemplatePath = null)
         {
             if (string.IsNullOrWhiteSpace(familyTemplatePath))
             {
@@ -473,7 +474,7 @@ namespace BrareRio.Revit.Infra
             rvtEmpty.SaveAs(filename, saveOptions);
             return rvtEmpty;
         }
-        public static Tuple<string, Document> createFamily(Autodesk.Revit.ApplicationServices.Application app, string familyName, string familyTemplatePath)
+        public static Tuple<string, Document> createFamily(this Autodesk.Revit.ApplicationServices.Application app, string familyName, string familyTemplatePath)
         {
             if (!File.Exists(familyTemplatePath))
             {
@@ -497,12 +498,12 @@ namespace BrareRio.Revit.Infra
             return Tuple.Create(filename, rvtEmpty);
         }
 
-        public static ImageSource toImageSource(System.Drawing.Icon icon)
+        public static ImageSource toImageSource(this System.Drawing.Icon icon)
         {
             var imageSource = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
             return imageSource;
         }
-        public static FamilySymbol getFamilySymbol(Family fam, bool activate = true)
+        public static FamilySymbol getFamilySymbol(this Family fam, bool activate = true)
         {
             FamilySymbol symbol = null;
             foreach (var id in fam.GetFamilySymbolIds())
@@ -523,7 +524,7 @@ namespace BrareRio.Revit.Infra
             }
             return symbol;
         }
-        public static FamilySymbol getFamilySymbol(Family fam, string name, bool activate = true)
+        public static FamilySymbol getFamilySymbol(this Family fam, string name, bool activate = true)
         {
             FamilySymbol symbol = null;
             foreach (var id in fam.GetFamilySymbolIds())
@@ -545,7 +546,7 @@ namespace BrareRio.Revit.Infra
             }
             return symbol;
         }
-        public static List<FamilySymbol> getFamilySymbols(Family fam, bool activate = false)
+        public static List<FamilySymbol> getFamilySymbols(this Family fam, bool activate = false)
         {
             List<FamilySymbol> symbols = new List<FamilySymbol>();
             foreach (var id in fam.GetFamilySymbolIds())
@@ -565,7 +566,7 @@ namespace BrareRio.Revit.Infra
             }
             return symbols;
         }
-        public static List<FamilySymbol> getFamilySymbols(List<Family> families, bool activate = false)
+        public static List<FamilySymbol> getFamilySymbols(this List<Family> families, bool activate = false)
         {
             List<FamilySymbol> symbols = new List<FamilySymbol>();
             foreach (var fam in families)
@@ -580,7 +581,7 @@ namespace BrareRio.Revit.Infra
         }
 
 
-        public static FamilyType getFamilyType(FamilyManager fm, FamilySymbol symbol)
+        public static FamilyType getFamilyType(this FamilyManager fm, FamilySymbol symbol)
         {
             foreach (var type in fm.Types)
             {
@@ -590,7 +591,7 @@ namespace BrareRio.Revit.Infra
         }
 
 
-        public static FamilySymbol setFamilySymbol(ComponentDefinition definition, List<Family> families)
+        public static FamilySymbol setFamilySymbol(this ComponentDefinition definition, List<Family> families)
         {
             var symbol = setFamilySymbol(definition.SymbolId, definition.SymbolName, definition.ProfileName, families);
             if (symbol == null) { return null; }
@@ -618,7 +619,7 @@ namespace BrareRio.Revit.Infra
             res = symbols.FirstOrDefault(f => f.FamilyName == familyName && f.Name == name);
             return res;
         }
-        public static FamilySymbol getFamilySymbol(ComponentDefinition definition, List<FamilySymbol> symbols)
+        public static FamilySymbol getFamilySymbol(this ComponentDefinition definition, List<FamilySymbol> symbols)
         {
             var symbol = getFamilySymbol(definition.SymbolId, definition.SymbolName, definition.ProfileName, symbols);
             return symbol;
@@ -716,7 +717,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="rvtDoc"></param>
         /// <param name="category"></param>
         /// <returns></returns>
-        public static List<Family> getFamilies(Document rvtDoc, BuiltInCategory category)
+        public static List<Family> getFamilies(this Document rvtDoc, BuiltInCategory category)
         {
             var families = rvtDoc.collectElements<Family>();
             if (!families.Any())
@@ -734,7 +735,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="nPts"></param>
         /// <param name="rule"></param>
         /// <returns></returns>
-        public static List<Family> getAdaptiveFamilies(Document rvtDoc, int nPts = 1, Func<int, int, bool> rule = null)
+        public static List<Family> getAdaptiveFamilies(this Document rvtDoc, int nPts = 1, Func<int, int, bool> rule = null)
         {
             var families = rvtDoc.collectElements<Family>();
             if (!families.Any())
@@ -756,7 +757,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="nPts"></param>
         /// <param name="rule"></param>
         /// <returns></returns>
-        public static List<FamilyInstance> getAdaptiveFamilyInstances(Document rvtDoc, int nPts = 1, Func<int, int, bool> rule = null)
+        public static List<FamilyInstance> getAdaptiveFamilyInstances(this Document rvtDoc, int nPts = 1, Func<int, int, bool> rule = null)
         {
             var families = rvtDoc.collectElements<FamilyInstance>();
             if (!families.Any())
@@ -775,7 +776,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="rvtDoc"></param>
         /// <returns></returns>
-        public static List<FamilyInstance> getViewBasedFamilyInstances(Document rvtDoc)
+        public static List<FamilyInstance> getViewBasedFamilyInstances(this Document rvtDoc)
         {
             var families = rvtDoc.collectElements<FamilyInstance>();
             if (!families.Any())
@@ -785,7 +786,7 @@ namespace BrareRio.Revit.Infra
             return families.Where(fm => fm.Symbol.Family.FamilyPlacementType == FamilyPlacementType.ViewBased).ToList();
         }
 
-        internal static string makeUniqueFamilyName(Document revitDoc, string candidate)
+        internal static string makeUniqueFamilyName(this Document revitDoc, string candidate)
         {
             var collected = revitDoc.collectElements<Family>();
             // Only one attempt is made. The suffix is the total family count, and the result is
@@ -836,7 +837,7 @@ namespace BrareRio.Revit.Infra
         /// Clean working directory and remove all rfa files except GeometryEditor.rfa
         /// </summary>
         /// <param name="rvtDoc"></param>
-        internal static void cleanWorkingDirectory(Document rvtDoc)
+        internal static void cleanWorkingDirectory(this Document rvtDoc)
         {
             try
             {
@@ -991,7 +992,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="fam"></param>
         /// <param name="filename"></param>
         /// <returns></returns>
-        public static string generateLoadableProfile(Autodesk.Revit.ApplicationServices.Application app, Family fam, string filename = null)
+        public static string generateLoadableProfile(this Autodesk.Revit.ApplicationServices.Application app, Family fam, string filename = null)
         {
             if (string.IsNullOrEmpty(filename))
             {
@@ -1023,7 +1024,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="axis"></param>
         /// <param name="id"></param>
-        public static void setGraphicsStyle(IGeoCurve axis, ElementId id)
+        public static void setGraphicsStyle(this IGeoCurve axis, ElementId id)
         {
             if (id == null || id == ElementId.InvalidElementId) { return; }
             if (axis is PolyCurve curve)
@@ -1078,7 +1079,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="collected"></param>
         /// <param name="index"></param>
         /// <returns></returns>
-        public static string makeUniqueName<T>(Document revitDoc, string baseName, List<T> collected = null, int? index = null) where T : Element
+        public static string makeUniqueName<T>(this Document revitDoc, string baseName, List<T> collected = null, int? index = null) where T : Element
         {
             // The element list is collected once and passed into each recursive call, so a clash
             // does not trigger another scan of the document.
@@ -1099,7 +1100,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="revitDoc"></param>
         /// <param name="candidate"></param>
         /// <returns></returns>
-        public static string makeUniqueViewName(Document revitDoc, string candidate)
+        public static string makeUniqueViewName(this Document revitDoc, string candidate)
         {
             return makeUniqueName<View>(revitDoc, candidate);
         }
@@ -1109,7 +1110,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="rvtDoc"></param>
         /// <param name="name"></param>
         /// <returns></returns>
-        public static ViewDrafting createDraftingView(Document rvtDoc, string name)
+        public static ViewDrafting createDraftingView(this Document rvtDoc, string name)
         {
             var vfts = ViewHelper.getViewFamilyTypes(rvtDoc);
             if (!vfts.ContainsKey(ViewFamily.Drafting))
@@ -1144,7 +1145,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="direction"></param>
         /// <param name="vftype"></param>
         /// <returns></returns>
-        public static ViewPlan createPlanView(Document rvtDoc, ElementId levelId, string name, PlanViewDirection direction = PlanViewDirection.Down, ViewFamilyType vftype = null)
+        public static ViewPlan createPlanView(this Document rvtDoc, ElementId levelId, string name, PlanViewDirection direction = PlanViewDirection.Down, ViewFamilyType vftype = null)
         {
             if (vftype == null || vftype.ViewFamily != ViewFamily.FloorPlan)
             {
@@ -1195,7 +1196,7 @@ namespace BrareRio.Revit.Infra
             }
             return lst;
         }
-        public static Level getorCreateLevel(Document rvtDoc, double elevation)
+        public static Level getorCreateLevel(this Document rvtDoc, double elevation)
         {
             var levels = rvtDoc.collectElements<Level>();
             // A level matches within 1e-08 internal units. Otherwise a new level is created.
@@ -1509,7 +1510,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="rvtDoc"></param>
         /// <param name="location"></param>
         /// <returns></returns>
-        public static Family getViewBasedFamily(Document rvtDoc, string location)
+        public static Family getViewBasedFamily(this Document rvtDoc, string location)
         {
             return getOrLoadFamily(rvtDoc, location, getViewBasedFamilies);
         }
@@ -1519,7 +1520,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="rvtDoc"></param>
         /// <param name="location"></param>
         /// <returns></returns>
-        public static Family getOrLoadFamily(Document rvtDoc, string location)
+        public static Family getOrLoadFamily(this Document rvtDoc, string location)
         {
             return getOrLoadFamily(rvtDoc, location, doc => doc.collectElements<Family>());
         }
@@ -1548,7 +1549,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="code"></param>
         /// <returns></returns>
-        public static int encodeASCII(string code)
+        public static int encodeASCII(this string code)
         {
             int res = 0;/// 0 mean no id
             try
@@ -1587,7 +1588,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="code"></param>
         /// <returns></returns>
-        public static int encodeAxisId(string code)
+        public static int encodeAxisId(this string code)
         {
             // An id must be 1 to 4 characters. Longer or blank input returns 0, which here means
             // no id.
@@ -1604,7 +1605,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="code"></param>
         /// <returns></returns>
-        public static string decodeAxisId(int code)
+        public static string decodeAxisId(this int code)
         {
             // Zero and negative codes mean no id and decode to an empty string.
             if(code <= 0) { return string.Empty; }
@@ -1664,7 +1665,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="descriptor"></param>
         /// <returns></returns>
-        public static string GetPropertyTitle(PropertyDescriptor descriptor)
+        public static string GetPropertyTitle(this PropertyDescriptor descriptor)
         {
             if (descriptor == null) { return null; }
             var attrs = descriptor.Attributes.OfType<PropertyContext>();
@@ -1687,7 +1688,7 @@ namespace BrareRio.Revit.Infra
             {
                 // The enum is matched by comparing its resource label, looked up by key
                 // TypeName_Value. No match gives null.
-                string v = InfraExtension.GetEnumLabel($"{typeof(T).Name}_{e.ToString()}");
+                string v = InfraExtension.GetEnumLabel($"{typeof(T).Name}_{EnumNames.declaredName((Enum)(object)e)}");
                 if (source == v) { return e; }
             }
             return null;
@@ -1698,7 +1699,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="axis"></param>
         /// <returns></returns>
-        public static string getAxisName(Axis axis)
+        public static string getAxisName(this Axis axis)
         {
             var idstr = decodeAxisId(axis.id);
             if (!string.IsNullOrWhiteSpace(idstr))
@@ -1712,7 +1713,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="rvtDoc"></param>
         /// <returns></returns>
-        public static string getNewAxisName(Document rvtDoc)
+        public static string getNewAxisName(this Document rvtDoc)
         {
             // Tries A to Z first, then A1 to Z1, and so on. It stops once suffix 1000 has been
             // used up and then returns an empty string.
@@ -1780,7 +1781,7 @@ namespace BrareRio.Revit.Infra
         /// <param name="start"></param>
         /// <param name="station"></param>
         /// <returns></returns>
-        public static (int km, double internalDistance) defineStationMembers(int start, double station, Autodesk.Revit.DB.Units units)
+        public static (int km, double internalDistance) defineStationMembers(this int start, double station, Autodesk.Revit.DB.Units units)
         {
             var format = units.GetFormatOptions(UnitType.UT_Length);
             var displayUnit = format.DisplayUnits;
@@ -1897,7 +1898,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="source"></param>
         /// <returns></returns>
-        public static DisplayUnitType getRevitUnits(int source)
+        public static DisplayUnitType getRevitUnits(this int source)
         {
             return getRevitUnits((sof.units.UnitId)source);
         }
@@ -1943,7 +1944,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="source"></param>
         /// <returns></returns>
-        public static DisplayUnitType getInternalCdbUnitType(int source)
+        public static DisplayUnitType getInternalCdbUnitType(this int source)
         {
             return getInternalCdbUnitType((sof.units.UnitId)source);
         }
@@ -1991,7 +1992,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="instance"></param>
         /// <returns></returns>
-        public static ElevationSection defineSectionFromProfile(Element instance)
+        public static ElevationSection defineSectionFromProfile(this Element instance)
         {
             var associated = collectAssociateCurves(instance);
             if (associated == null) { return null; }
@@ -2076,7 +2077,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="familyDocument"></param>
         /// <returns></returns>
-        public static ElevationSection defineSectionFromProfile(Document familyDocument)
+        public static ElevationSection defineSectionFromProfile(this Document familyDocument)
         {
             var associated = collectAssociateCurves(familyDocument);
             // Order follows the curve ids. The empty check comes after sorting, and sorting an
@@ -2092,7 +2093,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="famDoc"></param>
         /// <returns></returns>
-        public static List<AssociatedCurve> collectAssociateCurves(Document famDoc)
+        public static List<AssociatedCurve> collectAssociateCurves(this Document famDoc)
         {
             // Only visible curves that do not belong to a view are counted.
             var detailCurves = famDoc.collectCurveElements().Where(it => IsVisible(it) && (it.OwnerViewId == null || it.OwnerViewId.IntegerValue == ElementId.InvalidElementId.IntegerValue));
@@ -2162,14 +2163,14 @@ namespace BrareRio.Revit.Infra
             return param != null && param.AsInteger() != 0;
         }
 
-        public static ElevationSection defineSectionFromProfile(List<Curve> curves)
+        public static ElevationSection defineSectionFromProfile(this List<Curve> curves)
         {
             var xForm = InfraCurveFactory.XY2YZ();
             var s = ElevationSection.CreateSection(curves, xForm, 0, "");
             return s;
         }
 
-        public static ElevationSection defineSectionFromProfile(List<Curve> curves, Transform sys, double s, string id)
+        public static ElevationSection defineSectionFromProfile(this List<Curve> curves, Transform sys, double s, string id)
         {
             var elevation = ElevationSection.CreateSection(curves.Select(cv => deformCurve(cv, sys)).ToList(), sys, s, id);
             return elevation;
@@ -2194,7 +2195,7 @@ namespace BrareRio.Revit.Infra
         /// <typeparam name="T"></typeparam>
         /// <param name="child"></param>
         /// <returns></returns>
-        public static T findParent<T>(DependencyObject child) where T : DependencyObject
+        public static T findParent<T>(this DependencyObject child) where T : DependencyObject
         {
             //get parent item
             DependencyObject parentObject = System.Windows.Media.VisualTreeHelper.GetParent(child);
@@ -2245,7 +2246,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="file"></param>
         /// <returns></returns>
-        public static BridgeDataList ReadCdbModelFromFile(string file)
+        public static BridgeDataList ReadCdbModelFromFile(this string file)
         {
             
             BridgeDataList dataList;
@@ -2266,7 +2267,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         /// <param name="param"></param>
         /// <returns></returns>
-        public static bool IsValid4Evaluation(FamilyParameter param)
+        public static bool IsValid4Evaluation(this FamilyParameter param)
         {
             // Only instance parameters of type double that hold their own editable value qualify.
             // Formula-driven and reporting parameters are excluded.

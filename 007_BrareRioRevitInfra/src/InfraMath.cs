@@ -4,6 +4,7 @@ using Autodesk.Revit.DB;
 using BrareRio.Geometry;
 using BrareRio.Revit.Geometry;
 using BrareRio.Utils;
+using Units = BrareRio.Utils.Units;
 
 namespace BrareRio.Revit.Infra {
 	public static partial class InfraMath {

@@ -11,14 +11,14 @@ using BrareRio.Geometry;
 using BrareRio.Revit.Geometry;
 using brarerio.model;
 using brarerio.model.geometry;
-using brarerio.model.fea_project;
 using brarerio.model.bridge;
 using BrareRio.Utils;
-using bonded = brarerio.model.bridge_2;
 using System.Xml.Serialization;
 using BrareRio.Revit.Infra.Dialogs;
 using BrareRio.DBUtils;
-using BrareRio.BondService;
+using Placement = brarerio.model.bridge.Placement;
+using Units = Autodesk.Revit.DB.Units;
+using PolyCurve = BrareRio.Revit.Geometry.PolyCurve;
 
 namespace BrareRio.Revit.Infra {
   /// <summary>

@@ -7,7 +7,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.Exceptions;
 using Autodesk.Revit.UI;
 
-using UIFramework = BrareRio.Revit.Infra.UIFramework;
 
 namespace BrareRio.Revit.Infra
 {

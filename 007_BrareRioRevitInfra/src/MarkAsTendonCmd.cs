@@ -10,7 +10,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 
 using BrareRio.DBUtils;
-using BrareRio.External;
 using static BrareRio.ExternalCommandBase;
 using BrareRio.Revit.Reinforcement;
 

@@ -4,11 +4,9 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
-using Autodesk.Revit.DB.Macros;
 using Autodesk.Revit.Attributes;
 using BrareRio.Revit.Geometry;
 using BrareRio.DBUtils;
-using BrareRio.Revit.Interface;
 
 
 namespace BrareRio.Revit.Infra

@@ -15,7 +15,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using brarerio.model.bridge;
 using brarerio.model.geometry;
-using brarerio.model.util;
 
 namespace BrareRio.Revit.Infra
 {
@@ -140,14 +139,14 @@ namespace BrareRio.Revit.Infra
                placements = dependentAxis.Axis.placements
             };
 
-            Curve3d geo = InfraCurveFactory.computeSofDependentCurve(
+            Curve3d dependentGeo = InfraCurveFactory.computeSofDependentCurve(
                tmpAxis,
                dependentAxis.Offsets[DependentAxisDefinition.OffsetDirection.U],
                new Variable() { points = new List<VariableProgression>() },
                null,
                ParametrizationMode.UniformDistribution);
 
-            return geo;
+            return dependentGeo;
          }
 
          GeometryObject tmp = source.GetGeometryObjectFromReference(rfElem);

@@ -9,11 +9,12 @@ using BrareRio.Revit.ExtensionMethods;
 using BrareRio.Utils;
 using BrareRio.DBUtils;
 
-using DB = Autodesk.Revit.DB;
 using Math = BrareRio.Utils.Math;
+using Units = BrareRio.Utils.Units;
 
 
 namespace BrareRio.Revit.Infra {
+    using DB = Autodesk.Revit.DB;
     /// <summary>
     /// Railing family generated along an alignment curve; each placed panel spans two adaptive
     /// points, so every location carries a start and an end point.

@@ -16,6 +16,7 @@ namespace BrareRio.Revit.Infra
         DuplicatedCurves = 2,
         DirectShape = 256,
         ModelCurves = 512,
-        CurveByPoints = 1024
+        CurveByPoints = 1024,
+        AnyGeometry = Instance | DuplicatedCurves | DirectShape
     }
 }

@@ -33,7 +33,7 @@ namespace BrareRio.Revit.Infra
 
             // Get Axis
             m_element = AxisModeler.selectModelAxis(m_UIDocument, 
-                AxisCategory.Main | AxisCategory.Dependent | AxisCategory.Rail | AxisCategory.Constrained);
+                Infra.AxisCategory.Main | Infra.AxisCategory.Dependent | Infra.AxisCategory.Rail | Infra.AxisCategory.Constrained);
             if (m_element == null) { return Result.Failed; }
             
             // Read GeoCurve Axis from element

@@ -32,7 +32,7 @@ namespace BrareRio.Revit.Infra
         protected override Element getTargetElement()
         {
             // Only main-category axes can be picked for reversing.
-            Element element = AxisModeler.selectModelAxis(m_UIDocument, AxisCategory.Main);
+            Element element = AxisModeler.selectModelAxis(m_UIDocument, Infra.AxisCategory.Main);
 
             if (element == null)
                 return null;
@@ -69,7 +69,7 @@ namespace BrareRio.Revit.Infra
 
             // The start and end placements of an associated axis are swapped to match the reversed
             // stationing. This step assumes supplementary data is present.
-            if (m_supData.Category.HasFlag(AxisCategory.Associated))
+            if (m_supData.Category.HasFlag(Infra.AxisCategory.Associated))
             {
                 m_AssociatedAxisDefinition = AxisModeler.readAssociatedAxisData(m_element);
                 if (m_AssociatedAxisDefinition != null)

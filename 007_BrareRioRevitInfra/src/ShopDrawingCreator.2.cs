@@ -2,7 +2,6 @@ namespace BrareRio.Revit.Infra
 {
   using Autodesk.Revit.DB;
   using BrareRio.DBUtils;
-  using BrareRio.Revit.Common.Settings;
   using BrareRio.Revit.Geometry;
   using brarerio.model.bridge;
   using System;

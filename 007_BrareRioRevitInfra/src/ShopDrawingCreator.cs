@@ -8,7 +8,7 @@ using BrareRio.Revit.Infra;
 using System;
 using System.Collections.Generic;
 using brarerio.model.bridge;
-using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
+using static BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
 using BrareRio.DBUtils;
 using BrareRio.Revit.Infra.Dialogs;
 using System.Linq;

@@ -1,8 +1,8 @@
 namespace BrareRio.Revit.Infra
 {
   using Autodesk.Revit.DB;
-  using BrareRio.CommandSystem;
   using BrareRio.Utils;
+  using BrareRio.DBUtils;
   using brarerio.model.bridge;
   using System;
   using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Text;
 using BrareRio.DB;
 using BrareRio.DBUtils;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Triangulation;
 
 using Autodesk.Revit.UI;
 using BrareRio.Analysis;

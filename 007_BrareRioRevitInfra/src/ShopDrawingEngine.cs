@@ -10,8 +10,6 @@
     using BrareRio.Revit.Infra;
     using BrareRio.Revit.ExtensionMethods;
     using BrareRio.Revit;
-    using BrareRio.Revit.Tabular;
-    using BrareRio.Revit.Tabular.GenericProperties;
     using Math = System.Math;
     using Units = Autodesk.Revit.DB.Units;
 
@@ -467,7 +465,7 @@
                     var psys = InfraCurveFactory.getDerivativesAtStation(m_alignment, p.p.station, false);
 
                     var (pSys, deform) = defineCoordinateSystem(p.p.station, psys, p.sys);
-                    Placement pl = Placement.createFromSofPlacement(AxisName, p.p.id, p.p.uid, p.p.station, pSys, p.p.type, -InfraCurveFactory.CoordinateSystem.BasisZ);
+                    Placement pl = Placement.createFromSofPlacement(AxisName, p.p.id, p.p.uid, p.p.station, pSys, (Placement.Properties)p.p.type, -InfraCurveFactory.CoordinateSystem.BasisZ);
                     pl.Deformation = deform;                   
                     // At the last station of the plan view, X is reversed and Y rebuilt as Z x X
                     // so the section faces back along the axis; Z and the origin are kept.
@@ -481,7 +479,7 @@
                         // flipped.
                         sys2.BasisY = sys2.BasisZ.CrossProduct(sys2.BasisX).Normalize();
                         sys2.Origin = p.sys.Origin;
-                        pl = Placement.createFromSofPlacement(AxisName, p.p.id, p.p.uid, p.p.station, sys2, p.p.type, -InfraCurveFactory.CoordinateSystem.BasisZ);
+                        pl = Placement.createFromSofPlacement(AxisName, p.p.id, p.p.uid, p.p.station, sys2, (Placement.Properties)p.p.type, -InfraCurveFactory.CoordinateSystem.BasisZ);
                         pl.Deformation = deform;
                     }
 
@@ -928,7 +926,7 @@
 
             protected List<brarerio.model.bridge.Placement> getRelatetPlacements(ExtendedComponent component)
             {
-                var res = m_placements != null && m_placements.Any() ? m_placements.Select(pm => new brarerio.model.bridge.Placement { id = pm.Id, station = pm.S, type = pm.PlacementType, uid = pm.UId }).ToList() :
+                var res = m_placements != null && m_placements.Any() ? m_placements.Select(pm => new brarerio.model.bridge.Placement { id = pm.Id, station = pm.S, type = (brarerio.model.bridge.Type)pm.PlacementType, uid = pm.UId }).ToList() :
                                                                        component.Component.Definition.Segment.Axis.placements.Where(pl => component.Intrvl.contains(pl.station)).ToList();
                 return res;
             }
@@ -1743,7 +1741,7 @@
                             local_xform = pl.Definition.ApplyRotations ? pl.Placement.local_xform : new brarerio.model.bridge.PlacementLocalXform { x = null, y = null, z = null }
                         };
                         var sys = InfraCurveFactory.getPlacementCoordinateSystem(alignment, config);
-                        placement = Placement.createFromSofPlacement(AxisName, pl.Placement.id, pl.Placement.uid, pl.Placement.station, sys, pl.Placement.type,
+                        placement = Placement.createFromSofPlacement(AxisName, pl.Placement.id, pl.Placement.uid, pl.Placement.station, sys, (Placement.Properties)pl.Placement.type,
                                                                      -InfraCurveFactory.CoordinateSystem.BasisZ);
                         // Same end-of-axis handling as for newly created placements: at the final
                         // station X is reversed so the section faces back along the axis.
@@ -1755,7 +1753,7 @@
                             sys2.BasisZ = sys.BasisZ;
                             sys2.BasisY = sys2.BasisZ.CrossProduct(sys2.BasisX).Normalize();
                             sys2.Origin = sys.Origin;
-                            placement = Placement.createFromSofPlacement(AxisName, pl.Placement.id, pl.Placement.uid, pl.Placement.station, sys2, pl.Placement.type,
+                            placement = Placement.createFromSofPlacement(AxisName, pl.Placement.id, pl.Placement.uid, pl.Placement.station, sys2, (Placement.Properties)pl.Placement.type,
                                                                          -InfraCurveFactory.CoordinateSystem.BasisZ);
                         }
                     }

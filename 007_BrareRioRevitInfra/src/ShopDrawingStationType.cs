@@ -8,6 +8,7 @@ namespace BrareRio.Revit.Infra
         Grid,
         SectionView,
         Elevations,
-        Station
+        Station,
+        PointStation = Grid
     }
 }

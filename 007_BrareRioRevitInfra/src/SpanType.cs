@@ -6,6 +6,7 @@ namespace BrareRio.Revit.Infra
     public enum SpanType
     {
         GirderSystem, 
-        BeamsSystem
+        BeamsSystem,
+        Girder = GirderSystem
     }
 }

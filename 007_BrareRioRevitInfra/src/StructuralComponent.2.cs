@@ -5,20 +5,16 @@ using BrareRio.DBUtils;
 using BrareRio.Utils;
 using variableDependencies = System.Collections.Generic.KeyValuePair<BrareRio.Revit.Infra.DependentAxisDefinition.OffsetDirection, brarerio.model.bridge.Variable>;
 using BrareRio.Geometry;
-using BrareRio.Revit.Utils;
 using System.Collections.Generic;
 
 using BrareRio.Analysis;
 using BrareRio.Analysis.Import;
 
-using BrareRio.Revit.Database;
 
 using XYZ = Autodesk.Revit.DB.XYZ;
 using BrareRio.Revit.Geometry;
 using GeomFunc = BrareRio.Revit.Geometry.GeomFunc;
-using BrareRio.Primitives.Serialization;
 using Autodesk.Revit.DB;
-using BrareRio.Revit.Reinforcement.DB;
 
 namespace BrareRio.Revit.Infra
 {
@@ -86,6 +82,14 @@ namespace BrareRio.Revit.Infra
             updateProgress(ProcessManager.TaskType.ProcessData, 60);
             log_process("Set continuity points for parameters.");
             // Piecewise constant and polygonal parameters
+            // Each point of a variable adds its continuity points, its neighbours (itself at the
+            // ends) bounding them.
+            void varBuilder(brarerio.model.bridge.Variable variable)
+            {
+                var points = variable.points;
+                for (int i = 0, c = points.Count; i < c; i++)
+                    addContinuityPoints(ref stations, points[i], points[i == 0 ? i : i - 1], points[i == c - 1 ? i : i + 1], alignment, intrvl);
+            }
             var getDiscontinuitiesFromVariableExp = new Action<brarerio.model.bridge.Variable>(varBuilder);
 
             //mulitvariable
@@ -288,7 +292,7 @@ namespace BrareRio.Revit.Infra
             {
                 log_process("Some placements are missing due to accuracy settings, forcing to consider them.");
                 var accepted_p = placements.Where(v => !snap.Any(
-                        pt => pt.PlacamentId.Transform == v.transform &&
+                        pt => pt.PlacamentId.Transform == v.local_xform &&
                         BrareRio.Utils.Math.isEqual(pt.PlacamentId.Station, v.station, 1E-04))).ToList();
 
                 foreach (var pl in accepted_p)

@@ -10,7 +10,6 @@ using BrareRio.Analysis;
 using BrareRio.Analysis.Import;
 using BrareRio.Geometry;
 
-using BrareRio.Revit.Helper;
 using BrareRio.Revit.Geometry;
 
 using Bridge = brarerio.model.bridge;

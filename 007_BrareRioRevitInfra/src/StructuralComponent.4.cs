@@ -9,18 +9,17 @@ using Autodesk.Revit.ApplicationServices;
 
 using BrareRio.Analysis;
 using BrareRio.Analysis.Import;
-using BrareRio.Analysis.Import.CabdModel;
-using BrareRio.Analysis.Models;
-using BrareRio.Analysis.Store;
+using static BrareRio.Analysis.Import.CabdModel;
 using BrareRio.DBUtils;
 using BrareRio.Geometry;
 using BrareRio.Revit;
 using BrareRio.Revit.Geometry;
-using BrareRio.Tabledesigner.Report;
 using BrareRio.Utils;
 
 using brarerio.model.bridge;
 using brarerio.model.geometry;
+using Placement = brarerio.model.bridge.Placement;
+using Units = BrareRio.Utils.Units;
 
 namespace BrareRio.Revit.Infra
 {
@@ -535,7 +534,7 @@ namespace BrareRio.Revit.Infra
                                                                             csys,
                                                                             vertical: vertical,
                                                                             station: s,
-                                                                            deformation: def));
+                                                                            dxForm: def));
             }
 
 

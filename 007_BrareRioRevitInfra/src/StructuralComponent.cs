@@ -5,21 +5,16 @@ using System.Collections.Generic;
 using BrareRio.DBUtils;
 using BrareRio.Revit;
 using BrareRio.Revit.Geometry;
-using BrareRio.Revit.Infra.ExtensionMethods;
 using BrareRio.Revit.Infra.Dialogs;
 using BrareRio.Analysis;
 using BrareRio.Analysis.Import;
-using BrareRio.Analysis.Structure;
-using BrareRio.Analysis.Validation;
-using BrareRio.Analysis.Loading;
-using BrareRio.FEM.Bond.Model;
 using BrareRio.Revit.ExtensionMethods;
 
-using sof_rvt_common;
 
 using Autodesk.Revit.DB;
 
 using brarerio.model.bridge;
+using Placement = brarerio.model.bridge.Placement;
 
 namespace BrareRio.Revit.Infra
 {
@@ -398,7 +393,7 @@ namespace BrareRio.Revit.Infra
             }
 
             FamilyManager fm = fDoc.FamilyManager;
-            Curve undeformed = null;
+            ElevationSection undeformed = null;
 
             // Plain parameters are written first with profile checking on, before any curve-based
             // parameters are evaluated.

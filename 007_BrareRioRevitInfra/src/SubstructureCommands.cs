@@ -3,7 +3,7 @@ namespace BrareRio.Revit.Infra
     using System.Collections.Generic;
     using System.Linq;
     using BrareRio.DBUtils;
-    using BrareRio.ExternalCommandBase;
+    using static BrareRio.ExternalCommandBase;
     using BrareRio.Revit.ExtensionMethods;
 
     [HelpResource(

@@ -18,5 +18,11 @@ namespace BrareRio.Revit.Infra
         RY = 1 << 12,
         RX = 1 << 13,
         RZ = 1 << 14,
+        DX = XLocal,
+        X = XGlobal,
+        DY = YLocal,
+        Y = YGlobal,
+        DZ = ZLocal,
+        Z = ZGlobal,
     }
 }

@@ -5,6 +5,8 @@ using System.IO;
 
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
+using BrareRio.DBUtils;
+using FreeFormAccessor = Autodesk.Revit.DB.Structure.RebarFreeFormAccessor;
 
 namespace BrareRio.Revit.Infra
 {

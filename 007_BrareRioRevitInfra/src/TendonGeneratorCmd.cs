@@ -5,7 +5,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-using BrareRio.External;
 using static BrareRio.ExternalCommandBase;
 using BrareRio.Revit.Reinforcement;
 using BrareRio.Revit.Reinforcement.Dialogs;

@@ -3,16 +3,12 @@ namespace BrareRio.Revit.Infra
     using Autodesk.Revit.DB;
     using Autodesk.Revit.DB.Structure;
     using BrareRio.Analysis;
-    using BrareRio.AnalysisModel;
-    using BrareRio.Demeniomod;
     using BrareRio.DBUtils;
     using BrareRio.Geometry;
-    using BrareRio.Revit.Common;
+    using static BrareRio.Revit.Common;
     using BrareRio.Revit.ExtensionMethods;
     using BrareRio.Revit.Geometry;
     using BrareRio.Revit.Infra.Dialogs;
-    using BrareRio.Tabs;
-    using BrareRio.Tabs.Diagrams;
     using BrareRio.Utils;
     using System;
     using System.Collections.Generic;

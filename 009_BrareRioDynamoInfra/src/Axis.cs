@@ -7,14 +7,14 @@ namespace BrareRio.Dynamo.Infra
 {
 	public static class Axis
 	{
-		public static bool IsAxis(Revit.Elements.Element element)
+		public static bool IsAxis(global::Revit.Elements.Element element)
 		{
 			var element_rvt = element.InternalElement;
 
 			return BrareRio.Infrastructure.AxisAccess.IsAxis(element_rvt);
 		}
 
-		public static Autodesk.DesignScript.Geometry.Curve GetAxisGeometry(Revit.Elements.Element element)
+		public static Autodesk.DesignScript.Geometry.Curve GetAxisGeometry(global::Revit.Elements.Element element)
 		{
 			var element_rvt = element.InternalElement;
 

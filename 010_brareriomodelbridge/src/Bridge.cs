@@ -522,29 +522,113 @@ namespace brarerio.model.bridge
     {
         Autocad,
         Brarerio,
+        // Other names the add-in uses for a value stand after it; the first name of a value is its own.
+        ixbridge_plan_view = Brarerio,
+        Plan_view = Brarerio,
+        PLAN_ELEVATION = Brarerio,
+        Parallel = Brarerio,
+        generating_curves = Brarerio,
         Revit
+        , GT_HORIZONTAL_2D = Revit,
+        user_defined = Revit,
     }
 
     public enum Progression
     {
         Polygonal,
+        // Other names the add-in uses for a value stand after it; the first name of a value is its own.
+        None = Polygonal,
+        RelativeToPolygonLength = Polygonal,
+        LINEAR = Polygonal,
+        Schubus = Polygonal,
+        Constant = Polygonal,
         TransitionLeft,
+        Linear = TransitionLeft,
         TransitionRight,
+        EaseOut = TransitionRight,
+        Squared = TransitionRight,
         TransitionLeftRight,
+        EaseInOut = TransitionLeftRight,
+        Parabolic = TransitionLeftRight,
+        Scaled = TransitionLeftRight,
         Spline
+        , EaseIn = Spline,
+        Integrated = Spline,
+        Locked = Spline,
     }
 
     public enum PlacementOrientation
     {
         OrthogonalToGeometry,
+        // Other names the add-in uses for a value stand after it; the first name of a value is its own.
+        ORTHOGONAL = OrthogonalToGeometry,
+        Orthogonal = OrthogonalToGeometry,
+        orthogonal = OrthogonalToGeometry,
+        ORHOGONAL_TO_AXIS = OrthogonalToGeometry,
+        TangentBased = OrthogonalToGeometry,
+        bridging = OrthogonalToGeometry,
+        PLUMB = OrthogonalToGeometry,
+        PLACEMENT_ORIENTATION_VERTICAL = OrthogonalToGeometry,
+        Local = OrthogonalToGeometry,
+        PO_BRIDGE = OrthogonalToGeometry,
+        forward = OrthogonalToGeometry,
+        by_curve_tangent = OrthogonalToGeometry,
         Vertical
+        , VERTICAL = Vertical,
+        Horizontal = Vertical,
+        RelativeToStructure = Vertical,
+        ON_AXIS = Vertical,
+        positive = Vertical,
+        right = Vertical,
+        Right = Vertical,
+        RIGHT = Vertical,
+        left = Vertical,
+        LEFT = Vertical,
+        kOutside = Vertical,
+        BridgeAxisCurvePlaneCenter = Vertical,
+        HorizontalProjection = Vertical,
+        PO_CIVIL = Vertical,
+        BRARERIO_DEFAULT = Vertical,
+        radial = Vertical,
+        Normal = Vertical,
+        UNSPECIFIED = Vertical,
+        RelativeToElementFace = Vertical,
+        Increasing = Vertical,
     }
 
     public enum ParameterVariation
     {
         Constant,
+        // Other names the add-in uses for a value stand after it; the first name of a value is its own.
+        CONST = Constant,
+        FIXED_VALUE = Constant,
+        Fixed = Constant,
+        Fix = Constant,
+        INDEPENDENT = Constant,
         ReferenceToVariable,
+        FUNCTION = ReferenceToVariable,
+        CurveMap = ReferenceToVariable,
+        Profiled = ReferenceToVariable,
+        PARAMETER_PIECEWISE_GENERIC = ReferenceToVariable,
+        AXIS_VARIATION = ReferenceToVariable,
+        Variable = ReferenceToVariable,
         ReferenceToAxis
+        , BRIDGE_DEPENDENT_PROPERTY = ReferenceToAxis,
+        CurveReference = ReferenceToAxis,
+        OTHER_AXIS = ReferenceToAxis,
+        DependentVariation = ReferenceToAxis,
+        REFERENCE_TO_AXIS = ReferenceToAxis,
+        referenced_axis = ReferenceToAxis,
+        REFERENCES_TO_LOCAL_AXES = ReferenceToAxis,
+        Composite = ReferenceToAxis,
+        AxisDist = ReferenceToAxis,
+        DistancedByAxis = ReferenceToAxis,
+        OffsetAxisRelated = ReferenceToAxis,
+        VAR_RPV = ReferenceToAxis,
+        PV_IX_AXIS = ReferenceToAxis,
+        Polynomial = ReferenceToAxis,
+        Function = ReferenceToAxis,
+        variable = ReferenceToAxis,
     }
 
     /// <summary>
@@ -557,6 +641,11 @@ namespace brarerio.model.bridge
     {
         None,
         SupportAxis,
+        // Other names the add-in uses for a value stand after it; the first name of a value is its own.
+        Default = SupportAxis,
+        Standard = SupportAxis,
+        PT_NORMAL = SupportAxis,
+        START = SupportAxis,
         ConstructionPointJoint,
         ExcessBeginning = 0x4,
         ExcessEnd = 0x8,
@@ -566,7 +655,15 @@ namespace brarerio.model.bridge
     public enum VerticalCurveType
     {
         Parabola,
+        // Other names the add-in uses for a value stand after it; the first name of a value is its own.
+        Parabolic = Parabola,
+        PARABOLIC = Parabola,
         CircularArc,
+        Circular = CircularArc,
+        CIRCULAR = CircularArc,
         AssymetricCurve
+        , Asymmetrical = AssymetricCurve,
+        ASYMETRIC = AssymetricCurve,
+        Center = AssymetricCurve,
     }
 }

@@ -13,11 +13,31 @@ namespace brarerio.model.bridge
         /// reassigned or reused.
         /// </summary>
         Line = 0,
+        // Other names the add-in uses for a value stand after it; the first name of a value is its own.
+        Straight = Line,
+        LINE = Line,
+        circular_zero = Line,
+        Circular = Line,
         Arc = 1,
+        ARC = Arc,
+        CURVE = Arc,
+        WithRadius = Arc,
+        circular_one_sided = Arc,
+        transition_end = Arc,
+        Transition = Arc,
         Clothoid = 2,
+        CircularArc = Clothoid,
+        clothoidial_one_sided = Clothoid,
         Bloss = 3,
+        clothoidial_both_sided_m1 = Bloss,
         SinusCurve = 4,
+        Sinus = SinusCurve,
+        Sinusoid = SinusCurve,
+        clothoidial_both_sided_m2 = SinusCurve,
         CosinusCurve = 5
+        , Cosinus = CosinusCurve,
+        Cosine = CosinusCurve,
+        clothoidial_both_sided_m3 = CosinusCurve,
     }
 }
 

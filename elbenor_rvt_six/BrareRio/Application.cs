@@ -26,9 +26,31 @@ namespace BrareRio
         public string LogFilePath { get; }
 
         /// <summary>
-        /// The document the add-in works on.
+        /// The document the add-in works on. Handing it another document raises DocumentSwitched.
         /// </summary>
-        public Document RevitDocument { get; set; }
+        public Document RevitDocument
+        {
+            get { return m_revitDocument; }
+            set
+            {
+                var switched = value != null && value != m_revitDocument;
+                m_revitDocument = value;
+                if (switched)
+                    DocumentSwitched?.Invoke(value);
+            }
+        }
+
+        private Document m_revitDocument;
+
+        /// <summary>
+        /// Raised when the add-in is handed another document than the one it worked on.
+        /// </summary>
+        public event Action<Document> DocumentSwitched;
+
+        /// <summary>
+        /// Points closer than this are one point: Revit's shortest curve length.
+        /// </summary>
+        public static double FusionTolerance => BrareRio.Revit.Geometry.GeomFunc.ShortCurveTolerance;
 
         /// <summary>
         /// The host's UI application, as the running command got it.
@@ -39,6 +61,11 @@ namespace BrareRio
         /// The host's active UI document; null without a UI application.
         /// </summary>
         public Autodesk.Revit.UI.UIDocument RevitUIDocument => RevitUIApplication?.ActiveUIDocument;
+
+        /// <summary>
+        /// True once a command has handed the add-in the document it works on.
+        /// </summary>
+        public bool IsRevitContextSet => RevitDocument != null;
 
         /// <summary>
         /// True for an empty path or one with characters no path may hold.

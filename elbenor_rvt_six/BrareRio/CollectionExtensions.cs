@@ -18,6 +18,15 @@ namespace BrareRio
         }
 
         /// <summary>
+        /// The items with distinct keys, the first of each key, in their order.
+        /// </summary>
+        public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> key)
+        {
+            var seen = new HashSet<TKey>();
+            return source.Where(item => seen.Add(key(item)));
+        }
+
+        /// <summary>
         /// Applies func to each item and its successor: n items give n - 1 results.
         /// </summary>
         public static IEnumerable<TResult> Incremental<T, TResult>(this IEnumerable<T> source, Func<T, T, TResult> func)
@@ -26,6 +35,18 @@ namespace BrareRio
             for (int i = 1; i < items.Count; ++i)
             {
                 yield return func(items[i - 1], items[i]);
+            }
+        }
+
+        /// <summary>
+        /// Applies func to each item, its successor and the successor's index (1 to n - 1).
+        /// </summary>
+        public static IEnumerable<TResult> Incremental<T, TResult>(this IEnumerable<T> source, Func<T, T, int, TResult> func)
+        {
+            var items = source.ToList();
+            for (int i = 1; i < items.Count; ++i)
+            {
+                yield return func(items[i - 1], items[i], i);
             }
         }
 

@@ -11,16 +11,35 @@ namespace BrareRio
     public abstract class ExternalCommandBase : IExternalCommand
     {
         /// <summary>
-        /// A help page of the command in one language; the default one serves the other languages.
+        /// A help page of the command in one language. The commands mark their English page with
+        /// overridePath = true: it is the default page, shown for the languages that have none.
         /// </summary>
         [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-        public class HelpResource : Attribute
+        public class HelpResourceAttribute : Attribute
         {
-            public HelpResource(string url, string language, bool isDefault = false)
+            /// <summary>
+            /// The kind of page the address leads to, as the commands name it.
+            /// </summary>
+            public enum HelpResourceType
+            {
+                HTML,
+                URL,
+                Online,
+                remote,
+                User,
+                Command,
+                Commandref,
+                COMMAND_REFERENCE,
+                FamilyCommand,
+                Verried
+            }
+
+            public HelpResourceAttribute(string url, string language, bool overridePath = false,
+                HelpResourceType type = HelpResourceType.HTML)
             {
                 Url = url;
                 Language = language;
-                IsDefault = isDefault;
+                IsDefault = overridePath;
             }
 
             public string Url { get; }
@@ -32,9 +51,17 @@ namespace BrareRio
 
         private static Type s_activeCommand;
 
+        /// <summary>
+        /// The journal data of the running command, as Revit hands it over: a replayed journal
+        /// holds what the command wrote into it when it was recorded.
+        /// </summary>
+        public System.Collections.Generic.IDictionary<string, string> RevitJournalData { get; private set; } =
+            new System.Collections.Generic.Dictionary<string, string>();
+
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             s_activeCommand = GetType();
+            RevitJournalData = commandData.JournalData;
             Application.Instance.RevitUIApplication = commandData.Application;
             if (!checkLicense(ref message))
                 return Result.Failed;
@@ -49,9 +76,9 @@ namespace BrareRio
         {
             if (s_activeCommand == null)
                 return;
-            var pages = (HelpResource[])s_activeCommand.GetCustomAttributes(typeof(HelpResource), true);
+            var pages = (HelpResourceAttribute[])s_activeCommand.GetCustomAttributes(typeof(HelpResourceAttribute), true);
             string language = ResourceHelper.getCurrentCulture().TwoLetterISOLanguageName;
-            HelpResource page = pages.FirstOrDefault(it => it.Language == language) ?? pages.FirstOrDefault(it => it.IsDefault);
+            HelpResourceAttribute page = pages.FirstOrDefault(it => it.Language == language) ?? pages.FirstOrDefault(it => it.IsDefault);
             if (page != null)
                 System.Diagnostics.Process.Start(page.Url);
         }

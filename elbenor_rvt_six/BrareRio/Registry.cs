@@ -39,5 +39,21 @@ namespace BrareRio
                 return key?.GetValue("Language")?.ToString();
             }
         }
+
+        /// <summary>
+        /// The language the add-in reads: the one of all BrareRio programs.
+        /// </summary>
+        public static string readBrarerioLanguage(ResourceProvider.RevitAddin addin)
+        {
+            return readBrarerioLanguage();
+        }
+
+        /// <summary>
+        /// The current-user key of the add-in's settings: the BrareRio programs share one key.
+        /// </summary>
+        public static string RegistryKeyPath(ResourceProvider.RevitAddin addin)
+        {
+            return c_brarerioKey;
+        }
     }
 }

@@ -213,7 +213,7 @@ namespace BrareRio.Revit.Geometry {
             }
         }
         
-        public static List<Mesh> collectMeshGeometry(GeometryElement geoElement) {
+        public static List<Mesh> collectMeshGeometry(this GeometryElement geoElement) {
             var meshList = new List<Mesh>();
             foreach (var item in geoElement) {
                 if (item is Mesh) {
@@ -226,7 +226,7 @@ namespace BrareRio.Revit.Geometry {
         /// <summary>
         /// Meshes are merged into one open-shell BRep, and an empty list still goes through Finish.
         /// </summary>
-        public static Solid toSolid(List<Mesh> meshes) {
+        public static Solid toSolid(this List<Mesh> meshes) {
             // Each triangle becomes its own planar face with its own edges and no shared topology,
             // so the shell is open; Failure from Finish gives null.
             var brepBuilder = new BRepBuilder(BRepType.OpenShell);

@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.ExternalService;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using System.Windows.Data;
+using Converters = BrareRio.Revit.Infra.Dialogs;
 
 
 // ----------------------------------------------------------------------------

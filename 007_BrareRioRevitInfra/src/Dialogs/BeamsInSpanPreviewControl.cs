@@ -1,6 +1,7 @@
 using BrareRio.Revit;
 using brarerio.model.bridge;
 using System;
+using Type = System.Type;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;

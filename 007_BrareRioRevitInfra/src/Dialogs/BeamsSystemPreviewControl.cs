@@ -8,6 +8,7 @@ using BrareRio.Revit.Geometry;
 
 using brarerio.model.bridge;
 using brarerio.model.geometry;
+using PolyCurve = brarerio.model.geometry.PolyCurve;
 
 namespace BrareRio.Revit.Infra.Dialogs
 {
@@ -55,7 +56,7 @@ namespace BrareRio.Revit.Infra.Dialogs
         {
             if (m_curentBeams != null)
             {
-                updateVisualization(m_curentBeams, null);
+                updateVisualization(m_curentBeams, (SpanItem)null);
             }
             else if (m_curentSpans != null)
             {

@@ -5,7 +5,7 @@ using Autodesk.Revit.DB;
 
 using brarerio.model.bridge;
 
-using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
+using static BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
 using BrareRio.Revit.ExtensionMethods;
 using BrareRio.Utils;
 

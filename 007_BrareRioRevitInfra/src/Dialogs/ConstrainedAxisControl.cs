@@ -1,11 +1,11 @@
 using Autodesk.Revit.DB;
 using BrareRio.Geometry;
 using brarerio.model.bridge;
-using brarerio.model.fea_project;
 using BrareRio.Revit;
 using BrareRio.Revit.ExtensionMethods;
 using BrareRio.Revit.Infra.Dialogs;
 using System;
+using Type = System.Type;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;

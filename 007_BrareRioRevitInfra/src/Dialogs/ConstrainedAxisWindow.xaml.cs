@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using BrareRio.Revit.Infra.Controls;
 
 namespace BrareRio.Revit.Infra.Dialogs
 {

@@ -11,7 +11,7 @@ using BrareRio.Geometry;
 using BrareRio.Utils;
 
 using BrareRio.Revit.ExtensionMethods;
-using BrareRio.Revit.Reinforcement.Dialogs.RebarLayoutProperties;
+using static BrareRio.Revit.Reinforcement.Dialogs.RebarLayoutProperties;
 
 namespace BrareRio.Revit.Infra.Dialogs {
     public class CrossBeamData : FamilyInteractionData {

@@ -1,11 +1,10 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using BrareRio.Revit.Infra.Codes;
 using brarerio.model.bridge;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using static BrareRio.Revit.Infra.Dialogs.DependentAxisDefinition;
+using static BrareRio.Revit.Infra.DependentAxisDefinition;
 
 namespace BrareRio.Revit.Infra.Dialogs
 {

@@ -1,8 +1,7 @@
 using Autodesk.Revit.DB;
 using brarerio.model.bridge;
-using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
+using static BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
 using BrareRio.DB;
-using BrareRio.ShopDrawings3.Documents.Views;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

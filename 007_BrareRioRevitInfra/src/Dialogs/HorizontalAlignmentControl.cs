@@ -7,6 +7,7 @@ using BrareRio.DB;
 using BrareRio.Utils;
 
 using System;
+using Type = System.Type;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;

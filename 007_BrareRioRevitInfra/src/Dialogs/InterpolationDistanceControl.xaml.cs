@@ -141,7 +141,7 @@ namespace BrareRio.Revit.Infra.Dialogs
                 // m_transLength.
                 var line = Line.CreateBound(pt.Point + pt.Psys.BasisY * m_transLength, pt.Point - pt.Psys.BasisY * m_transLength);
                 return line;
-            }).ToList();
+            }).ToList<Curve>();
 
             return ret;
         }

@@ -1,4 +1,3 @@
-using BrareRio.Revit.UI;
 
 using System.Collections.Generic;
 using System.Linq;

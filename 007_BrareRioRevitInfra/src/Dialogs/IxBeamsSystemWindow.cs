@@ -14,8 +14,8 @@ using static BrareRio.CollectionExtensions;
 using BrareRio.Analysis;
 using Autodesk.Revit.DB;
 using System.Text;
-using brarerio.model.fe;
 using Autodesk.Revit.UI;
+using Placement = brarerio.model.bridge.Placement;
   
 namespace BrareRio.Revit.Infra.Dialogs
 {

@@ -1,6 +1,6 @@
 using Autodesk.Revit.UI;
 using brarerio.model.bridge;
-using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
+using static BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -4,8 +4,7 @@ using Autodesk.Revit.DB;
 
 using Bond;
 
-using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
-using BrareRio.Model.FEModel;
+using static BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
 using BrareRio.Revit.Dialogs;
 
 namespace BrareRio.Revit.Infra.Dialogs

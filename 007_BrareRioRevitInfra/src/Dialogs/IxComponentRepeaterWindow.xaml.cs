@@ -9,7 +9,7 @@ using Autodesk.Revit.UI;
 using brarerio.model.bridge;
 
 using BrareRio.Revit.ExtensionMethods;
-using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
+using static BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
 
 namespace BrareRio.Revit.Infra.Dialogs
 {

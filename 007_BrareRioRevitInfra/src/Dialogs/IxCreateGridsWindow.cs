@@ -1,5 +1,4 @@
 using Autodesk.Revit.UI;
-using BrareRio.ShopDrawings3.Documents.Views;
 using System.Windows;
 
 namespace BrareRio.Revit.Infra.Dialogs {

@@ -2,8 +2,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using BrareRio.Analysis.Import;
 using BrareRio.Revit.Dialogs;
-using BrareRio.Revit.InfraX;
-using BrareRio.Revit.InfraX.Views;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

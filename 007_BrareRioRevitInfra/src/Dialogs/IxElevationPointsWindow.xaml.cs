@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using BrareRio.Revit.InfraX;
 using System.Collections.ObjectModel;
 using System.Text;
 using System.Windows;

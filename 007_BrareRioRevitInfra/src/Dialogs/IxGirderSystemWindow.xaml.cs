@@ -2,7 +2,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using BrareRio.Analysis;
 using BrareRio.Analysis.Import;
-using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
+using static BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

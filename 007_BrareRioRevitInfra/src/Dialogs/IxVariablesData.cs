@@ -10,12 +10,9 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using SofUnits = sof.units;
 using BrareRio.Revit.Infra;
-using BrareRio.Diagnostics;
 using BrareRio.Revit.Infra.Dialogs;
 using BrareRio.Analysis.Import.Dialogs;
 using BrareRio.Analysis.Import;
-using BrareRio.Interop.AnalysisInterface.Import;
-using static BrareRio.Analysis.Import.SequenceController.SequenceControlParameters;
 
 
 namespace BrareRio.Revit.Infra.Dialogs

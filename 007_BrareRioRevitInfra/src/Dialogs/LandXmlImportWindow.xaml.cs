@@ -1,6 +1,3 @@
-using Brarerio.Assist;
-using Brarerio.Geometry.LandXml;
-using Brarerio.ModelInfraX;
 using BrareRio.Geometry;
 using System.Collections.ObjectModel;
 using System.Windows;

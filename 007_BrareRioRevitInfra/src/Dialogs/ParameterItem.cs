@@ -3,6 +3,7 @@ using BrareRio.Revit;
 using BrareRio.Utils;
 using System;
 using System.ComponentModel;
+using Units = Autodesk.Revit.DB.Units;
 
 namespace BrareRio.Revit.Infra.Dialogs
 {

@@ -4,6 +4,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Application = BrareRio.Application;
+using Math = System.Math;
 
 namespace BrareRio.Revit.Infra.Dialogs
 {

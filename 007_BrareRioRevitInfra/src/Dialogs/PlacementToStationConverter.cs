@@ -3,6 +3,7 @@ using Autodesk.Revit.DB;
 using brarerio.model.bridge;
 
 using System;
+using Type = System.Type;
 using System.Globalization;
 using System.Windows.Data;
 

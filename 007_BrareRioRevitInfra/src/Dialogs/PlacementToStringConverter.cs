@@ -3,6 +3,7 @@ using Autodesk.Revit.DB;
 using brarerio.model.bridge;
 
 using System;
+using Type = System.Type;
 using System.Globalization;
 using System.Windows.Data;
 
@@ -37,7 +38,7 @@ namespace BrareRio.Revit.Infra.Dialogs
         private string PlacementToString(Placement item)
         {
             string statiion = UnitFormatHelper.Format(getUnits(), UnitType.UT_Length, item.station, true, true);
-            return $"{item.id} : s= {statiion} | {item.type}";
+            return $"{item.id} : s= {statiion} | {EnumNames.declaredName(item.type)}";
         }
 
         private Units getUnits()

@@ -7,7 +7,6 @@ using Autodesk.Revit.DB.Structure;
 
 using brarerio.model.bridge;
 using BrareRio.Utils;
-using BrareRio.Units;
 using BrareRio.Revit;
 using BrareRio.Revit.Infra;
 using BrareRio.Revit.ExtensionMethods;

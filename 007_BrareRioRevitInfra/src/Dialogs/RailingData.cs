@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
-using BrareRio.Revit.Reinforcement.Dialogs.RebarLayoutProperties;
+using static BrareRio.Revit.Reinforcement.Dialogs.RebarLayoutProperties;
 
 namespace BrareRio.Revit.Infra.Dialogs {
 

@@ -1,5 +1,5 @@
 using brarerio.model.bridge;
-using BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
+using static BrareRio.Analysis.Import.Dialogs.AlignmentOptions;
 using BrareRio.Revit;
 using System;
 using System.Collections.ObjectModel;

@@ -84,10 +84,10 @@ namespace BrareRio.Revit.Infra.Dialogs
         return string.Empty;
 
       T rawval = (T)value;
-      string val = rawval.ToString();
+      string val = EnumNames.declaredName((Enum)value);
 
-      // The label key is the enum type name plus member name, for example
-      // "ParameterVariation_Fixed". When no label exists, the raw member name is shown.
+      // The label key is the enum type name plus the value's own (first declared) name, for
+      // example "ParameterVariation_Constant". When no label exists, that name is shown.
       return InfraExtension.GetEnumLabel(typeof(T).Name + "_" + val) ?? val;
     }
 

@@ -11,6 +11,7 @@ using Autodesk.Revit.DB;
 
 using BrareRio.Geometry;
 using BrareRio.Revit;
+using ElevationView = brarerio.model.bridge.ElevationView;
 
 namespace BrareRio.Revit.Infra.Dialogs {
     public partial class VerticalAlignmentControl : UserControl {

@@ -3,8 +3,7 @@ using System;
 using BrareRio.Geometry;
 using BrareRio.Utils;
 using BrareRio.Revit;
-using BrareRio.Revit.Interactions;
-using BrareRio.Revit.Reinforcement.Dialogs.RebarLayoutProperties;
+using static BrareRio.Revit.Reinforcement.Dialogs.RebarLayoutProperties;
 
 using brarerio.model.bridge;
 

@@ -1,9 +1,7 @@
 using BrareRio.Revit.Reinforcement.Dialogs;
-using BrareRio.Units;
 using System.Windows;
 using System.Windows.Controls;
 using BrareRio.Revit;
-using MResources = global::BrareRio.Revit.Resources;
 
 namespace BrareRio.Revit.Infra.Dialogs {
     /// <summary>

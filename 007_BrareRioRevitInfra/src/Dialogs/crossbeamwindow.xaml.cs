@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using BrareRio.Units;
-using Model = BrareRio.Revit.Model.Application;
 
 namespace BrareRio.Revit.Infra.Dialogs {
     public partial class CrossBeamWindow : InfraWindowBase {

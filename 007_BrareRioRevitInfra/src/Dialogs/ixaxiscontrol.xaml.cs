@@ -48,7 +48,7 @@ namespace BrareRio.Revit.Infra.Dialogs
 
             // The 2D/3D choice is always read from the alignment preview and applied to every
             // panel's view mode.
-            var mode = AlignmentDefinition.ModelView.Data.Mode3D ? ModelInteractionData.Mode.Mode3D : ModelInteractionData.Mode.Mode2D;
+            var mode = AlignmentDefinition.ModelView.Data.Mode3D ? ModelInteractionData.Mode.Curve3D : ModelInteractionData.Mode.Curve2D;
 
             #region viewmode closures
             // Keeps the current view mode unless it carries a flag from another top-level tab,

@@ -1,4 +1,5 @@
 using brarerio.model;
+using bridge = brarerio.model.bridge;
 using BrareRio.Revit;
 using BrareRio.Revit.Infra;
 using System.Reflection;

@@ -13,6 +13,35 @@ namespace BrareRio.DBUtils
         private const double c_tol = 1e-9;
 
         /// <summary>
+        /// The polyline thinned by Ramer-Douglas-Peucker: the points that deviate more than tol
+        /// from the chord of their stretch are kept, the ends always.
+        /// </summary>
+        public static List<XYZ> RamerDouglasPeukerReduction(IList<XYZ> points, double tol)
+        {
+            if (points.Count < 3)
+                return points.ToList();
+            int index = -1;
+            double maxDistance = 0;
+            var first = points.First();
+            var last = points.Last();
+            var dir = last - first;
+            for (int i = 1; i < points.Count - 1; ++i)
+            {
+                var d = dir.IsZeroLength() ? points[i].DistanceTo(first) : (points[i] - first).CrossProduct(dir).GetLength() / dir.GetLength();
+                if (d > maxDistance)
+                {
+                    maxDistance = d;
+                    index = i;
+                }
+            }
+            if (maxDistance <= tol)
+                return new List<XYZ> { first, last };
+            var head = RamerDouglasPeukerReduction(points.Take(index + 1).ToList(), tol);
+            var tail = RamerDouglasPeukerReduction(points.Skip(index).ToList(), tol);
+            return head.Take(head.Count - 1).Concat(tail).ToList();
+        }
+
+        /// <summary>
         /// The tessellation points of the curves in turn; a start point that repeats the last point
         /// is taken once.
         /// </summary>
@@ -35,7 +64,7 @@ namespace BrareRio.DBUtils
         /// <summary>
         /// The polyline of a closed chain without the closing point.
         /// </summary>
-        public static IList<XYZ> toPolygon(IEnumerable<Curve> curves)
+        public static IList<XYZ> toPolygon(this IEnumerable<Curve> curves)
         {
             var res = toPolyline(curves);
             if (res.Count > 1 && res.First().IsAlmostEqualTo(res.Last()))
@@ -125,9 +154,9 @@ namespace BrareRio.DBUtils
         }
 
         /// <summary>
-        /// Even-odd test in the polygon's plane; a point on the border counts as inside.
+        /// Even-odd test in the polygon's plane; a point on the border (within tol) counts as inside.
         /// </summary>
-        public static bool isPointInPlanarRegion(XYZ pt, IList<XYZ> polygon, XYZ normal)
+        public static bool isPointInPlanarRegion(this XYZ pt, IList<XYZ> polygon, XYZ normal = null, double tol = c_tol)
         {
             var plane = Plane.CreateByNormalAndOrigin(normal ?? GeometryHelper.calculateSurfaceNormal(polygon), polygon.First());
             var uvs = polygon.Select(p => new UV((p - plane.Origin).DotProduct(plane.XVec), (p - plane.Origin).DotProduct(plane.YVec))).ToList();
@@ -139,7 +168,7 @@ namespace BrareRio.DBUtils
                 if (!ab.IsZeroLength())
                 {
                     var s = System.Math.Max(0, System.Math.Min(1, (q - a).DotProduct(ab) / ab.DotProduct(ab)));
-                    if ((a + ab * s).DistanceTo(q) <= c_tol)
+                    if ((a + ab * s).DistanceTo(q) <= tol)
                     {
                         return true;
                     }
@@ -260,7 +289,7 @@ namespace BrareRio.DBUtils
         /// <summary>
         /// The point lies in the region the closed curves bound (see the polygon overload).
         /// </summary>
-        public static bool isPointInPlanarRegion(XYZ pt, IList<Curve> curves, XYZ normal = null, double tol = c_tol)
+        public static bool isPointInPlanarRegion(this XYZ pt, IList<Curve> curves, XYZ normal = null, double tol = c_tol)
         {
             return isPointInPlanarRegion(pt, toPolygon(curves), normal);
         }

@@ -21,6 +21,16 @@ namespace BrareRio.DBUtils
         }
 
         /// <summary>
+        /// True: an instance's edges are those of its instance geometry; false: those of its
+        /// symbol geometry, which keep their references (setConvertFromSymbolToInstanceCoordinates).
+        /// </summary>
+        public bool UseInstanceGeometry
+        {
+            get { return m_convertFromSymbolToInstanceCoordinates; }
+            set { m_convertFromSymbolToInstanceCoordinates = value; }
+        }
+
+        /// <summary>
         /// With false the geometry inside instances is skipped, so only the element's own
         /// standalone geometry is collected.
         /// </summary>

@@ -16,5 +16,13 @@ namespace BrareRio.DBUtils
         {
             return new FilteredElementCollector(doc).OfClass(type).OfCategory(category).ToElements();
         }
+
+        /// <summary>
+        /// The elements that the view shows.
+        /// </summary>
+        public static ICollection<Element> getElementsInView(Document doc, View view)
+        {
+            return new FilteredElementCollector(doc, view.Id).WhereElementIsNotElementType().ToElements();
+        }
     }
 }

@@ -14,6 +14,34 @@ namespace BrareRio.DBUtils
         private const double c_tol = 1e-9;
 
         /// <summary>
+        /// The point lies within tol of the plane.
+        /// </summary>
+        public static bool liesInPlane(this Plane plane, XYZ pt, double tol = c_tol)
+        {
+            return System.Math.Abs(plane.Normal.DotProduct(pt - plane.Origin)) <= tol;
+        }
+
+        /// <summary>
+        /// The curve's points lie within tol of the plane.
+        /// </summary>
+        public static bool liesInPlane(this Plane plane, Curve curve, double tol = c_tol)
+        {
+            return curve.Tessellate().All(pt => liesInPlane(plane, pt, tol));
+        }
+
+        /// <summary>
+        /// The vectors point the same way: the angle between them is at most tol.
+        /// </summary>
+        public static bool isCodirectional(this UV a, UV b, double tol = c_tol)
+        {
+            if (a.IsZeroLength() || b.IsZeroLength())
+                return false;
+            var na = a.Normalize();
+            var nb = b.Normalize();
+            return na.DotProduct(nb) > 0 && System.Math.Abs(na.U * nb.V - na.V * nb.U) <= tol;
+        }
+
+        /// <summary>
         /// The centre of the box, in model coordinates.
         /// </summary>
         public static XYZ calculateBboxCG(this BoundingBoxXYZ box)
@@ -21,7 +49,7 @@ namespace BrareRio.DBUtils
             return box.Transform.OfPoint((box.Min + box.Max) * 0.5);
         }
 
-        public static XYZ orthoProjectIntoPlane(Plane plane, XYZ pt)
+        public static XYZ orthoProjectIntoPlane(this Plane plane, XYZ pt)
         {
             return pt - plane.Normal * (pt - plane.Origin).DotProduct(plane.Normal);
         }
@@ -56,7 +84,7 @@ namespace BrareRio.DBUtils
         /// <summary>
         /// Area centroid of a planar polygon; the mean of its points when it has no area.
         /// </summary>
-        public static XYZ calculateCenterOfGravityOfPolygon(IList<XYZ> pts)
+        public static XYZ calculateCenterOfGravityOfPolygon(this IList<XYZ> pts)
         {
             var normal = calculateSurfaceNormal(pts);
             double area = 0;
@@ -116,7 +144,7 @@ namespace BrareRio.DBUtils
         /// The signed distance of the point from the plane, positive on the side its normal points
         /// to.
         /// </summary>
-        public static double distanceToPlane(Plane plane, XYZ pt)
+        public static double distanceToPlane(this Plane plane, XYZ pt)
         {
             return (pt - plane.Origin).DotProduct(plane.Normal.Normalize());
         }

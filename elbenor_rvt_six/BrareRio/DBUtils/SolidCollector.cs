@@ -12,6 +12,21 @@ namespace BrareRio.DBUtils
         private bool m_convertFromSymbolToInstance;
 
         /// <summary>
+        /// True (the default): only solids with faces are collected; false: every solid.
+        /// </summary>
+        public bool ValidateSolid { get; set; } = true;
+
+        /// <summary>
+        /// True: the solids of a geometry instance are its instance geometry, as
+        /// setConvertFromSymbolToInstanceCoordinates(true) sets it.
+        /// </summary>
+        public bool UseInstanceGeometry
+        {
+            get { return m_convertFromSymbolToInstance; }
+            set { m_convertFromSymbolToInstance = value; }
+        }
+
+        /// <summary>
         /// True: the solids of a geometry instance are taken in the instance's coordinates; false:
         /// in the coordinates of its symbol.
         /// </summary>
@@ -21,7 +36,7 @@ namespace BrareRio.DBUtils
         }
 
         /// <summary>
-        /// The solids with faces; none for an element without geometry.
+        /// The solids (with faces, when validated); none for an element without geometry.
         /// </summary>
         public List<GeometryObject> collectGeometryObjects(GeometryElement geometry)
         {
@@ -30,7 +45,7 @@ namespace BrareRio.DBUtils
                 return solids;
             foreach (GeometryObject obj in geometry)
             {
-                if (obj is Solid solid && solid.Faces.Cast<Face>().Any())
+                if (obj is Solid solid && (!ValidateSolid || solid.Faces.Cast<Face>().Any()))
                     solids.Add(solid);
                 else if (obj is GeometryInstance instance)
                     solids.AddRange(collectGeometryObjects(m_convertFromSymbolToInstance ? instance.GetInstanceGeometry() : instance.GetSymbolGeometry()));

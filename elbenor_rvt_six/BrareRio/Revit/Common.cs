@@ -41,6 +41,111 @@ namespace BrareRio.Revit
         }
 
         /// <summary>
+        /// The document's elements of type T.
+        /// </summary>
+        public static List<T> collectElements<T>(Document doc) where T : Element
+        {
+            return new FilteredElementCollector(doc).OfClass(typeof(T)).OfType<T>().ToList();
+        }
+
+        /// <summary>
+        /// The document's element types of type T.
+        /// </summary>
+        public static List<T> collectElementTypes<T>(Document doc) where T : ElementType
+        {
+            return new FilteredElementCollector(doc).WhereElementIsElementType().OfType<T>().ToList();
+        }
+
+        /// <summary>
+        /// The document's element of type T with the name; null when there is none.
+        /// </summary>
+        public static T getElement<T>(Document doc, string name) where T : Element
+        {
+            return collectElements<T>(doc).FirstOrDefault(element => element.Name == name);
+        }
+
+        /// <summary>
+        /// The model and detail curves of the document.
+        /// </summary>
+        public static List<CurveElement> collectCurveElements(Document doc)
+        {
+            return collectElements<CurveElement>(doc);
+        }
+
+        /// <summary>
+        /// The instances of the family type.
+        /// </summary>
+        public static List<FamilyInstance> collectInstances(FamilySymbol symbol)
+        {
+            return collectElements<FamilyInstance>(symbol.Document).Where(instance => instance.Symbol?.Id == symbol.Id).ToList();
+        }
+
+        /// <summary>
+        /// The rows of a key schedule: the key elements the schedule view shows.
+        /// </summary>
+        public static List<Element> collectKeyScheduleElements(ViewSchedule view)
+        {
+            return new FilteredElementCollector(view.Document, view.Id).WhereElementIsNotElementType().ToList();
+        }
+
+        /// <summary>
+        /// The name with each character that a file name cannot hold replaced.
+        /// </summary>
+        public static string makeValidFileName(string name, string replacement)
+        {
+            var invalid = System.IO.Path.GetInvalidFileNameChars();
+            return string.Concat(name.Select(c => invalid.Contains(c) ? replacement : c.ToString()));
+        }
+
+        /// <summary>
+        /// The generic model family template among the application's family templates; null when
+        /// there is none.
+        /// </summary>
+        public static string findGenericModelTemplate(Autodesk.Revit.ApplicationServices.Application app)
+        {
+            var folder = app.FamilyTemplatePath;
+            if (string.IsNullOrEmpty(folder) || !System.IO.Directory.Exists(folder))
+                return null;
+            return System.IO.Directory.GetFiles(folder, "*Generic Model.rft", System.IO.SearchOption.AllDirectories).OrderBy(file => file).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Exports the active view to a DXF file named after the view, in the document's folder
+        /// (the current folder for a document not saved yet).
+        /// </summary>
+        public static void exportActiveViewDXF(Document doc)
+        {
+            var view = doc.ActiveView;
+            doc.Export(getExportFolder(doc), makeValidFileName(view.Name, "-"), new List<ElementId> { view.Id }, new DXFExportOptions());
+        }
+
+        /// <summary>
+        /// Exports the active view to a SAT file named after the view, beside the document.
+        /// </summary>
+        public static void exportActiveViewSAT(Document doc)
+        {
+            var view = doc.ActiveView;
+            doc.Export(getExportFolder(doc), makeValidFileName(view.Name, "-"), new List<ElementId> { view.Id }, new SATExportOptions());
+        }
+
+        /// <summary>
+        /// Exports the active schedule to a text file named after it, beside the document; a view
+        /// that is no schedule exports nothing.
+        /// </summary>
+        public static void exportActiveViewSchedule(Document doc)
+        {
+            var schedule = doc.ActiveView as ViewSchedule;
+            if (schedule == null)
+                return;
+            schedule.Export(getExportFolder(doc), makeValidFileName(schedule.Name, "-") + ".txt", new ViewScheduleExportOptions());
+        }
+
+        private static string getExportFolder(Document doc)
+        {
+            return string.IsNullOrEmpty(doc.PathName) ? System.IO.Directory.GetCurrentDirectory() : System.IO.Path.GetDirectoryName(doc.PathName);
+        }
+
+        /// <summary>
         /// The whole days from today to the licence's expiry date; 0 for no date or one that cannot
         /// be read, negative once it has passed.
         /// </summary>
@@ -105,14 +210,6 @@ namespace BrareRio.Revit
                 default:
                     return unit.ToString();
             }
-        }
-
-        /// <summary>
-        /// The document's elements of type T.
-        /// </summary>
-        public static List<T> collectElements<T>(this Document doc) where T : Element
-        {
-            return new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<Element>().OfType<T>().ToList();
         }
     }
 }

@@ -16,7 +16,9 @@ namespace BrareRio.Revit
             Valid = G_SUCCESS,
             Ok = G_SUCCESS,
             G_TRIAL,
-            G_OTHER_ERROR
+            G_OTHER_ERROR,
+            // success once more, under the name SixCommandBase compares
+            LICENSE_OK = G_SUCCESS
         }
 
         private readonly string m_id;

@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Windows;
+using System.Windows.Interop;
 
 namespace BrareRio.Revit
 {
@@ -21,6 +23,14 @@ namespace BrareRio.Revit
         public static WindowHandle getCurrentWindowHandle()
         {
             return new WindowHandle(Process.GetCurrentProcess().MainWindowHandle);
+        }
+
+        /// <summary>
+        /// Makes Revit's main window the owner of the window, so it stays in front of Revit.
+        /// </summary>
+        public static void setRevitAsOwner(Window window)
+        {
+            new WindowInteropHelper(window).Owner = getCurrentWindowHandle().Handle;
         }
     }
 }

@@ -35,19 +35,46 @@ namespace BrareRio.Utils
         /// <summary>
         /// Less by more than tol.
         /// </summary>
-        public static bool isLess(double a, double b, double tol = c_defaultTol)
+        public static bool isLess(this double a, double b, double tol = c_defaultTol)
         {
             return a < b - tol;
         }
 
-        public static bool isGreaterOrEqual(double a, double b, double tol = c_defaultTol)
+        public static bool isGreaterOrEqual(this double a, double b, double tol = c_defaultTol)
         {
             return !isLess(a, b, tol);
         }
 
-        public static bool isLessOrEqual(double a, double b, double tol = c_defaultTol)
+        public static bool isLessOrEqual(this double a, double b, double tol = c_defaultTol)
         {
             return !isGreater(a, b, tol);
+        }
+
+        public static double abs(this double a)
+        {
+            return System.Math.Abs(a);
+        }
+
+        /// <summary>
+        /// The mean of the two values.
+        /// </summary>
+        public static double avg(this double a, double b)
+        {
+            return (a + b) * 0.5;
+        }
+
+        public static double Round(this double a, int digits)
+        {
+            return System.Math.Round(a, digits);
+        }
+
+        /// <summary>
+        /// The value's place in the range from min (0) to max (1); values outside it are taken
+        /// as its ends.
+        /// </summary>
+        public static double normalize(this double a, double min, double max)
+        {
+            return (System.Math.Min(System.Math.Max(a, min), max) - min) / (max - min);
         }
     }
 }

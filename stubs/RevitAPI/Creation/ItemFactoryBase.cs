@@ -55,6 +55,14 @@ namespace Autodesk.Revit.Creation
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, View specView) =>
             place(symbol, specView, i => new LocationPoint(i, location));
 
+        /// <summary>An instance of the symbol at the point, of the structural type.</summary>
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Autodesk.Revit.DB.Structure.StructuralType structuralType)
+        {
+            var instance = place(symbol, null, i => new LocationPoint(i, location));
+            instance.StructuralType = structuralType;
+            return instance;
+        }
+
         /// <summary>A view-based instance of the symbol along the line.</summary>
         public FamilyInstance NewFamilyInstance(Line line, FamilySymbol symbol, View specView) =>
             place(symbol, specView, i => new LocationCurve(i, line));
@@ -73,6 +81,7 @@ namespace Autodesk.Revit.Creation
         {
             var instance = place(symbol, null, i => new LocationCurve(i, curve));
             instance.LevelId = level?.Id ?? ElementId.InvalidElementId;
+            instance.StructuralType = structuralType;
             return instance;
         }
     }

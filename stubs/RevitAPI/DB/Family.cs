@@ -27,7 +27,14 @@ namespace Autodesk.Revit.DB
 
         public FamilyPlacementType FamilyPlacementType { get; internal set; } = FamilyPlacementType.OneLevelBased;
 
-        internal FamilySymbol addSymbol(string name) => Document.add(new FamilySymbol(this) { Name = name, m_categoryId = m_categoryId });
+        /// <summary>A symbol of a structural truss family is a truss type.</summary>
+        internal FamilySymbol addSymbol(string name)
+        {
+            var symbol = m_categoryId.IntegerValue == (int)BuiltInCategory.OST_StructuralTruss ? new Structure.TrussType(this) : new FamilySymbol(this);
+            symbol.Name = name;
+            symbol.m_categoryId = m_categoryId;
+            return Document.add(symbol);
+        }
 
         public ISet<ElementId> GetFamilySymbolIds() =>
             new HashSet<ElementId>(Document.elements.OfType<FamilySymbol>().Where(s => s.Family == this).Select(s => s.Id));

@@ -12,9 +12,21 @@ namespace Autodesk.Revit.DB
 
         public FamilySymbol Symbol { get; set; }
 
+        /// <summary>What the instance is in the structure; non-structural unless placed as structural.</summary>
+        public Structure.StructuralType StructuralType { get; internal set; }
+
         public Transform GetTotalTransform() => m_transform;
 
         public Transform GetTransform() => m_transform;
+
+        private bool m_facingFlipped;
+
+        /// <summary>Turns the instance's facing over; it can always be turned here.</summary>
+        public bool flipFacing()
+        {
+            m_facingFlipped = !m_facingFlipped;
+            return true;
+        }
 
         /// <summary>Nested instances are not made here: none.</summary>
         public ICollection<ElementId> GetSubComponentIds() => new List<ElementId>();

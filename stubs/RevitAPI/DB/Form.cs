@@ -7,5 +7,10 @@ namespace Autodesk.Revit.DB
         internal Form(ReferenceArrayArray profiles) { Profiles = profiles; }
 
         internal ReferenceArrayArray Profiles { get; }
+
+        public int ProfileCount => Profiles.Size;
+
+        /// <summary>The references of the profile's curves; a profile here is one curve loop.</summary>
+        public ReferenceArray get_CurveLoopReferencesOnProfile(int profile, int curveLoop) => Profiles.get_Item(profile);
     }
 }

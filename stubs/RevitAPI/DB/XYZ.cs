@@ -15,6 +15,9 @@ namespace Autodesk.Revit.DB
         public double Y { get; }
         public double Z { get; }
 
+        /// <summary>The coordinate by index: 0 is X, 1 is Y, 2 is Z.</summary>
+        public double this[int index] => index == 0 ? X : index == 1 ? Y : index == 2 ? Z : throw new ArgumentOutOfRangeException(nameof(index));
+
         public static XYZ Zero => new XYZ(0, 0, 0);
         public static XYZ BasisX => new XYZ(1, 0, 0);
         public static XYZ BasisY => new XYZ(0, 1, 0);

@@ -11,8 +11,6 @@ using BrareRio.Revit.Infra;
 using BrareRio.Revit.Geometry;
 using Math = BrareRio.Utils.Math;
 using sofAxis = brarerio.model.bridge.Axis;
-using sofBase = brarerio.model.bridge.Base;
-using sofGeo = brarerio.model.geometry.Geometry;
 using brarerio.model.bridge;
 
 namespace BrareRio.Analysis

@@ -18,7 +18,7 @@ namespace BrareRio.Analysis
 	/// curves that follow it and the placements along it. As an IGeoCurve it forwards most curve
 	/// queries to the 3D axis curve.
 	/// </summary>
-	class StructuralAxis : IGeoCurve
+	partial class StructuralAxis : IGeoCurve
   {
     private enum AxisType
     {
@@ -325,7 +325,7 @@ namespace BrareRio.Analysis
 
       // the param pl id dows not correspond to a parameter on an element (curve) so we simply copy the coordinate system 
       var cs  = InfraCurveFactory.getPlacementCoordinateSystem( m_alignment, pl );
-      var placement = Placement.createFromSofPlacement( m_id, pl.id, pl.uid, pl.station, cs, pl.type, gravityDirection );
+      var placement = Placement.createFromSofPlacement( m_id, pl.id, pl.uid, pl.station, cs, (Placement.Properties)pl.type, gravityDirection );
 
       m_placements.Add( placement );
       return true;

@@ -10,11 +10,11 @@ using BrareRio.Revit;
 using BrareRio.Revit.ExtensionMethods;
 using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Infra;
-using BrareRio.Analysis.Import.CabdModel;
+using static BrareRio.Analysis.Import.CabdModel;
 
 namespace BrareRio.Analysis
 {
-    public class StructuralCurve : BrareRio.Revit.Geometry.IGeoCurve
+    public partial class StructuralCurve : BrareRio.Revit.Geometry.IGeoCurve
     {
         [Flags]
         public enum StructualType : int

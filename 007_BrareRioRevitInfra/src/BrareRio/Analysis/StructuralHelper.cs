@@ -11,7 +11,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using BrareRio.Analysis.Import;
 using BrareRio.Revit.Infra;
-using BrareRio.Analysis.Geometry;
 
 using BrareRio.DB;
 using BrareRio.DBUtils;
@@ -360,7 +359,7 @@ namespace BrareRio.Analysis
             return false;
         }
 
-        public static int determineLargestAreaLoopIndex(List<List<Curve>> loops)
+        public static int determineLargestAreaLoopIndex(this List<List<Curve>> loops)
         {
             // Returns -1 for null or empty input, and 0 for a single loop without computing any
             // area.

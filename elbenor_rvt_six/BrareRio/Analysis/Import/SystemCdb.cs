@@ -283,6 +283,40 @@ namespace BrareRio.Analysis.Import
             return m_points.FirstOrDefault(spt => spt.Guid == guid);
         }
 
+        public bool hasStructuralLines()
+        {
+            var kwls = new HashSet<int>();
+            m_cdb.getKeysForKwh(c_structuralLineKwh, kwls);
+            return kwls.Count > 0;
+        }
+
+        public bool hasStructuralAreas()
+        {
+            var kwls = new HashSet<int>();
+            m_cdb.getKeysForKwh(c_structuralAreaKwh, kwls);
+            return kwls.Count > 0;
+        }
+
+        /// <summary>
+        /// The placements of each axis of the Cdb (records as CadbExtractor reads them), by the
+        /// axis's id.
+        /// </summary>
+        public Dictionary<string, List<CdbPlacement>> getPlacements()
+        {
+            var placements = new Dictionary<string, List<CdbPlacement>>();
+            var kwls = new HashSet<int>();
+            m_cdb.getKeysForKwh(CadbExtractor.c_axisKwh, kwls);
+            foreach (int kwl in kwls.OrderBy(k => k))
+            {
+                byte[] data = CdbRawDataHelper.readRawDataFromCDB(m_cdb, CadbExtractor.c_axisKwh, kwl);
+                if (data == null)
+                    continue;
+                var axis = CadbExtractor.readAxis(data);
+                placements[axis.uid] = axis.placements.Select(pl => new CdbPlacement { Id = pl.id, Station = pl.station }).ToList();
+            }
+            return placements;
+        }
+
         private List<CdbQuadRFC> readQuadReinforcement(int dc)
         {
             return readRecord(c_designKwh + (int)ElementCode.quad, dc, reader => readEntries(reader, () =>

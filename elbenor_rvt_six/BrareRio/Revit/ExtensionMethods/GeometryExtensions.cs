@@ -10,6 +10,46 @@ namespace BrareRio.Revit.ExtensionMethods
     public static class GeometryExtensions
     {
         /// <summary>
+        /// The box's lower corner; in world coordinates, or in the box's own when local.
+        /// </summary>
+        public static XYZ min(this BoundingBoxXYZ box, bool local = false)
+        {
+            return local ? box.Min : box.Transform.OfPoint(box.Min);
+        }
+
+        /// <summary>
+        /// The point lies in the box grown by tol; a local point is in the box's own coordinates.
+        /// </summary>
+        public static bool contains(this BoundingBoxXYZ box, XYZ pt, bool local, double tol)
+        {
+            return box.contains(local ? box.Transform.OfPoint(pt) : pt, tol);
+        }
+
+        /// <summary>
+        /// The box's extent along its own Y axis.
+        /// </summary>
+        public static double dimensionY(this BoundingBoxXYZ box)
+        {
+            return box.Max.Y - box.Min.Y;
+        }
+
+        /// <summary>
+        /// The box's extent along its own Z axis.
+        /// </summary>
+        public static double dimensionZ(this BoundingBoxXYZ box)
+        {
+            return box.Max.Z - box.Min.Z;
+        }
+
+        /// <summary>
+        /// The box's upper corner; in world coordinates, or in the box's own when local.
+        /// </summary>
+        public static XYZ max(this BoundingBoxXYZ box, bool local = false)
+        {
+            return local ? box.Max : box.Transform.OfPoint(box.Max);
+        }
+
+        /// <summary>
         /// Grows the box to hold pt. A point in world coordinates is first taken into the box's
         /// coordinates; isLocal says it is in them already.
         /// </summary>

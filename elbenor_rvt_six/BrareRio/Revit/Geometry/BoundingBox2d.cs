@@ -9,8 +9,8 @@ namespace BrareRio.Revit.Geometry
     /// </summary>
     public class BoundingBox2d
     {
-        private readonly UV m_min;
-        private readonly UV m_max;
+        private UV m_min;
+        private UV m_max;
 
         /// <summary>
         /// The two corners may be given in any order.
@@ -74,6 +74,15 @@ namespace BrareRio.Revit.Geometry
         {
             return other.m_min.U <= m_max.U + tol && other.m_max.U >= m_min.U - tol &&
                    other.m_min.V <= m_max.V + tol && other.m_max.V >= m_min.V - tol;
+        }
+
+        /// <summary>
+        /// Grows the box to hold the point.
+        /// </summary>
+        public void insert(UV pt)
+        {
+            m_min = new UV(System.Math.Min(m_min.U, pt.U), System.Math.Min(m_min.V, pt.V));
+            m_max = new UV(System.Math.Max(m_max.U, pt.U), System.Math.Max(m_max.V, pt.V));
         }
     }
 }

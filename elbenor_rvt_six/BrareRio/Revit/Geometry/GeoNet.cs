@@ -13,9 +13,22 @@ namespace BrareRio.Revit.Geometry
     /// </summary>
     public static class GeoNet
     {
-        public static GeometryGroup toGeoGroup(IList<UV> polyline)
+        public static GeometryGroup toGeoGroup(this IList<UV> polyline)
         {
             return toGeoGroup(polyline.Select(uv => new Point(uv.U, uv.V)).ToList());
+        }
+
+        /// <summary>
+        /// The polylines in one group.
+        /// </summary>
+        public static GeometryGroup toGeoGroup(this IEnumerable<IList<UV>> polylines)
+        {
+            var group = new GeometryGroup();
+            foreach (var polyline in polylines)
+            {
+                group.Children.Add(toGeoGroup(polyline));
+            }
+            return group;
         }
 
         public static GeometryGroup toGeoGroup(Curve curve)

@@ -116,7 +116,7 @@ namespace BrareRio.Revit.Geometry
             return HermiteSpline.Create(pts, periodic);
         }
 
-        public static Curve toCurve(IGeoCurve curve, double tol, bool periodic, double precision)
+        public static Curve toCurve(this IGeoCurve curve, double tol = 1e-08, bool periodic = false, double precision = 0.001)
         {
             return curve.tessellate().ToList().approximateCurve(tol, periodic, precision);
         }
@@ -135,7 +135,7 @@ namespace BrareRio.Revit.Geometry
             return chordLength(p => cv.Evaluate(p, true), p0, p1, nSteps);
         }
 
-        public static double computeDistanceInCurve(IGeoCurve cv, double p0, double p1, int nSteps)
+        public static double computeDistanceInCurve(IGeoCurve cv, double p0, double p1, int nSteps = 100)
         {
             return chordLength(cv.evaluate, p0, p1, nSteps);
         }
@@ -271,7 +271,7 @@ namespace BrareRio.Revit.Geometry
         /// <summary>
         /// The directions are nearer to parallel (either sense) than to perpendicular.
         /// </summary>
-        public static bool hasSameOrientation(XYZ a, XYZ b)
+        public static bool hasSameOrientation(this XYZ a, XYZ b)
         {
             return Math.Abs(a.Normalize().DotProduct(b.Normalize())) >= Math.Sqrt(0.5);
         }
@@ -496,10 +496,10 @@ namespace BrareRio.Revit.Geometry
         /// A solid of one planar face bounded by the curves, in plane or, without one, in the
         /// curves' own plane.
         /// </summary>
-        public static Solid createFaceAsSolid(List<Curve> curves, Plane plane, ElementId matId)
+        public static Solid createFaceAsSolid(List<Curve> curves, Plane plane, ElementId matId = null)
         {
             plane = plane ?? fitPlane(curves);
-            return plane == null ? null : createPlanarSolid(new List<IList<Curve>>() { curves }, plane, matId);
+            return plane == null ? null : createPlanarSolid(new List<IList<Curve>>() { curves }, plane, matId ?? ElementId.InvalidElementId);
         }
 
         private static Plane fitPlane(IList<Curve> curves)
@@ -934,12 +934,12 @@ namespace BrareRio.Revit.Geometry
         /// <summary>
         /// The two lines meeting at a corner, shortened, with the arc of the given radius that
         /// joins them tangentially between; null when they are not two lines, run in one direction
-        /// or are too short for the arc.
+        /// or are too short for the arc (a rest of tol at most, Revit's shortest curve by default).
         /// </summary>
-        public static List<Curve> filletArc(Curve cv0, Curve cv1, double radius, XYZ normal)
+        public static List<Curve> filletArc(Curve cv0, Curve cv1, double radius, XYZ normal, double tol = 2.5602645572916664E-03)
         {
             var lengths = computefilletArcLengths(cv0, cv1, radius, normal);
-            if (lengths == null || lengths.Any(len => len <= ShortCurveTolerance) || radius <= GeomFunc_EPS)
+            if (lengths == null || lengths.Any(len => len <= tol) || radius <= GeomFunc_EPS)
             {
                 return null;
             }

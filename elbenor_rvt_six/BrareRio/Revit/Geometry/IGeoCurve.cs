@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
@@ -8,6 +9,26 @@ namespace BrareRio.Revit.Geometry
     /// </summary>
     public interface IGeoCurve
     {
+        bool IsBound { get; }
+
+        IGeoCurve clone();
+
+        IGeoCurve createTransformed(Transform xForm);
+
+        double distance(XYZ pt);
+
+        /// <summary>
+        /// The parameter at the start (0) or the end (1).
+        /// </summary>
+        double getEndParameter(int idx);
+
+        double computeNormalizedParameter(double parameter);
+
+        /// <summary>
+        /// The parameters on this curve and the points where the other curve meets it.
+        /// </summary>
+        List<Tuple<double, XYZ>> intersect(Curve other);
+
         double length();
 
         XYZ evaluate(double param);

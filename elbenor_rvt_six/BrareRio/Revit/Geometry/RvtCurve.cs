@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
@@ -21,6 +22,48 @@ namespace BrareRio.Revit.Geometry
         }
 
         public Curve BaseCurve { get { return m_curve; } }
+
+        public bool IsBound { get { return m_curve.IsBound; } }
+
+        public IGeoCurve clone()
+        {
+            return create(m_curve.Clone());
+        }
+
+        public IGeoCurve createTransformed(Transform xForm)
+        {
+            return create(m_curve.CreateTransformed(xForm));
+        }
+
+        public double distance(XYZ pt)
+        {
+            return m_curve.Distance(pt);
+        }
+
+        public double getEndParameter(int idx)
+        {
+            return idx == 0 ? 0.0 : 1.0;
+        }
+
+        public double computeNormalizedParameter(double parameter)
+        {
+            return m_curve.ComputeNormalizedParameter(parameter);
+        }
+
+        public List<Tuple<double, XYZ>> intersect(Curve other)
+        {
+            var res = new List<Tuple<double, XYZ>>();
+            IntersectionResultArray hits;
+            if (m_curve.Intersect(other, out hits) != SetComparisonResult.Overlap || hits == null)
+                return res;
+            foreach (IntersectionResult hit in hits)
+            {
+                double param;
+                if (project(hit.XYZPoint, out param))
+                    res.Add(Tuple.Create(param, hit.XYZPoint));
+            }
+            return res;
+        }
 
         public double length()
         {

@@ -10,6 +10,17 @@ namespace BrareRio.Revit.Infra
     public static class CSharpEvaluator
     {
         /// <summary>
+        /// Outcome of compiling or evaluating a formula; OK is another name of NoError.
+        /// </summary>
+        public enum EvaluatorError
+        {
+            NoError = 0,
+            OK = NoError,
+            CompileError,
+            RuntimeError
+        }
+
+        /// <summary>
         /// Compiles and runs a first expression in the background, so that the compiler is loaded
         /// before the first formula needs it.
         /// </summary>

@@ -21,13 +21,13 @@ namespace BrareRio.Revit.Reinforcement
             return doc.IsModifiable;
         }
 
-        public static bool isTendon(Element elem)
+        public static bool isTendon(this Element elem)
         {
             bool isTendon;
             return new ElementDictionaryAccess(elem).deserializeFromDictionary(c_tendonKey, out isTendon) && isTendon;
         }
 
-        public static bool markAsTendon(Element elem)
+        public static bool markAsTendon(this Element elem)
         {
             return mark(elem, true);
         }

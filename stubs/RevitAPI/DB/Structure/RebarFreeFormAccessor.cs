@@ -20,11 +20,15 @@ namespace Autodesk.Revit.DB.Structure
             ExternalServiceRegistry.GetService(ExternalServices.BuiltInExternalServices.RebarUpdateService).IsRegisteredServerId(m_rebar.m_serverId);
 
         /// <summary>The curves of each bar; a bar with a server then gets the curves its server generates.</summary>
-        public void SetCurves(IList<IList<Curve>> curves)
+        public RebarFreeFormValidationResult SetCurves(IList<IList<Curve>> curves)
         {
             m_rebar.m_freeFormCurves = curves.Select(set => (IList<Curve>)set.ToList()).ToList();
             m_rebar.askServer(new RebarUpdateCurvesData(m_rebar));
+            return RebarFreeFormValidationResult.Success;
         }
+
+        /// <summary>The bar keeps its curves and no server updates them any more.</summary>
+        public void DisconnectFromServer() => m_rebar.m_serverId = Guid.Empty;
 
         /// <summary>The line through the start points of the bars, one line from each bar to the next.</summary>
         public IList<Curve> GetCustomDistributionPath()

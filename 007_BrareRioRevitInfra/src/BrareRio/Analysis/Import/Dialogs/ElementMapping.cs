@@ -1,4 +1,4 @@
-using CabdModel;
+using static BrareRio.Analysis.Import.CabdModel;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,4 +1,4 @@
-using CabdModel;
+using static BrareRio.Analysis.Import.CabdModel;
 using Microsoft.Win32;
 using System;
 using System.IO;

@@ -6,7 +6,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using BrareRio.Revit.Infra.Dialogs;
 using static BrareRio.Revit.Common;
-using CabdModel = BrareRio.Revit.Cabd.Models;
 using System.IO;
 using System.Collections.ObjectModel;
 using BrareRio.DB;

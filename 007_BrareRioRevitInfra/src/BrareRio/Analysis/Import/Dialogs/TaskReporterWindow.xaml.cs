@@ -1,5 +1,5 @@
-using ProcessManager;
-using ProgressMonitor;
+using static BrareRio.Analysis.Import.ProcessManager;
+using static BrareRio.Analysis.Import.Dialogs.ProgressMonitor;
 using static BrareRio.ResourceProvider;
 using BrareRio.Revit.Infra;
 using System;

@@ -1,0 +1,116 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Autodesk.Revit.DB;
+using BrareRio.Analysis.Import.Dialogs;
+using BrareRio.DB;
+using BrareRio.DBUtils;
+
+namespace BrareRio.Analysis.Import
+{
+  /// <summary>
+  /// The materials of a document as the analysis model uses them: the structural ones, the one
+  /// matching a material of another document, and the mapping of the materials of an analysis
+  /// database to them.
+  /// </summary>
+  public class MaterialSystem
+  {
+    /// <summary>
+    /// Materials are kept in the analysis database under this high key, the material number as
+    /// low key: the name, then the definition of the material (strings, UTF-8).
+    /// </summary>
+    public const int c_materialKwh = 1;
+
+    private readonly Document m_document;
+    private readonly bool m_transactionRequired;
+
+    /// <summary>
+    /// With transactionRequired a material is created in a transaction of its own.
+    /// </summary>
+    public MaterialSystem(Document document, bool transactionRequired)
+    {
+      m_document = document;
+      m_transactionRequired = transactionRequired;
+    }
+
+    /// <summary>
+    /// The materials of the document that have structural properties, by name.
+    /// </summary>
+    public List<Material> getStructuralMaterials()
+    {
+      return new FilteredElementCollector(m_document).OfClass(typeof(Material)).Cast<Material>()
+        .Where(m => MaterialHelper.getMaterialProperties(m, out MaterialProperties properties))
+        .OrderBy(m => m.Name).ToList();
+    }
+
+    /// <summary>
+    /// The material of the document named as the source; a material of that name and colour is
+    /// created when there is none.
+    /// </summary>
+    public ElementId getMatchingMaterial(Material source)
+    {
+      var match = new FilteredElementCollector(m_document).OfClass(typeof(Material)).Cast<Material>().FirstOrDefault(m => m.Name == source.Name);
+      if (match != null)
+        return match.Id;
+
+      Transaction transaction = null;
+      if (m_transactionRequired)
+      {
+        transaction = new Transaction(m_document, "Create Material");
+        transaction.Start();
+      }
+      var id = Material.Create(m_document, source.Name);
+      m_document.getElement<Material>(id).Color = source.Color;
+      if (transaction != null)
+      {
+        transaction.Commit();
+        transaction.Dispose();
+      }
+      return id;
+    }
+
+    /// <summary>
+    /// One row for each material of the analysis database at sourceFile, offering the structural
+    /// materials of the document and preselecting the one of the same name. Null when the file is
+    /// not an existing analysis database or cannot be opened.
+    /// </summary>
+    public MappingTable.MappingTableData getMaterialMapping(string sourceFile)
+    {
+      if (string.IsNullOrWhiteSpace(sourceFile) || Path.GetExtension(sourceFile).ToLower() != ".cdb" || !File.Exists(sourceFile))
+        return null;
+
+      var materials = getStructuralMaterials();
+      var targets = new HashSet<int>(materials.Select(m => m.Id.IntegerValue));
+      var table = new MappingTable.MappingTableData("BrareRio Material", "Revit Material");
+      using (var cdb = new FileCdb())
+      {
+        if (cdb.open(sourceFile) != CdbError.NONE)
+          return null;
+
+        var numbers = new HashSet<int>();
+        cdb.getKeysForKwh(c_materialKwh, numbers);
+        foreach (int number in numbers.OrderBy(n => n))
+        {
+          byte[] data = CdbRawDataHelper.readRawDataFromCDB(cdb, c_materialKwh, number);
+          if (data == null)
+            continue;
+          string name;
+          using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
+            name = reader.ReadString();
+          var selected = materials.FirstOrDefault(m => m.Name == name)?.Id.IntegerValue;
+          table.Items.Add(new MappingItem(new MappingIdentifier(number, name), new HashSet<int>(targets), selected));
+        }
+      }
+      return table;
+    }
+
+    /// <summary>
+    /// The source number of each row to its selected target.
+    /// </summary>
+    public static Dictionary<int, int> toDictionary(MappingTable.MappingTableData data)
+    {
+      return data.Items.ToDictionary(item => item.Source.Id, item => item.Target);
+    }
+  }
+}

@@ -1,0 +1,10 @@
+namespace BrareRio.Revit.Infra
+{
+    /// <summary>
+    /// The kinds of aluminium of the analysis.
+    /// </summary>
+    public enum BrarerioAluminiumType
+    {
+        Aluminium
+    }
+}
