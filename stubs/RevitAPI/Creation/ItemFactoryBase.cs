@@ -69,7 +69,7 @@ namespace Autodesk.Revit.Creation
 
         private FamilyInstance place(FamilySymbol symbol, View view, System.Func<Element, Location> location)
         {
-            var instance = new FamilyInstance { Symbol = symbol, m_typeId = symbol.Id, m_categoryId = symbol.m_categoryId, Name = symbol.Name, OwnerViewId = view?.Id ?? ElementId.InvalidElementId };
+            var instance = symbol.withInstanceParameters(new FamilyInstance { Symbol = symbol, m_typeId = symbol.Id, m_categoryId = symbol.m_categoryId, Name = symbol.Name, OwnerViewId = view?.Id ?? ElementId.InvalidElementId });
             instance.Location = location(instance);
             if (instance.Location is LocationPoint lp)
                 instance.m_transform = Transform.CreateTranslation(lp.Point);

@@ -5,11 +5,11 @@ namespace Autodesk.Revit.DB
 {
     public static class AdaptiveComponentInstanceUtils
     {
-        /// <summary>An instance of the symbol with a reference point for each placement point of its
-        /// family, at the origin.</summary>
+        /// <summary>An instance of the symbol, with the instance parameters of its family, and a
+        /// reference point for each placement point of its family, at the origin.</summary>
         public static FamilyInstance CreateAdaptiveComponentInstance(Document document, FamilySymbol familySymbol)
         {
-            var instance = document.add(new FamilyInstance { Symbol = familySymbol, m_typeId = familySymbol.Id, m_categoryId = familySymbol.m_categoryId });
+            var instance = document.add(familySymbol.withInstanceParameters(new FamilyInstance { Symbol = familySymbol, m_typeId = familySymbol.Id, m_categoryId = familySymbol.m_categoryId }));
             for (var i = AdaptiveComponentFamilyUtils.GetNumberOfPlacementPoints(familySymbol.Family); i > 0; --i)
                 instance.m_placementPointIds.Add(document.add(new ReferencePoint()).Id);
             return instance;

@@ -1,5 +1,6 @@
-// Stand-in for the Revit API: a placed family instance, with its location and transform; an
-// adaptive instance has a reference point for each placement point.
+// Stand-in for the Revit API: a placed family instance, with its location and transform and the
+// instance parameters of its family; an adaptive instance has a reference point for each placement
+// point.
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,6 @@
 // Stand-in for the Revit API: a type of a family.
+using System.Linq;
+
 namespace Autodesk.Revit.DB
 {
     public class FamilySymbol : ElementType
@@ -27,5 +29,25 @@ namespace Autodesk.Revit.DB
                 if (parameter.HasValue)
                     symbol.setValue(parameter.Definition, parameter.StorageType, parameter.value);
         }
+
+        /// <summary>A new instance of this type takes the instance parameters of its family, with the
+        /// values that the family type of this name gives them.</summary>
+        internal FamilyInstance withInstanceParameters(FamilyInstance instance)
+        {
+            var manager = Family.m_familyDocument?.FamilyManager;
+            if (manager == null)
+                return instance;
+            var type = manager.Types.FirstOrDefault(t => t.Name == Name);
+            foreach (var parameter in manager.GetParameters())
+            {
+                if (!parameter.IsInstance)
+                    continue;
+                var added = instance.addParameter(parameter.Definition, parameter.StorageType);
+                if (type != null && type.m_values.TryGetValue(parameter, out var value))
+                    added.setValue(value);
+            }
+            return instance;
+        }
     }
 }
+
