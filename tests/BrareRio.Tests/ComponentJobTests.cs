@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using brarerio.model.bridge;
+using BrareRio.Revit.Infra;
+using Xunit;
+using Orientation = BrareRio.Revit.Infra.SubstructureElementOrientation;
+
+namespace BrareRio.Tests
+{
+    /// <summary>
+    /// The substructure jobs below their commands: under Mono the commands, the component, array
+    /// and repeater jobs and their engines do not load (README, "Jobs: components").
+    /// </summary>
+    public class ComponentJobTests
+    {
+        /// <summary>A straight flat axis along X from (0, y), 100 long, with placements P1, P2, P3.</summary>
+        static brarerio.model.bridge.Axis axis(string uid, double y, params double[] stations)
+        {
+            var axis = new brarerio.model.bridge.Axis { uid = uid, id = 1 };
+            axis.geometry.geometry_type = GeometryType.ixbridge_plan_view;
+            axis.geometry.plan_view.origin.point.y = y;
+            axis.geometry.plan_view.origin.direction.x = 1;
+            axis.geometry.plan_view.curves.Add(new PlanViewCurve { kind = PlanViewCurveKind.Line, length = 100 });
+            axis.geometry.elevation_view.points.Add(new ElevationViewPoint { station = 0, height = 0 });
+            axis.geometry.elevation_view.points.Add(new ElevationViewPoint { station = 100, height = 0 });
+            for (int i = 0; i < stations.Length; ++i)
+                axis.placements.Add(new brarerio.model.bridge.Placement { id = "P" + (i + 1), uid = "u" + (i + 1), station = stations[i] });
+            return axis;
+        }
+
+        /// <summary>A pier family loaded in the project: adaptive with one placement point (as the
+        /// substructure families are) or plain, with an instance length parameter Height of 4.</summary>
+        static FamilySymbol pier(Document project, bool adaptive = true)
+        {
+            var family = new Document { IsFamilyDocument = true, PathName = adaptive ? "/tmp/Pier.rfa" : "/tmp/Column.rfa" };
+            if (adaptive)
+            {
+                var point = family.FamilyCreate.NewReferencePoint(XYZ.Zero);
+                AdaptiveComponentFamilyUtils.MakeAdaptivePoint(family, point.Id, AdaptivePointType.PlacementPoint);
+            }
+            var height = family.FamilyManager.AddParameter("Height", BuiltInParameterGroup.PG_GEOMETRY, ParameterType.Length, true);
+            family.FamilyManager.NewType(adaptive ? "Pier" : "Column");
+            family.FamilyManager.Set(height, 4.0);
+            var loaded = family.LoadFamily(project);
+            return (FamilySymbol)project.GetElement(loaded.GetFamilySymbolIds().First());
+        }
+
+        static SubstructureDefinition definition(brarerio.model.bridge.Axis axis, Orientation orientation, double offsetZ, double rotation = 0) =>
+            new SubstructureDefinition { Axis = axis, AxisId = axis.uid, Orientation = orientation, OffsetZ = offsetZ, Rotation = rotation };
+
+        static Dictionary<string, Tuple<ElementId, PlacementId>> generate(Document doc, SubstructureDefinition def, FamilySymbol symbol, params string[] placements)
+        {
+            var generator = new SubstructureGenerator(doc, def, symbol, new HashSet<string>(placements), new Dictionary<string, double> { { "Height", 7.5 } });
+            Assert.True(generator.processAxisData());
+            return generator.createSubstructureItmes();
+        }
+
+        /// <summary>Where an adaptive instance stands: the frame of its placement point.</summary>
+        static Transform frame(Document doc, ElementId id) =>
+            ((ReferencePoint)doc.GetElement(AdaptiveComponentInstanceUtils.GetInstancePlacementPointElementRefIds((FamilyInstance)doc.GetElement(id)).First())).GetCoordinateSystem();
+
+        static void near(XYZ expected, XYZ actual) => Assert.True(expected.IsAlmostEqualTo(actual), $"({actual.X}, {actual.Y}, {actual.Z})");
+
+        [Fact]
+        public void SubstructureStandsAtEachListedPlacementWithItsOffsetRotationAndParameters()
+        {
+            var doc = new Document();
+            var def = definition(axis("A1", 0, 20, 60, 90), Orientation.DZ | Orientation.RZ, -2, Math.PI / 2);
+
+            var made = generate(doc, def, pier(doc), "u1", "u3");
+
+            Assert.Equal(new[] { "u1", "u3" }, made.Keys.OrderBy(k => k));
+            Assert.Equal("P3", made["u3"].Item2.Name);
+            var at = frame(doc, made["u3"].Item1);
+            near(new XYZ(90, 0, -2), at.Origin);
+            near(XYZ.BasisY, at.BasisX);
+            near(XYZ.BasisZ, at.BasisZ);
+            Assert.Equal(7.5, doc.GetElement(made["u1"].Item1).LookupParameter("Height").AsDouble());
+        }
+
+        [Fact]
+        public void PlainFamilyInstanceIsMovedAndTurnedOntoThePlacementFrame()
+        {
+            var doc = new Document();
+            var def = definition(axis("A1", 0, 20, 60), Orientation.DX | Orientation.Z | Orientation.RX, 1, Math.PI / 2);
+            def.OffsetX = 3;
+
+            var made = generate(doc, def, pier(doc, false), "u2");
+
+            var at = ((FamilyInstance)doc.GetElement(made["u2"].Item1)).GetTransform();
+            near(new XYZ(63, 0, 1), at.Origin);
+            near(XYZ.BasisX, at.BasisX);
+            near(XYZ.BasisZ, at.BasisY);
+            near(-XYZ.BasisY, at.BasisZ);
+        }
+
+        [Fact]
+        public void EditingMovesTheKeptInstancesDeletesTheDroppedAndAddsTheNew()
+        {
+            var doc = new Document();
+            var main = axis("A1", 0, 20, 60, 90);
+            var symbol = pier(doc);
+            var made = generate(doc, definition(main, Orientation.DZ, -2), symbol, "u1", "u2");
+
+            // As EditSubstructureCmd hands them on: each instance with its definition, now with the
+            // dialog's values, and the placement of its id.
+            var existing = made.ToDictionary(it => it.Value.Item1, it =>
+            {
+                var def = definition(main, Orientation.DZ, -5);
+                def.Id = it.Value.Item2;
+                return new RelatedSubstructureComponent { Definition = def, Instance = (FamilyInstance)doc.GetElement(it.Value.Item1), Placement = main.placements.First(pl => pl.uid == it.Key) };
+            });
+            var generator = new SubstructureGenerator(doc, definition(main, Orientation.DZ, -5), symbol, new HashSet<string> { "u1", "u3" }, new Dictionary<string, double>());
+            Assert.True(generator.processAxisData());
+            generator.setPreselectedInstances(existing);
+            var edited = generator.createSubstructureItmes();
+
+            Assert.Equal(made["u1"].Item1, edited["u1"].Item1);
+            near(new XYZ(20, 0, -5), frame(doc, edited["u1"].Item1).Origin);
+            Assert.Null(doc.GetElement(made["u2"].Item1));
+            near(new XYZ(90, 0, -5), frame(doc, edited["u3"].Item1).Origin);
+        }
+
+        [Fact]
+        public void RehostedSubstructureStandsAtThePlacementOfItsIdOnTheOtherAxisAndStoresIt()
+        {
+            var doc = new Document();
+            var made = generate(doc, definition(axis("A1", 0, 20, 60), Orientation.DZ, -2), pier(doc), "u2");
+            var instance = (FamilyInstance)doc.GetElement(made["u2"].Item1);
+            var other = axis("B1", 10, 30, 45);
+
+            // As RehostSubstructure hands it on: the definition takes the other axis.
+            var def = definition(other, Orientation.DZ, -2);
+            def.Id = made["u2"].Item2;
+            var item = new RelatedSubstructureComponent { Definition = def, Instance = instance, Placement = other.placements.First(pl => pl.uid == def.Id.Guid) };
+            Assert.True(SubstructureGenerator.updateSubstructureLocation(new List<RelatedSubstructureComponent> { item }));
+
+            near(new XYZ(45, 10, -2), frame(doc, instance.Id).Origin);
+            new InfraElementDictionaryAccess(instance).deserializeFromDictionary(SubstructureManagerKey, out SubstructureSerializableDefinition stored);
+            Assert.Equal("B1", stored.AxisId);
+            Assert.Equal("u2", stored.Uid);
+        }
+
+        // SubstructureManager.s_SubstructureData: the class itself does not load under Mono.
+        const string SubstructureManagerKey = "BRARERIO_SIX_SUBSTRUCTURE_COMPONENT_DATA";
+
+        [Fact]
+        public void PlacementOutsideTheAxisStopsTheSubstructureBeforeAnythingIsPlaced()
+        {
+            var doc = new Document();
+            var generator = new SubstructureGenerator(doc, definition(axis("A1", 0, 20, 150), Orientation.DZ, 0), pier(doc), new HashSet<string> { "u1", "u2" }, new Dictionary<string, double>());
+
+            Assert.ThrowsAny<Exception>(() => generator.processAxisData());
+            Assert.Null(generator.createSubstructureItmes());
+            Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)));
+        }
+    }
+}
