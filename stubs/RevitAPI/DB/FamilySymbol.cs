@@ -50,4 +50,3 @@ namespace Autodesk.Revit.DB
         }
     }
 }
-
