@@ -26,10 +26,10 @@ namespace Autodesk.Revit.Creation
 
         public DetailCurve NewDetailCurve(View view, Curve geometryCurve)
         {
-            var curve = geometryCurve is Line ? new DetailLine() : new DetailCurve();
+            var curve = m_document.add(geometryCurve is Line ? new DetailLine() : new DetailCurve());
             curve.OwnerViewId = view.Id;
             curve.GeometryCurve = geometryCurve;
-            return m_document.add(curve);
+            return curve;
         }
 
         public DetailCurveArray NewDetailCurveArray(View view, CurveArray curves)
@@ -42,10 +42,10 @@ namespace Autodesk.Revit.Creation
 
         public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
         {
-            var curve = geometryCurve is Line ? new ModelLine() : new ModelCurve();
+            var curve = m_document.add(geometryCurve is Line ? new ModelLine() : new ModelCurve());
             curve.GeometryCurve = geometryCurve;
             curve.SketchPlane = sketchPlane;
-            return m_document.add(curve);
+            return curve;
         }
 
         public ReferencePlane NewReferencePlane(XYZ bubbleEnd, XYZ freeEnd, XYZ cutVec, View pView) =>
@@ -73,6 +73,11 @@ namespace Autodesk.Revit.Creation
             instance.Location = location(instance);
             if (instance.Location is LocationPoint lp)
                 instance.m_transform = Transform.CreateTranslation(lp.Point);
+            // The instance parameters of the family, with the values of the symbol's type.
+            var familyManager = symbol.Family.m_familyDocument?.FamilyManager;
+            var type = familyManager?.Types.FirstOrDefault(t => t.Name == symbol.Name);
+            foreach (var parameter in familyManager?.GetParameters().Where(p => p.IsInstance) ?? Enumerable.Empty<FamilyParameter>())
+                instance.setValue(parameter.Definition, parameter.StorageType, type != null && type.m_values.TryGetValue(parameter, out var v) ? v : null);
             return m_document.add(instance);
         }
 

@@ -22,14 +22,16 @@ namespace Autodesk.Revit.DB
         /// first and last loop. The loops need the same number of corners.</summary>
         public static Solid CreateLoftGeometry(IList<CurveLoop> profileLoops, SolidOptions solidOptions)
         {
-            var rings = profileLoops.Select(corners).ToList();
+            // Open profiles give the ruled sheet between them, without end caps.
+            var open = profileLoops.All(lp => !lp.First().GetEndPoint(0).IsAlmostEqualTo(lp.Last().GetEndPoint(1)));
+            var rings = profileLoops.Select(lp => open ? corners(lp).Concat(new[] { lp.Last().GetEndPoint(1) }).ToList() : corners(lp)).ToList();
             if (rings.Count < 2 || rings.Any(r => r.Count != rings[0].Count))
                 throw new ArgumentException("The profiles cannot be lofted.");
-            var faces = new List<Face> { PlanarFace.create(rings.First()), PlanarFace.create(rings.Last()) };
+            var faces = open ? new List<Face>() : new List<Face> { PlanarFace.create(rings.First()), PlanarFace.create(rings.Last()) };
             for (var k = 0; k + 1 < rings.Count; ++k)
             {
                 var n = rings[k].Count;
-                for (var i = 0; i < n; ++i)
+                for (var i = 0; i < (open ? n - 1 : n); ++i)
                     faces.AddRange(facet(rings[k][i], rings[k][(i + 1) % n], rings[k + 1][(i + 1) % n], rings[k + 1][i]));
             }
             return new Solid(faces.Where(f => f != null));
