@@ -131,8 +131,9 @@ namespace BrareRio.Revit.Infra
 
         protected virtual void setProjectionMethod(GeometryProjector geoPrj)
         {
-            // m_substract may still be null if a subclass never assigned it.
-            geoPrj.setProjectionMode(GeometryProjector.ProjectionMethod.SolidSubstraction, m_substract);
+            // m_substract may still be null if a subclass never assigned it. The datum curve in plan
+            // is the alignment the projection unfolds along.
+            geoPrj.setProjectionMode(GeometryProjector.ProjectionMethod.SolidSubstraction, m_substract, InfraCurveFactory.CreateHorizontalProjectionAsGeoCurve(m_curve));
         }
     }
 }
