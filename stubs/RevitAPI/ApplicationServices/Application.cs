@@ -1,7 +1,9 @@
 // Stand-in for the Revit API: the host application's database side, with its open documents. A new
-// family document needs its template file to exist; nothing is read from it.
+// family document needs its template file to exist; nothing is read from it; it has a 3D view,
+// the active one, as the template gives.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 
@@ -45,7 +47,10 @@ namespace Autodesk.Revit.ApplicationServices
         {
             if (!File.Exists(templateFileName))
                 throw new FileNotFoundException("The family template does not exist.", templateFileName);
-            return open(new Document { IsFamilyDocument = true });
+            var document = open(new Document { IsFamilyDocument = true });
+            // The template's 3D view, the active one.
+            document.ActiveView = View3D.CreateIsometric(document, document.elements.OfType<ViewFamilyType>().First(t => t.ViewFamily == ViewFamily.ThreeDimensional).Id);
+            return document;
         }
     }
 }

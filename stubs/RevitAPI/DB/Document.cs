@@ -79,11 +79,20 @@ namespace Autodesk.Revit.DB
         /// <summary>The place of the project; it sits at the origin.</summary>
         public ProjectLocation ActiveProjectLocation => m_projectLocation ?? (m_projectLocation = add(new ProjectLocation()));
 
-        /// <summary>False: nothing is exported here.</summary>
-        public bool Export(string folder, string name, ICollection<ElementId> views, DXFExportOptions options) => false;
+        /// <summary>The host's export, stood in for by a small file in the folder under the name (with
+        /// .dxf unless it has an extension) that names the options and the views.</summary>
+        public bool Export(string folder, string name, ICollection<ElementId> views, DXFExportOptions options) => export(folder, name, ".dxf", views, options);
 
-        /// <summary>False: nothing is exported here.</summary>
-        public bool Export(string folder, string name, ICollection<ElementId> views, SATExportOptions options) => false;
+        /// <summary>As the DXF export, with .sat.</summary>
+        public bool Export(string folder, string name, ICollection<ElementId> views, SATExportOptions options) => export(folder, name, ".sat", views, options);
+
+        private bool export(string folder, string name, string extension, ICollection<ElementId> views, object options)
+        {
+            var lines = new List<string> { "options: " + options.GetType().Name };
+            lines.AddRange(views.Select(id => $"view: {GetElement(id)?.Name} ({id.IntegerValue})"));
+            File.WriteAllLines(Path.Combine(folder, Path.HasExtension(name) ? name : name + extension), lines);
+            return true;
+        }
 
         public ProjectInfo ProjectInformation => m_projectInformation ?? (m_projectInformation = add(new ProjectInfo()));
 

@@ -10,6 +10,8 @@ namespace Autodesk.Revit.DB
 
         public int Size => m_vertices.Count;
 
+        internal void add(SlabShapeVertex vertex) => m_vertices.Add(vertex);
+
         public IEnumerator<SlabShapeVertex> GetEnumerator() => m_vertices.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -7,7 +7,16 @@ namespace Autodesk.Revit.UI
 
         public Autodesk.Revit.ApplicationServices.Application Application { get; }
 
-        public UIDocument ActiveUIDocument { get; set; }
+        /// <summary>The application's active document: one host shows one at a time, whichever
+        /// UIApplication of it asks.</summary>
+        public UIDocument ActiveUIDocument
+        {
+            get => s_active.GetValue(Application, a => new UIDocument[1])[0];
+            set => s_active.GetValue(Application, a => new UIDocument[1])[0] = value;
+        }
+
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Autodesk.Revit.ApplicationServices.Application, UIDocument[]> s_active =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<Autodesk.Revit.ApplicationServices.Application, UIDocument[]>();
 
         /// <summary>The document of the file becomes the active one.</summary>
         public UIDocument OpenAndActivateDocument(string fileName) => ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(fileName));
