@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using BrareRio.Revit.Infra;
+using Xunit;
+
+namespace BrareRio.Tests
+{
+    /// <summary>The tool tests read the console (the stand-in's task dialogs) and the add-in's log
+    /// and registry settings, so they run alone.</summary>
+    [CollectionDefinition(nameof(ToolJobTests), DisableParallelization = true)]
+    public class ToolJobCollection { }
+
+    [Collection(nameof(ToolJobTests))]
+    public class ToolJobTests
+    {
+        static XYZ p(double x, double y, double z = 0) => new XYZ(x, y, z);
+
+        static List<T> all<T>(Document document) where T : Element =>
+            new FilteredElementCollector(document).OfClass(typeof(T)).Cast<T>().ToList();
+
+        /// <summary>The host's part: the document is the active one of a running Revit.</summary>
+        static UIApplication host(Document document)
+        {
+            var app = new UIApplication(new Autodesk.Revit.ApplicationServices.Application()) { ActiveUIDocument = new UIDocument(document) };
+            app.Application.open(document);
+            BrareRio.Application.Instance.RevitUIApplication = app;
+            return app;
+        }
+
+        /// <summary>Runs the command behind its licence check, as Execute goes on once the check passed.</summary>
+        static Result run(IExternalCommand command, UIApplication app, out string message)
+        {
+            var args = new object[] { new ExternalCommandData(app), "", new ElementSet() };
+            var result = (Result)typeof(BrareRio.ExternalCommandBase).GetMethod("subExecute", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(command, args);
+            message = (string)args[1];
+            return result;
+        }
+
+        /// <summary>What the action wrote to the console, where the stand-in's task dialogs go.</summary>
+        static string console(Action action)
+        {
+            var before = Console.Out;
+            var text = new StringWriter();
+            Console.SetOut(text);
+            try { action(); }
+            finally { Console.SetOut(before); }
+            return text.ToString();
+        }
+
+        static ModelCurve modelCurve(Document document, Curve curve) =>
+            document.FamilyCreate.NewModelCurve(curve, SketchPlane.Create(document, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero)));
+
+        static List<Curve> square(double a, double z) => new List<Curve> { Line.CreateBound(p(0, 0, z), p(a, 0, z)),
+            Line.CreateBound(p(a, 0, z), p(a, a, z)), Line.CreateBound(p(a, a, z), p(0, a, z)), Line.CreateBound(p(0, a, z), p(0, 0, z)) };
+
+        /// <summary>A box a by a by h on the origin.</summary>
+        static Solid box(double a, double h) => GeometryCreationUtilities.CreateLoftGeometry(
+            new[] { CurveLoop.Create(square(a, 0)), CurveLoop.Create(square(a, h)) }, new SolidOptions(ElementId.InvalidElementId, ElementId.InvalidElementId));
+
+        static DirectShape shape(Document document, IEnumerable<GeometryObject> geometry)
+        {
+            var ds = DirectShape.CreateElement(document, new ElementId(BuiltInCategory.OST_GenericModel));
+            ds.SetShape(geometry.ToList());
+            return ds;
+        }
+
+        static List<T> geometry<T>(Element element) => element.get_Geometry(new Options()).OfType<T>().ToList();
+
+        static Result execute(IExternalCommand command, UIApplication app)
+        {
+            var message = "";
+            return command.Execute(new ExternalCommandData(app), ref message, new ElementSet());
+        }
+
+        [Fact]
+        public void CurveApproximationPutsReferencePointsOnThePickedCurve()
+        {
+            var document = new Document { IsFamilyDocument = true };
+            var arc = modelCurve(document, Arc.Create(XYZ.Zero, 10, 0, Math.PI / 2, XYZ.BasisX, XYZ.BasisY));
+            var app = host(document);
+            app.ActiveUIDocument.Selection.SetReferences(new[] { new Reference(arc) });
+
+            Assert.Equal(Result.Succeeded, run(new CurveApproximation(), app, out _));
+
+            var points = all<CurveByPoints>(document).Single().GetPoints().Cast<ReferencePoint>().Select(rp => rp.Position).ToList();
+            Assert.True(points.Count > 2);
+            Assert.All(points, pt => Assert.Equal(10, pt.GetLength(), 6));
+            Assert.True(points.First().IsAlmostEqualTo(p(10, 0)) && points.Last().IsAlmostEqualTo(p(0, 10)));
+        }
+
+        [Fact]
+        public void EdgeCurveMakesACurveAlongThePickedEdge()
+        {
+            var document = new Document();
+            var edge = geometry<Solid>(shape(document, new[] { box(4, 2) })).Single().Edges.Cast<Edge>().First();
+            var app = host(document);
+            app.ActiveUIDocument.Selection.SetReferences(new[] { edge.Reference });
+
+            Assert.Equal(Result.Succeeded, run(new EdgeCurve(), app, out _));
+
+            var curve = all<DirectShape>(document).Select(geometry<Curve>).Single(c => c.Any()).Single();
+            Assert.True(curve.GetEndPoint(0).IsAlmostEqualTo(edge.AsCurve().GetEndPoint(0)));
+            Assert.True(curve.GetEndPoint(1).IsAlmostEqualTo(edge.AsCurve().GetEndPoint(1)));
+            Assert.Equal(edge.AsCurve().Length, curve.Length, 6);
+        }
+
+        [Fact]
+        public void CreateLoftFromEdgesLoftsASolidBetweenTheLoopsOfThePickedEdges()
+        {
+            var document = new Document { IsFamilyDocument = true };
+            var lower = shape(document, square(4, 0));
+            var upper = shape(document, square(4, 5));
+            var app = host(document);
+            app.ActiveUIDocument.Selection.SetReferences(new[] { geometry<Curve>(lower)[0].Reference, geometry<Curve>(upper)[2].Reference });
+
+            Assert.Equal(Result.Succeeded, run(new CreateLoftFromEdges(), app, out _));
+
+            var form = all<Form>(document).Single();
+            Assert.True(form.IsSolid);
+            Assert.Equal(new[] { lower.Id, upper.Id }, Enumerable.Range(0, form.ProfileCount).Select(i => form.get_CurveLoopReferencesOnProfile(i, 0).get_Item(0).ElementId));
+        }
+
+        [Fact]
+        public void EditDirectShapeCmdEditsTheShapeInAFamilyAndTakesTheEditBack()
+        {
+            var templates = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "six_templates_" + Guid.NewGuid())).FullName;
+            File.WriteAllText(Path.Combine(templates, "Metric Generic Model.rft"), "");
+            var document = new Document();
+            var ds = shape(document, new[] { box(4, 2) });
+            var app = host(document);
+            app.Application.FamilyTemplatePath = templates;
+            app.ActiveUIDocument.Selection.SetElementIds(new[] { ds.Id });
+
+            Assert.Equal(Result.Succeeded, run(new EditDirectShapeCmd(), app, out _));
+
+            var editor = app.ActiveUIDocument.Document;
+            Assert.True(editor.IsFamilyDocument && File.Exists(editor.PathName) && DirectShapeEditor.isDirectShapeEditor(editor));
+            var form = all<FreeFormElement>(editor).Single();
+            Assert.Equal(32, geometry<Solid>(form).Single().Volume, 6);
+
+            // The user makes the form higher; leaving the editor hands its forms to the shape.
+            editor.Delete(form.Id);
+            FreeFormElement.Create(editor, box(4, 6));
+            new BrareRio.DBUtils.ProjectDictionaryAccess(editor).deserializeFromDictionary(DirectShapeEditorData.Sof_Key, out DirectShapeEditorData data);
+            new DirectShapeEditor(app.Application, ds).update(document, editor, data);
+            Assert.Equal(96, geometry<Solid>(ds).Single().Volume, 6);
+        }
+
+        [Fact]
+        public void MatchFloorShape2TopographyLaysTheShapePointsOnTheTerrain()
+        {
+            var document = new Document();
+            // The terrain rises 1 in 10 along x, from 1 at x = 0.
+            var terrain = Autodesk.Revit.DB.Architecture.TopographySurface.Create(document,
+                new[] { p(-10, -10, 0), p(30, -10, 4), p(30, 30, 4), p(-10, 30, 0) }, new[] { new PolymeshFacet(0, 1, 2), new PolymeshFacet(0, 2, 3) });
+            var floor = document.Create.NewFloor(new CurveArray(), false);
+            floor.SlabShapeEditor.Enable();
+            var vertices = new[] { 0, 10, 20 }.Select(x => floor.SlabShapeEditor.DrawPoint(p(x, 5))).ToList();
+            var app = host(document);
+            app.ActiveUIDocument.Selection.SetReferences(new[] { new Reference(terrain), new Reference(floor) });
+
+            Assert.Equal(Result.Succeeded, run(new MatchFloorShape2Topography(), app, out _));
+
+            Assert.Equal(new[] { 1.0, 2.0, 3.0 }, vertices.Select(v => Math.Round(v.Position.Z, 9)));
+        }
+
+        [Fact]
+        public void OrientReferencePointCmdTurnsThePointAlongThePickedCurve()
+        {
+            var document = new Document { IsFamilyDocument = true };
+            var point = document.FamilyCreate.NewReferencePoint(p(5, 5));
+            var line = modelCurve(document, Line.CreateBound(p(0, 0), p(10, 10)));
+            var app = host(document);
+            app.ActiveUIDocument.Selection.SetReferences(new[] { new Reference(point), line.GeometryCurve.Reference });
+
+            Assert.Equal(Result.Succeeded, execute(new OrientReferencePointCmd(), app));
+
+            var frame = point.GetCoordinateSystem();
+            Assert.True(frame.BasisX.IsAlmostEqualTo(new XYZ(1, 1, 0).Normalize()));
+            Assert.True(frame.Origin.IsAlmostEqualTo(p(5, 5)));
+        }
+
+        [Fact]
+        public void CreateGeometryReportCmdWritesTheSelectedElementsBesideTheDocument()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "six_report_" + Guid.NewGuid())).FullName;
+            var document = new Document { PathName = Path.Combine(folder, "Bridge.rvt") };
+            document.ActiveView = View3D.CreateIsometric(document, all<ViewFamilyType>(document).First(t => t.ViewFamily == ViewFamily.ThreeDimensional).Id);
+            document.ActiveView.Name = "3D View";
+            var line = modelCurve(document, Line.CreateBound(p(0, 0), p(10, 0)));
+            var ds = shape(document, new[] { box(2, 1) });
+            var app = host(document);
+            app.ActiveUIDocument.Selection.SetElementIds(new[] { line.Id, ds.Id });
+
+            Assert.Equal(Result.Succeeded, execute(new CreateGeometryReportCmd(), app));
+
+            var report = File.ReadAllText(Path.Combine(folder, "Bridge_3D-View.dat"));
+            Assert.Contains("Category: Lines", report);
+            Assert.Contains("Curve Geometry: EndPoint(0) -> X=0.0000,Y=0.0000,Z=0.0000, EndPoint(1) -> X=10.0000,Y=0.0000,Z=0.0000", report);
+            Assert.Contains("Solid[0]:\nVolume=4, SurfaceArea=16", report.Replace("\r", ""));
+            Assert.Contains("Report created for 2 elements", report);
+        }
+
+        [Fact]
+        public void Measure3DShowsTheDistanceOfTwoPointsInTheDocumentUnits()
+        {
+            var app = host(new Document());
+            app.ActiveUIDocument.Selection.SetPoints(new[] { p(1, 1, 1), p(4, 5, 13) });
+
+            var shown = console(() => Assert.Equal(Result.Succeeded, execute(new BrareRio.Revit.Infra.Tools.Measure3D(), app)));
+
+            Assert.Contains("Measure 3D: Length: " + (13 * 0.3048).ToString("0.000") + " m", shown);
+        }
+
+        [Fact]
+        public void GeometryToolsStopOnAMissingPickOrTheWrongDocument()
+        {
+            var app = host(new Document());
+            app.ActiveUIDocument.Selection.SetPoints(new[] { p(1, 1, 1) });
+            Assert.Equal(string.Empty, console(() => Assert.Equal(Result.Cancelled, execute(new BrareRio.Revit.Infra.Tools.Measure3D(), app))));
+
+            Assert.Equal(Result.Failed, run(new EditDirectShapeCmd(), app, out var message));
+            Assert.Equal(InfraResources.Instance.Provider.GetString("SIX_ERROR_NO_DIRECTSHAPE_SELECTED"), message);
+
+            Assert.Equal(Result.Failed, run(new CreateLoftFromEdges(), app, out message));
+            Assert.Equal("Command only valid in Family Document", message);
+        }
+    }
+}
