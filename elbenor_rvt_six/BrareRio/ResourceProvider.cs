@@ -39,9 +39,13 @@ namespace BrareRio
             m_culture = culture;
         }
 
+        /// <summary>
+        /// The strings in the language the user chose for the BrareRio programs, else in the UI
+        /// culture.
+        /// </summary>
         public static ResourceProvider create(string baseName, Assembly assembly, RevitAddin addin = RevitAddin.Unknown)
         {
-            return new ResourceProvider(new ResourceManager(baseName, assembly), ResourceHelper.getCurrentCulture());
+            return new ResourceProvider(new ResourceManager(baseName, assembly), getOverrideCulture(addin) ?? ResourceHelper.getCurrentCulture());
         }
 
         public CultureInfo getCultureInfo()
