@@ -63,7 +63,12 @@ namespace RevitHost
 
             foreach (var commandName in args.Skip(1))
             {
-                var uiApplication = new UIApplication(new Application()) { ActiveUIDocument = new UIDocument(new Document()) };
+                var document = new Document();
+                // Revit shows a new project in its 3D view.
+                document.ActiveView = View3D.CreateIsometric(document, new FilteredElementCollector(document).OfClass(typeof(ViewFamilyType))
+                    .Cast<ViewFamilyType>().First(t => t.ViewFamily == ViewFamily.ThreeDimensional).Id);
+                document.ActiveView.Name = "{3D}";
+                var uiApplication = new UIApplication(new Application()) { ActiveUIDocument = new UIDocument(document) };
                 var message = string.Empty;
                 IExternalCommand command;
                 try
