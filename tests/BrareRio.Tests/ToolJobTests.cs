@@ -230,5 +230,157 @@ namespace BrareRio.Tests
             Assert.Equal(Result.Failed, run(new CreateLoftFromEdges(), app, out message));
             Assert.Equal("Command only valid in Family Document", message);
         }
+
+        static string folder(string name) => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "six_" + name + "_" + Guid.NewGuid())).FullName;
+
+        [Fact]
+        public void PrecisionSettingsAreKeptInTheProjectDictionaryUntilCleared()
+        {
+            // The key of AxisApproximationData, whose class does not load here (it has a WPF field).
+            const string key = "BRARERIO_AXIS_APPROXIMATION_DATA";
+            var document = new Document();
+            void change(Action action)
+            {
+                using (var t = new InfraImportTransaction(document, "PrecisionSettings"))
+                {
+                    t.Start();
+                    action();
+                    t.Commit();
+                }
+            }
+
+            change(() => new BrareRio.DBUtils.ProjectDictionaryAccess(document).serializeToDictionary(key,
+                new BrareRio.Revit.Infra.Dialogs.PrecisionSettingsData { UseRelative = true, RelativeTol = 0.25 }));
+            Assert.True(new BrareRio.DBUtils.ProjectDictionaryAccess(document).deserializeFromDictionary(key, out BrareRio.Revit.Infra.Dialogs.PrecisionSettingsData read));
+            Assert.True(read.UseRelative);
+            Assert.Equal(0.25, read.RelativeTol);
+
+            change(() => new BrareRio.DBUtils.ProjectDictionaryAccess(document).removeFromDictionary(key));
+            Assert.False(new BrareRio.DBUtils.ProjectDictionaryAccess(document).deserializeFromDictionary(key, out read));
+        }
+
+        [Fact]
+        public void TheLanguageChosenIsTheOneTheResourcesUse()
+        {
+            var choose = typeof(LanguageSelectionCmd).GetMethod("setBrarerioLanguage", BindingFlags.NonPublic | BindingFlags.Static);
+            var followRevit = typeof(LanguageSelectionCmd).GetMethod("removeBrarerioLanguage", BindingFlags.NonPublic | BindingFlags.Static);
+            BrareRio.ResourceProvider resources() => BrareRio.ResourceProvider.create("BrareRio.Revit.Infra.Properties.Resources", typeof(InfraResources).Assembly);
+            var before = BrareRio.Registry.readBrarerioLanguage();
+            try
+            {
+                // "0" is the dialog's code of Deutsch.
+                choose.Invoke(null, new object[] { "0" });
+                Assert.Equal("de", resources().getCultureInfo().Name);
+                Assert.Equal("Bridge Modeler", resources().GetString("SIX_APP_NAME_SHORT"));
+
+                followRevit.Invoke(null, null);
+                Assert.Equal(System.Globalization.CultureInfo.CurrentUICulture, resources().getCultureInfo());
+            }
+            finally
+            {
+                if (before != null)
+                    choose.Invoke(null, new object[] { before });
+            }
+        }
+
+        [Fact]
+        public void ExportScheduleCmdWritesTheRowsOfTheActiveScheduleBesideTheDocument()
+        {
+            var dir = folder("schedule");
+            var document = new Document { PathName = Path.Combine(dir, "Bridge.rvt") };
+            var schedule = ViewSchedule.CreateKeySchedule(document, new ElementId(BuiltInCategory.OST_GenericModel));
+            schedule.Name = "Bearings";
+            schedule.Definition.GetField(0).ColumnHeading = "Key Name";
+            schedule.GetTableData().GetSectionData(SectionType.Body).InsertRow(0);
+            schedule.GetTableData().GetSectionData(SectionType.Body).InsertRow(1);
+            document.ActiveView = schedule;
+
+            Assert.Equal(Result.Succeeded, execute(new ExportScheduleCmd(), host(document)));
+
+            Assert.Equal(new[] { "Key Name", "1", "2" }, File.ReadAllLines(Path.Combine(dir, "Bearings.txt")));
+        }
+
+        [Fact]
+        public void ExportActiveViewAsksTheHostForTheActiveViewInTheDocumentFolder()
+        {
+            var dir = folder("export");
+            var document = new Document { PathName = Path.Combine(dir, "Bridge.rvt") };
+            document.ActiveView = View3D.CreateIsometric(document, all<ViewFamilyType>(document).First(t => t.ViewFamily == ViewFamily.ThreeDimensional).Id);
+            document.ActiveView.Name = "Deck 3D";
+            var app = host(document);
+
+            Assert.Equal(Result.Succeeded, execute(new ExportActiveViewDXFCmd(), app));
+            Assert.Equal(Result.Succeeded, execute(new ExportActiveViewSATCmd(), app));
+
+            var view = $"view: Deck 3D ({document.ActiveView.Id.IntegerValue})";
+            Assert.Equal(new[] { "options: DXFExportOptions", view }, File.ReadAllLines(Path.Combine(dir, "Deck 3D.dxf")));
+            Assert.Equal(new[] { "options: SATExportOptions", view }, File.ReadAllLines(Path.Combine(dir, "Deck 3D.sat")));
+        }
+
+        [Fact]
+        public void LoadAllFamiliesLoadsTheFamilyFilesOfTheDataFolderAndSkipsOneItCannot()
+        {
+            var data = Path.Combine(Path.GetDirectoryName(typeof(LoadAllFamilies).Assembly.Location), "data");
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(data, "piers"));
+                new Document { IsFamilyDocument = true }.SaveAs(Path.Combine(data, "Abutment.rfa"), new SaveAsOptions());
+                new Document { IsFamilyDocument = true }.SaveAs(Path.Combine(data, "piers", "Pier.rfa"), new SaveAsOptions());
+                File.WriteAllText(Path.Combine(data, "Broken.rfa"), "no family");
+                var document = new Document();
+
+                Assert.Equal(Result.Succeeded, execute(new LoadAllFamilies(), host(document)));
+
+                Assert.Equal(new[] { "Abutment", "Pier" }, all<Family>(document).Select(f => f.Name).OrderBy(n => n));
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
+        }
+
+        [Fact]
+        public void CmdDoTaskEvaluatesItsScriptAndAScriptThatDoesNotCompileGivesNoValue()
+        {
+            // CmdDoTask's subExecute opens its preview window only (WPF); its scripted task is evaluateVariable.
+            var shown = console(() => typeof(CmdDoTask).GetMethod("evaluateVariable", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new CmdDoTask(), null));
+            Assert.Contains("Evaluator: x = 1\n4\n9\n16\n25\n36\n49\n64\n81\n100 - t = ", shown);
+
+            var evaluator = new ScriptEvaluator<double, double>();
+            Assert.False(evaluator.SetScript("Pow(1 + #A, 2"));
+            Assert.True(evaluator.SetScript("Pow(1 + #A, 2) + Unknown"));
+            Assert.Equal(CSharpEvaluator.EvaluatorError.CompileError, evaluator.Evaluate(new Dictionary<string, double> { ["A"] = 1 }).Item1);
+        }
+
+        [Fact]
+        public void CmdLogFileLooksForTheLogTheAddInWrites()
+        {
+            var log = BrareRio.Application.Instance.LogFilePath;
+            BrareRio.Application.Instance.logMessage("The log is there.");
+            var app = host(new Document());
+            // Opening the log is the shell's work: where no program opens a file, starting it fails.
+            var opened = console(() => Assert.True(Record.Exception(() => execute(new CmdLogFile(), app)) is var error
+                && (error == null || error is System.ComponentModel.Win32Exception)));
+            Assert.DoesNotContain("not found", opened);
+
+            File.Move(log, log + ".kept");
+            try
+            {
+                var shown = console(() => Assert.Equal(Result.Failed, execute(new CmdLogFile(), app)));
+                Assert.Contains($"The Log File \"{log}\" was not found.", shown);
+            }
+            finally
+            {
+                File.Move(log + ".kept", log);
+            }
+        }
+
+        [Fact]
+        public void LicenseUpdateCmdNamesTheUpdateToolItDoesNotFind()
+        {
+            var message = "";
+            Assert.Equal(Result.Failed, new LicenseUpdateCmd().Execute(new ExternalCommandData(host(new Document())), ref message, new ElementSet()));
+            Assert.EndsWith(Path.Combine(Path.GetDirectoryName(typeof(LicenseUpdateCmd).Assembly.Location), @"license_update\license_update.exe"), message);
+        }
     }
 }
