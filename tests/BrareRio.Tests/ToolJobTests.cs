@@ -128,7 +128,7 @@ namespace BrareRio.Tests
         [Fact]
         public void EditDirectShapeCmdEditsTheShapeInAFamilyAndTakesTheEditBack()
         {
-            var templates = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "six_templates_" + Guid.NewGuid())).FullName;
+            var templates = folder("templates");
             File.WriteAllText(Path.Combine(templates, "Metric Generic Model.rft"), "");
             var document = new Document();
             var ds = shape(document, new[] { box(4, 2) });
@@ -188,8 +188,8 @@ namespace BrareRio.Tests
         [Fact]
         public void CreateGeometryReportCmdWritesTheSelectedElementsBesideTheDocument()
         {
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "six_report_" + Guid.NewGuid())).FullName;
-            var document = new Document { PathName = Path.Combine(folder, "Bridge.rvt") };
+            var dir = folder("report");
+            var document = new Document { PathName = Path.Combine(dir, "Bridge.rvt") };
             document.ActiveView = View3D.CreateIsometric(document, all<ViewFamilyType>(document).First(t => t.ViewFamily == ViewFamily.ThreeDimensional).Id);
             document.ActiveView.Name = "3D View";
             var line = modelCurve(document, Line.CreateBound(p(0, 0), p(10, 0)));
@@ -199,7 +199,7 @@ namespace BrareRio.Tests
 
             Assert.Equal(Result.Succeeded, execute(new CreateGeometryReportCmd(), app));
 
-            var report = File.ReadAllText(Path.Combine(folder, "Bridge_3D-View.dat"));
+            var report = File.ReadAllText(Path.Combine(dir, "Bridge_3D-View.dat"));
             Assert.Contains("Category: Lines", report);
             Assert.Contains("Curve Geometry: EndPoint(0) -> X=0.0000,Y=0.0000,Z=0.0000, EndPoint(1) -> X=10.0000,Y=0.0000,Z=0.0000", report);
             Assert.Contains("Solid[0]:\nVolume=4, SurfaceArea=16", report.Replace("\r", ""));
