@@ -31,7 +31,8 @@ namespace Autodesk.Revit.DB
         DUT_GALLONS_US,
         DUT_RADIANS,
         DUT_DECIMAL_DEGREES,
-        DUT_DEGREES_AND_MINUTES,
+        // 28 stays free: the add-in names a unit by that raw number beside this one.
+        DUT_DEGREES_AND_MINUTES = 30,
         DUT_GRADS,
         UNDEFINED = DUT_UNDEFINED
     }

@@ -26,13 +26,14 @@ namespace Autodesk.Revit.DB
         private Family m_ownerFamily;
         private string m_title;
 
-        /// <summary>A new document holds a view family type of each view family, as one made from a
-        /// template does.</summary>
+        /// <summary>A new document holds a view family type of each view family and a grid type, as one
+        /// made from a template does.</summary>
         public Document()
         {
             id = ++s_lastDocumentId;
             foreach (var family in new[] { ViewFamily.ThreeDimensional, ViewFamily.FloorPlan, ViewFamily.StructuralPlan, ViewFamily.Section, ViewFamily.Drafting, ViewFamily.Schedule })
                 add(new ViewFamilyType(family) { Name = family.ToString() });
+            add(new GridType { Name = "Grid" });
         }
 
         /// <summary>The number the close events name the document by.</summary>

@@ -19,13 +19,23 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>Ruled facets between corresponding corners of successive loops, closed by the
-        /// first and last loop. The loops need the same number of corners.</summary>
+        /// first and last loop, all facing outwards. The loops need the same number of corners.</summary>
         public static Solid CreateLoftGeometry(IList<CurveLoop> profileLoops, SolidOptions solidOptions)
         {
             var rings = profileLoops.Select(corners).ToList();
             if (rings.Count < 2 || rings.Any(r => r.Count != rings[0].Count))
                 throw new ArgumentException("The profiles cannot be lofted.");
-            var faces = new List<Face> { PlanarFace.create(rings.First()), PlanarFace.create(rings.Last()) };
+            var solid = loft(rings);
+            if (solid.Volume < 0)
+                solid = loft(rings.Select(r => Enumerable.Reverse(r).ToList()).ToList());
+            foreach (var face in solid.faces)
+                face.MaterialElementId = solidOptions.MaterialId ?? ElementId.InvalidElementId;
+            return solid;
+        }
+
+        private static Solid loft(List<List<XYZ>> rings)
+        {
+            var faces = new List<Face> { PlanarFace.create(Enumerable.Reverse(rings.First()).ToList()), PlanarFace.create(rings.Last()) };
             for (var k = 0; k + 1 < rings.Count; ++k)
             {
                 var n = rings[k].Count;

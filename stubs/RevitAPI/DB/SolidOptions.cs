@@ -3,6 +3,12 @@ namespace Autodesk.Revit.DB
 {
     public class SolidOptions
     {
-        public SolidOptions(ElementId materialId, ElementId graphicsStyleId) { }
+        public SolidOptions(ElementId materialId, ElementId graphicsStyleId)
+        {
+            MaterialId = materialId;
+        }
+
+        /// <summary>The material of the faces of the solid.</summary>
+        public ElementId MaterialId { get; set; }
     }
 }
