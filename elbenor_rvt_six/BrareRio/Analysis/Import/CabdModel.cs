@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Autodesk.Revit.DB;
-using BrareRio.Analysis.Import.Dialogs;
 using BrareRio.DB;
 
 namespace BrareRio.Analysis.Import
@@ -47,7 +46,7 @@ namespace BrareRio.Analysis.Import
     /// <summary>
     /// The mappings an import applies: source element type, material and prestressing system
     /// numbers to the Revit category, material and prestressing system chosen for them, and the
-    /// placements to take over.
+    /// ids of the placements to take over.
     /// </summary>
     public class MappingSet
     {
@@ -56,7 +55,7 @@ namespace BrareRio.Analysis.Import
         ElementCategories = new Dictionary<int, int>();
         Materials = new Dictionary<int, int>();
         PrestresSystems = new Dictionary<int, int>();
-        ImportPlacements = new List<AlignmentOptions.PlacementItem>();
+        ImportPlacements = new List<string>();
       }
 
       public MappingSet(MappingSet other)
@@ -64,7 +63,7 @@ namespace BrareRio.Analysis.Import
         ElementCategories = new Dictionary<int, int>(other.ElementCategories);
         Materials = new Dictionary<int, int>(other.Materials);
         PrestresSystems = new Dictionary<int, int>(other.PrestresSystems);
-        ImportPlacements = new List<AlignmentOptions.PlacementItem>(other.ImportPlacements);
+        ImportPlacements = new List<string>(other.ImportPlacements);
       }
 
       public Dictionary<int, int> ElementCategories { get; set; }
@@ -73,7 +72,7 @@ namespace BrareRio.Analysis.Import
 
       public Dictionary<int, int> PrestresSystems { get; set; }
 
-      public List<AlignmentOptions.PlacementItem> ImportPlacements { get; set; }
+      public List<string> ImportPlacements { get; set; }
     }
 
     /// <summary>

@@ -100,8 +100,15 @@ namespace BrareRio.Analysis.Import
         }
 
         /// <summary>
-        /// Shows the pending tasks in a task reporter window, runs the work and closes the window
-        /// when it is done. Fails when the manager is not initialized or the work does not finish.
+        /// Whether processModelGeneration shows the tasks in a task reporter window; without it the
+        /// work runs with its log alone.
+        /// </summary>
+        public bool ShowTaskReport { get; set; } = true;
+
+        /// <summary>
+        /// Runs the work, in a task reporter window that lists the pending tasks and closes when it
+        /// is done, or without one. Fails when the manager is not initialized or the work does not
+        /// finish.
         /// </summary>
         public Result processModelGeneration(out string message)
         {
@@ -111,23 +118,18 @@ namespace BrareRio.Analysis.Import
                 message = "The process is not initialized.";
                 return Result.Failed;
             }
+            if (ShowTaskReport)
+                return processWithReporter(out message);
+            return tryRun(out message) ? Result.Succeeded : Result.Failed;
+        }
 
+        private Result processWithReporter(out string message)
+        {
             var reporter = openReporter();
             setEventHandlers(reporter);
             reporter.start();
 
-            bool done;
-            try
-            {
-                done = run();
-            }
-            catch (Exception ex)
-            {
-                m_Logger.log(ex.Message, ProcessLogger.Level.Error);
-                message = ex.Message;
-                done = false;
-            }
-
+            bool done = tryRun(out message);
             if (done)
             {
                 reporter.finish();
@@ -138,6 +140,24 @@ namespace BrareRio.Analysis.Import
             }
             reporter.setDone();
             return done ? Result.Succeeded : Result.Failed;
+        }
+
+        /// <summary>
+        /// An exception of the work is logged and ends it as not done.
+        /// </summary>
+        private bool tryRun(out string message)
+        {
+            message = string.Empty;
+            try
+            {
+                return run();
+            }
+            catch (Exception ex)
+            {
+                m_Logger.log(ex.Message, ProcessLogger.Level.Error);
+                message = ex.Message;
+                return false;
+            }
         }
 
         private TaskReporterWindow.TaskReporterItem openReporter()

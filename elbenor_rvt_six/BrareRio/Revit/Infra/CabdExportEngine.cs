@@ -21,7 +21,9 @@ namespace BrareRio.Revit.Infra
     /// - (c_sectionKwh, section number): material number, section key, section definition.
     /// - (CadbExtractor.c_axisKwh, curve code): each shape curve of a section, as an axis.
     /// - (c_structuralLineKwh, line number): unique id of the component's element, first and last
-    ///   beam number (0: no beams yet), line definition.
+    ///   beam number (0: no beams yet), line definition, element type (Export.ElementType).
+    /// - (c_nodeKwh, node number): the station (metres) on the line's axis of the placement a
+    ///   line starts or ends at; the line definition names its nodes.
     /// - (c_systemInfoKwh, 0): written with the exporting application's name when missing.
     /// </summary>
     internal class CabdExportEngine : TaskReporter
@@ -52,6 +54,7 @@ namespace BrareRio.Revit.Infra
         public const int c_sectionKwh = 2;
         public const int c_systemInfoKwh = 10;
         public const int c_structuralLineKwh = 21;
+        public const int c_nodeKwh = 23;
 
         private readonly CabdExportData m_data;
         private readonly Dictionary<int, ExportableMaterial> m_materials = new Dictionary<int, ExportableMaterial>();
@@ -86,13 +89,9 @@ namespace BrareRio.Revit.Infra
                 }
 
                 var exportable = new ExportableComponent(m_data.Document, component);
-                var section = getSection(exportable);
-                if (section == null)
-                {
+                var section = m_sections.ContainsKey(exportable.GetSectionKey()) ? null : exportable.DefineSectionFromProfile();
+                if (!addComponent(exportable, section, item))
                     Log?.log(TaskType.ProcessData, $"Component {item.Definition.Id} has no section or no material", ProcessLogger.Level.Warning);
-                    continue;
-                }
-                m_components.Add(Tuple.Create(exportable, section, item));
             }
             updateProgress(TaskType.ProcessData, 100);
             return !Abort;
@@ -146,7 +145,10 @@ namespace BrareRio.Revit.Infra
                         return 0;
                     string key = axis.uid + "|" + placement.uid;
                     if (!nodes.TryGetValue(key, out int number))
+                    {
                         nodes[key] = number = nodes.Count + 1;
+                        writeRecord(cdb, c_nodeKwh, number, w => w.Write(Utils.Units.ft2m(placement.station)));
+                    }
                     return number;
                 }
 
@@ -169,6 +171,7 @@ namespace BrareRio.Revit.Infra
                         w.Write(0);
                         w.Write(0);
                         w.Write(definition);
+                        w.Write((int)Analysis.Export.ElementType.Beam_NoEcc);
                     }))
                         return false;
                     updateProgress(TaskType.ExportData, 50 + 50 * (i + 1) / m_components.Count);
@@ -206,17 +209,25 @@ namespace BrareRio.Revit.Infra
         }
 
         /// <summary>
-        /// Components of one key share a section. Materials and sections are numbered from 1 in the
-        /// order they are first met.
+        /// Adds the component to the export with its section. Components of one key share a
+        /// section: the section given is taken only for a new key. Materials and sections are
+        /// numbered from 1 in the order they are first met. False, and the component left out,
+        /// when the section of a new key is empty or the component has no material.
         /// </summary>
-        private ExportableParametricSection getSection(ExportableComponent exportable)
+        internal bool addComponent(ExportableComponent exportable, ExportableParametricSection section, RelatedComponent item)
         {
             string key = exportable.GetSectionKey();
-            if (m_sections.TryGetValue(key, out var shared))
-                return shared;
+            if (!m_sections.TryGetValue(key, out var shared))
+                shared = defineSection(key, exportable, section);
+            if (shared == null)
+                return false;
+            m_components.Add(Tuple.Create(exportable, shared, item));
+            return true;
+        }
 
+        private ExportableParametricSection defineSection(string key, ExportableComponent exportable, ExportableParametricSection section)
+        {
             var material = m_data.Document.getElement<Material>(new ElementId(exportable.MaterialId));
-            var section = exportable.DefineSectionFromProfile();
             if (material == null || section == null || section.ShapeCurvesCount == 0)
                 return null;
 

@@ -53,11 +53,11 @@ namespace BrareRio.Analysis.Import.Dialogs
     }
 
     /// <summary>
-    /// The placements marked for export, in the order shown.
+    /// The ids of the placements marked for export, in the order shown.
     /// </summary>
-    public List<PlacementItem> getExportPlacements()
+    public List<string> getExportPlacements()
     {
-      return m_placements.Where(pl => pl.Export).ToList();
+      return m_placements.Where(pl => pl.Export).Select(pl => pl.Uid).ToList();
     }
   }
 }
