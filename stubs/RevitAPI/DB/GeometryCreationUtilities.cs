@@ -19,7 +19,7 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>Ruled facets between corresponding corners of successive loops, closed by the
-        /// first and last loop. The loops need the same number of corners.</summary>
+        /// first and last loop, all facing outwards. The loops need the same number of corners.</summary>
         public static Solid CreateLoftGeometry(IList<CurveLoop> profileLoops, SolidOptions solidOptions)
         {
             // Open profiles give the ruled sheet between them, without end caps.
@@ -27,7 +27,17 @@ namespace Autodesk.Revit.DB
             var rings = profileLoops.Select(lp => open ? corners(lp).Concat(new[] { lp.Last().GetEndPoint(1) }).ToList() : corners(lp)).ToList();
             if (rings.Count < 2 || rings.Any(r => r.Count != rings[0].Count))
                 throw new ArgumentException("The profiles cannot be lofted.");
-            var faces = open ? new List<Face>() : new List<Face> { PlanarFace.create(rings.First()), PlanarFace.create(rings.Last()) };
+            var solid = loft(rings, open);
+            if (!open && solid.Volume < 0)
+                solid = loft(rings.Select(r => Enumerable.Reverse(r).ToList()).ToList(), open);
+            foreach (var face in solid.faces)
+                face.MaterialElementId = solidOptions.MaterialId ?? ElementId.InvalidElementId;
+            return solid;
+        }
+
+        private static Solid loft(List<List<XYZ>> rings, bool open)
+        {
+            var faces = open ? new List<Face>() : new List<Face> { PlanarFace.create(Enumerable.Reverse(rings.First()).ToList()), PlanarFace.create(rings.Last()) };
             for (var k = 0; k + 1 < rings.Count; ++k)
             {
                 var n = rings[k].Count;
