@@ -31,7 +31,7 @@ namespace Autodesk.Revit.DB
         DUT_GALLONS_US,
         DUT_RADIANS,
         DUT_DECIMAL_DEGREES,
-        DUT_DEGREES_AND_MINUTES,
+        DUT_DEGREES_AND_MINUTES = 30,
         DUT_GRADS,
         UNDEFINED = DUT_UNDEFINED
     }

@@ -1,0 +1,59 @@
+using System.Linq;
+using Autodesk.Revit.DB;
+using BrareRio.Infrastructure;
+using BrareRio.Revit.Infra;
+using Xunit;
+using static BrareRio.Tests.AxisTestData;
+
+namespace BrareRio.Tests
+{
+    public class AxisJobTests
+    {
+        static void near(double x, double y, double z, XYZ pt, int digits = 3)
+        {
+            Assert.Equal(x, pt.X, digits);
+            Assert.Equal(y, pt.Y, digits);
+            Assert.Equal(z, pt.Z, digits);
+        }
+
+        [Fact]
+        public void AnAxisMadeFromAxisDataIsKnownToOtherAddInsAndFollowsItsAlignment()
+        {
+            var doc = new Document();
+            var ds = axisElement(doc, lineAndArc());
+
+            Assert.True(AxisAccess.IsAxis(ds));
+            Assert.Equal("A1", AxisAccess.GetAxisData(ds).uid);
+            var curves = AxisAccess.GetAxisGeometry(ds);
+            near(0, 0, 0, curves.First().GetEndPoint(0));
+            // End of the line at station 100, half way up.
+            near(100, 0, 5, curves.First().Evaluate(0.5, true));
+            // 0.2 rad along the arc of R 500 turning right: x = 100 + 500 sin 0.2, y = -500 (1 - cos 0.2).
+            near(199.3347, -9.9667, 10, curves.Last().GetEndPoint(1));
+
+            // A direct shape of the axis category without axis data is no axis.
+            var other = DirectShape.CreateElement(doc, new ElementId(AxisFactory.AxisCategory));
+            Assert.False(AxisAccess.IsAxis(other));
+            Assert.Null(AxisAccess.GetAxisGeometry(other));
+
+            Assert.True(BrareRio.Infrastructure.Utils.TestEqual(1.0, 1.00005));
+            Assert.False(BrareRio.Infrastructure.Utils.TestEqual(1.0, 1.0002));
+        }
+
+        [Fact]
+        public void TheDynamoNodeGivesTheAxisCurveInMetersAndNullForAnotherElement()
+        {
+            var doc = new Document();
+            var axis = new global::Revit.Elements.Element(axisElement(doc, lineAndArc()));
+            var other = new global::Revit.Elements.Element(DirectShape.CreateElement(doc, new ElementId(AxisFactory.AxisCategory)));
+
+            Assert.True(BrareRio.Dynamo.Infra.Axis.IsAxis(axis));
+            var curve = BrareRio.Dynamo.Infra.Axis.GetAxisGeometry(axis);
+            near(0, 0, 0, curve.Pieces.First().GetEndPoint(0));
+            near(199.3347 * 0.3048, -9.9667 * 0.3048, 10 * 0.3048, curve.Pieces.Last().GetEndPoint(1));
+
+            Assert.False(BrareRio.Dynamo.Infra.Axis.IsAxis(other));
+            Assert.Null(BrareRio.Dynamo.Infra.Axis.GetAxisGeometry(other));
+        }
+    }
+}

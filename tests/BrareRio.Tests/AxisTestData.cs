@@ -1,0 +1,49 @@
+using Autodesk.Revit.DB;
+using brarerio.model.bridge;
+using BrareRio.Analysis;
+using BrareRio.Revit.Geometry;
+using BrareRio.Revit.Infra;
+
+namespace BrareRio.Tests
+{
+    /// <summary>
+    /// Axes for the tests. The axis commands (AxisModeler and its subclasses) cannot be made under
+    /// Mono, so an axis element is made here the way AxisModeler.run makes it.
+    /// </summary>
+    static class AxisTestData
+    {
+        /// <summary>
+        /// From the origin along X: a 100 ft line and a 100 ft arc of radius 500 ft turning right;
+        /// the height rises evenly from 0 to 10 ft.
+        /// </summary>
+        public static brarerio.model.bridge.Axis lineAndArc(string uid = "A1")
+        {
+            var axis = new brarerio.model.bridge.Axis { uid = uid, id = 1 };
+            axis.geometry.geometry_type = GeometryType.ixbridge_plan_view;
+            axis.geometry.plan_view.origin.direction.x = 1;
+            axis.geometry.plan_view.curves.Add(new PlanViewCurve { kind = PlanViewCurveKind.Line, length = 100 });
+            axis.geometry.plan_view.curves.Add(new PlanViewCurve { kind = PlanViewCurveKind.Arc, length = 100, start_radius = 500 });
+            axis.geometry.elevation_view.points.Add(new ElevationViewPoint { station = 0, height = 0 });
+            axis.geometry.elevation_view.points.Add(new ElevationViewPoint { station = 200, height = 10 });
+            return axis;
+        }
+
+        /// <summary>
+        /// The axis element, as AxisModeler.run makes it: the alignment's curve in a direct shape of
+        /// the axis category, the axis data as JSON and the other definitions in its dictionary.
+        /// </summary>
+        public static DirectShape axisElement(Document doc, brarerio.model.bridge.Axis axis,
+            SupplementaryAxisDefinition supData = null, AssociatedAxisDefinition assocData = null)
+        {
+            var curve = InfraCurveFactory.toGeoCurve(InfraCurveFactory.computeSofGeoCurve(axis.geometry), true);
+            var ds = curve.createModelAsDirectShape(doc, AxisFactory.AxisCategory, StructuralHelper.s_AppID, AxisFactory.GeoID, "Axis " + axis.uid);
+            var access = new InfraElementDictionaryAccess(ds);
+            access.serializeToDictionary(AxisModeler.s_AxisModelData, AxisModeler.serializeToJson(axis));
+            if (supData != null)
+                access.serializeToDictionary(SupplementaryAxisDefinition.Sof_Key, supData);
+            if (assocData != null)
+                access.serializeToDictionary(AssociatedAxisDefinition.Sof_Key, assocData);
+            return ds;
+        }
+    }
+}
