@@ -344,17 +344,18 @@ namespace BrareRio.Revit.Infra
                     station = axis.geometry.plan_view.station,
                     curves = new List<PlanViewCurve>()
                 };
-                // Plan view segments are copied in reverse order with their start_radius and
-                // end_radius left as they are. The reversed geometry is then rebuilt from this
-                // segment list and the new origin.
+                // Plan view segments are copied in reverse order. Run backwards, a segment turns
+                // the other way and a transition runs from its end radius to its start radius;
+                // an arc has its start radius only. The reversed geometry is then rebuilt from
+                // this segment list and the new origin.
                 axis.geometry.plan_view.curves.AsEnumerable().Reverse().ForEach(cv =>
                 {
                     hdata.curves.Add(new brarerio.model.bridge.PlanViewCurve
                     {
                         length = cv.length,
                         kind = cv.kind,
-                        start_radius = cv.start_radius,
-                        end_radius = cv.end_radius
+                        start_radius = -(cv.kind == PlanViewCurveKind.Arc ? cv.start_radius : cv.end_radius),
+                        end_radius = -(cv.kind == PlanViewCurveKind.Arc ? cv.end_radius : cv.start_radius)
                     });
                 });
                 var vdata = new brarerio.model.bridge.ElevationView();
@@ -364,7 +365,7 @@ namespace BrareRio.Revit.Infra
                 {
                     vdata.points.Add(new ElevationViewPoint
                     {
-                        station = pt.station,
+                        station = sl - pt.station,
                         height = pt.height,
                         radius = pt.radius
                     });

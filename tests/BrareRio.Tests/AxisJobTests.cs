@@ -55,5 +55,21 @@ namespace BrareRio.Tests
             Assert.False(BrareRio.Dynamo.Infra.Axis.IsAxis(other));
             Assert.Null(BrareRio.Dynamo.Infra.Axis.GetAxisGeometry(other));
         }
+
+        [Fact]
+        public void ReversingAnAxisSwapsItsStationsAndRunsItBackwards()
+        {
+            var axis = lineAndArc();
+            axis.placements.Add(new brarerio.model.bridge.Placement { id = "P0", station = 0 });
+            axis.placements.Add(new brarerio.model.bridge.Placement { id = "P1", station = 150 });
+
+            var reversed = InfraCurveFactory.CreateReversed(axis);
+
+            Assert.Equal(new[] { "P1", "P0" }, reversed.placements.Select(p => p.id));
+            Assert.Equal(new[] { 50.0, 200.0 }, reversed.placements.Select(p => p.station));
+            var curve = InfraCurveFactory.computeCurve(reversed.geometry);
+            near(199.3347, -9.9667, 10, curve.getEndPoint(0));
+            near(0, 0, 0, curve.getEndPoint(1));
+        }
     }
 }
