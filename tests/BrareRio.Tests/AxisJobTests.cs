@@ -1,7 +1,9 @@
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using BrareRio.Infrastructure;
 using BrareRio.Revit.Infra;
+using BrareRio.Revit.Infra.Dialogs;
 using Xunit;
 using static BrareRio.Tests.AxisTestData;
 
@@ -70,6 +72,55 @@ namespace BrareRio.Tests
             var curve = InfraCurveFactory.computeCurve(reversed.geometry);
             near(199.3347, -9.9667, 10, curve.getEndPoint(0));
             near(0, 0, 0, curve.getEndPoint(1));
+        }
+
+        static string file(string extension, params string[] lines)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "axis_job_" + System.Guid.NewGuid() + extension);
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        // As the csv dialog hands them on: one mapping per column, values in meters.
+        static CsvImportData csvColumns(params CsvReader.ColumnMap[] columns) => new CsvImportData
+        {
+            SelectedColumnItems = columns.ToList(),
+            SelectedPosition = AlignmentPosition.AlignmentLocation
+        };
+
+        [Fact]
+        public void ACsvFileImportsAsAnAxisThroughItsPointsAndSkipsAMalformedLine()
+        {
+            var doc = new Document();
+            var reader = new CsvReader(file(".csv", "# survey", "Station;X;Y;Z", "0;10;20;100", "50;60;20;101", "70;x;20;101", "100;110;20;102"), doc);
+            string message = "";
+            Assert.True(reader.ParseSource(ref message));
+
+            var (axis, supData) = reader.CreateAxis(csvColumns(CsvReader.ColumnMap.Station, CsvReader.ColumnMap.X, CsvReader.ColumnMap.Y, CsvReader.ColumnMap.Z));
+
+            // The first point is the axis' origin; meters become feet.
+            var curve = InfraCurveFactory.computeCurve(axis.geometry);
+            near(0, 0, 0, curve.getEndPoint(0));
+            near(100 / 0.3048, 0, 2 / 0.3048, curve.getEndPoint(1));
+            Assert.Equal(0, axis.placements.First().station, 3);
+            Assert.Equal(100 / 0.3048, axis.placements.Last().station, 3);
+            Assert.Equal(axis.uid, supData.AxisUid);
+
+            // Without a column mapped to Z there are no points to make an axis of.
+            Assert.Null(reader.CreateAxis(csvColumns(CsvReader.ColumnMap.Station, CsvReader.ColumnMap.X, CsvReader.ColumnMap.Y)).Item1);
+        }
+
+        [Fact]
+        public void AnEmptyOrMissingCsvFileIsRefused()
+        {
+            var doc = new Document();
+            string message = "";
+            Assert.False(new CsvReader(file(".csv"), doc).ParseSource(ref message));
+            Assert.Equal("Axis import CSV not valid", message);
+
+            message = "";
+            Assert.False(new CsvReader(Path.Combine(Path.GetTempPath(), "no_such_axis.csv"), doc).ParseSource(ref message));
+            Assert.Equal("Axis import CSV cannot read", message);
         }
     }
 }
