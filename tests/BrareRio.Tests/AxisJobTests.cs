@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
+using BrareRio;
 using BrareRio.Infrastructure;
 using BrareRio.Revit.Infra;
 using BrareRio.Revit.Infra.Dialogs;
@@ -121,6 +122,71 @@ namespace BrareRio.Tests
             message = "";
             Assert.False(new CsvReader(Path.Combine(Path.GetTempPath(), "no_such_axis.csv"), doc).ParseSource(ref message));
             Assert.Equal("Axis import CSV cannot read", message);
+        }
+
+        // Writes the axis as ExportAxis does (in meters, under the packed id) to a new database.
+        static string writeAxisToCdb(brarerio.model.bridge.Axis axis)
+        {
+            var path = file(".cdb");
+            File.Delete(path);
+            var exported = InfraCurveFactory.ToMeters(axis);
+            var curve = (BrareRio.Geometry.IFCurve3d)InfraCurveFactory.computeSofGeoCurve(exported.geometry);
+            string id = exported.id.decodeAxisId();
+            curve.setProperties((int)ExportAxis.AxisType.Lane, id, new BrareRio.Geometry.Vector3d(0, 0, -1));
+            var placements = new BrareRio.Geometry.Placement_value_vector();
+            foreach (var p in exported.placements)
+                placements.Add(new BrareRio.Geometry.Placement_value(p.uid, BrareRio.Geometry.IFCurve3d.createPlacement((float)p.station, (int)p.type, 0, 0, 0, 0, p.id)));
+            curve.setPlacements(placements);
+            using (var cdb = new BrareRio.DB.FileCdb())
+            {
+                cdb.open(path);
+                Assert.True(new BrarerioInterface(cdb).Initialize(-3));
+                Assert.Equal(0, curve.writeCdb(cdb.getIndex(), 3, BrarerioInterface.packId(id)));
+            }
+            return path;
+        }
+
+        // The alignments the reader offers in its dialog, the first one chosen.
+        static CdbAxisImportData firstCdbAlignment(CdbAxisReader reader) => new CdbAxisImportData
+        {
+            Alignments = new System.Collections.ObjectModel.ObservableCollection<CdbAxisReader.AxisSourceData>(
+                (System.Collections.Generic.List<CdbAxisReader.AxisSourceData>)typeof(CdbAxisReader)
+                    .GetField("m_axes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(reader)),
+            SelectedPosition = AlignmentPosition.AlignmentLocation
+        };
+
+        [Fact]
+        public void AnAxisWrittenToAnAnalysisDatabaseIsReadBackWithItsCurveAndPlacements()
+        {
+            var doc = new Document();
+            var axis = lineAndArc();
+            axis.id = "AX".encodeAxisId();
+            axis.placements.Add(new brarerio.model.bridge.Placement { id = "P1", uid = "U1", station = 150 });
+            var reader = new CdbAxisReader(writeAxisToCdb(axis), doc);
+            string message = "";
+            Assert.True(reader.ParseSource(ref message));
+
+            var (read, _) = reader.CreateAxis(firstCdbAlignment(reader));
+
+            Assert.Equal("AX", read.id.decodeAxisId());
+            var curve = InfraCurveFactory.computeCurve(read.geometry);
+            near(0, 0, 0, curve.getEndPoint(0), 2);
+            near(199.3347, -9.9667, 10, curve.getEndPoint(1), 2);
+            var placement = read.placements.Single();
+            Assert.Equal("P1", placement.id);
+            Assert.Equal(150, placement.station, 2);
+        }
+
+        [Fact]
+        public void AnAnalysisDatabaseWithoutAxesIsRefused()
+        {
+            var path = file(".cdb");
+            File.Delete(path);
+            using (var cdb = new BrareRio.DB.FileCdb())
+                cdb.open(path);
+            string message = "";
+            Assert.False(new CdbAxisReader(path, new Document()).ParseSource(ref message));
+            Assert.Equal("Axis import CDB no alignment", message);
         }
     }
 }
