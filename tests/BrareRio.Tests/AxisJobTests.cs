@@ -3,6 +3,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using BrareRio;
 using BrareRio.Infrastructure;
+using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Infra;
 using BrareRio.Revit.Infra.Dialogs;
 using Xunit;
@@ -187,6 +188,49 @@ namespace BrareRio.Tests
             string message = "";
             Assert.False(new CdbAxisReader(path, new Document()).ParseSource(ref message));
             Assert.Equal("Axis import CDB no alignment", message);
+        }
+
+        static brarerio.model.bridge.Variable constant(double value) => new brarerio.model.bridge.Variable
+        {
+            points =
+            {
+                new brarerio.model.bridge.VariableProgression { station = 0, value = value, progression = brarerio.model.bridge.Progression.LINEAR },
+                new brarerio.model.bridge.VariableProgression { station = 200, value = value, progression = brarerio.model.bridge.Progression.LINEAR }
+            }
+        };
+
+        [Fact]
+        public void ADependentAxisFollowsItsMainAxis()
+        {
+            var doc = new Document();
+            var axis = lineAndArc();
+            axisElement(doc, axis);
+            // A dependent axis 5 ft to the left, stored on its element as AxisModeler.createDependentAxes stores it.
+            var definition = new DependentAxisDefinition
+            {
+                Id = "D1",
+                Axis = axis,
+                Offsets = new System.Collections.Generic.Dictionary<DependentAxisDefinition.OffsetDirection, brarerio.model.bridge.Variable>
+                {
+                    { DependentAxisDefinition.OffsetDirection.U, constant(5) },
+                    { DependentAxisDefinition.OffsetDirection.V, constant(0) }
+                }
+            };
+            var element = InfraCurveFactory.computeDependentCurve(axis, constant(5), constant(0))
+                .createModelAsDirectShape(doc, AxisFactory.AxisCategory, BrareRio.Analysis.StructuralHelper.s_AppID, AxisFactory.DependentAxisGeoID, "A1-D1");
+            new InfraElementDictionaryAccess(element).serializeToDictionary(AxisModeler.s_DependentAxisModelData, AxisModeler.serializeDependentAxis(definition));
+
+            // The main axis is moved 50 ft along Y: its dependent axis is found and rebuilt beside it.
+            var moved = lineAndArc();
+            moved.geometry.plan_view.origin.point.y = 50;
+            var dependent = AxisModeler.CollectDependentAxes(moved, doc).Single();
+            var curve = InfraCurveFactory.computeDependentCurve(moved, dependent.Offsets[DependentAxisDefinition.OffsetDirection.U],
+                dependent.Offsets[DependentAxisDefinition.OffsetDirection.V]);
+
+            Assert.Equal("D1", dependent.Id);
+            near(0, 55, 0, curve.getEndPoint(0));
+            // 5 ft to the left of the arc's end, normal to its direction (cos 0.2, -sin 0.2).
+            near(199.3347 + 5 * System.Math.Sin(0.2), 50 - 9.9667 + 5 * System.Math.Cos(0.2), 10, curve.getEndPoint(1));
         }
     }
 }
