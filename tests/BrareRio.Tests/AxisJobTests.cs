@@ -232,5 +232,37 @@ namespace BrareRio.Tests
             // 5 ft to the left of the arc's end, normal to its direction (cos 0.2, -sin 0.2).
             near(199.3347 + 5 * System.Math.Sin(0.2), 50 - 9.9667 + 5 * System.Math.Cos(0.2), 10, curve.getEndPoint(1));
         }
+
+        [Fact]
+        public void AnAxisExportedAsJsonInMetersImportsBackInFeet()
+        {
+            var path = file(".json");
+            // ExportAxis writes the axis in meters, ImportAxis reads it and converts back.
+            File.WriteAllText(path, AxisModeler.serializeToJson(InfraCurveFactory.ToMeters(lineAndArc())));
+            Assert.Contains("\"length\":30.48", File.ReadAllText(path));
+
+            var imported = InfraCurveFactory.FromMeters(AxisModeler.readAxisDataFromFile(path));
+
+            Assert.Equal(100, imported.geometry.plan_view.curves[1].length, 6);
+            Assert.Equal(500, imported.geometry.plan_view.curves[1].start_radius.Value, 6);
+            near(199.3347, -9.9667, 10, InfraCurveFactory.computeCurve(imported.geometry).getEndPoint(1));
+        }
+
+        [Fact]
+        public void AnAxisFromACurveRunsAlongIt()
+        {
+            var doc = new Document();
+            var line = doc.Create.NewModelCurve(Line.CreateBound(new XYZ(10, 0, 0), new XYZ(40, 40, 10)),
+                SketchPlane.Create(doc, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero)));
+
+            // As AxisFromCurve takes the picked curve and makes its axis data.
+            var (geometry, _) = InfraCurveFactory.ExtractGeometryCurve(line, line.GeometryCurve.Reference, ParametrizationMode.HorizontalProjection);
+            var axis = InfraCurveFactory.ToAxisDefinition(geometry, brarerio.model.bridge.PlacementOrientation.HorizontalProjection, doc);
+
+            var curve = InfraCurveFactory.computeCurve(axis.geometry);
+            near(10, 0, 0, curve.getEndPoint(0));
+            near(40, 40, 10, curve.getEndPoint(1));
+            Assert.Equal(0, axis.placements.First().station, 6);
+        }
     }
 }

@@ -42,10 +42,10 @@ namespace Autodesk.Revit.Creation
 
         public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
         {
-            var curve = geometryCurve is Line ? new ModelLine() : new ModelCurve();
+            var curve = m_document.add(geometryCurve is Line ? new ModelLine() : new ModelCurve());
             curve.GeometryCurve = geometryCurve;
             curve.SketchPlane = sketchPlane;
-            return m_document.add(curve);
+            return curve;
         }
 
         public ReferencePlane NewReferencePlane(XYZ bubbleEnd, XYZ freeEnd, XYZ cutVec, View pView) =>
