@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
 using BrareRio;
 using BrareRio.Infrastructure;
 using BrareRio.Revit.Geometry;
@@ -263,6 +264,46 @@ namespace BrareRio.Tests
             near(10, 0, 0, curve.getEndPoint(0));
             near(40, 40, 10, curve.getEndPoint(1));
             Assert.Equal(0, axis.placements.First().station, 6);
+        }
+
+        static Result subExecute(ExternalCommandBase command, UIDocument ui, ref string message)
+        {
+            var uiApplication = new UIApplication(ui.Document.Application) { ActiveUIDocument = ui };
+            BrareRio.Application.Instance.RevitUIApplication = uiApplication;
+            var arguments = new object[] { new ExternalCommandData(uiApplication), message, new ElementSet() };
+            var result = (Result)typeof(ExternalCommandBase).GetMethod("subExecute", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(command, arguments);
+            message = (string)arguments[1];
+            return result;
+        }
+
+        [Fact]
+        public void TheAxisCurveEditorMapsTheSelectedAxisCurveIntoAFamilyDocument()
+        {
+            var doc = new Document();
+            var templates = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "axis_job_templates")).FullName;
+            File.WriteAllText(Path.Combine(templates, "Metric Generic Model.rft"), "");
+            doc.Application.FamilyTemplatePath = templates;
+            var points = new System.Collections.Generic.List<XYZ> { new XYZ(0, 0, 0), new XYZ(50, 10, 0), new XYZ(100, 0, 2) };
+            var axis = axisElement(doc, InfraCurveFactory.ToAxisDefinition(points, null, doc));
+            var ui = new UIDocument(doc);
+            string message = "";
+
+            // An axis of plan and elevation data is no free curve: selected alone, the command fails.
+            ui.Selection.SetElementIds(new[] { axisElement(doc, lineAndArc()).Id });
+            Assert.Equal(Result.Failed, subExecute(new AxisCurveEditorCmd(), ui, ref message));
+
+            ui.Selection.SetElementIds(new[] { axis.Id });
+            Assert.Equal(Result.Succeeded, subExecute(new AxisCurveEditorCmd(), ui, ref message));
+
+            // The editor is the active document now; its curve by points runs along the axis.
+            var editor = BrareRio.Application.Instance.RevitUIDocument.Document;
+            Assert.True(editor.IsFamilyDocument);
+            var curve = new FilteredElementCollector(editor).OfClass(typeof(CurveByPoints)).Cast<CurveByPoints>().Single();
+            near(0, 0, 0, curve.GeometryCurve.GetEndPoint(0));
+            near(100, 0, 2, curve.GeometryCurve.GetEndPoint(1));
+            new BrareRio.DBUtils.ProjectDictionaryAccess(editor).deserializeFromDictionary(AxisCurveEditorData.Sof_Key, out AxisCurveEditorData data);
+            Assert.Equal(curve.UniqueId, data.CurveMap[axis.UniqueId]);
         }
     }
 }

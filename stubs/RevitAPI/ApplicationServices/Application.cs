@@ -15,6 +15,9 @@ namespace Autodesk.Revit.ApplicationServices
 
         public string FamilyTemplatePath { get; set; } = "";
 
+        /// <summary>The active UI document, as the host's UI applications share it.</summary>
+        internal object activeUIDocument;
+
         public Creation.Application Create => new Creation.Application();
 
         public event System.EventHandler<FamilyLoadingIntoDocumentEventArgs> FamilyLoadingIntoDocument;
@@ -45,7 +48,10 @@ namespace Autodesk.Revit.ApplicationServices
         {
             if (!File.Exists(templateFileName))
                 throw new FileNotFoundException("The family template does not exist.", templateFileName);
-            return open(new Document { IsFamilyDocument = true });
+            var document = open(new Document { IsFamilyDocument = true });
+            // The host's part: the template brings a 3D view, the active one.
+            document.ActiveView = View3D.CreateIsometric(document, ElementId.InvalidElementId);
+            return document;
         }
     }
 }

@@ -7,7 +7,14 @@ namespace Autodesk.Revit.UI
 
         public Autodesk.Revit.ApplicationServices.Application Application { get; }
 
-        public UIDocument ActiveUIDocument { get; set; }
+        /// <summary>The host's active document: a UI application made later for the same application has it too.</summary>
+        public UIDocument ActiveUIDocument
+        {
+            get => m_activeUIDocument ?? Application?.activeUIDocument as UIDocument;
+            set { m_activeUIDocument = value; if (Application != null) Application.activeUIDocument = value; }
+        }
+
+        private UIDocument m_activeUIDocument;
 
         /// <summary>The document of the file becomes the active one.</summary>
         public UIDocument OpenAndActivateDocument(string fileName) => ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(fileName));
