@@ -1,0 +1,309 @@
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using BrareRio;
+using BrareRio.Infrastructure;
+using BrareRio.Revit.Geometry;
+using BrareRio.Revit.Infra;
+using BrareRio.Revit.Infra.Dialogs;
+using Xunit;
+using static BrareRio.Tests.AxisTestData;
+
+namespace BrareRio.Tests
+{
+    public class AxisJobTests
+    {
+        static void near(double x, double y, double z, XYZ pt, int digits = 3)
+        {
+            Assert.Equal(x, pt.X, digits);
+            Assert.Equal(y, pt.Y, digits);
+            Assert.Equal(z, pt.Z, digits);
+        }
+
+        [Fact]
+        public void AnAxisMadeFromAxisDataIsKnownToOtherAddInsAndFollowsItsAlignment()
+        {
+            var doc = new Document();
+            var ds = axisElement(doc, lineAndArc());
+
+            Assert.True(AxisAccess.IsAxis(ds));
+            Assert.Equal("A1", AxisAccess.GetAxisData(ds).uid);
+            var curves = AxisAccess.GetAxisGeometry(ds);
+            near(0, 0, 0, curves.First().GetEndPoint(0));
+            // End of the line at station 100, half way up.
+            near(100, 0, 5, curves.First().Evaluate(0.5, true));
+            // 0.2 rad along the arc of R 500 turning right: x = 100 + 500 sin 0.2, y = -500 (1 - cos 0.2).
+            near(199.3347, -9.9667, 10, curves.Last().GetEndPoint(1));
+
+            // A direct shape of the axis category without axis data is no axis.
+            var other = DirectShape.CreateElement(doc, new ElementId(AxisFactory.AxisCategory));
+            Assert.False(AxisAccess.IsAxis(other));
+            Assert.Null(AxisAccess.GetAxisGeometry(other));
+
+            Assert.True(BrareRio.Infrastructure.Utils.TestEqual(1.0, 1.00005));
+            Assert.False(BrareRio.Infrastructure.Utils.TestEqual(1.0, 1.0002));
+        }
+
+        [Fact]
+        public void TheDynamoNodeGivesTheAxisCurveInMetersAndNullForAnotherElement()
+        {
+            var doc = new Document();
+            var axis = new global::Revit.Elements.Element(axisElement(doc, lineAndArc()));
+            var other = new global::Revit.Elements.Element(DirectShape.CreateElement(doc, new ElementId(AxisFactory.AxisCategory)));
+
+            Assert.True(BrareRio.Dynamo.Infra.Axis.IsAxis(axis));
+            var curve = BrareRio.Dynamo.Infra.Axis.GetAxisGeometry(axis);
+            near(0, 0, 0, curve.Pieces.First().GetEndPoint(0));
+            near(199.3347 * 0.3048, -9.9667 * 0.3048, 10 * 0.3048, curve.Pieces.Last().GetEndPoint(1));
+
+            Assert.False(BrareRio.Dynamo.Infra.Axis.IsAxis(other));
+            Assert.Null(BrareRio.Dynamo.Infra.Axis.GetAxisGeometry(other));
+        }
+
+        [Fact]
+        public void ReversingAnAxisSwapsItsStationsAndRunsItBackwards()
+        {
+            var axis = lineAndArc();
+            axis.placements.Add(new brarerio.model.bridge.Placement { id = "P0", station = 0 });
+            axis.placements.Add(new brarerio.model.bridge.Placement { id = "P1", station = 150 });
+
+            var reversed = InfraCurveFactory.CreateReversed(axis);
+
+            Assert.Equal(new[] { "P1", "P0" }, reversed.placements.Select(p => p.id));
+            Assert.Equal(new[] { 50.0, 200.0 }, reversed.placements.Select(p => p.station));
+            var curve = InfraCurveFactory.computeCurve(reversed.geometry);
+            near(199.3347, -9.9667, 10, curve.getEndPoint(0));
+            near(0, 0, 0, curve.getEndPoint(1));
+        }
+
+        static string file(string extension, params string[] lines)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "axis_job_" + System.Guid.NewGuid() + extension);
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        // As the csv dialog hands them on: one mapping per column, values in meters.
+        static CsvImportData csvColumns(params CsvReader.ColumnMap[] columns) => new CsvImportData
+        {
+            SelectedColumnItems = columns.ToList(),
+            SelectedPosition = AlignmentPosition.AlignmentLocation
+        };
+
+        [Fact]
+        public void ACsvFileImportsAsAnAxisThroughItsPointsAndSkipsAMalformedLine()
+        {
+            var doc = new Document();
+            var reader = new CsvReader(file(".csv", "# survey", "Station;X;Y;Z", "0;10;20;100", "50;60;20;101", "70;x;20;101", "100;110;20;102"), doc);
+            string message = "";
+            Assert.True(reader.ParseSource(ref message));
+
+            var (axis, supData) = reader.CreateAxis(csvColumns(CsvReader.ColumnMap.Station, CsvReader.ColumnMap.X, CsvReader.ColumnMap.Y, CsvReader.ColumnMap.Z));
+
+            // The first point is the axis' origin; meters become feet.
+            var curve = InfraCurveFactory.computeCurve(axis.geometry);
+            near(0, 0, 0, curve.getEndPoint(0));
+            near(100 / 0.3048, 0, 2 / 0.3048, curve.getEndPoint(1));
+            Assert.Equal(0, axis.placements.First().station, 3);
+            Assert.Equal(100 / 0.3048, axis.placements.Last().station, 3);
+            Assert.Equal(axis.uid, supData.AxisUid);
+
+            // Without a column mapped to Z there are no points to make an axis of.
+            Assert.Null(reader.CreateAxis(csvColumns(CsvReader.ColumnMap.Station, CsvReader.ColumnMap.X, CsvReader.ColumnMap.Y)).Item1);
+        }
+
+        [Fact]
+        public void AnEmptyOrMissingCsvFileIsRefused()
+        {
+            var doc = new Document();
+            string message = "";
+            Assert.False(new CsvReader(file(".csv"), doc).ParseSource(ref message));
+            Assert.Equal("Axis import CSV not valid", message);
+
+            message = "";
+            Assert.False(new CsvReader(Path.Combine(Path.GetTempPath(), "no_such_axis.csv"), doc).ParseSource(ref message));
+            Assert.Equal("Axis import CSV cannot read", message);
+        }
+
+        // Writes the axis as ExportAxis does (in meters, under the packed id) to a new database.
+        static string writeAxisToCdb(brarerio.model.bridge.Axis axis)
+        {
+            var path = file(".cdb");
+            File.Delete(path);
+            var exported = InfraCurveFactory.ToMeters(axis);
+            var curve = (BrareRio.Geometry.IFCurve3d)InfraCurveFactory.computeSofGeoCurve(exported.geometry);
+            string id = exported.id.decodeAxisId();
+            curve.setProperties((int)ExportAxis.AxisType.Lane, id, new BrareRio.Geometry.Vector3d(0, 0, -1));
+            var placements = new BrareRio.Geometry.Placement_value_vector();
+            foreach (var p in exported.placements)
+                placements.Add(new BrareRio.Geometry.Placement_value(p.uid, BrareRio.Geometry.IFCurve3d.createPlacement((float)p.station, (int)p.type, 0, 0, 0, 0, p.id)));
+            curve.setPlacements(placements);
+            using (var cdb = new BrareRio.DB.FileCdb())
+            {
+                cdb.open(path);
+                Assert.True(new BrarerioInterface(cdb).Initialize(-3));
+                Assert.Equal(0, curve.writeCdb(cdb.getIndex(), 3, BrarerioInterface.packId(id)));
+            }
+            return path;
+        }
+
+        // The alignments the reader offers in its dialog, the first one chosen.
+        static CdbAxisImportData firstCdbAlignment(CdbAxisReader reader) => new CdbAxisImportData
+        {
+            Alignments = new System.Collections.ObjectModel.ObservableCollection<CdbAxisReader.AxisSourceData>(
+                (System.Collections.Generic.List<CdbAxisReader.AxisSourceData>)typeof(CdbAxisReader)
+                    .GetField("m_axes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(reader)),
+            SelectedPosition = AlignmentPosition.AlignmentLocation
+        };
+
+        [Fact]
+        public void AnAxisWrittenToAnAnalysisDatabaseIsReadBackWithItsCurveAndPlacements()
+        {
+            var doc = new Document();
+            var axis = lineAndArc();
+            axis.id = "AX".encodeAxisId();
+            axis.placements.Add(new brarerio.model.bridge.Placement { id = "P1", uid = "U1", station = 150 });
+            var reader = new CdbAxisReader(writeAxisToCdb(axis), doc);
+            string message = "";
+            Assert.True(reader.ParseSource(ref message));
+
+            var (read, _) = reader.CreateAxis(firstCdbAlignment(reader));
+
+            Assert.Equal("AX", read.id.decodeAxisId());
+            var curve = InfraCurveFactory.computeCurve(read.geometry);
+            near(0, 0, 0, curve.getEndPoint(0), 2);
+            near(199.3347, -9.9667, 10, curve.getEndPoint(1), 2);
+            var placement = read.placements.Single();
+            Assert.Equal("P1", placement.id);
+            Assert.Equal(150, placement.station, 2);
+        }
+
+        [Fact]
+        public void AnAnalysisDatabaseWithoutAxesIsRefused()
+        {
+            var path = file(".cdb");
+            File.Delete(path);
+            using (var cdb = new BrareRio.DB.FileCdb())
+                cdb.open(path);
+            string message = "";
+            Assert.False(new CdbAxisReader(path, new Document()).ParseSource(ref message));
+            Assert.Equal("Axis import CDB no alignment", message);
+        }
+
+        static brarerio.model.bridge.Variable constant(double value) => new brarerio.model.bridge.Variable
+        {
+            points =
+            {
+                new brarerio.model.bridge.VariableProgression { station = 0, value = value, progression = brarerio.model.bridge.Progression.LINEAR },
+                new brarerio.model.bridge.VariableProgression { station = 200, value = value, progression = brarerio.model.bridge.Progression.LINEAR }
+            }
+        };
+
+        [Fact]
+        public void ADependentAxisFollowsItsMainAxis()
+        {
+            var doc = new Document();
+            var axis = lineAndArc();
+            axisElement(doc, axis);
+            // A dependent axis 5 ft to the left, stored on its element as AxisModeler.createDependentAxes stores it.
+            var definition = new DependentAxisDefinition
+            {
+                Id = "D1",
+                Axis = axis,
+                Offsets = new System.Collections.Generic.Dictionary<DependentAxisDefinition.OffsetDirection, brarerio.model.bridge.Variable>
+                {
+                    { DependentAxisDefinition.OffsetDirection.U, constant(5) },
+                    { DependentAxisDefinition.OffsetDirection.V, constant(0) }
+                }
+            };
+            var element = InfraCurveFactory.computeDependentCurve(axis, constant(5), constant(0))
+                .createModelAsDirectShape(doc, AxisFactory.AxisCategory, BrareRio.Analysis.StructuralHelper.s_AppID, AxisFactory.DependentAxisGeoID, "A1-D1");
+            new InfraElementDictionaryAccess(element).serializeToDictionary(AxisModeler.s_DependentAxisModelData, AxisModeler.serializeDependentAxis(definition));
+
+            // The main axis is moved 50 ft along Y: its dependent axis is found and rebuilt beside it.
+            var moved = lineAndArc();
+            moved.geometry.plan_view.origin.point.y = 50;
+            var dependent = AxisModeler.CollectDependentAxes(moved, doc).Single();
+            var curve = InfraCurveFactory.computeDependentCurve(moved, dependent.Offsets[DependentAxisDefinition.OffsetDirection.U],
+                dependent.Offsets[DependentAxisDefinition.OffsetDirection.V]);
+
+            Assert.Equal("D1", dependent.Id);
+            near(0, 55, 0, curve.getEndPoint(0));
+            // 5 ft to the left of the arc's end, normal to its direction (cos 0.2, -sin 0.2).
+            near(199.3347 + 5 * System.Math.Sin(0.2), 50 - 9.9667 + 5 * System.Math.Cos(0.2), 10, curve.getEndPoint(1));
+        }
+
+        [Fact]
+        public void AnAxisExportedAsJsonInMetersImportsBackInFeet()
+        {
+            var path = file(".json");
+            // ExportAxis writes the axis in meters, ImportAxis reads it and converts back.
+            File.WriteAllText(path, AxisModeler.serializeToJson(InfraCurveFactory.ToMeters(lineAndArc())));
+            Assert.Contains("\"length\":30.48", File.ReadAllText(path));
+
+            var imported = InfraCurveFactory.FromMeters(AxisModeler.readAxisDataFromFile(path));
+
+            Assert.Equal(100, imported.geometry.plan_view.curves[1].length, 6);
+            Assert.Equal(500, imported.geometry.plan_view.curves[1].start_radius.Value, 6);
+            near(199.3347, -9.9667, 10, InfraCurveFactory.computeCurve(imported.geometry).getEndPoint(1));
+        }
+
+        [Fact]
+        public void AnAxisFromACurveRunsAlongIt()
+        {
+            var doc = new Document();
+            var line = doc.Create.NewModelCurve(Line.CreateBound(new XYZ(10, 0, 0), new XYZ(40, 40, 10)),
+                SketchPlane.Create(doc, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero)));
+
+            // As AxisFromCurve takes the picked curve and makes its axis data.
+            var (geometry, _) = InfraCurveFactory.ExtractGeometryCurve(line, line.GeometryCurve.Reference, ParametrizationMode.HorizontalProjection);
+            var axis = InfraCurveFactory.ToAxisDefinition(geometry, brarerio.model.bridge.PlacementOrientation.HorizontalProjection, doc);
+
+            var curve = InfraCurveFactory.computeCurve(axis.geometry);
+            near(10, 0, 0, curve.getEndPoint(0));
+            near(40, 40, 10, curve.getEndPoint(1));
+            Assert.Equal(0, axis.placements.First().station, 6);
+        }
+
+        static Result subExecute(ExternalCommandBase command, UIDocument ui, ref string message)
+        {
+            var uiApplication = new UIApplication(ui.Document.Application) { ActiveUIDocument = ui };
+            BrareRio.Application.Instance.RevitUIApplication = uiApplication;
+            var arguments = new object[] { new ExternalCommandData(uiApplication), message, new ElementSet() };
+            var result = (Result)typeof(ExternalCommandBase).GetMethod("subExecute", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(command, arguments);
+            message = (string)arguments[1];
+            return result;
+        }
+
+        [Fact]
+        public void TheAxisCurveEditorMapsTheSelectedAxisCurveIntoAFamilyDocument()
+        {
+            var doc = new Document();
+            var templates = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "axis_job_templates")).FullName;
+            File.WriteAllText(Path.Combine(templates, "Metric Generic Model.rft"), "");
+            doc.Application.FamilyTemplatePath = templates;
+            var points = new System.Collections.Generic.List<XYZ> { new XYZ(0, 0, 0), new XYZ(50, 10, 0), new XYZ(100, 0, 2) };
+            var axis = axisElement(doc, InfraCurveFactory.ToAxisDefinition(points, null, doc));
+            var ui = new UIDocument(doc);
+            string message = "";
+
+            // An axis of plan and elevation data is no free curve: selected alone, the command fails.
+            ui.Selection.SetElementIds(new[] { axisElement(doc, lineAndArc()).Id });
+            Assert.Equal(Result.Failed, subExecute(new AxisCurveEditorCmd(), ui, ref message));
+
+            ui.Selection.SetElementIds(new[] { axis.Id });
+            Assert.Equal(Result.Succeeded, subExecute(new AxisCurveEditorCmd(), ui, ref message));
+
+            // The editor is the active document now; its curve by points runs along the axis.
+            var editor = BrareRio.Application.Instance.RevitUIDocument.Document;
+            Assert.True(editor.IsFamilyDocument);
+            var curve = new FilteredElementCollector(editor).OfClass(typeof(CurveByPoints)).Cast<CurveByPoints>().Single();
+            near(0, 0, 0, curve.GeometryCurve.GetEndPoint(0));
+            near(100, 0, 2, curve.GeometryCurve.GetEndPoint(1));
+            new BrareRio.DBUtils.ProjectDictionaryAccess(editor).deserializeFromDictionary(AxisCurveEditorData.Sof_Key, out AxisCurveEditorData data);
+            Assert.Equal(curve.UniqueId, data.CurveMap[axis.UniqueId]);
+        }
+    }
+}
