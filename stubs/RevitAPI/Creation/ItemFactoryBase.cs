@@ -28,8 +28,8 @@ namespace Autodesk.Revit.Creation
         {
             var curve = geometryCurve is Line ? new DetailLine() : new DetailCurve();
             curve.OwnerViewId = view.Id;
-            curve.GeometryCurve = geometryCurve;
-            return m_document.add(curve);
+            m_document.add(curve).GeometryCurve = geometryCurve;
+            return curve;
         }
 
         public DetailCurveArray NewDetailCurveArray(View view, CurveArray curves)
@@ -43,9 +43,9 @@ namespace Autodesk.Revit.Creation
         public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
         {
             var curve = geometryCurve is Line ? new ModelLine() : new ModelCurve();
-            curve.GeometryCurve = geometryCurve;
             curve.SketchPlane = sketchPlane;
-            return m_document.add(curve);
+            m_document.add(curve).GeometryCurve = geometryCurve;
+            return curve;
         }
 
         public ReferencePlane NewReferencePlane(XYZ bubbleEnd, XYZ freeEnd, XYZ cutVec, View pView) =>

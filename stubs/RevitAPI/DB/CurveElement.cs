@@ -1,11 +1,11 @@
 // Stand-in for the Revit API: an element drawn along a curve, in a line style; the curve refers back
-// to the element.
+// to the element. The line style is the one its style parameter names (the subcategory in a family
+// document), so setting either sets both.
 namespace Autodesk.Revit.DB
 {
     public class CurveElement : Element
     {
         private Curve m_curve;
-        private ElementId m_lineStyleId = ElementId.InvalidElementId;
 
         public Curve GeometryCurve
         {
@@ -26,9 +26,12 @@ namespace Autodesk.Revit.DB
         /// <summary>The graphics style of the curve; the Lines category's own style until one is set.</summary>
         public Element LineStyle
         {
-            get => Document.GetElement(m_lineStyleId) ?? Document.Settings.Categories.get_Item(BuiltInCategory.OST_Lines).GetGraphicsStyle(GraphicsStyleType.Projection);
-            set => m_lineStyleId = value.Id;
+            get => Document.GetElement(styleParameter.AsElementId()) ?? Document.Settings.Categories.get_Item(BuiltInCategory.OST_Lines).GetGraphicsStyle(GraphicsStyleType.Projection);
+            set => styleParameter.Set(value.Id);
         }
+
+        private Parameter styleParameter =>
+            get_Parameter(Document.IsFamilyDocument ? BuiltInParameter.FAMILY_ELEM_SUBCATEGORY : BuiltInParameter.BUILDING_CURVE_GSTYLE);
 
         internal override void transformBy(Transform transform)
         {

@@ -1,4 +1,5 @@
-// Stand-in for the Revit API: the display units values are converted from and to.
+// Stand-in for the Revit API: the display units values are converted from and to. The add-in also
+// names units by raw numbers (28, 135, 160, 182, 189 and above) that none of these values takes.
 namespace Autodesk.Revit.DB
 {
     public enum DisplayUnitType
@@ -31,7 +32,7 @@ namespace Autodesk.Revit.DB
         DUT_GALLONS_US,
         DUT_RADIANS,
         DUT_DECIMAL_DEGREES,
-        DUT_DEGREES_AND_MINUTES,
+        DUT_DEGREES_AND_MINUTES = 30,
         DUT_GRADS,
         UNDEFINED = DUT_UNDEFINED
     }

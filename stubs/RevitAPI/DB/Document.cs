@@ -171,11 +171,15 @@ namespace Autodesk.Revit.DB
             return family;
         }
 
-        /// <summary>The family document the family was loaded from, else a new one with its types.</summary>
+        /// <summary>The family document the family was loaded from (open again when it was closed), else a
+        /// new one with its types.</summary>
         public Document EditFamily(Family loadedFamily)
         {
-            if (loadedFamily.m_familyDocument != null && loadedFamily.m_familyDocument.IsValidObject)
-                return loadedFamily.m_familyDocument;
+            if (loadedFamily.m_familyDocument != null)
+            {
+                loadedFamily.m_familyDocument.IsValidObject = true;
+                return Application.open(loadedFamily.m_familyDocument);
+            }
             var familyDocument = new Document { IsFamilyDocument = true, m_title = loadedFamily.Name };
             Application.open(familyDocument);
             familyDocument.OwnerFamily.m_categoryId = loadedFamily.m_categoryId;

@@ -62,7 +62,7 @@ namespace Autodesk.Revit.DB
             if (parameterId == BuiltInParameter.INVALID)
                 return null;
             return m_parameters.FirstOrDefault(p => (p.Definition as InternalDefinition)?.BuiltInParameter == parameterId)
-                ?? addParameter(new InternalDefinition(parameterId.ToString(), parameterId), StorageType.None);
+                ?? addParameter(new InternalDefinition(parameterId.ToString(), parameterId), storageOf(parameterId));
         }
 
         /// <summary>
@@ -190,6 +190,22 @@ namespace Autodesk.Revit.DB
             copy.Location = Location?.copy(copy);
             copy.Document = null;
             return copy;
+        }
+
+        /// <summary>The storage of the built-in parameters that the add-in asks before it sets them;
+        /// None (the first value set decides) for the others.</summary>
+        private static StorageType storageOf(BuiltInParameter parameterId)
+        {
+            switch (parameterId)
+            {
+                case BuiltInParameter.FAMILY_ELEM_SUBCATEGORY:
+                case BuiltInParameter.BUILDING_CURVE_GSTYLE:
+                    return StorageType.ElementId;
+                case BuiltInParameter.IS_VISIBLE_PARAM:
+                    return StorageType.Integer;
+                default:
+                    return StorageType.None;
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
-// Stand-in for the Revit API: a message dialog; with no user to answer it, it writes its text to
-// the console and is closed.
+// Stand-in for the Revit API: a message dialog; it writes its text to the console and takes the next
+// answer the host set for this thread, else it is closed.
 using System;
+using System.Collections.Generic;
 
 namespace Autodesk.Revit.UI
 {
@@ -32,8 +33,14 @@ namespace Autodesk.Revit.UI
         public TaskDialogResult Show()
         {
             Console.WriteLine("[{0}] {1}: {2} {3} {4}", MainIcon, Title, MainInstruction, MainContent, ExpandedContent);
-            return TaskDialogResult.Close;
+            return s_answers != null && s_answers.Count > 0 ? s_answers.Dequeue() : TaskDialogResult.Close;
         }
+
+        [ThreadStatic]
+        private static Queue<TaskDialogResult> s_answers;
+
+        /// <summary>The host's part: the answers the user gives to the next dialogs on this thread, in order.</summary>
+        public static void SetAnswers(params TaskDialogResult[] answers) => s_answers = new Queue<TaskDialogResult>(answers);
 
         public static TaskDialogResult Show(string title, string mainInstruction) => new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
 

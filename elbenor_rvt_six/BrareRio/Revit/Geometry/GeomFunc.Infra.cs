@@ -255,14 +255,22 @@ namespace BrareRio.Revit.Geometry
         }
 
         /// <summary>
-        /// The curves grouped into closed loops: each loop is a chain of curves meeting end to end
-        /// within tol and returning to its start. Curves that close no loop are left out. Null
-        /// when more than maxLoops loops would be needed.
+        /// The curves grouped into loops: each loop is a chain of curves meeting end to end within
+        /// tol, closed when it returns to its start, else open (a girder reference, hidden lines).
+        /// Null when more than maxLoops loops would be needed.
         /// </summary>
         public static List<List<Curve>> defineCurveLoops(this IList<Curve> curves, double tol = 1e-08, int maxLoops = int.MaxValue)
         {
             var loops = new List<List<Curve>>();
             var left = curves.ToList();
+            // The curve of those left that meets the point, and its other end.
+            Curve joining(XYZ pt, out XYZ other)
+            {
+                var cv = left.FirstOrDefault(it => it.GetEndPoint(0).IsAlmostEqualTo(pt, tol) || it.GetEndPoint(1).IsAlmostEqualTo(pt, tol));
+                other = cv == null ? null : cv.GetEndPoint(cv.GetEndPoint(0).IsAlmostEqualTo(pt, tol) ? 1 : 0);
+                left.Remove(cv);
+                return cv;
+            }
             while (left.Any())
             {
                 var first = left[0];
@@ -270,17 +278,17 @@ namespace BrareRio.Revit.Geometry
                 var loop = new List<Curve> { first };
                 var start = first.GetEndPoint(0);
                 var end = first.GetEndPoint(1);
-                while (!end.IsAlmostEqualTo(start, tol))
+                Curve next;
+                while (!end.IsAlmostEqualTo(start, tol) && (next = joining(end, out var other)) != null)
                 {
-                    var next = left.FirstOrDefault(cv => cv.GetEndPoint(0).IsAlmostEqualTo(end, tol) || cv.GetEndPoint(1).IsAlmostEqualTo(end, tol));
-                    if (next == null)
-                        break;
-                    left.Remove(next);
                     loop.Add(next);
-                    end = next.GetEndPoint(0).IsAlmostEqualTo(end, tol) ? next.GetEndPoint(1) : next.GetEndPoint(0);
+                    end = other;
                 }
-                if (!end.IsAlmostEqualTo(start, tol))
-                    continue;
+                while (!end.IsAlmostEqualTo(start, tol) && (next = joining(start, out var other)) != null)
+                {
+                    loop.Insert(0, next);
+                    start = other;
+                }
                 if (loops.Count == maxLoops)
                     return null;
                 loops.Add(loop);

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using BrareRio.Revit.Geometry;
+using BrareRio.Revit.Infra;
+using BrareRio.Revit.Infra.Dialogs;
+using Xunit;
+using static BrareRio.Tests.GirderJobHelpers;
+
+namespace BrareRio.Tests
+{
+    public class GirderJobTests
+    {
+        /// <summary>
+        /// A girder reference family as its author makes it: one adaptive point and two lines across
+        /// the section, y from -w to w at heights 0 and -1; the user marks the first with the
+        /// marker command. Loaded into the project.
+        /// </summary>
+        static (FamilySymbol symbol, List<ModelCurve> lines) girderReferenceFamily(Document doc, double w, ExternalCommandBase marker)
+        {
+            var fDoc = new Document { IsFamilyDocument = true };
+            doc.Application.open(fDoc);
+            var lines = inTransaction(fDoc, () =>
+            {
+                var pt = fDoc.FamilyCreate.NewReferencePoint(p(0, 0, 0));
+                AdaptiveComponentFamilyUtils.MakeAdaptivePoint(fDoc, pt.Id, AdaptivePointType.PlacementPoint);
+                var plane = SketchPlane.Create(fDoc, Plane.CreateByNormalAndOrigin(XYZ.BasisX, XYZ.Zero));
+                return new[] { 0.0, -1.0 }.Select(z =>
+                {
+                    var line = fDoc.FamilyCreate.NewModelCurve(Line.CreateBound(p(0, -w, z), p(0, w, z)), plane);
+                    line.get_Parameter(BuiltInParameter.FAMILY_VISIBILITY_PARAM).Set(1);
+                    return line;
+                }).ToList();
+            });
+            string message = "";
+            Assert.Equal(Result.Succeeded, runBehindLicence(marker, picking(fDoc, lines.Take(1)), ref message));
+            var family = inTransaction(doc, () => fDoc.LoadFamily(doc));
+            return (doc.GetElement(family.GetFamilySymbolIds().First()) as FamilySymbol, lines);
+        }
+
+        /// <summary>The family's curves that the girder system takes as references, as it reads them.</summary>
+        static List<Curve> references(FamilySymbol symbol, brarerio.model.bridge.Axis axis) =>
+            GirderSystem.GetFamilyGeometryAtStation(symbol, 0, new List<brarerio.model.bridge.SectionParameter>(), new ParameterEvaluator(axis),
+                curves => curves.Where(cv => cv.Element != null && cv.Element.LineStyle.Name == "BrareRio_Girder_Reference").Select(cv => cv.GeometryCurve.Clone()).ToList());
+
+        [Fact]
+        public void GirderReferenceMarkedInAFamilyIsFoundAgainAndUnmarked()
+        {
+            var doc = project();
+            var axis = straightAxis(doc, 100, 0, 100);
+            var (symbol, lines) = girderReferenceFamily(doc, 3, new GirderReferenceMarker());
+
+            var found = references(symbol, axis.data);
+            Assert.Equal(0.0, found.Single().GetEndPoint(0).Z, 9);
+            Assert.Equal(1, lines[0].get_Parameter(BuiltInParameter.IS_VISIBLE_PARAM).AsInteger());
+
+            string message = "";
+            Assert.Equal(Result.Succeeded, runBehindLicence(new GirderReferenceUnmarker(), picking(lines[0].Document, lines), ref message));
+            Assert.Empty(references(symbol, axis.data));
+        }
+
+        [Fact]
+        public void InvisibleMarkerHidesTheReferenceAndNothingPickedFails()
+        {
+            var doc = project();
+            var (symbol, lines) = girderReferenceFamily(doc, 3, new GirderReferenceInvisibleMarker());
+            Assert.Equal("BrareRio_Girder_Reference", lines[0].LineStyle.Name);
+            Assert.Equal(0, lines[0].get_Parameter(BuiltInParameter.IS_VISIBLE_PARAM).AsInteger());
+
+            string message = "";
+            Assert.Equal(Result.Failed, runBehindLicence(new GirderReferenceMarker(), new UIDocument(lines[0].Document), ref message));
+        }
+
+        /// <summary>One girder span definition between two placements, its girders laid out by the rule.</summary>
+        static SpanDefinition span(brarerio.model.bridge.Axis axis, int from, int to, DistributionRule layout, SpanType type = SpanType.Girder) => new SpanDefinition
+        {
+            AxisId = axis.uid,
+            GirderSystemId = "G",
+            PlacementIdAtStart = new PlacementId(axis.placements[from]),
+            PlacementIdAtEnd = new PlacementId(axis.placements[to]),
+            StationAtStart = axis.placements[from].station,
+            StationAtEnd = axis.placements[to].station,
+            Layout = layout,
+            Type = type
+        };
+
+        /// <summary>The girder references at the placements, as GirderSystem.DefineGirderReferences makes them.</summary>
+        static Dictionary<string, GirderReferenceDefinition> referencesAtPlacements(FamilySymbol symbol, brarerio.model.bridge.Axis axis) =>
+            axis.placements.ToDictionary(pl => pl.uid, pl => new GirderReferenceDefinition
+            {
+                Placement = pl,
+                Geometry = GirderSystem.DefineGirderReferenceGeometry(references(symbol, axis), ParametrizationMode.HorizontalProjection)
+            });
+
+        static void near(XYZ expected, XYZ actual) => Assert.True(expected.IsAlmostEqualTo(actual, 1e-6), $"({actual.X}, {actual.Y}, {actual.Z})");
+
+        [Fact]
+        public void GirderSpanRunsItsGirdersBetweenThePlacements()
+        {
+            var doc = project();
+            var axis = straightAxis(doc, 100, 0, 40, 100);
+            var (symbol, _) = girderReferenceFamily(doc, 3, new GirderReferenceMarker());
+
+            // Girders every 3 ft across the 6 ft reference line, from placement P1 to P2.
+            var girders = GirderSystem.CreateSpan(span(axis.data, 1, 2, new DistributionRule { LayoutRule = SpacingRuleLayout.FixedDistance, Distance = 3 }),
+                InfraCurveFactory.computeSofGeoCurve(axis.data.geometry), referencesAtPlacements(symbol, axis.data));
+
+            Assert.Equal(3, girders.Count);
+            foreach (var (girder, y) in girders.Zip(new[] { -3.0, 0.0, 3.0 }, (g, y) => (g, y)))
+            {
+                near(p(40, y, 0), girder.GetEndPoint(0));
+                near(p(100, y, 0), girder.GetEndPoint(1));
+            }
+        }
+
+        /// <summary>The beams the beams system lays in the span (GirderSystem.CreateSpanGeometry).</summary>
+        static List<Curve> beamsOf(SpanDefinition span, brarerio.model.bridge.Axis axis, Dictionary<string, GirderReferenceDefinition> refs, List<BeamInSpanDefinition> beams, Dictionary<string, LinearOffsetsData> overrides)
+        {
+            var geometry = typeof(GirderSystem).GetMethod("CreateSpanGeometry", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { span, InfraCurveFactory.computeSofGeoCurve(axis.geometry), refs, CrossSectionTransformationMode.Udeformed, beams, overrides });
+            return (List<Curve>)geometry.GetType().GetField("Beams").GetValue(geometry);
+        }
+
+        static LinearOffsetsData raised(string z)
+        {
+            var offsets = new LinearOffsetsData();
+            offsets.Start.OffsetZ = z;
+            offsets.End.OffsetZ = z;
+            return offsets;
+        }
+
+        [Fact]
+        public void BeamsSystemPlacesItsBeamsWithTheirOffsetsAndAnOverrideChangesOne()
+        {
+            var doc = project();
+            var axis = straightAxis(doc, 100, 0, 40, 100);
+            var (symbol, _) = girderReferenceFamily(doc, 3, new GirderReferenceMarker());
+            var refs = referencesAtPlacements(symbol, axis.data);
+            var beamsSpan = span(axis.data, 0, 1, new DistributionRule { LayoutRule = SpacingRuleLayout.FixedDistance, Distance = 3 }, SpanType.BeamsSystem);
+            var offsets = raised("1");
+            var beams = Enumerable.Range(0, 3).Select(i => new BeamInSpanDefinition { Index = i, SpanId = beamsSpan.Id, OffsetsData = offsets, Create = i != 2 }).ToList();
+            var overrides = new Dictionary<string, LinearOffsetsData> { { beams[1].Id, raised("2") } };
+
+            var laid = beamsOf(beamsSpan, axis.data, refs, beams, overrides);
+
+            var z = offsets.Start.OffsetZValue;
+            near(p(0, -3, z), laid[0].GetEndPoint(0));
+            near(p(40, -3, z), laid[0].GetEndPoint(1));
+            near(p(40, 0, 2 * z), laid[1].GetEndPoint(1));
+            Assert.Null(laid[2]);
+
+            // A span the beams system holds no beams for gets none.
+            Assert.Null(beamsOf(beamsSpan, axis.data, refs, null, null));
+        }
+    }
+}
