@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using BrareRio.Revit.Geometry;
 using BrareRio.Revit.Infra;
@@ -153,6 +154,108 @@ namespace BrareRio.Tests
 
             // A span the beams system holds no beams for gets none.
             Assert.Null(beamsOf(beamsSpan, axis.data, refs, null, null));
+        }
+
+        [Fact]
+        public void DisconnectCrossBeamFreesTheBeamsAndTheRailAxis()
+        {
+            var doc = project();
+            var rail = straightAxis(doc, AxisCategory.Rail, 100, 0, 100);
+            var symbol = family(doc, BuiltInCategory.OST_StructuralFraming, "CrossBeam");
+            // A cross-beam system as its engine leaves it: beams between the rails at their
+            // stations, and the system on the rail axis.
+            var beams = inTransaction(doc, () =>
+            {
+                var level = Level.Create(doc, 0);
+                return new[] { 0.0, 50, 100 }.Select(x =>
+                {
+                    var beam = doc.Create.NewFamilyInstance(Line.CreateBound(p(x, -5, 0), p(x, 5, 0)), symbol, level, StructuralType.Beam);
+                    new InfraElementDictionaryAccess(beam).serializeToDictionary(CrossBeamStation.Sof_Key, new CrossBeamStation { AxisId = rail.data.uid, Station = x, TypeOfStation = AssociatedItemType.CrossBeam });
+                    return beam;
+                }).ToList();
+            });
+            CrossBeamSystemEngine.StoreData(rail.element, new CrossBeamSystemDefinition { AxisId = rail.data.uid, CrossBeamsIds = beams.Select(b => b.Id.IntegerValue).ToList() });
+            string message = "";
+
+            Assert.Equal(Result.Succeeded, runBehindLicence(new DisconnectCrossBeam(), picking(doc, new[] { rail.element }), ref message));
+
+            Assert.Null(CrossBeamSystemEngine.ReadCrossBeamData(rail.element));
+            Assert.All(beams, beam => Assert.Null(CrossBeamStation.ReadCrossBeamStation(beam)));
+        }
+
+        /// <summary>What the parapet dialog's OK hands on, with the picked edge, goes to the command.</summary>
+        class ParapetBehindDialog : PlaceParapets
+        {
+            public Result ok(Document doc, Element deck, Edge edge, FamilySymbol profile, double? offset, ref string message)
+            {
+                m_revitDocument = doc;
+                m_app = doc.Application;
+                m_UIDocument = new UIDocument(doc);
+                m_element = deck;
+                m_edgs = new List<PlacementEdge> { new PlacementEdge { Element = deck, Edg = edge, Xform = Transform.Identity, Curve = edge.AsCurve() } };
+                m_curve = BrareRio.Revit.Geometry.PolyCurve.create(new List<Curve> { edge.AsCurve() });
+                m_componentFamilies = new List<AdaptiveFamily> { new AdaptiveFamily { Family = profile, Parameters = new Dictionary<string, double>() } };
+                m_interpolationDistance = 25;
+                m_offset = offset;
+                var result = preprocess(ref message);
+                if (result != Result.Succeeded)
+                    return result;
+                var m = message;
+                return inTransaction(doc, () => run(ref m));
+            }
+        }
+
+        [Fact]
+        public void ParapetFollowsTheDeckEdgeItIsPlacedOn()
+        {
+            var doc = project();
+            withTemplates(doc);
+            var deck = inTransaction(doc, () => box(doc, p(0, -5, -1), p(100, 5, 0)));
+            var profile = adaptiveFamily(doc, 3, "ParapetProfile");
+            string message = "";
+
+            Assert.Equal(Result.Succeeded, new ParapetBehindDialog().ok(doc, deck, edge(deck, p(0, 5, 0), p(100, 5, 0)), profile, 2, ref message));
+
+            // The generated family stands at the origin of the model; its three reference curves
+            // join the profiles' points: on the edge, at the offset inwards on the top, and at the
+            // far end of the side.
+            var instance = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Single(fi => fi.Symbol.Family.Name.Contains("_Component_"));
+            near(XYZ.Zero, ((LocationPoint)instance.Location).Point);
+            var rows = new FilteredElementCollector(doc.EditFamily(instance.Symbol.Family)).OfClass(typeof(CurveByPoints)).Cast<CurveByPoints>()
+                .Select(cv => cv.GetPoints().Cast<ReferencePoint>().Select(rp => rp.Position).ToList()).ToList();
+            Assert.Equal(new[] { 0.0, 100.0 }, rows[0].Select(q => q.X).OrderBy(x => x));
+            Assert.All(rows[0], q => near(p(q.X, 5, 0), q));
+            Assert.All(rows[1], q => near(p(q.X, 3, 0), q));
+            Assert.All(rows[2], q => near(p(q.X, 5, -1), q));
+        }
+
+        [Fact]
+        public void RailingPanelsFollowTheEdgeItIsPlacedOn()
+        {
+            var doc = project();
+            withTemplates(doc);
+            var deck = inTransaction(doc, () => box(doc, p(0, -5, -1), p(100, 5, 0)));
+            var panel = adaptiveFamily(doc, 2, "RailingPanel");
+            var curve = edge(deck, p(0, 5, 0), p(100, 5, 0)).AsCurve();
+            var sections = GeometryAnalyser.create(deck, BrareRio.Revit.Geometry.RvtCurve.create(curve), 25).getProfiles();
+            var railing = new Railing(BrareRio.Revit.Geometry.PolyCurve.create(new List<Curve> { curve }), null, Tuple.Create(doc.EditFamily(panel.Family).PathName, panel.Name), null, sections,
+                new DistributionRule { LayoutRule = SpacingRuleLayout.FixedDistance, Distance = 25 }, 0, 0, false, false);
+
+            Assert.True(railing.defineAdaptiveGeometry());
+            Assert.True(railing.createFamily(doc.Application, doc, deck.Name));
+            Assert.True(inTransaction(doc, () => railing.createModel()));
+
+            // One panel every 25 ft along the edge, in the generated family placed in the model.
+            var instance = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Single(fi => fi.Symbol.Family.Name.Contains("_Component_"));
+            var fDoc = doc.EditFamily(instance.Symbol.Family);
+            var panels = new FilteredElementCollector(fDoc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>()
+                .Select(pa => AdaptiveComponentInstanceUtils.GetInstancePlacementPointElementRefIds(pa).Select(id => ((ReferencePoint)fDoc.GetElement(id)).Position).ToList()).ToList();
+            Assert.Equal(new[] { 0.0, 25, 50, 75 }, panels.Select(pts => Math.Round(Math.Min(pts[0].X, pts[1].X), 6)).OrderBy(x => x));
+            Assert.All(panels, pts =>
+            {
+                Assert.Equal(25, Math.Abs(pts[0].X - pts[1].X), 6);
+                Assert.All(pts, q => near(p(q.X, 5, 0), q));
+            });
         }
     }
 }

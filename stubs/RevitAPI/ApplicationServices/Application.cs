@@ -11,6 +11,8 @@ namespace Autodesk.Revit.ApplicationServices
     {
         internal readonly List<Document> m_documents = new List<Document>();
 
+        internal UI.UIDocument m_activeUIDocument;
+
         public DocumentSet Documents => new DocumentSet(m_documents);
 
         public string FamilyTemplatePath { get; set; } = "";

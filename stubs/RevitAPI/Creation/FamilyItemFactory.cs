@@ -31,9 +31,9 @@ namespace Autodesk.Revit.Creation
             var positions = new System.Collections.Generic.List<XYZ>();
             foreach (var p in points)
                 positions.Add(p.Position);
-            var curve = new CurveByPoints(points);
+            var curve = m_document.add(new CurveByPoints(points));
             curve.GeometryCurve = positions.Count == 2 ? (Curve)Line.CreateBound(positions[0], positions[1]) : HermiteSpline.Create(positions, false);
-            return m_document.add(curve);
+            return curve;
         }
 
         public Dimension NewRadialDimension(View view, Reference arcRef, XYZ pt)

@@ -7,7 +7,12 @@ namespace Autodesk.Revit.UI
 
         public Autodesk.Revit.ApplicationServices.Application Application { get; }
 
-        public UIDocument ActiveUIDocument { get; set; }
+        /// <summary>The document the user works in, kept by the application: every UIApplication of it sees the same.</summary>
+        public UIDocument ActiveUIDocument
+        {
+            get => Application.m_activeUIDocument;
+            set => Application.m_activeUIDocument = value;
+        }
 
         /// <summary>The document of the file becomes the active one.</summary>
         public UIDocument OpenAndActivateDocument(string fileName) => ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(fileName));
