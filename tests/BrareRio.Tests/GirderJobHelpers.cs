@@ -145,6 +145,7 @@ namespace BrareRio.Tests
         public static Result runBehindLicence(ExternalCommandBase command, UIDocument uiDoc, ref string message)
         {
             var data = new ExternalCommandData(new UIApplication(uiDoc.Document.Application) { ActiveUIDocument = uiDoc });
+            Application.Instance.RevitUIApplication = data.Application;
             var args = new object[] { data, message, new ElementSet() };
             var result = (Result)typeof(ExternalCommandBase).GetMethod("subExecute", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(command, args);
             message = (string)args[1];

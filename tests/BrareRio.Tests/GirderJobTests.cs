@@ -257,5 +257,78 @@ namespace BrareRio.Tests
                 Assert.All(pts, q => near(p(q.X, 5, 0), q));
             });
         }
+
+        /// <summary>A bar type, as the project's template holds them.</summary>
+        static RebarBarType barType(Document doc, string name)
+        {
+            var type = inTransaction(doc, () => RebarBarType.Create(doc));
+            type.Name = name;
+            type.BarDiameter = 0.1;
+            return type;
+        }
+
+        /// <summary>A free-form bar along the path in the host, as TendonGenerator.createTendon makes its tendons.</summary>
+        static Rebar barAlong(Document doc, Element host, RebarBarType type, Curve path) =>
+            inTransaction(doc, () => new BrareRio.Revit.Reinforcement.RevitFreeFormRebar(doc, host, type, new List<IList<Curve>> { new List<Curve> { path } }).createIRebarInHost().Rebar);
+
+        [Fact]
+        public void MarkAsTendonMarksTheBarTypeOrMovesTheBarToATendonType()
+        {
+            var doc = project();
+            var host = inTransaction(doc, () => box(doc, p(0, 0, 0), p(10, 2, 1)));
+            var type = barType(doc, "T12");
+            var path = Arc.Create(p(0.5, 1, 0.8), p(9.5, 1, 0.8), p(5, 1, 0.2));
+            var first = barAlong(doc, host, type, path);
+            var second = barAlong(doc, host, type, path);
+            string message = "";
+            var ui = new UIDocument(doc);
+
+            // Nothing selected or picked: no bar to mark.
+            Assert.Equal(Result.Failed, runBehindLicence(new MarkAsTendonCmd(), ui, ref message));
+
+            // The user asks for a tendon type of its own for the first bar.
+            ui.Selection.SetElementIds(new List<ElementId> { first.Id });
+            TaskDialog.SetAnswers(TaskDialogResult.CommandLink2);
+            Assert.Equal(Result.Succeeded, runBehindLicence(new MarkAsTendonCmd(), ui, ref message));
+            Assert.Equal("T12__Tendon", doc.GetElement(first.GetTypeId()).Name);
+            Assert.True(BrareRio.Revit.Reinforcement.PrestressHelper.isTendon(first));
+            Assert.False(BrareRio.Revit.Reinforcement.PrestressHelper.isTendon(second));
+
+            // Marking the second bar's type makes every bar of the type a tendon.
+            ui.Selection.SetElementIds(new List<ElementId> { second.Id });
+            TaskDialog.SetAnswers(TaskDialogResult.CommandLink1);
+            Assert.Equal(Result.Succeeded, runBehindLicence(new MarkAsTendonCmd(), ui, ref message));
+            Assert.True(BrareRio.Revit.Reinforcement.PrestressHelper.isTendon(type));
+        }
+
+        [Fact]
+        public void EditTendonMapsTheTendonAlongItsPathIntoItsEditor()
+        {
+            var doc = project();
+            withTemplates(doc);
+            var host = inTransaction(doc, () => box(doc, p(0, 0, 0), p(10, 2, 1)));
+            var type = barType(doc, "T12");
+            inTransaction(doc, () => BrareRio.Revit.Reinforcement.PrestressHelper.markAsTendon(type));
+            var path = Arc.Create(p(0.5, 1, 0.8), p(9.5, 1, 0.8), p(5, 1, 0.2));
+            var tendon = barAlong(doc, host, type, path);
+            var ui = new UIDocument(doc);
+            ui.Selection.SetElementIds(new List<ElementId> { tendon.Id });
+            string message = "";
+
+            Assert.Equal(Result.Succeeded, runBehindLicence(new EditTendonCmd(), ui, ref message));
+
+            // The editor opens with the host as free form and the tendon as a curve through its path.
+            var editor = new UIApplication(doc.Application).ActiveUIDocument.Document;
+            Assert.True(TendonEditor.isTendonEditor(editor));
+            Assert.NotEmpty(new FilteredElementCollector(editor).OfClass(typeof(FreeFormElement)));
+            var points = new FilteredElementCollector(editor).OfClass(typeof(CurveByPoints)).Cast<CurveByPoints>().Single().GetPoints().Cast<ReferencePoint>().Select(rp => rp.Position).ToList();
+            Assert.True(points.Count > 2);
+            near(path.GetEndPoint(0), points.First());
+            near(path.GetEndPoint(1), points.Last());
+            Assert.All(points, q => Assert.True(path.Project(q).Distance < 1e-6));
+
+            // Nothing selected or picked: no tendon to edit.
+            Assert.Equal(Result.Failed, runBehindLicence(new EditTendonCmd(), new UIDocument(doc), ref message));
+        }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for the Revit API: the host application's database side, with its open documents. A new
-// family document needs its template file to exist; nothing is read from it.
+// family document needs its template file to exist; nothing is read from it, and it holds a 3D view.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 
@@ -47,7 +48,10 @@ namespace Autodesk.Revit.ApplicationServices
         {
             if (!File.Exists(templateFileName))
                 throw new FileNotFoundException("The family template does not exist.", templateFileName);
-            return open(new Document { IsFamilyDocument = true });
+            // As one made from a template, the family document comes with a 3D view, the active one.
+            var document = open(new Document { IsFamilyDocument = true });
+            document.ActiveView = View3D.CreateIsometric(document, document.elements.OfType<ViewFamilyType>().First(t => t.ViewFamily == ViewFamily.ThreeDimensional).Id);
+            return document;
         }
     }
 }

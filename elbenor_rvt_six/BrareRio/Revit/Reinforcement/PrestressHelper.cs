@@ -5,8 +5,9 @@ using BrareRio.DBUtils;
 namespace BrareRio.Revit.Reinforcement
 {
     /// <summary>
-    /// Marks bar types and bars as prestressing tendons. The mark is a flag in the element's
-    /// dictionary; setting it needs a started transaction.
+    /// Marks bar types as prestressing tendons: a bar is a tendon when its bar type is marked, so
+    /// marking a bar marks its type. The mark is a flag in the type's dictionary; setting it needs
+    /// a started transaction.
     /// </summary>
     public static class PrestressHelper
     {
@@ -24,7 +25,7 @@ namespace BrareRio.Revit.Reinforcement
         public static bool isTendon(this Element elem)
         {
             bool isTendon;
-            return new ElementDictionaryAccess(elem).deserializeFromDictionary(c_tendonKey, out isTendon) && isTendon;
+            return new ElementDictionaryAccess(typeOf(elem)).deserializeFromDictionary(c_tendonKey, out isTendon) && isTendon;
         }
 
         public static bool markAsTendon(this Element elem)
@@ -43,8 +44,14 @@ namespace BrareRio.Revit.Reinforcement
             {
                 return false;
             }
-            new ElementDictionaryAccess(elem).serializeToDictionary(c_tendonKey, isTendon);
+            new ElementDictionaryAccess(typeOf(elem)).serializeToDictionary(c_tendonKey, isTendon);
             return true;
+        }
+
+        /// <summary>The bar type of a bar; any other element is its own.</summary>
+        private static Element typeOf(Element elem)
+        {
+            return elem is Rebar bar ? elem.Document.GetElement(bar.GetTypeId()) : elem;
         }
     }
 }
