@@ -6,7 +6,6 @@ using System.Windows;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using BrareRio.Revit.ExtensionMethods;
 using BridgeApi = brarerio.model.bridge;
 
 namespace BrareRio.Revit.Infra
