@@ -7,16 +7,12 @@ namespace Autodesk.Revit.UI
 
         public Autodesk.Revit.ApplicationServices.Application Application { get; }
 
-        /// <summary>The application's active document: one host shows one at a time, whichever
-        /// UIApplication of it asks.</summary>
+        /// <summary>The document the user works in, kept by the application: every UIApplication of it sees the same.</summary>
         public UIDocument ActiveUIDocument
         {
-            get => s_active.GetValue(Application, a => new UIDocument[1])[0];
-            set => s_active.GetValue(Application, a => new UIDocument[1])[0] = value;
+            get => Application.m_activeUIDocument;
+            set => Application.m_activeUIDocument = value;
         }
-
-        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Autodesk.Revit.ApplicationServices.Application, UIDocument[]> s_active =
-            new System.Runtime.CompilerServices.ConditionalWeakTable<Autodesk.Revit.ApplicationServices.Application, UIDocument[]>();
 
         /// <summary>The document of the file becomes the active one.</summary>
         public UIDocument OpenAndActivateDocument(string fileName) => ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(fileName));
