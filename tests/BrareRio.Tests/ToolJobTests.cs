@@ -331,11 +331,17 @@ namespace BrareRio.Tests
 
                 Assert.Equal(Result.Succeeded, execute(new LoadAllFamilies(), host(document)));
 
-                Assert.Equal(new[] { "Abutment", "Pier" }, all<Family>(document).Select(f => f.Name).OrderBy(n => n));
+                // Other tests keep their families in the same folder: only these three are asserted on.
+                var loaded = all<Family>(document).Select(f => f.Name).ToList();
+                Assert.Contains("Abutment", loaded);
+                Assert.Contains("Pier", loaded);
+                Assert.DoesNotContain("Broken", loaded);
             }
             finally
             {
-                Directory.Delete(data, true);
+                File.Delete(Path.Combine(data, "Abutment.rfa"));
+                File.Delete(Path.Combine(data, "Broken.rfa"));
+                Directory.Delete(Path.Combine(data, "piers"), true);
             }
         }
 
