@@ -77,29 +77,43 @@ namespace BrareRio.Analysis.Import
     /// </summary>
     public MappingTable.MappingTableData getMaterialMapping(string sourceFile)
     {
+      var materials = getStructuralMaterials();
+      return readMappingTable(sourceFile, c_materialKwh, "BrareRio Material", materials, reader =>
+      {
+        var name = reader.ReadString();
+        return (name, materials.FirstOrDefault(m => m.Name == name)?.Id.IntegerValue);
+      });
+    }
+
+    /// <summary>
+    /// One row for each record under kwh of the analysis database at sourceFile, in the order of
+    /// the record numbers, offering the targets; readRow reads a record's name and the target it
+    /// preselects. Null when the file is not an existing analysis database or cannot be opened.
+    /// </summary>
+    internal static MappingTable.MappingTableData readMappingTable(string sourceFile, int kwh, string sourceTitle,
+      List<Material> targetMaterials, System.Func<BinaryReader, (string name, int? selected)> readRow)
+    {
       if (string.IsNullOrWhiteSpace(sourceFile) || Path.GetExtension(sourceFile).ToLower() != ".cdb" || !File.Exists(sourceFile))
         return null;
 
-      var materials = getStructuralMaterials();
-      var targets = new HashSet<int>(materials.Select(m => m.Id.IntegerValue));
-      var table = new MappingTable.MappingTableData("BrareRio Material", "Revit Material");
+      var targets = new HashSet<int>(targetMaterials.Select(m => m.Id.IntegerValue));
+      var table = new MappingTable.MappingTableData(sourceTitle, "Revit Material");
       using (var cdb = new FileCdb())
       {
         if (cdb.open(sourceFile) != CdbError.NONE)
           return null;
 
         var numbers = new HashSet<int>();
-        cdb.getKeysForKwh(c_materialKwh, numbers);
+        cdb.getKeysForKwh(kwh, numbers);
         foreach (int number in numbers.OrderBy(n => n))
         {
-          byte[] data = CdbRawDataHelper.readRawDataFromCDB(cdb, c_materialKwh, number);
+          byte[] data = CdbRawDataHelper.readRawDataFromCDB(cdb, kwh, number);
           if (data == null)
             continue;
-          string name;
+          (string name, int? selected) row;
           using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
-            name = reader.ReadString();
-          var selected = materials.FirstOrDefault(m => m.Name == name)?.Id.IntegerValue;
-          table.Items.Add(new MappingItem(new MappingIdentifier(number, name), new HashSet<int>(targets), selected));
+            row = readRow(reader);
+          table.Items.Add(new MappingItem(new MappingIdentifier(number, row.name), new HashSet<int>(targets), row.selected));
         }
       }
       return table;

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
 using Autodesk.Revit.DB;
 using BrareRio.Analysis.Import.Dialogs;
-using BrareRio.DB;
 
 namespace BrareRio.Analysis.Import
 {
@@ -38,37 +35,15 @@ namespace BrareRio.Analysis.Import
     /// </summary>
     public MappingTable.MappingTableData getTendonMapping(string sourceFile, Dictionary<int, int> matData = null)
     {
-      if (string.IsNullOrWhiteSpace(sourceFile) || Path.GetExtension(sourceFile).ToLower() != ".cdb" || !File.Exists(sourceFile))
-        return null;
-
-      var targets = new HashSet<int>(m_materials.getStructuralMaterials().Select(m => m.Id.IntegerValue));
-      var table = new MappingTable.MappingTableData("BrareRio Prestressing System", "Revit Material");
-      using (var cdb = new FileCdb())
+      return MaterialSystem.readMappingTable(sourceFile, c_prestressSystemKwh, "BrareRio Prestressing System", m_materials.getStructuralMaterials(), reader =>
       {
-        if (cdb.open(sourceFile) != CdbError.NONE)
-          return null;
-
-        var numbers = new HashSet<int>();
-        cdb.getKeysForKwh(c_prestressSystemKwh, numbers);
-        foreach (int number in numbers.OrderBy(n => n))
-        {
-          byte[] data = CdbRawDataHelper.readRawDataFromCDB(cdb, c_prestressSystemKwh, number);
-          if (data == null)
-            continue;
-          string name;
-          int material;
-          using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
-          {
-            name = reader.ReadString();
-            material = reader.ReadInt32();
-          }
-          int? selected = null;
-          if (matData != null && matData.TryGetValue(material, out int target))
-            selected = target;
-          table.Items.Add(new MappingItem(new MappingIdentifier(number, name), new HashSet<int>(targets), selected));
-        }
-      }
-      return table;
+        var name = reader.ReadString();
+        var material = reader.ReadInt32();
+        int? selected = null;
+        if (matData != null && matData.TryGetValue(material, out int target))
+          selected = target;
+        return (name, selected);
+      });
     }
 
     /// <summary>
