@@ -46,25 +46,7 @@ namespace BrareRio.Tests
         }
 
         /// <summary>A box from the origin to (x, y, z), the solid of a direct shape.</summary>
-        static Element box(Document doc, double x, double y, double z)
-        {
-            var b = new BRepBuilder(BRepType.OpenShell);
-            XYZ corner(int i) => p((i & 1) * x, (i >> 1 & 1) * y, (i >> 2) * z);
-            foreach (var q in new[] { new[] { 0, 2, 3, 1 }, new[] { 4, 5, 7, 6 }, new[] { 0, 1, 5, 4 }, new[] { 2, 6, 7, 3 }, new[] { 0, 4, 6, 2 }, new[] { 1, 3, 7, 5 } })
-            {
-                var pts = q.Select(corner).ToList();
-                var face = b.AddFace(BRepBuilderSurfaceGeometry.Create(Plane.CreateByNormalAndOrigin((pts[1] - pts[0]).CrossProduct(pts[2] - pts[1]), pts[0]), null), false);
-                var loop = b.AddLoop(face);
-                for (var i = 0; i < 4; ++i)
-                    b.AddCoEdge(loop, b.AddEdge(BRepBuilderEdgeGeometry.Create(Line.CreateBound(pts[i], pts[(i + 1) % 4]))), false);
-                b.FinishLoop(loop);
-                b.FinishFace(face);
-            }
-            b.Finish();
-            var host = DirectShape.CreateElement(doc, new ElementId(BuiltInCategory.OST_GenericModel));
-            host.SetShape(new List<GeometryObject> { b.GetResult() });
-            return host;
-        }
+        static Element box(Document doc, double x, double y, double z) => GirderJobHelpers.box(doc, XYZ.Zero, p(x, y, z));
 
         static PlanarFace top(Element host) =>
             ((Solid)host.get_Geometry(new Options()).First()).Faces.Cast<PlanarFace>().First(f => f.FaceNormal.IsAlmostEqualTo(XYZ.BasisZ));
