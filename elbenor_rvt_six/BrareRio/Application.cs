@@ -26,7 +26,8 @@ namespace BrareRio
         public string LogFilePath { get; }
 
         /// <summary>
-        /// The document the add-in works on. Handing it another document raises DocumentSwitched.
+        /// The document the add-in works on: the one of the host's active view (viewActivated). Handing
+        /// it another document raises DocumentSwitched.
         /// </summary>
         public Document RevitDocument
         {
@@ -63,7 +64,7 @@ namespace BrareRio
         public Autodesk.Revit.UI.UIDocument RevitUIDocument => RevitUIApplication?.ActiveUIDocument;
 
         /// <summary>
-        /// True once a command has handed the add-in the document it works on.
+        /// True once the host has shown the add-in the document it works on.
         /// </summary>
         public bool IsRevitContextSet => RevitDocument != null;
 
@@ -123,13 +124,24 @@ namespace BrareRio
             }
         }
 
+        private View m_previousView;
+
         /// <summary>
-        /// The view that was active before the current one. The add-in is told of no view changes
-        /// (its start subscribes to none), so it knows no earlier view: null.
+        /// The view that was active before the current one; null before the host activated a second view.
         /// </summary>
         public View getPreviousView()
         {
-            return null;
+            return m_previousView;
+        }
+
+        /// <summary>
+        /// The host activated another view (the add-in's start subscribes this): the add-in keeps the
+        /// view left and works on the document of the active one.
+        /// </summary>
+        public void viewActivated(View previous, View current)
+        {
+            m_previousView = previous;
+            RevitDocument = current.Document;
         }
 
         /// <summary>

@@ -39,6 +39,7 @@ namespace BrareRio
         {
             RevitUiApplication = application;
             Application.Instance.attachDocumentEvents(application.ControlledApplication);
+            application.ViewActivated += (sender, e) => Application.Instance.viewActivated(e.PreviousActiveView, e.CurrentActiveView);
             return subOnStartup();
         }
 

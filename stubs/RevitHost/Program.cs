@@ -1,6 +1,6 @@
 // Stand-in for Revit as the host of the add-in: reads the .addin manifest, starts the named
 // application, prints the ribbon and the add-in's log, then runs each command class named on the
-// command line on a new document.
+// command line on a new document, the active one.
 using System;
 using System.IO;
 using System.Linq;
@@ -34,7 +34,8 @@ namespace RevitHost
             var logStart = File.Exists(logFile) ? new FileInfo(logFile).Length : 0;
 
             var application = (IExternalApplication)Activator.CreateInstance(assembly.GetType(className, true), true);
-            var controlled = new UIControlledApplication(new ControlledApplication());
+            var revit = new Application();
+            var controlled = new UIControlledApplication(revit);
             try
             {
                 Console.WriteLine($"OnStartup: {application.OnStartup(controlled)}");
@@ -68,7 +69,8 @@ namespace RevitHost
                 document.ActiveView = View3D.CreateIsometric(document, new FilteredElementCollector(document).OfClass(typeof(ViewFamilyType))
                     .Cast<ViewFamilyType>().First(t => t.ViewFamily == ViewFamily.ThreeDimensional).Id);
                 document.ActiveView.Name = "{3D}";
-                var uiApplication = new UIApplication(new Application()) { ActiveUIDocument = new UIDocument(document) };
+                // The new document's view becomes the active one.
+                var uiApplication = new UIApplication(revit) { ActiveUIDocument = new UIDocument(revit.open(document)) };
                 var message = string.Empty;
                 IExternalCommand command;
                 try

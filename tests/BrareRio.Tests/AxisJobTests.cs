@@ -305,5 +305,33 @@ namespace BrareRio.Tests
             new BrareRio.DBUtils.ProjectDictionaryAccess(editor).deserializeFromDictionary(AxisCurveEditorData.Sof_Key, out AxisCurveEditorData data);
             Assert.Equal(curve.UniqueId, data.CurveMap[axis.UniqueId]);
         }
+
+        [Fact]
+        public void TheAxisCurveEditorWritesTheCurveBackWhenTheProjectViewIsActivatedAgain()
+        {
+            var doc = new Document();
+            var templates = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "axis_job_templates")).FullName;
+            File.WriteAllText(Path.Combine(templates, "Metric Generic Model.rft"), "");
+            doc.Application.FamilyTemplatePath = templates;
+            var axis = axisElement(doc, InfraCurveFactory.ToAxisDefinition(new System.Collections.Generic.List<XYZ> { XYZ.Zero, new XYZ(50, 10, 0), new XYZ(100, 0, 2) }, null, doc));
+            var project = TestHost.show(doc);
+            project.ActiveUIDocument.Selection.SetElementIds(new[] { axis.Id });
+            string message = "";
+
+            // Run as the host runs it: the editor the command opens is the active document, and the add-in's.
+            Assert.Equal(Result.Succeeded, subExecute(new AxisCurveEditorCmd(), project.ActiveUIDocument, ref message));
+            var editor = BrareRio.Application.Instance.RevitDocument;
+            Assert.Same(BrareRio.Application.Instance.RevitUIDocument.Document, editor);
+            Assert.True(editor.IsFamilyDocument);
+
+            // The user lifts the curve in the editor, then activates the project's view again.
+            var curve = new FilteredElementCollector(editor).OfClass(typeof(CurveByPoints)).Single();
+            ElementTransformUtils.MoveElement(editor, curve.Id, new XYZ(0, 0, 5));
+            TestHost.show(doc);
+
+            Assert.Same(doc, BrareRio.Application.Instance.RevitDocument);
+            Assert.True(editor.IsValidObject);
+            near(100, 0, 7, InfraCurveFactory.computeCurve(AxisModeler.readAxisData(axis).geometry).getEndPoint(1));
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace BrareRio.Tests
         {
             Directory.CreateDirectory(m_dir);
             var document = m_app.open(new Document { PathName = Path.Combine(m_dir, name + ".rvt") });
-            Application.Instance.RevitDocument = document;
+            TestHost.show(document);
             return document;
         }
 

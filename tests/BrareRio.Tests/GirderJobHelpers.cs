@@ -19,8 +19,7 @@ namespace BrareRio.Tests
         public static Document project()
         {
             var doc = new Document();
-            Application.Instance.RevitDocument = doc;
-            new UIApplication(doc.Application).ActiveUIDocument = new UIDocument(doc);
+            TestHost.show(doc);
             return doc;
         }
 

@@ -40,8 +40,8 @@ namespace BrareRio.Tests
         static Document started()
         {
             var doc = new Document();
+            TestHost.show(doc);
             new Transaction(doc, "test").Start();
-            Application.Instance.RevitDocument = doc;
             return doc;
         }
 

@@ -1,10 +1,13 @@
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using BrareRio.Revit.Infra;
+using BrareRio.Revit.Infra.Dialogs;
 using Xunit;
+using static BrareRio.Tests.GirderJobHelpers;
 
 namespace BrareRio.Tests
 {
@@ -79,6 +82,31 @@ namespace BrareRio.Tests
             Assert.True(new SixPlanViewAvailability().IsCommandAvailable(app(false, new ViewPlan()), null));
             Assert.False(new SixPlanViewAvailability().IsCommandAvailable(app(false, new View()), null));
             Assert.False(new SixPlanViewAvailability().IsCommandAvailable(app(true, new ViewPlan()), null));
+        }
+
+        [Fact]
+        public void TheContextualPanelShowsTheButtonsOfTheSelectedKind()
+        {
+            var doc = project();
+            var axis = straightAxis(doc, 100, 0, 100).element;
+            var beamFamily = adaptiveFamily(doc, 2, "Beam");
+            var beams = inTransaction(doc, () => Enumerable.Range(0, 2).Select(i =>
+            {
+                var beam = AdaptiveComponentInstanceUtils.CreateAdaptiveComponentInstance(doc, beamFamily);
+                GirderSystem.SetBeamInSpanData(new BeamInSpanDefinition { Index = i, OffsetsData = new LinearOffsetsData() }, beam);
+                return (Element)beam;
+            }).ToList());
+            var deck = inTransaction(doc, () => box(doc, p(0, -5, -1), p(100, 5, 0)));
+            // The buttons CreateToolbar adds to the contextual panel.
+            var buttons = new[] { "SIX_CONTEXTUAL_EDIT_AXIS", "SIX_CONTEXTUAL_PANEL_ACCURACY_OVERRIDES", "SIX_CONTEXTUAL_OFFSETS_OVERRIDES",
+                "SIX_CONTEXTUAL_EDIT_COMPONENT", "SIX_CONTEXTUAL_EDIT_GIRDER_SYSTEM", "SIX_CONTEXTUAL_EDIT_BEAMS_SYSTEM",
+                "SIX_CONTEXTUAL_EDIT_COMPONENTARRAY", "SIX_CONTEXTUAL_EDIT_SUBSTRUCTURE" };
+            string[] shown(params Element[] selected) => buttons.Where(b => ContextualPanelManager.isShownFor(b, selected)).ToArray();
+
+            Assert.Equal(new[] { "SIX_CONTEXTUAL_EDIT_AXIS", "SIX_CONTEXTUAL_PANEL_ACCURACY_OVERRIDES" }, shown(axis));
+            Assert.Equal(new[] { "SIX_CONTEXTUAL_OFFSETS_OVERRIDES" }, shown(beams.ToArray()));
+            Assert.Empty(shown(deck));
+            Assert.Empty(shown(axis, beams[0]));
         }
 
         [Fact]

@@ -20,6 +20,16 @@ namespace Autodesk.Revit.ApplicationServices
 
         internal void raiseFailuresProcessing(FailuresProcessingEventArgs args) => FailuresProcessing?.Invoke(this, args);
 
+        /// <summary>The host's view activation, which the UI applications of this application pass on.</summary>
+        internal event EventHandler<UI.Events.ViewActivatedEventArgs> m_viewActivated;
+
+        /// <summary>Raised when another view becomes the active one.</summary>
+        internal void activateView(View previous, View current)
+        {
+            if (current != null && current != previous)
+                m_viewActivated?.Invoke(this, new UI.Events.ViewActivatedEventArgs(previous, current));
+        }
+
         /// <summary>The host's part: the document is being saved.</summary>
         public void saveDocument(Document document)
         {

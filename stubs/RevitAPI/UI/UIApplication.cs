@@ -7,11 +7,17 @@ namespace Autodesk.Revit.UI
 
         public Autodesk.Revit.ApplicationServices.Application Application { get; }
 
-        /// <summary>The document the user works in, kept by the application: every UIApplication of it sees the same.</summary>
+        /// <summary>The document the user works in, kept by the application: every UIApplication of it sees
+        /// the same. Another document made active shows its active view.</summary>
         public UIDocument ActiveUIDocument
         {
             get => Application.m_activeUIDocument;
-            set => Application.m_activeUIDocument = value;
+            set
+            {
+                var previous = Application.m_activeUIDocument?.ActiveView;
+                Application.m_activeUIDocument = value;
+                Application.activateView(previous, value?.ActiveView);
+            }
         }
 
         /// <summary>The document of the file becomes the active one.</summary>

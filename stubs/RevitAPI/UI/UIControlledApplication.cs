@@ -20,6 +20,13 @@ namespace Autodesk.Revit.UI
 
         public event EventHandler<IdlingEventArgs> Idling;
 
+        /// <summary>Raised when the host's active view changes.</summary>
+        public event EventHandler<ViewActivatedEventArgs> ViewActivated
+        {
+            add => ControlledApplication.m_viewActivated += value;
+            remove => ControlledApplication.m_viewActivated -= value;
+        }
+
         public IList<string> RibbonTabNames => m_tabs.AsReadOnly();
 
         public void CreateRibbonTab(string tabName)

@@ -18,10 +18,17 @@ namespace Autodesk.Revit.UI
 
         public UIApplication Application => new UIApplication(Document.Application) { ActiveUIDocument = this };
 
+        /// <summary>A view made active in the active document is the host's active view.</summary>
         public View ActiveView
         {
             get => Document.ActiveView;
-            set => Document.ActiveView = value;
+            set
+            {
+                var previous = Document.ActiveView;
+                Document.ActiveView = value;
+                if (Document.Application.m_activeUIDocument?.Document == Document)
+                    Document.Application.activateView(previous, value);
+            }
         }
 
         public View ActiveGraphicalView => Document.ActiveView;
