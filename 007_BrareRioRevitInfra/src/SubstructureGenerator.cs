@@ -166,9 +166,10 @@ namespace BrareRio.Revit.Infra
 
       foreach (var item in updated)
       {
-        // An instance of the same family is edited in place so its element id is kept. An instance
-        // of another family is deleted and created again from the matching placement.
-        if (m_eFamily.Name == item.Value.Instance.Symbol.FamilyName)
+        // An instance of the same family takes the chosen type and is edited in place, keeping its
+        // element id. An instance of another family is deleted and created again from the matching
+        // placement.
+        if (m_eFamily.FamilyName == item.Value.Instance.Symbol.FamilyName)
         {
           var id = updateSubstructureItem(item.Value);
           if (id != null)
@@ -412,6 +413,7 @@ namespace BrareRio.Revit.Infra
 
     private ElementId updateSubstructureItem(RelatedSubstructureComponent component)
     {
+      component.Instance.Symbol = Symbol;
       setParametersToInstance(component.Instance, component.Definition.Id.Name);
       updateSubstructureLocation(component);
       return component.Instance.Id;

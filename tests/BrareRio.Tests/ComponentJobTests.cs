@@ -31,7 +31,8 @@ namespace BrareRio.Tests
         }
 
         /// <summary>A pier family loaded in the project: adaptive with one placement point (as the
-        /// substructure families are) or plain, with an instance length parameter Height of 4.</summary>
+        /// substructure families are) or plain, with an instance length parameter Height of 4; its
+        /// types "Type 1" (returned) and "Type 2" are named unlike the family.</summary>
         static FamilySymbol pier(Document project, bool adaptive = true)
         {
             var family = new Document { IsFamilyDocument = true, PathName = adaptive ? "/tmp/Pier.rfa" : "/tmp/Column.rfa" };
@@ -41,11 +42,14 @@ namespace BrareRio.Tests
                 AdaptiveComponentFamilyUtils.MakeAdaptivePoint(family, point.Id, AdaptivePointType.PlacementPoint);
             }
             var height = family.FamilyManager.AddParameter("Height", BuiltInParameterGroup.PG_GEOMETRY, ParameterType.Length, true);
-            family.FamilyManager.NewType(adaptive ? "Pier" : "Column");
+            family.FamilyManager.NewType("Type 1");
             family.FamilyManager.Set(height, 4.0);
-            var loaded = family.LoadFamily(project);
-            return (FamilySymbol)project.GetElement(loaded.GetFamilySymbolIds().First());
+            family.FamilyManager.NewType("Type 2");
+            return type(family.LoadFamily(project), "Type 1");
         }
+
+        static FamilySymbol type(Family family, string name) =>
+            family.GetFamilySymbolIds().Select(family.Document.GetElement).Cast<FamilySymbol>().First(s => s.Name == name);
 
         static SubstructureDefinition definition(brarerio.model.bridge.Axis axis, Orientation orientation, double offsetZ, double rotation = 0) =>
             new SubstructureDefinition { Axis = axis, AxisId = axis.uid, Orientation = orientation, OffsetZ = offsetZ, Rotation = rotation };
@@ -97,11 +101,12 @@ namespace BrareRio.Tests
         }
 
         [Fact]
-        public void EditingMovesTheKeptInstancesDeletesTheDroppedAndAddsTheNew()
+        public void EditingMovesTheKeptInstancesOntoTheChosenTypeDeletesTheDroppedAndAddsTheNew()
         {
             var doc = new Document();
             var main = axis("A1", 0, 20, 60, 90);
             var symbol = pier(doc);
+            var chosen = type(symbol.Family, "Type 2");
             var made = generate(doc, definition(main, Orientation.DZ, -2), symbol, "u1", "u2");
 
             // As EditSubstructureCmd hands them on: each instance with its definition, now with the
@@ -112,12 +117,13 @@ namespace BrareRio.Tests
                 def.Id = it.Value.Item2;
                 return new RelatedSubstructureComponent { Definition = def, Instance = (FamilyInstance)doc.GetElement(it.Value.Item1), Placement = main.placements.First(pl => pl.uid == it.Key) };
             });
-            var generator = new SubstructureGenerator(doc, definition(main, Orientation.DZ, -5), symbol, new HashSet<string> { "u1", "u3" }, new Dictionary<string, double>());
+            var generator = new SubstructureGenerator(doc, definition(main, Orientation.DZ, -5), chosen, new HashSet<string> { "u1", "u3" }, new Dictionary<string, double>());
             Assert.True(generator.processAxisData());
             generator.setPreselectedInstances(existing);
             var edited = generator.createSubstructureItmes();
 
             Assert.Equal(made["u1"].Item1, edited["u1"].Item1);
+            Assert.Equal(chosen.Id, ((FamilyInstance)doc.GetElement(edited["u1"].Item1)).Symbol.Id);
             near(new XYZ(20, 0, -5), frame(doc, edited["u1"].Item1).Origin);
             Assert.Null(doc.GetElement(made["u2"].Item1));
             near(new XYZ(90, 0, -5), frame(doc, edited["u3"].Item1).Origin);
