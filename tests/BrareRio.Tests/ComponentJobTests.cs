@@ -162,5 +162,30 @@ namespace BrareRio.Tests
             Assert.Null(generator.createSubstructureItmes());
             Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)));
         }
+
+        /// <summary>
+        /// A component's loft is made of runs of sections split at its parameters' kinks
+        /// (StructuralComponent.createPseudoSections, private, which processData calls after reading
+        /// its accuracy settings from a dialog data class with a WPF field, so it is called here by
+        /// reflection with the component as CreateComponent makes it).
+        /// </summary>
+        [Fact]
+        public void ComponentSectionsWithSectionsOnDiscontinuitiesSplitAtTheKinkOfAParameter()
+        {
+            var main = axis("A1", 0, 0, 100);
+            var variable = new brarerio.model.bridge.Variable { name = "Depth" };
+            foreach (var point in new[] { 0.0, 40.0, 100.0 })
+                variable.points.Add(new brarerio.model.bridge.VariableProgression { station = point, value = point == 40 ? 3 : 2 });
+            var segment = new BridgeSegment { Axis = main, start_placement = main.placements[0], end_placement = main.placements[1] };
+            segment.Parameters.Add(new SectionParameter { name = "Depth", type = ParameterVariation.Profiled, variable = variable });
+            var component = StructuralComponent.CreateComponent(new ComponentDefinition { Segment = segment, SectionOnDiscontinuities = true }, new ParametricModelGenerationOptions { Name = "Deck" });
+
+            var runs = (List<List<BrareRio.Analysis.SectionLocation>>)typeof(StructuralComponent).GetMethod("createPseudoSections", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(component, new object[] { InfraCurveFactory.computeSofGeoCurve(main.geometry), segment.Parameters, new BrareRio.Geometry.Interval(0, 100), false, main.placements });
+
+            Assert.Equal(2, runs.Count);
+            Assert.Equal(40, runs[0].Last().Station, 3);
+            Assert.Equal(40, runs[1].First().Station, 3);
+        }
     }
 }

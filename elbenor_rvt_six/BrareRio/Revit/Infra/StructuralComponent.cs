@@ -52,19 +52,28 @@ namespace BrareRio.Revit.Infra
         }
 
         /// <summary>
-        /// One station for stations merged as one: a placement's, when one of them is a placement.
+        /// One station for stations merged as one: a placement's, when one of them is a placement;
+        /// a break (C0) when one of them is a break.
         /// </summary>
         private static CurveStation stripForPlacements(List<CurveStation> merged)
         {
-            return merged.FirstOrDefault(it => it.PlacamentId != null) ?? merged.First();
+            return keepBreak(merged.FirstOrDefault(it => it.PlacamentId != null) ?? merged.First(), merged);
         }
 
         /// <summary>
-        /// One station for stations at almost the same place: a smooth one before a break.
+        /// One station for stations at almost the same place: a smooth one, made a break (C0) when
+        /// one of them is a break.
         /// </summary>
         private static CurveStation stripDiscontinuityPoints(List<CurveStation> merged)
         {
-            return merged.FirstOrDefault(it => !it.C0) ?? merged.First();
+            return keepBreak(merged.FirstOrDefault(it => !it.C0) ?? merged.First(), merged);
+        }
+
+        /// <summary>The kept station is a break (C0) when one of the merged stations is.</summary>
+        private static CurveStation keepBreak(CurveStation kept, List<CurveStation> merged)
+        {
+            kept.C0 |= merged.Any(it => it.C0);
+            return kept;
         }
     }
 }
