@@ -170,10 +170,10 @@ namespace BrareRio.Revit.Infra
 			spans = new List<SpanDefinition>(SystemDefinition.Spans);
 			foreach (RelatedSpanItem newItem in m_relatedElements)
 			{
-				// Beams system spans are skipped. A span is carried over only when both its start and
+				// Undefined spans are skipped. A span is carried over only when both its start and
 				// end placement ids match a defined span, and then it takes that span's layout,
 				// placements and stations.
-				if (newItem.Definition.Type == SpanType.GirderSystem)
+				if (Enum.IsDefined(typeof(SpanType), newItem.Definition.Type))
 				{
 					var ads = SystemDefinition.Spans.FirstOrDefault(sp =>
 						sp.PlacementIdAtStart.HasEqualId(newItem.Definition.PlacementIdAtStart) &&
