@@ -84,12 +84,15 @@ namespace BrareRio.Tests
             return path;
         }
 
-        // As the csv dialog hands them on: one mapping per column, values in meters.
-        static CsvImportData csvColumns(params CsvReader.ColumnMap[] columns) => new CsvImportData
+        // As the csv dialog hands them on: the preview the reader read (as SetupAlignment gives
+        // it), its mapping rows mapped by the user, values in meters.
+        static CsvImportData csvColumns(CsvReader reader, params CsvReader.ColumnMap[] columns)
         {
-            SelectedColumnItems = columns.ToList(),
-            SelectedPosition = AlignmentPosition.AlignmentLocation
-        };
+            var data = new CsvImportData { Content = reader.BuildTable(), SelectedPosition = AlignmentPosition.AlignmentLocation };
+            for (int i = 0; i < columns.Length; i++)
+                data.Columns[i].Map = columns[i];
+            return data;
+        }
 
         [Fact]
         public void ACsvFileImportsAsAnAxisThroughItsPointsAndSkipsAMalformedLine()
@@ -99,7 +102,9 @@ namespace BrareRio.Tests
             string message = "";
             Assert.True(reader.ParseSource(ref message));
 
-            var (axis, supData) = reader.CreateAxis(csvColumns(CsvReader.ColumnMap.Station, CsvReader.ColumnMap.X, CsvReader.ColumnMap.Y, CsvReader.ColumnMap.Z));
+            var data = csvColumns(reader, CsvReader.ColumnMap.Station, CsvReader.ColumnMap.X, CsvReader.ColumnMap.Y, CsvReader.ColumnMap.Z);
+            Assert.Equal(new[] { "Station", "X", "Y", "Z" }, data.Columns.Select(column => column.Name));
+            var (axis, supData) = reader.CreateAxis(data);
 
             // The first point is the axis' origin; meters become feet.
             var curve = InfraCurveFactory.computeCurve(axis.geometry);
@@ -110,7 +115,7 @@ namespace BrareRio.Tests
             Assert.Equal(axis.uid, supData.AxisUid);
 
             // Without a column mapped to Z there are no points to make an axis of.
-            Assert.Null(reader.CreateAxis(csvColumns(CsvReader.ColumnMap.Station, CsvReader.ColumnMap.X, CsvReader.ColumnMap.Y)).Item1);
+            Assert.Null(reader.CreateAxis(csvColumns(reader, CsvReader.ColumnMap.Station, CsvReader.ColumnMap.X, CsvReader.ColumnMap.Y)).Item1);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
@@ -20,6 +21,15 @@ namespace BrareRio.Revit.Infra
                 .OrderBy(field => field.MetadataToken)
                 .FirstOrDefault(field => field.GetValue(null).Equals(value));
             return own?.Name ?? value.ToString();
+        }
+
+        /// <summary>
+        /// Each value of the enum once with its name, the declared one when no name is given: the
+        /// choices of a list that shows the names and sets the values.
+        /// </summary>
+        public static Dictionary<T, string> items<T>(Func<T, string> name = null) where T : struct, Enum
+        {
+            return Enum.GetValues(typeof(T)).Cast<T>().Distinct().ToDictionary(v => v, v => name != null ? name(v) : declaredName(v));
         }
     }
 }

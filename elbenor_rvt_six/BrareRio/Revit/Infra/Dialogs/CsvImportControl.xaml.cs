@@ -1,9 +1,11 @@
 using System.Windows.Controls;
+using Autodesk.Revit.DB;
 
 namespace BrareRio.Revit.Infra.Dialogs
 {
   /// <summary>
-  /// Interaction logic for CsvImportControl.xaml: the settings of the csv axis import.
+  /// Interaction logic for CsvImportControl.xaml: the settings of the csv axis import, the
+  /// preview and the mapping of its columns.
   /// </summary>
   public partial class CsvImportControl : UserControl
   {
@@ -21,6 +23,12 @@ namespace BrareRio.Revit.Infra.Dialogs
     public CsvImportControl()
     {
       InitializeComponent();
+      SeparatorBox.ItemsSource = EnumNames.items<CsvReader.ValueSeparator>(CsvReader.GetSeparatorName);
+      DecimalBox.ItemsSource = EnumNames.items<CsvReader.DecimalSeparator>(CsvReader.GetDecimalSeparatorName);
+      Resources["ColumnMaps"] = EnumNames.items<CsvReader.ColumnMap>(CsvReader.GetColumnMapName);
+      PositionBox.ItemsSource = EnumNames.items<AlignmentPosition>();
+      UnitBox.ItemsSource = ElevationUnitBox.ItemsSource = new[] { DisplayUnitType.DUT_METERS, DisplayUnitType.DUT_CENTIMETERS,
+        DisplayUnitType.DUT_MILLIMETERS, DisplayUnitType.DUT_DECIMAL_FEET, DisplayUnitType.DUT_DECIMAL_INCHES };
       m_data = new CsvImportData();
       DataContext = m_data;
     }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Autodesk.Revit.DB;
 
 namespace BrareRio.Revit.Infra.Dialogs
@@ -27,18 +28,30 @@ namespace BrareRio.Revit.Infra.Dialogs
     public List<string> Lines { get; set; } = new List<string>();
 
     /// <summary>
-    /// The preview table.
+    /// The preview table; it gets one mapping row a column, each mapped to nothing.
     /// </summary>
     public DataTable Content
     {
       get { return m_content; }
-      set { m_content = value; OnPropertyChanged(); }
+      set
+      {
+        m_content = value;
+        Columns = (value?.Columns.Cast<DataColumn>() ?? Enumerable.Empty<DataColumn>())
+          .Select(column => new CsvColumnItem { Name = column.ColumnName }).ToList();
+        OnPropertyChanged();
+        OnPropertyChanged(nameof(Columns));
+      }
     }
+
+    /// <summary>
+    /// The mapping rows, in the order of the table's columns.
+    /// </summary>
+    public List<CsvColumnItem> Columns { get; private set; } = new List<CsvColumnItem>();
 
     /// <summary>
     /// One mapping per column of the table, in the order of its columns.
     /// </summary>
-    public List<CsvReader.ColumnMap> SelectedColumnItems { get; set; } = new List<CsvReader.ColumnMap>();
+    public List<CsvReader.ColumnMap> SelectedColumnItems => Columns.Select(column => column.Map).ToList();
 
     public string FileName
     {
@@ -79,10 +92,13 @@ namespace BrareRio.Revit.Infra.Dialogs
       }
     }
 
+    /// <summary>
+    /// A new symbol splits the lines anew into the preview and its mapping rows.
+    /// </summary>
     public string SeparatorSymbol
     {
       get { return m_separatorSymbol; }
-      set { m_separatorSymbol = value; OnPropertyChanged(); }
+      set { m_separatorSymbol = value; OnPropertyChanged(); updateContent(); }
     }
 
     /// <summary>
@@ -100,10 +116,14 @@ namespace BrareRio.Revit.Infra.Dialogs
       }
     }
 
+    /// <summary>
+    /// The header is told from the first line by whether it reads as a number, so a new symbol
+    /// splits the lines anew too.
+    /// </summary>
     public string DecimalSymbol
     {
       get { return m_decimalSymbol; }
-      set { m_decimalSymbol = value; OnPropertyChanged(); }
+      set { m_decimalSymbol = value; OnPropertyChanged(); updateContent(); }
     }
 
     /// <summary>
@@ -113,6 +133,12 @@ namespace BrareRio.Revit.Infra.Dialogs
     {
       get { return m_warningLines ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed; }
       set { m_warningLines = value == System.Windows.Visibility.Visible; OnPropertyChanged(); }
+    }
+
+    private void updateContent()
+    {
+      if (Lines != null && Lines.Any())
+        Content = CsvReader.BuildTable(this);
     }
   }
 }
