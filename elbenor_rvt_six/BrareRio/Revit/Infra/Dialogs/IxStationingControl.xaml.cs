@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using brarerio.model.bridge;
 
 namespace BrareRio.Revit.Infra.Dialogs
 {
@@ -10,19 +11,26 @@ namespace BrareRio.Revit.Infra.Dialogs
     private IxViewCreatorData m_data;
 
     /// <summary>
-    /// Setting Data also resets the DataContext, so bindings follow the new object.
+    /// Setting Data also resets the DataContext, so bindings follow the new object; the placements
+    /// and the layout shown are the ones it holds.
     /// </summary>
     public IxViewCreatorData Data
     {
       get { return m_data; }
-      set { m_data = value; DataContext = m_data; }
+      set
+      {
+        m_data = value;
+        DataContext = m_data;
+        PlacementOptions.setPlacements(m_data.PlacementIds);
+        LayoutProperties.setData(m_data.Layout);
+      }
     }
 
     public IxStationingControl()
     {
       InitializeComponent();
-      m_data = new IxViewCreatorData();
-      DataContext = m_data;
+      OrientationBox.ItemsSource = EnumNames.items<PlacementOrientation>();
+      Data = new IxViewCreatorData();
     }
   }
 }
