@@ -59,6 +59,16 @@ namespace BrareRio.Revit.Infra.Dialogs
       Spans = new ObservableCollection<SpanItem>(definitions.Select(sp => new SpanItem(sp)));
     }
 
+    /// <summary>
+    /// Lays the spans anew, in the collection held: one between each two neighbouring placements
+    /// marked for export, in station order.
+    /// </summary>
+    public void layoutSpans()
+    {
+      Spans.Clear();
+      defaultSpans().ForEach(sp => Spans.Add(new SpanItem(sp)));
+    }
+
     public List<SpanDefinition> RawSpans()
     {
       return Spans.Select(sp => sp.RawData()).ToList();
