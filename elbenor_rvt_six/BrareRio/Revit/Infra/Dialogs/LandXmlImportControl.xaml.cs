@@ -21,6 +21,7 @@ namespace BrareRio.Revit.Infra.Dialogs
     public LandXmlImportControl()
     {
       InitializeComponent();
+      PositionBox.ItemsSource = EnumNames.items<AlignmentPosition>();
       m_data = new LandXmlImportData();
       DataContext = m_data;
     }
