@@ -77,6 +77,34 @@ namespace BrareRio.Tests
             near(0, 0, 0, curve.getEndPoint(1));
         }
 
+        // The heights of the axis' profile at the stations, each with its expected value.
+        static void heights(brarerio.model.bridge.Axis axis, params (double station, double height)[] expected)
+        {
+            var curve = InfraCurveFactory.computeSofGeoCurve(axis.geometry);
+            foreach (var (station, height) in expected)
+            {
+                var pt = new BrareRio.Geometry.Point3d();
+                Assert.True(curve.eval(station, pt, new BrareRio.Geometry.Vector3d(), BrareRio.Geometry.Curve3d.EvaluationMode.Within));
+                Assert.Equal(height, pt.z(), 6);
+            }
+        }
+
+        [Fact]
+        public void AProfilePointWithoutARoundingIsAKinkBetweenItsGrades()
+        {
+            // 300 ft long; heights 0 at 0, 4 at 100, 0 at 200 and 300, no roundings: grades of +4 %, -4 % and 0.
+            var axis = lineAndArc();
+            axis.geometry.plan_view.curves.Add(new brarerio.model.bridge.PlanViewCurve { kind = brarerio.model.bridge.PlanViewCurveKind.Line, length = 100 });
+            axis.geometry.elevation_view.points = new[] { 0.0, 100, 200, 300 }.Zip(new[] { 0.0, 4, 0, 0 },
+                (s, h) => new brarerio.model.bridge.ElevationViewPoint { station = s, height = h }).ToList();
+            heights(axis, (50, 2), (100, 4), (150, 2), (250, 0));
+
+            // A parabola of R 1000 at 100 only: T = R |dg| / 2 = 40, from 60 to 140, 0.8 below the
+            // point (T |dg| / 4); 200 stays a kink.
+            axis.geometry.elevation_view.points[1].radius = 1000;
+            heights(axis, (50, 2), (100, 3.2), (150, 2), (170, 1.2), (250, 0));
+        }
+
         static string file(string extension, params string[] lines)
         {
             var path = Path.Combine(Path.GetTempPath(), "axis_job_" + System.Guid.NewGuid() + extension);

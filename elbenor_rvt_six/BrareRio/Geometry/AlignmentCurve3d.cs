@@ -172,14 +172,11 @@ namespace BrareRio.Geometry
             double s0 = pts[0].Station;
             for (int i = 1; i < pts.Count - 1; ++i)
             {
+                // A record without a rounding is a kink: the grade runs up to it.
                 var round = rounding(pts[i], grade(i - 1), grade(i), i);
-                if (!round.Any())
-                {
-                    continue;
-                }
-                res.Add(new VtbCalculatedSegment() { Start = s0, End = round.First().Start, H0 = onGrade(i - 1, s0), G0 = grade(i - 1) });
+                res.Add(new VtbCalculatedSegment() { Start = s0, End = round.Any() ? round.First().Start : pts[i].Station, H0 = onGrade(i - 1, s0), G0 = grade(i - 1) });
                 res.AddRange(round);
-                s0 = round.Last().End;
+                s0 = round.Any() ? round.Last().End : pts[i].Station;
             }
             var last = pts.Count - 2;
             res.Add(new VtbCalculatedSegment() { Start = s0, End = pts.Last().Station, H0 = onGrade(last, s0), G0 = grade(last) });
