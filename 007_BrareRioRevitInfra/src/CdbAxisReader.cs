@@ -132,8 +132,8 @@ namespace BrareRio.Revit.Infra
             if (!hasAlignment && !source.Curve.hasGeometricData()) return (null, null);
             var axis = hasAlignment
                 ? source.Curve.geometry.ToAxisDefinition(PlacementOrientation.by_curve_tangent, m_revitDocument)
-                : source.Curve.points.Select(pt => (PointConverter.ToXYZ(pt) * c_fk)).ToList()
-                                .ToAxisDefinition(ParametrizationMode.DistanceOnCurve, m_revitDocument);
+                : InfraCurveFactory.ToAxisDefinition(source.Curve.points.Select(pt => (PointConverter.ToXYZ(pt) * c_fk)).ToList(),
+                                source.Curve.geometry.elevation_view.points.Select(pt => pt.station.m2ft()).ToList(), m_revitDocument);
             axis.geometry.geometry_type = GeometryType.generating_curves;
             // If the origin cannot be computed, an empty origin is used so the axis can still be
             // created.

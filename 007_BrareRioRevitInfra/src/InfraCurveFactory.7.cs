@@ -335,9 +335,8 @@ namespace BrareRio.Revit.Infra
 
         private static AxisGeometry Scale(PolyCurve geometry, double station, double sk)
         {
-            // Line and arc points are scaled on all three axes. For NURBS curves, only the control
-            // points are scaled. Knots and weights do not depend on units, so they are copied as
-            // they are.
+            // Line and arc points are scaled on all three axes. For NURBS curves, the control
+            // points and the knots (the stations) are scaled; the weights are copied as they are.
             Func<AnyCurve, AnyCurve> func = delegate (AnyCurve c)
             {
                 switch (getKind(c))
@@ -376,20 +375,20 @@ namespace BrareRio.Revit.Infra
                                 kind = CurveKind.NURBS,
                                 degree = nurbs.degree,
                                 control_points = nurbs.control_points.Select((Point3d p) => new Point3d() { x = p.x * sk, y = p.y * sk, z = p.z * sk }).ToList(),
-                                knots = new List<double>(nurbs.knots),
+                                knots = nurbs.knots.Select(k => k * sk).ToList(),
                                 weights = new List<double>(nurbs.weights)
                             }
                         };
                 }
             };
-            // The station argument is not stored here. The plan view stays empty, so this geometry
-            // is described by its curve alone.
+            // The plan view holds only the scaled station, so this geometry is described by its
+            // curve alone.
             AxisGeometry axisGeometry = new AxisGeometry
             {
                 geometry_type = GeometryType.PLAN_ELEVATION,
                 global_coord_sys = new CoordinateSystem(),
                 elevation_view = new ElevationView(),
-                plan_view = new PlanView()
+                plan_view = new PlanView() { station = station * sk }
             };
             axisGeometry.curve = new PolyCurve
             {

@@ -185,26 +185,45 @@ namespace BrareRio.Tests
             SelectedPosition = AlignmentPosition.AlignmentLocation
         };
 
+        static BrareRio.Geometry.Point3d at(brarerio.model.bridge.Axis axis, double station)
+        {
+            var pt = new BrareRio.Geometry.Point3d();
+            Assert.True(InfraCurveFactory.computeSofGeoCurve(axis.geometry).eval(station, pt, new BrareRio.Geometry.Vector3d(), BrareRio.Geometry.Curve3d.EvaluationMode.Within));
+            return pt;
+        }
+
         [Fact]
-        public void AnAxisWrittenToAnAnalysisDatabaseIsReadBackWithItsCurveAndPlacements()
+        public void AnAxisWrittenToAnAnalysisDatabaseIsReadBackWithItsCurveStationsAndPlacements()
         {
             var doc = new Document();
-            var axis = lineAndArc();
-            axis.id = "AX".encodeAxisId();
-            axis.placements.Add(new brarerio.model.bridge.Placement { id = "P1", uid = "U1", station = 150 });
-            var reader = new CdbAxisReader(writeAxisToCdb(axis), doc);
-            string message = "";
-            Assert.True(reader.ParseSource(ref message));
+            // Both stationed from 1000 to 1200: an alignment, and an axis through points (its curve alone).
+            var alignment = lineAndArc();
+            alignment.geometry.plan_view.station = 1000;
+            alignment.geometry.elevation_view.points.ForEach(pt => pt.station += 1000);
+            var byPoints = InfraCurveFactory.ToAxisDefinition(new System.Collections.Generic.List<XYZ> { XYZ.Zero, new XYZ(100, 20, 5), new XYZ(200, 0, 10) },
+                new System.Collections.Generic.List<double> { 1000, 1100, 1200 }, doc);
+            foreach (var axis in new[] { alignment, byPoints })
+            {
+                axis.id = "AX".encodeAxisId();
+                axis.placements = new System.Collections.Generic.List<brarerio.model.bridge.Placement> { new brarerio.model.bridge.Placement { id = "P1", uid = "U1", station = 1150 } };
+                var reader = new CdbAxisReader(writeAxisToCdb(axis), doc);
+                string message = "";
+                Assert.True(reader.ParseSource(ref message));
 
-            var (read, _) = reader.CreateAxis(firstCdbAlignment(reader));
+                var (read, _) = reader.CreateAxis(firstCdbAlignment(reader));
 
-            Assert.Equal("AX", read.id.decodeAxisId());
-            var curve = InfraCurveFactory.computeCurve(read.geometry);
-            near(0, 0, 0, curve.getEndPoint(0), 2);
-            near(199.3347, -9.9667, 10, curve.getEndPoint(1), 2);
-            var placement = read.placements.Single();
-            Assert.Equal("P1", placement.id);
-            Assert.Equal(150, placement.station, 2);
+                Assert.Equal("AX", read.id.decodeAxisId());
+                var curve = InfraCurveFactory.computeCurve(read.geometry);
+                var written = InfraCurveFactory.computeCurve(axis.geometry);
+                near(written.getEndPoint(0).X, written.getEndPoint(0).Y, written.getEndPoint(0).Z, curve.getEndPoint(0), 2);
+                near(written.getEndPoint(1).X, written.getEndPoint(1).Y, written.getEndPoint(1).Z, curve.getEndPoint(1), 2);
+                var placement = read.placements.Single();
+                Assert.Equal("P1", placement.id);
+                Assert.Equal(1150, placement.station, 2);
+                // The stations are kept: the axis starts at 1000 and the placement lies where it was.
+                Assert.Equal(1000, InfraCurveFactory.computeSofGeoCurve(read.geometry).domain().start(), 2);
+                Assert.True(at(read, placement.station).distanceTo(at(axis, 1150)) < 1e-2);
+            }
         }
 
         [Fact]

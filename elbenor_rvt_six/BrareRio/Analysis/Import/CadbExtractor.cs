@@ -21,7 +21,8 @@ namespace BrareRio.Analysis.Import
   /// z; the count of placements, then each placement's uid, id, station, type (int), layout
   /// direction and 3 rotations; the count of variable points, then each point's variable name,
   /// station, progression (int), unit (int), value and inclination. Lengths are in metres; a value
-  /// of 0 stands for none.
+  /// of 0 stands for none. The axis is handed on as its points, the domain's start as the plan
+  /// station and each point's station in the elevation view, so it keeps its stationing.
   /// </summary>
   public class CadbExtractor
   {
@@ -104,12 +105,16 @@ namespace BrareRio.Analysis.Import
 
         reader.ReadInt32();
         axis.uid = readString();
-        reader.ReadBytes(5 * sizeof(float));
+        reader.ReadBytes(3 * sizeof(float));
+        axis.axis_curve.geometry.plan_view.station = reader.ReadSingle();
+        reader.ReadSingle();
 
+        // Each point's station is kept with its height as a point of the elevation view.
         for (int count = reader.ReadInt32(); count > 0; count--)
         {
-          reader.ReadSingle();
+          var station = reader.ReadSingle();
           axis.axis_curve.points.Add(new Point3d { x = reader.ReadSingle(), y = reader.ReadSingle(), z = reader.ReadSingle() });
+          axis.axis_curve.geometry.elevation_view.points.Add(new ElevationViewPoint { station = station, height = axis.axis_curve.points.Last().z });
         }
 
         for (int count = reader.ReadInt32(); count > 0; count--)
