@@ -91,7 +91,7 @@ namespace BrareRio.Revit.Infra
                     dependentDS.Name = m_axisData.uid + "-" + dep.Id;
                     DependentAxisSerializableDefinition depSerializable = AxisModeler.serializeDependentAxis(dep);
                     if (depSerializable != null)
-                        element_access.serializeToDictionary(s_DependentAxisModelData, depSerializable);
+                        new InfraElementDictionaryAccess(dependentDS).serializeToDictionary(s_DependentAxisModelData, depSerializable);
                 }
             }
 
