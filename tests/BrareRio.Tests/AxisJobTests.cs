@@ -77,6 +77,34 @@ namespace BrareRio.Tests
             near(0, 0, 0, curve.getEndPoint(1));
         }
 
+        // The heights of the axis' profile at the stations, each with its expected value.
+        static void heights(brarerio.model.bridge.Axis axis, params (double station, double height)[] expected)
+        {
+            var curve = InfraCurveFactory.computeSofGeoCurve(axis.geometry);
+            foreach (var (station, height) in expected)
+            {
+                var pt = new BrareRio.Geometry.Point3d();
+                Assert.True(curve.eval(station, pt, new BrareRio.Geometry.Vector3d(), BrareRio.Geometry.Curve3d.EvaluationMode.Within));
+                Assert.Equal(height, pt.z(), 6);
+            }
+        }
+
+        [Fact]
+        public void AProfilePointWithoutARoundingIsAKinkBetweenItsGrades()
+        {
+            // 300 ft long; heights 0 at 0, 4 at 100, 0 at 200 and 300, no roundings: grades of +4 %, -4 % and 0.
+            var axis = lineAndArc();
+            axis.geometry.plan_view.curves.Add(new brarerio.model.bridge.PlanViewCurve { kind = brarerio.model.bridge.PlanViewCurveKind.Line, length = 100 });
+            axis.geometry.elevation_view.points = new[] { 0.0, 100, 200, 300 }.Zip(new[] { 0.0, 4, 0, 0 },
+                (s, h) => new brarerio.model.bridge.ElevationViewPoint { station = s, height = h }).ToList();
+            heights(axis, (50, 2), (100, 4), (150, 2), (250, 0));
+
+            // A parabola of R 1000 at 100 only: T = R |dg| / 2 = 40, from 60 to 140, 0.8 below the
+            // point (T |dg| / 4); 200 stays a kink.
+            axis.geometry.elevation_view.points[1].radius = 1000;
+            heights(axis, (50, 2), (100, 3.2), (150, 2), (170, 1.2), (250, 0));
+        }
+
         static string file(string extension, params string[] lines)
         {
             var path = Path.Combine(Path.GetTempPath(), "axis_job_" + System.Guid.NewGuid() + extension);
@@ -162,26 +190,45 @@ namespace BrareRio.Tests
             SelectedPosition = AlignmentPosition.AlignmentLocation
         };
 
+        static BrareRio.Geometry.Point3d at(brarerio.model.bridge.Axis axis, double station)
+        {
+            var pt = new BrareRio.Geometry.Point3d();
+            Assert.True(InfraCurveFactory.computeSofGeoCurve(axis.geometry).eval(station, pt, new BrareRio.Geometry.Vector3d(), BrareRio.Geometry.Curve3d.EvaluationMode.Within));
+            return pt;
+        }
+
         [Fact]
-        public void AnAxisWrittenToAnAnalysisDatabaseIsReadBackWithItsCurveAndPlacements()
+        public void AnAxisWrittenToAnAnalysisDatabaseIsReadBackWithItsCurveStationsAndPlacements()
         {
             var doc = new Document();
-            var axis = lineAndArc();
-            axis.id = "AX".encodeAxisId();
-            axis.placements.Add(new brarerio.model.bridge.Placement { id = "P1", uid = "U1", station = 150 });
-            var reader = new CdbAxisReader(writeAxisToCdb(axis), doc);
-            string message = "";
-            Assert.True(reader.ParseSource(ref message));
+            // Both stationed from 1000 to 1200: an alignment, and an axis through points (its curve alone).
+            var alignment = lineAndArc();
+            alignment.geometry.plan_view.station = 1000;
+            alignment.geometry.elevation_view.points.ForEach(pt => pt.station += 1000);
+            var byPoints = InfraCurveFactory.ToAxisDefinition(new System.Collections.Generic.List<XYZ> { XYZ.Zero, new XYZ(100, 20, 5), new XYZ(200, 0, 10) },
+                new System.Collections.Generic.List<double> { 1000, 1100, 1200 }, doc);
+            foreach (var axis in new[] { alignment, byPoints })
+            {
+                axis.id = "AX".encodeAxisId();
+                axis.placements = new System.Collections.Generic.List<brarerio.model.bridge.Placement> { new brarerio.model.bridge.Placement { id = "P1", uid = "U1", station = 1150 } };
+                var reader = new CdbAxisReader(writeAxisToCdb(axis), doc);
+                string message = "";
+                Assert.True(reader.ParseSource(ref message));
 
-            var (read, _) = reader.CreateAxis(firstCdbAlignment(reader));
+                var (read, _) = reader.CreateAxis(firstCdbAlignment(reader));
 
-            Assert.Equal("AX", read.id.decodeAxisId());
-            var curve = InfraCurveFactory.computeCurve(read.geometry);
-            near(0, 0, 0, curve.getEndPoint(0), 2);
-            near(199.3347, -9.9667, 10, curve.getEndPoint(1), 2);
-            var placement = read.placements.Single();
-            Assert.Equal("P1", placement.id);
-            Assert.Equal(150, placement.station, 2);
+                Assert.Equal("AX", read.id.decodeAxisId());
+                var curve = InfraCurveFactory.computeCurve(read.geometry);
+                var written = InfraCurveFactory.computeCurve(axis.geometry);
+                near(written.getEndPoint(0).X, written.getEndPoint(0).Y, written.getEndPoint(0).Z, curve.getEndPoint(0), 2);
+                near(written.getEndPoint(1).X, written.getEndPoint(1).Y, written.getEndPoint(1).Z, curve.getEndPoint(1), 2);
+                var placement = read.placements.Single();
+                Assert.Equal("P1", placement.id);
+                Assert.Equal(1150, placement.station, 2);
+                // The stations are kept: the axis starts at 1000 and the placement lies where it was.
+                Assert.Equal(1000, InfraCurveFactory.computeSofGeoCurve(read.geometry).domain().start(), 2);
+                Assert.True(at(read, placement.station).distanceTo(at(axis, 1150)) < 1e-2);
+            }
         }
 
         [Fact]
