@@ -996,7 +996,7 @@
             {
                 List<DimensionDefinition> dimDefs = null;
                 if (m_dimensions.TryGetValue(component.Component.Definition.Id, out var dict))
-                    dict.TryGetValue(pl.Id, out dimDefs);
+                    dict.TryGetValue(pl.UId, out dimDefs);
                 if (dimDefs == null || !dimDefs.Any())
                     return new List<Dimension>();
 

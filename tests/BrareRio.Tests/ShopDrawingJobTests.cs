@@ -132,7 +132,7 @@ namespace BrareRio.Tests
             box.SetShape(new List<GeometryObject> { GeometryCreationUtilities.CreateLoftGeometry(new List<CurveLoop> { rectangle(0), rectangle(3) },
                 new SolidOptions(ElementId.InvalidElementId, ElementId.InvalidElementId)) });
             var edge = box.get_Geometry(new Options { ComputeReferences = true }).OfType<Solid>().Single().Edges.Cast<Edge>()
-                .First(e => e.AsCurve().GetEndPoint(0).IsAlmostEqualTo(new XYZ(-5, -2, 0)) && e.AsCurve().GetEndPoint(1).IsAlmostEqualTo(new XYZ(5, -2, 0)));
+                .First(e => e.Tessellate().All(q => q.IsAlmostEqualTo(new XYZ(-5, -2, 0)) || q.IsAlmostEqualTo(new XYZ(5, -2, 0))));
 
             uiDoc.Selection.SetReferences(new List<Reference> { edge.Reference });
             uiDoc.Selection.SetPoints(new List<XYZ> { new XYZ(0, -6, 0) });

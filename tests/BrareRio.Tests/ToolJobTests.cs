@@ -202,7 +202,9 @@ namespace BrareRio.Tests
             var report = File.ReadAllText(Path.Combine(dir, "Bridge_3D-View.dat"));
             Assert.Contains("Category: Lines", report);
             Assert.Contains("Curve Geometry: EndPoint(0) -> X=0.0000,Y=0.0000,Z=0.0000, EndPoint(1) -> X=10.0000,Y=0.0000,Z=0.0000", report);
-            Assert.Contains("Solid[0]:\nVolume=4, SurfaceArea=16", report.Replace("\r", ""));
+            Assert.Contains("Solid[0]:\nVolume=4, SurfaceArea=16, Centroid=(1.000000000, 1.000000000, 0.500000000)", report.Replace("\r", ""));
+            // The box's 12 edges, each once.
+            Assert.Equal(12, System.Text.RegularExpressions.Regex.Matches(report, @"\n Edge\[").Count);
             Assert.Contains("Report created for 2 elements", report);
         }
 

@@ -145,7 +145,7 @@ namespace Autodesk.Revit.DB
             var index = 0;
             foreach (var solid in m_shape.OfType<Solid>())
             {
-                foreach (Edge edge in solid.Edges)
+                foreach (Edge edge in solid.edges())
                     edge.Reference = new Reference(this, edge, ++index);
                 foreach (Face face in solid.Faces)
                     face.Reference = new Reference(this, face, ++index, ElementReferenceType.REFERENCE_TYPE_SURFACE);

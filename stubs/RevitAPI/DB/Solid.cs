@@ -1,5 +1,5 @@
-// Stand-in for the Revit API: a shell of faces; its edges are those of its faces, each knowing the
-// faces on its two sides. Volume, area, centroid and box are measured from the planar faces.
+// Stand-in for the Revit API: a shell of faces; its edges are those of its faces, each listed once and
+// knowing the faces on its two sides. Volume, area, centroid and box are measured from the planar faces.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +9,9 @@ namespace Autodesk.Revit.DB
     public class Solid : GeometryObject
     {
         private readonly List<Face> m_faces;
+
+        /// <summary>The second edge of each pair that runs between two faces: the solid lists the first one.</summary>
+        private readonly HashSet<Edge> m_twins = new HashSet<Edge>();
 
         internal Solid(IEnumerable<Face> faces)
         {
@@ -26,13 +29,15 @@ namespace Autodesk.Revit.DB
                 {
                     twin.m_otherFace = edge.GetFace(0);
                     edge.m_otherFace = twin.GetFace(0);
+                    m_twins.Add(edge);
                     break;
                 }
                 list.Add(edge);
             }
         }
 
-        private IEnumerable<Edge> edges() =>
+        /// <summary>The edges of every face loop, so each edge between two faces twice.</summary>
+        internal IEnumerable<Edge> edges() =>
             m_faces.SelectMany(f => f.EdgeLoops.Cast<EdgeArray>().SelectMany(loop => loop.Cast<Edge>()));
 
         /// <summary>The signed tetrahedra from the origin to the fan triangles of the face loops.</summary>
@@ -90,10 +95,8 @@ namespace Autodesk.Revit.DB
             get
             {
                 var res = new EdgeArray();
-                foreach (var loops in m_faces.Select(f => f.EdgeLoops))
-                    foreach (EdgeArray loop in loops)
-                        foreach (Edge e in loop)
-                            res.add(e);
+                foreach (var e in edges().Where(e => !m_twins.Contains(e)))
+                    res.add(e);
                 return res;
             }
         }

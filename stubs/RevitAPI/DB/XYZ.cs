@@ -32,6 +32,9 @@ namespace Autodesk.Revit.DB
 
         public XYZ Negate() => -this;
 
+        /// <summary>The coordinates in parentheses, as Revit writes them.</summary>
+        public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F9}, {1:F9}, {2:F9})", X, Y, Z);
+
         /// <summary>True when every coordinate is within the stand-in's model extent, 1e5 feet from the origin.</summary>
         public static bool IsWithinLengthLimits(XYZ point) =>
             Math.Abs(point.X) <= 1e5 && Math.Abs(point.Y) <= 1e5 && Math.Abs(point.Z) <= 1e5;
