@@ -209,21 +209,22 @@ namespace BrareRio.Tests
         }
 
         [Fact]
-        public void Measure3DShowsTheDistanceOfTwoPointsInTheDocumentUnits()
+        public void Measure3DShowsTheSegmentsOfAChainOfPointsPickedOnElementsAndTheirTotal()
         {
             var app = host(new Document());
-            app.ActiveUIDocument.Selection.SetPoints(new[] { p(1, 1, 1), p(4, 5, 13) });
+            var lines = geometry<Line>(shape(app.ActiveUIDocument.Document, new[] { Line.CreateBound(p(0, 0, 0), p(3, 4, 12)), Line.CreateBound(p(3, 4, 12), p(5, 7, 18)) }));
+            app.ActiveUIDocument.Selection.SetReferences(new[] { lines[0].GetEndPointReference(0), lines[0].GetEndPointReference(1), lines[1].GetEndPointReference(1) });
 
             var shown = console(() => Assert.Equal(Result.Succeeded, execute(new BrareRio.Revit.Infra.Tools.Measure3D(), app)));
 
-            Assert.Contains("Measure 3D: Length: " + (13 * 0.3048).ToString("0.000") + " m", shown);
+            string m(double feet) => (feet * 0.3048).ToString("0.000") + " m";
+            Assert.Contains("Measure 3D: Chain:\n1: " + m(13) + "\n2: " + m(7) + "\nTotal length: " + m(20), shown.Replace("\r", ""));
         }
 
         [Fact]
         public void GeometryToolsStopOnAMissingPickOrTheWrongDocument()
         {
             var app = host(new Document());
-            app.ActiveUIDocument.Selection.SetPoints(new[] { p(1, 1, 1) });
             Assert.Equal(string.Empty, console(() => Assert.Equal(Result.Cancelled, execute(new BrareRio.Revit.Infra.Tools.Measure3D(), app))));
 
             Assert.Equal(Result.Failed, run(new EditDirectShapeCmd(), app, out var message));

@@ -43,12 +43,15 @@ namespace Autodesk.Revit.UI.Selection
         public Reference PickObject(ObjectType objectType, string statusPrompt) => PickObject(objectType, null, statusPrompt);
 
         /// <summary>The next set reference the filter allows; the others are passed over. When none is
-        /// left the pick is cancelled.</summary>
+        /// left the pick is cancelled. A point picked on an element is the point of what the reference
+        /// names (an end point, the start of an edge or curve, the element's point).</summary>
         public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
         {
             while (m_references.Count > 0)
             {
                 var reference = m_references.Dequeue();
+                if (objectType == ObjectType.PointOnElement && reference.GlobalPoint == null)
+                    reference.GlobalPoint = reference.point(m_document);
                 if (allowed(reference, selectionFilter))
                     return reference;
             }
