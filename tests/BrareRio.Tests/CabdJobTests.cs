@@ -98,8 +98,28 @@ namespace BrareRio.Tests
             return axis;
         }
 
-        CabdImportManager importer(Document document, CabdModel.MappingSet mapping) =>
-            new CabdImportManager(m_app, document, new CabdModel.ImportOptions { SourceFile = CdbPath }, mapping) { ShowTaskReport = false };
+        CabdImportManager importer(Document document, CabdModel.MappingSet mapping, CabdModel.ModelImportMode mode = CabdModel.ModelImportMode.DirectShapes) =>
+            new CabdImportManager(m_app, document, new CabdModel.ImportOptions { SourceFile = CdbPath, Mode = mode }, mapping) { ShowTaskReport = false };
+
+        /// <summary>The exported beam (material 1) mapped to a structural framing of the document's
+        /// Concrete, the axis's start placement chosen.</summary>
+        static CabdModel.MappingSet beamMapping(Material concrete)
+        {
+            var mapping = new CabdModel.MappingSet();
+            mapping.ElementCategories[(int)ElementType.Beam_NoEcc] = (int)BuiltInCategory.OST_StructuralFraming;
+            mapping.Materials[1] = concrete.Id.IntegerValue;
+            mapping.ImportPlacements.Add("0");
+            return mapping;
+        }
+
+        void import(Document document, CabdModel.MappingSet mapping, CabdModel.ModelImportMode mode = CabdModel.ModelImportMode.DirectShapes)
+        {
+            using (var manager = importer(document, mapping, mode))
+            {
+                Assert.True(manager.initialize());
+                Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, manager.processModelGeneration(out string message));
+            }
+        }
 
         [Fact]
         public void AnExportedAxisAndBeamAreImportedAgainWithTheMappingGiven()
@@ -119,15 +139,7 @@ namespace BrareRio.Tests
 
             var document = newDocument("Target");
             var concrete = material(document, "Concrete");
-            var mapping = new CabdModel.MappingSet();
-            mapping.ElementCategories[(int)ElementType.Beam_NoEcc] = (int)BuiltInCategory.OST_StructuralFraming;
-            mapping.Materials[1] = concrete.Id.IntegerValue;
-            mapping.ImportPlacements.Add("0");
-            using (var manager = importer(document, mapping))
-            {
-                Assert.True(manager.initialize());
-                Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, manager.processModelGeneration(out string message));
-            }
+            import(document, beamMapping(concrete));
 
             var axis = AxisFactory.CollectAxes(document).Single().Item1;
             Assert.Equal(source.id, axis.id);
@@ -140,6 +152,64 @@ namespace BrareRio.Tests
             var grids = new FilteredElementCollector(document).OfClass(typeof(Grid)).Cast<Grid>().Select(g => g.Name).ToList();
             Assert.Single(grids, name => name.EndsWith("-0"));
             Assert.DoesNotContain(grids, name => name.EndsWith("-1"));
+        }
+
+        /// <summary>The host's part: the add-in's family templates beside it (data\model), the adaptive
+        /// generic model and the adaptive profile with its reference planes and its section view along
+        /// X. Returns their folder.</summary>
+        static string installModelTemplates()
+        {
+            var folder = Path.Combine(Path.GetDirectoryName(typeof(InfraExtension).Assembly.Location), "data" + "\\" + "model");
+            Directory.CreateDirectory(folder);
+            var options = new SaveAsOptions { OverwriteExistingFile = true };
+            new Document { IsFamilyDocument = true }.SaveAs(Path.Combine(folder, "Metric_Generic_Model_Adaptive.rft"), options);
+            var profile = new Document { IsFamilyDocument = true };
+            void plane(string name, XYZ a, XYZ b) => profile.FamilyCreate.NewReferencePlane(XYZ.Zero, a, b, null).Name = name;
+            plane("BrareRio_XZ", XYZ.BasisX, XYZ.BasisZ);
+            plane("BrareRio_YZ", XYZ.BasisY, XYZ.BasisZ);
+            plane("BrareRio_XY", XYZ.BasisX, XYZ.BasisY);
+            var across = new BoundingBoxXYZ { Transform = new Transform(Transform.Identity) { BasisX = XYZ.BasisY, BasisY = XYZ.BasisZ, BasisZ = XYZ.BasisX } };
+            var sectionType = new FilteredElementCollector(profile).OfClass(typeof(ViewFamilyType)).Cast<ViewFamilyType>().First(t => t.ViewFamily == ViewFamily.Section);
+            ViewSection.CreateSection(profile, sectionType.Id, across).Name = "BrareRio_YZ";
+            profile.SaveAs(Path.Combine(folder, "Metric_Generic_Model_Adaptive_Profile.rft"), options);
+            return folder;
+        }
+
+        [Fact]
+        public void TheOtherModesImportTheBeamAsItsWireFrameOrAsAnAdaptiveFamilyPlaced()
+        {
+            exportModel("Concrete");
+
+            var wire = newDocument("WireFrame");
+            import(wire, beamMapping(material(wire, "Concrete")), CabdModel.ModelImportMode.WireFrame);
+            var beam = new FilteredElementCollector(wire).OfClass(typeof(DirectShape)).Cast<DirectShape>()
+                .Single(ds => ds.Category.Id.IntegerValue == (int)BuiltInCategory.OST_StructuralFraming);
+            var curves = beam.get_Geometry(new Options()).Cast<Curve>().ToList();
+            // The beam's axis, then the outline of each section, four lines across the axis.
+            Assert.True(curves[0].GetEndPoint(0).IsAlmostEqualTo(XYZ.Zero) && curves[0].GetEndPoint(1).IsAlmostEqualTo(new XYZ(c_length, 0, 0)));
+            var outlines = curves.Skip(1).ToList();
+            Assert.All(outlines, c => Assert.Equal(c.GetEndPoint(0).X, c.GetEndPoint(1).X, 9));
+            Assert.Equal(2 * (c_width + c_height), outlines.Take(4).Sum(c => c.Length), 9);
+
+            var models = installModelTemplates();
+            try
+            {
+                var parametric = newDocument("Parametric");
+                // The host's part: the document is the active one, whose working folder the families are written to.
+                new Autodesk.Revit.UI.UIApplication(m_app) { ActiveUIDocument = new Autodesk.Revit.UI.UIDocument(parametric) };
+                import(parametric, beamMapping(material(parametric, "Concrete")), CabdModel.ModelImportMode.ParametricModel);
+
+                // The family of the beam (structural line 1), its solid form through the beam's sections.
+                var family = new FilteredElementCollector(parametric).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Single().Symbol.Family;
+                Assert.EndsWith("-1", family.Name);
+                var form = new FilteredElementCollector(parametric.EditFamily(family)).OfClass(typeof(Form)).Cast<Form>().Single();
+                Assert.True(form.IsSolid);
+                Assert.Equal(outlines.Count / 4, form.ProfileCount);
+            }
+            finally
+            {
+                Directory.Delete(models, true);
+            }
         }
 
         static string newLogLines(Action action)

@@ -1,6 +1,6 @@
 // Stand-in for the Revit API: the host application's database side, with its open documents. A new
-// family document needs its template file to exist; nothing is read from it; it has a 3D view,
-// the active one, as the template gives.
+// family document needs its template file to exist; nothing is read from the file, but a template
+// saved in this process gives it its elements; it has a 3D view, the active one, as the template gives.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -52,6 +52,9 @@ namespace Autodesk.Revit.ApplicationServices
             var document = open(new Document { IsFamilyDocument = true });
             // The template's 3D view, the active one.
             document.ActiveView = View3D.CreateIsometric(document, document.elements.OfType<ViewFamilyType>().First(t => t.ViewFamily == ViewFamily.ThreeDimensional).Id);
+            // A template saved in this process gives the new document its elements (its types are the new document's).
+            foreach (var element in Document.saved(Path.GetFullPath(templateFileName))?.elements.Where(e => !(e is ElementType)) ?? Enumerable.Empty<Element>())
+                document.add(element.copy());
             return document;
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Autodesk.Revit.DB;
@@ -13,12 +14,27 @@ namespace BrareRio.Analysis.Import
   public static class CabdModel
   {
     /// <summary>
+    /// How the import brings the structural elements in: as direct shapes of their solids, as the
+    /// wire frame of their axes and section outlines, or as a parametric model of adaptive
+    /// components.
+    /// </summary>
+    public enum ModelImportMode
+    {
+      DirectShapes,
+      WireFrame,
+      ParametricModel
+    }
+
+    /// <summary>
     /// What the import of an analysis model reads: its source file (an analysis database or a
-    /// bridge geometry file). The dialogs bind to it, so a change is notified.
+    /// bridge geometry file), the mode it builds the elements in and the cross section mode of the
+    /// parametric model. The dialogs bind to it, so a change is notified.
     /// </summary>
     public class ImportOptions : INotifyPropertyChanged
     {
       private string m_sourceFile;
+      private ModelImportMode m_mode;
+      private ParametricCrossSectionMode m_crossSectionMode;
 
       public ImportOptions()
       {
@@ -28,6 +44,8 @@ namespace BrareRio.Analysis.Import
       public ImportOptions(ImportOptions other)
       {
         m_sourceFile = other.SourceFile;
+        m_mode = other.Mode;
+        m_crossSectionMode = other.CrossSectionMode;
       }
 
       public string SourceFile
@@ -39,6 +57,53 @@ namespace BrareRio.Analysis.Import
           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SourceFile)));
         }
       }
+
+      public ModelImportMode Mode
+      {
+        get { return m_mode; }
+        set
+        {
+          m_mode = value;
+          // Every mode's radio button follows.
+          PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
+        }
+      }
+
+      /// <summary>
+      /// The dialog's radio buttons, one for each mode: checking one chooses its mode.
+      /// </summary>
+      public bool ImportDirectShapes
+      {
+        get { return m_mode == ModelImportMode.DirectShapes; }
+        set { if (value) Mode = ModelImportMode.DirectShapes; }
+      }
+
+      public bool ImportWireFrame
+      {
+        get { return m_mode == ModelImportMode.WireFrame; }
+        set { if (value) Mode = ModelImportMode.WireFrame; }
+      }
+
+      public bool ImportParametricModel
+      {
+        get { return m_mode == ModelImportMode.ParametricModel; }
+        set { if (value) Mode = ModelImportMode.ParametricModel; }
+      }
+
+      public ParametricCrossSectionMode CrossSectionMode
+      {
+        get { return m_crossSectionMode; }
+        set
+        {
+          m_crossSectionMode = value;
+          PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CrossSectionMode)));
+        }
+      }
+
+      /// <summary>
+      /// The cross section modes the dialog offers.
+      /// </summary>
+      public Array CrossSectionModes => Enum.GetValues(typeof(ParametricCrossSectionMode));
 
       public event PropertyChangedEventHandler PropertyChanged;
     }

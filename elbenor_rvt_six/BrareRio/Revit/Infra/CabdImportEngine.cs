@@ -16,11 +16,13 @@ namespace BrareRio.Revit.Infra
 {
     /// <summary>
     /// Builds the structural model of an analysis database in the document: each axis that carries
-    /// structural lines, with its placements, and each structural line as a solid along its axis in
-    /// the category and material the mapping gives its element type and material. The records read
-    /// are those CabdExportEngine writes: sections (their outer and inner polygons), nodes (stations)
-    /// and structural lines (their definition and element type), and the axes as CdbAxisReader
-    /// reads them. An element without a mapping is skipped and the log says so.
+    /// structural lines, with its placements, and each structural line in the mode the options
+    /// give: a direct shape of its solid (or of its wire frame) along its axis in the category and
+    /// material the mapping gives its element type and material, or an adaptive family placed in
+    /// the document. The records read are those CabdExportEngine writes: sections (their outer and
+    /// inner polygons), nodes (stations) and structural lines (their definition and element type),
+    /// and the axes as CdbAxisReader reads them. An element without a mapping is skipped and the
+    /// log says so.
     /// </summary>
     internal class CabdImportEngine : TaskReporter
     {
@@ -39,6 +41,7 @@ namespace BrareRio.Revit.Infra
         private static readonly Regex s_polygon = new Regex(@"POLY\s+\w+\s+MNO\s+(\d+)");
         private static readonly Regex s_vertex = new Regex(@"VERT\s+'[^']*'\s+Y\s+(\S+)\s+Z\s+(\S+)");
 
+        private readonly Autodesk.Revit.ApplicationServices.Application m_app;
         private readonly Document m_document;
         private readonly CabdModel.ImportOptions m_options;
         private readonly CabdModel.MappingSet m_mapping;
@@ -49,10 +52,12 @@ namespace BrareRio.Revit.Infra
         private readonly Dictionary<string, CdbAxisReader.AxisSourceData> m_axisSources = new Dictionary<string, CdbAxisReader.AxisSourceData>();
         private readonly List<Tuple<StructuralAxis, brarerio.model.bridge.Axis>> m_axes = new List<Tuple<StructuralAxis, brarerio.model.bridge.Axis>>();
         private readonly Dictionary<StructuralAxis, List<Tuple<StructuralCurve, List<GeometryObject>>>> m_geometry = new Dictionary<StructuralAxis, List<Tuple<StructuralCurve, List<GeometryObject>>>>();
+        private readonly Dictionary<StructuralAxis, List<string>> m_families = new Dictionary<StructuralAxis, List<string>>();
         private readonly Dictionary<int, string> m_guids = new Dictionary<int, string>();
 
-        public CabdImportEngine(Document document, CabdModel.ImportOptions options, CabdModel.MappingSet mapping)
+        public CabdImportEngine(Autodesk.Revit.ApplicationServices.Application app, Document document, CabdModel.ImportOptions options, CabdModel.MappingSet mapping)
         {
+            m_app = app;
             m_document = document;
             m_options = options;
             m_mapping = mapping;
@@ -145,8 +150,9 @@ namespace BrareRio.Revit.Infra
         }
 
         /// <summary>
-        /// The solids of the structural elements of each axis. An axis whose curve cannot be
-        /// defined is left out.
+        /// The geometry of the structural elements of each axis in the chosen mode: their solids,
+        /// their wire frames, or the adaptive families written for them (one for each element, in
+        /// the chosen cross section mode). An axis whose curve cannot be defined is left out.
         /// </summary>
         public bool generateGeometry()
         {
@@ -159,10 +165,25 @@ namespace BrareRio.Revit.Infra
                     Log?.log(TaskType.GenerateGeometry, $"Axis {axis.Id} has no valid curve", ProcessLogger.Level.Error);
                     continue;
                 }
-                var options = axis.Elements.Select(cv => new SolidOptions(new ElementId(cv.MaterialId), ElementId.InvalidElementId)).ToList();
-                var geometry = axis.createSolidGeometry(options) ?? new List<Tuple<StructuralCurve, List<GeometryObject>>>();
+                if (m_options.Mode == CabdModel.ModelImportMode.ParametricModel)
+                {
+                    var parametric = axis.Elements.Select(cv => new CabdModel.ParametricModelImportOptions
+                    {
+                        CrossSectionMode = m_options.CrossSectionMode,
+                        Material = m_document.getElement<Material>(new ElementId(cv.MaterialId))
+                    }).ToList();
+                    m_families[axis] = axis.createAdaptiveGeometry(m_app, parametric, abort: () => Abort) ?? new List<string>();
+                    Log?.log(TaskType.GenerateGeometry, $"{m_families[axis].Count} adaptive families written for axis {axis.Id}");
+                    continue;
+                }
+                List<Tuple<StructuralCurve, List<GeometryObject>>> geometry;
+                if (m_options.Mode == CabdModel.ModelImportMode.WireFrame)
+                    geometry = axis.Elements.Zip(axis.createWireFrameGeometry() ?? new List<List<GeometryObject>>(), Tuple.Create).ToList();
+                else
+                    geometry = axis.createSolidGeometry(axis.Elements.Select(cv => new SolidOptions(new ElementId(cv.MaterialId), ElementId.InvalidElementId)).ToList())
+                        ?? new List<Tuple<StructuralCurve, List<GeometryObject>>>();
                 foreach (var cv in axis.Elements.Where(cv => geometry.All(g => g.Item1 != cv)))
-                    Log?.log(TaskType.GenerateGeometry, $"Element {cv.Id} skipped: no solid can be made", ProcessLogger.Level.Warning);
+                    Log?.log(TaskType.GenerateGeometry, $"Element {cv.Id} skipped: no geometry can be made", ProcessLogger.Level.Warning);
                 m_geometry[axis] = geometry;
             }
             updateProgress(TaskType.GenerateGeometry, 100);
@@ -171,11 +192,12 @@ namespace BrareRio.Revit.Infra
 
         /// <summary>
         /// Creates each axis with its chosen placements, and each structural element as a direct
-        /// shape of its mapped category holding its solids and its sections.
+        /// shape of its mapped category holding its solids (or wire frame) and its sections, or as
+        /// an instance of its adaptive family, as the component generation places its families.
         /// </summary>
         public bool createElements()
         {
-            foreach (var item in m_axes.Where(it => m_geometry.ContainsKey(it.Item1)))
+            foreach (var item in m_axes.Where(it => m_geometry.ContainsKey(it.Item1) || m_families.ContainsKey(it.Item1)))
             {
                 if (Abort)
                     return false;
@@ -187,6 +209,14 @@ namespace BrareRio.Revit.Infra
                 axis.createPlacements(m_document, importItems: m_mapping.ImportPlacements);
                 Log?.log(TaskType.CreateElements, $"Axis {name} created");
 
+                if (m_families.TryGetValue(axis, out var families))
+                {
+                    // Each family written is loaded and placed, as the component generation places its own.
+                    foreach (string family in families)
+                        if (InfraExtension.createParametricAdaptiveComponent(m_document, family) != null)
+                            Log?.log(TaskType.CreateElements, $"Adaptive family {Path.GetFileNameWithoutExtension(family)} placed on axis {name}");
+                    continue;
+                }
                 foreach (var element in m_geometry[axis])
                 {
                     var cv = element.Item1;

@@ -27,7 +27,7 @@ namespace BrareRio.Revit.Infra
             m_tasks = definePendingTasks();
             // The axis and placement code works on the application's document.
             Application.Instance.RevitDocument = m_revitDocument;
-            m_engine = new CabdImportEngine(m_revitDocument, m_options, m_mapping) { Log = m_Logger };
+            m_engine = new CabdImportEngine(m_app, m_revitDocument, m_options, m_mapping) { Log = m_Logger };
 
             IsInitialized = true;
             return IsInitialized;
