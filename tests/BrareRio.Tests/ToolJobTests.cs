@@ -202,26 +202,29 @@ namespace BrareRio.Tests
             var report = File.ReadAllText(Path.Combine(dir, "Bridge_3D-View.dat"));
             Assert.Contains("Category: Lines", report);
             Assert.Contains("Curve Geometry: EndPoint(0) -> X=0.0000,Y=0.0000,Z=0.0000, EndPoint(1) -> X=10.0000,Y=0.0000,Z=0.0000", report);
-            Assert.Contains("Solid[0]:\nVolume=4, SurfaceArea=16", report.Replace("\r", ""));
+            Assert.Contains("Solid[0]:\nVolume=4, SurfaceArea=16, Centroid=(1.000000000, 1.000000000, 0.500000000)", report.Replace("\r", ""));
+            // The box's 12 edges, each once.
+            Assert.Equal(12, System.Text.RegularExpressions.Regex.Matches(report, @"\n Edge\[").Count);
             Assert.Contains("Report created for 2 elements", report);
         }
 
         [Fact]
-        public void Measure3DShowsTheDistanceOfTwoPointsInTheDocumentUnits()
+        public void Measure3DShowsTheSegmentsOfAChainOfPointsPickedOnElementsAndTheirTotal()
         {
             var app = host(new Document());
-            app.ActiveUIDocument.Selection.SetPoints(new[] { p(1, 1, 1), p(4, 5, 13) });
+            var lines = geometry<Line>(shape(app.ActiveUIDocument.Document, new[] { Line.CreateBound(p(0, 0, 0), p(3, 4, 12)), Line.CreateBound(p(3, 4, 12), p(5, 7, 18)) }));
+            app.ActiveUIDocument.Selection.SetReferences(new[] { lines[0].GetEndPointReference(0), lines[0].GetEndPointReference(1), lines[1].GetEndPointReference(1) });
 
             var shown = console(() => Assert.Equal(Result.Succeeded, execute(new BrareRio.Revit.Infra.Tools.Measure3D(), app)));
 
-            Assert.Contains("Measure 3D: Length: " + (13 * 0.3048).ToString("0.000") + " m", shown);
+            string m(double feet) => (feet * 0.3048).ToString("0.000") + " m";
+            Assert.Contains("Measure 3D: Chain:\n1: " + m(13) + "\n2: " + m(7) + "\nTotal length: " + m(20), shown.Replace("\r", ""));
         }
 
         [Fact]
         public void GeometryToolsStopOnAMissingPickOrTheWrongDocument()
         {
             var app = host(new Document());
-            app.ActiveUIDocument.Selection.SetPoints(new[] { p(1, 1, 1) });
             Assert.Equal(string.Empty, console(() => Assert.Equal(Result.Cancelled, execute(new BrareRio.Revit.Infra.Tools.Measure3D(), app))));
 
             Assert.Equal(Result.Failed, run(new EditDirectShapeCmd(), app, out var message));
