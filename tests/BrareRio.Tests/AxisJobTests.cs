@@ -362,9 +362,7 @@ namespace BrareRio.Tests
         public void TheAxisCurveEditorWritesTheCurveBackWhenTheProjectViewIsActivatedAgain()
         {
             var doc = new Document();
-            var templates = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "axis_job_templates")).FullName;
-            File.WriteAllText(Path.Combine(templates, "Metric Generic Model.rft"), "");
-            doc.Application.FamilyTemplatePath = templates;
+            GirderJobHelpers.withTemplates(doc);
             var axis = axisElement(doc, InfraCurveFactory.ToAxisDefinition(new System.Collections.Generic.List<XYZ> { XYZ.Zero, new XYZ(50, 10, 0), new XYZ(100, 0, 2) }, null, doc));
             var project = TestHost.show(doc);
             project.ActiveUIDocument.Selection.SetElementIds(new[] { axis.Id });
