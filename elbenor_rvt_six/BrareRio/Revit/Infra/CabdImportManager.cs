@@ -25,8 +25,6 @@ namespace BrareRio.Revit.Infra
         public override bool initialize()
         {
             m_tasks = definePendingTasks();
-            // The axis and placement code works on the application's document.
-            Application.Instance.RevitDocument = m_revitDocument;
             m_engine = new CabdImportEngine(m_app, m_revitDocument, m_options, m_mapping) { Log = m_Logger };
 
             IsInitialized = true;
