@@ -195,8 +195,6 @@ namespace BrareRio.Tests
             try
             {
                 var parametric = newDocument("Parametric");
-                // The host's part: the document is the active one, whose working folder the families are written to.
-                new Autodesk.Revit.UI.UIApplication(m_app) { ActiveUIDocument = new Autodesk.Revit.UI.UIDocument(parametric) };
                 import(parametric, beamMapping(material(parametric, "Concrete")), CabdModel.ModelImportMode.ParametricModel);
 
                 // The family of the beam (structural line 1), its solid form through the beam's sections.
