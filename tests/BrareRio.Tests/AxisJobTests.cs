@@ -252,13 +252,9 @@ namespace BrareRio.Tests
             }
         };
 
-        [Fact]
-        public void ADependentAxisFollowsItsMainAxis()
+        /// <summary>A dependent axis "D1" 5 ft to the left of the axis, stored on its element as AxisModeler.createDependentAxes stores it.</summary>
+        static DirectShape dependentAxisElement(Document doc, brarerio.model.bridge.Axis axis)
         {
-            var doc = new Document();
-            var axis = lineAndArc();
-            axisElement(doc, axis);
-            // A dependent axis 5 ft to the left, stored on its element as AxisModeler.createDependentAxes stores it.
             var definition = new DependentAxisDefinition
             {
                 Id = "D1",
@@ -270,8 +266,18 @@ namespace BrareRio.Tests
                 }
             };
             var element = InfraCurveFactory.computeDependentCurve(axis, constant(5), constant(0))
-                .createModelAsDirectShape(doc, AxisFactory.AxisCategory, BrareRio.Analysis.StructuralHelper.s_AppID, AxisFactory.DependentAxisGeoID, "A1-D1");
+                .createModelAsDirectShape(doc, AxisFactory.AxisCategory, BrareRio.Analysis.StructuralHelper.s_AppID, AxisFactory.DependentAxisGeoID, axis.uid + "-D1");
             new InfraElementDictionaryAccess(element).serializeToDictionary(AxisModeler.s_DependentAxisModelData, AxisModeler.serializeDependentAxis(definition));
+            return element;
+        }
+
+        [Fact]
+        public void ADependentAxisFollowsItsMainAxis()
+        {
+            var doc = new Document();
+            var axis = lineAndArc();
+            axisElement(doc, axis);
+            dependentAxisElement(doc, axis);
 
             // The main axis is moved 50 ft along Y: its dependent axis is found and rebuilt beside it.
             var moved = lineAndArc();
@@ -382,6 +388,26 @@ namespace BrareRio.Tests
             Assert.Same(doc, BrareRio.Application.Instance.RevitDocument);
             Assert.True(editor.IsValidObject);
             near(100, 0, 7, InfraCurveFactory.computeCurve(AxisModeler.readAxisData(axis).geometry).getEndPoint(1));
+        }
+
+        [LoadsFact("BrareRio.Revit.Infra.EditAxis")]
+        public void ADisconnectedAxisKeepsItsDependentAxisUnderItsNewUid()
+        {
+            var doc = new Document();
+            var axis = axisElement(doc, lineAndArc());
+            var dependent = dependentAxisElement(doc, lineAndArc());
+            var ui = TestHost.show(doc).ActiveUIDocument;
+            ui.Selection.SetReferences(new[] { new Reference(axis) });
+            string message = "";
+
+            Assert.Equal(Result.Succeeded, subExecute(new DisconnectAxis(), ui, ref message));
+
+            var disconnected = AxisModeler.readAxisData(axis);
+            Assert.NotEqual("A1", disconnected.uid);
+            var found = AxisComponentCreator.CollectDependentAxesElements(disconnected, doc).Single();
+            Assert.Equal("D1", found.Item1.DependentAxis.Id);
+            Assert.Equal(dependent.Id, found.Item2.Id);
+            Assert.Equal(disconnected.uid + "-D1", dependent.Name);
         }
     }
 }

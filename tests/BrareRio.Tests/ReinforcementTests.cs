@@ -13,23 +13,11 @@ namespace BrareRio.Tests
 {
     /// <summary>
     /// A test of the reinforcement library's generators. They read their settings from data classes
-    /// nested in the WPF dialogs, which load only where PresentationFramework does: elsewhere (under
-    /// Mono) the test is skipped.
+    /// nested in the WPF dialogs, which load only where PresentationFramework does.
     /// </summary>
-    public sealed class ReinforcementFactAttribute : FactAttribute
+    public sealed class ReinforcementFactAttribute : LoadsFactAttribute
     {
-        public ReinforcementFactAttribute()
-        {
-            try
-            {
-                var settings = typeof(ReinforcementHelper).Assembly.GetType("BrareRio.Revit.Reinforcement.Dialogs.ConfigRebarCreationWindow+ConfigRebarCreationItem", true);
-                System.Runtime.Serialization.FormatterServices.GetUninitializedObject(settings);
-            }
-            catch (Exception)
-            {
-                Skip = "The generators' settings are nested in WPF dialogs, and PresentationFramework does not load here.";
-            }
-        }
+        public ReinforcementFactAttribute() : base("BrareRio.Revit.Reinforcement.Dialogs.ConfigRebarCreationWindow+ConfigRebarCreationItem") { }
     }
 
     public class ReinforcementTests
