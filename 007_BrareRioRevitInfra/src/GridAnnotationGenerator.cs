@@ -190,7 +190,7 @@ namespace BrareRio.Revit.Infra
 
         private List<Grid> selectTargetItems()
         {
-            var filter = new ElementSelectionFilter<Autodesk.Revit.DB.Grid>();
+            var filter = new InfraExtension.GeneralElementSelectionFilter<Autodesk.Revit.DB.Grid>();
 
             IList<Reference> references;
             try

@@ -1270,7 +1270,7 @@ namespace BrareRio.Revit.Infra
         /// Class that filter selection to allow just one the given type of elements
         /// </summary>
         /// <typeparam name="T"></typeparam>
-        private class GeneralElementSelectionFilter<T> : ISelectionFilter where T : Element
+        internal class GeneralElementSelectionFilter<T> : ISelectionFilter where T : Element
         {
             /// <summary>
             /// Filter for Element of Type T
