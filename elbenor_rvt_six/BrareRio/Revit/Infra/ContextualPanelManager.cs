@@ -35,6 +35,7 @@ namespace BrareRio.Revit.Infra
         private static ContextualPanelManager s_instance;
 
         private UIControlledApplication m_application;
+        private RibbonPanel m_panel;
 
         public static ContextualPanelManager Instance => s_instance ?? (s_instance = new ContextualPanelManager());
 
@@ -45,6 +46,7 @@ namespace BrareRio.Revit.Infra
             if (m_application != null)
                 m_application.Idling -= onIdling;
             m_application = application;
+            m_panel = null;
             m_application.Idling += onIdling;
         }
 
@@ -66,18 +68,21 @@ namespace BrareRio.Revit.Infra
 
         private void onIdling(object sender, IdlingEventArgs args)
         {
-            // The panel exists once the ribbon is built, in whichever tab the start created.
-            var panel = ExternalApplicationBase.s_createdRibbonTabNames
-                .SelectMany(tab => tab == null ? m_application.GetRibbonPanels(Tab.AddIns) : m_application.GetRibbonPanels(tab))
-                .FirstOrDefault(p => p.Name == c_panelName);
-            if (panel == null)
+            // The panel exists once the ribbon is built, in whichever tab the start created; it is
+            // kept once found.
+            if (m_panel == null)
+                m_panel = ExternalApplicationBase.s_createdRibbonTabNames
+                    .SelectMany(tab => tab == null ? m_application.GetRibbonPanels(Tab.AddIns) : m_application.GetRibbonPanels(tab))
+                    .FirstOrDefault(p => p.Name == c_panelName);
+            if (m_panel == null)
                 return;
             var uiDocument = (sender as UIApplication)?.ActiveUIDocument;
             var selected = uiDocument == null ? new List<Element>()
                 : uiDocument.Selection.GetElementIds().Select(id => uiDocument.Document.GetElement(id)).ToList();
-            foreach (var item in panel.GetItems())
+            var items = m_panel.GetItems();
+            foreach (var item in items)
                 item.Visible = isShownFor(item.Name, selected);
-            panel.Visible = panel.GetItems().Any(item => item.Visible);
+            m_panel.Visible = items.Any(item => item.Visible);
         }
     }
 }
