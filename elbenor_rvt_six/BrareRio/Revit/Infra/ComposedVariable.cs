@@ -19,7 +19,6 @@ namespace BrareRio.Revit.Infra
     {
         private const string c_station = "s";
         private const double c_tol = 1.0e-4;
-        private static readonly Regex s_reference = new Regex(@"#([A-Za-z_]\w*)");
 
         private readonly List<Variable> m_variables;
         private readonly DisplayUnitType m_unit;
@@ -59,7 +58,7 @@ namespace BrareRio.Revit.Infra
             if (string.IsNullOrEmpty(formula))
                 return names;
 
-            foreach (Match match in s_reference.Matches(formula))
+            foreach (Match match in ScriptEvaluator<double, double>.s_reference.Matches(formula))
             {
                 if (match.Groups[1].Value != c_station)
                     names.Add(match.Groups[1].Value);

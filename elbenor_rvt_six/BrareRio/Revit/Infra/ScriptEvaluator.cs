@@ -16,7 +16,7 @@ namespace BrareRio.Revit.Infra
     /// </summary>
     public class ScriptEvaluator<TValue, TResult>
     {
-        private static readonly Regex s_reference = new Regex(@"#([A-Za-z_]\w*)");
+        internal static readonly Regex s_reference = new Regex(@"#([A-Za-z_]\w*)");
 
         private ScriptOptions m_options = ScriptOptions.Default.WithReferences(typeof(ScriptGlobals<TValue>).Assembly);
         private string m_script;
