@@ -10,7 +10,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         public static bool pointsAreClose(double station0, double station1, double tol)
         {
-            return System.Math.Abs(station0 - station1) <= tol;
+            return BrareRio.Utils.Math.isEqual(station0, station1, tol);
         }
 
         /// <summary>
