@@ -532,7 +532,7 @@ namespace BrareRio.Revit.Infra
       /// <param name="vertical">if true 
       /// will map normal, corresponding to revit XProj, as R=cross(denormalized derivatives,XProj)</param>
       /// <returns></returns>
-      public static Transform getDerivativesAtStation(Curve3d curve, double parameter, bool vertical = false)
+      public static Transform getDerivativesAtStation(this Curve3d curve, double parameter, bool vertical = false)
       {
          var frame = new Xform();
          

@@ -613,31 +613,6 @@ namespace BrareRio.Revit.Geometry
             other = 0;
             return curve.intersectWith(plane, ref station, ref other);
         }
-
-        /// <summary>
-        /// The frame of the curve at the station as a Revit transform: the tangent as BasisX, the
-        /// frame's y and z axes reversed as BasisY and BasisZ (so a frame whose z points down has
-        /// BasisZ up). vertical turns it about its origin until BasisZ is the global Z. Null
-        /// when the station lies outside the curve.
-        /// </summary>
-        public static Transform getDerivativesAtStation(this Curve3d curve, double station, bool vertical)
-        {
-            var frame = new Xform();
-            if (!curve.eval(station, frame))
-            {
-                return null;
-            }
-            var res = Transform.Identity;
-            res.Origin = frame.origin().ToXYZ();
-            res.BasisX = frame.x_axis().ToXYZ();
-            res.BasisY = -frame.y_axis().ToXYZ();
-            res.BasisZ = -frame.z_axis().ToXYZ();
-            if (vertical)
-            {
-                res = GeomFunc.matchTransformation(res.BasisZ, XYZ.BasisZ, res.Origin).Multiply(res);
-            }
-            return res;
-        }
         #endregion
 
         #region Reinforcement curves
