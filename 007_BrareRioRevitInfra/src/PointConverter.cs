@@ -11,10 +11,10 @@ namespace BrareRio.Revit.Infra
         /// same.
         /// </summary>
         public static XYZ ToXYZ(brarerio.model.geometry.Point3d pt) => new XYZ(pt.x, pt.y, pt.z);
-        public static XYZ ToXYZ(BrareRio.Geometry.Point3d pt) => new XYZ(pt.x(), pt.y(), pt.z());
-        public static XYZ ToXYZ(BrareRio.Geometry.Vector3d pt) => new XYZ(pt.x(), pt.y(), pt.z());
-        public static BrareRio.Geometry.Point3d ToPoint(XYZ pt) => new BrareRio.Geometry.Point3d(pt.X, pt.Y, pt.Z);
-        public static BrareRio.Geometry.Vector3d ToVector(XYZ pt) => new BrareRio.Geometry.Vector3d(pt.X, pt.Y, pt.Z);
+        public static XYZ ToXYZ(this BrareRio.Geometry.Point3d pt) => new XYZ(pt.x(), pt.y(), pt.z());
+        public static XYZ ToXYZ(this BrareRio.Geometry.Vector3d pt) => new XYZ(pt.x(), pt.y(), pt.z());
+        public static BrareRio.Geometry.Point3d ToPoint(this XYZ pt) => new BrareRio.Geometry.Point3d(pt.X, pt.Y, pt.Z);
+        public static BrareRio.Geometry.Vector3d ToVector(this XYZ pt) => new BrareRio.Geometry.Vector3d(pt.X, pt.Y, pt.Z);
         public static brarerio.model.geometry.Point3d ToModelPoint(XYZ pt) => new brarerio.model.geometry.Point3d() { x = pt.X, y = pt.Y, z = pt.Z };
         /// <summary>
         /// Maps a model point through the transform as a point, so translation applies.

@@ -570,28 +570,8 @@ namespace BrareRio.Revit.Geometry
         #endregion
 
         #region The geometry kernel's values
-        // Conversions between Revit values and the kernel's, and the out-parameter forms of the
-        // kernel's curve queries.
-
-        public static Point3d ToPoint(this XYZ pt)
-        {
-            return new Point3d(pt.X, pt.Y, pt.Z);
-        }
-
-        public static Vector3d ToVector(this XYZ v)
-        {
-            return new Vector3d(v.X, v.Y, v.Z);
-        }
-
-        public static XYZ ToXYZ(this Point3d pt)
-        {
-            return new XYZ(pt.x(), pt.y(), pt.z());
-        }
-
-        public static XYZ ToXYZ(this Vector3d v)
-        {
-            return new XYZ(v.x(), v.y(), v.z());
-        }
+        // The out-parameter forms of the kernel's curve queries (PointConverter converts between
+        // Revit values and the kernel's).
 
         /// <summary>
         /// The station of the curve point nearest pt and its distance; false when there is none.
