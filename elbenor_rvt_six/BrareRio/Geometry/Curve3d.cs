@@ -515,11 +515,14 @@ namespace BrareRio.Geometry
             };
             var stations = getPolygonStations(dom.start(), dom.end(), 1e-3 * Math.Max(1.0, dom.length() / 100));
             int best = 0;
+            double bestDist = distSq(stations[0]);
             for (int i = 1; i < stations.Count; ++i)
             {
-                if (distSq(stations[i]) < distSq(stations[best]))
+                var di = distSq(stations[i]);
+                if (di < bestDist)
                 {
                     best = i;
+                    bestDist = di;
                 }
             }
             var lo = stations[Math.Max(best - 1, 0)];
@@ -556,9 +559,12 @@ namespace BrareRio.Geometry
             Func<double, double> f = t => plane.signedDistanceTo(pointAt(t));
             var stations = getPolygonStations(dom.start(), dom.end(), 1e-3 * Math.Max(1.0, dom.length() / 100));
             var roots = new List<double>();
+            double fb = 0;
             for (int i = 0; i + 1 < stations.Count; ++i)
             {
-                double a = stations[i], b = stations[i + 1], fa = f(a), fb = f(b);
+                // The end of one chord is the start of the next: its distance is carried over.
+                double a = stations[i], b = stations[i + 1], fa = i == 0 ? f(a) : fb;
+                fb = f(b);
                 if (fa == 0)
                 {
                     roots.Add(a);
