@@ -197,7 +197,15 @@ namespace BrareRio.Geometry
         /// </summary>
         internal void evalRaw(double t, Point3d pt, Vector3d deriv)
         {
-            var dom = domain();
+            evalRaw(domain(), t, pt, deriv);
+        }
+
+        /// <summary>
+        /// The same on the domain dom: the curve's domain, or its natural domain for a station
+        /// read before the trimming.
+        /// </summary>
+        private void evalRaw(Interval dom, double t, Point3d pt, Vector3d deriv)
+        {
             var end = t < dom.start() ? dom.start() : t > dom.end() ? dom.end() : t;
             evaluate(m_reversed ? m_reverseSum - end : end, pt, deriv);
             if (m_reversed)
@@ -269,9 +277,7 @@ namespace BrareRio.Geometry
         {
             if (mode == EvaluationMode.UntrimmedStation && m_trim != null && !m_trim.contains(t))
             {
-                var whole = duplicate();
-                whole.m_trim = null;
-                whole.evalRaw(t, pt, deriv);
+                evalRaw(naturalDomain(), t, pt, deriv);
                 return;
             }
             evalRaw(t, pt, deriv);
