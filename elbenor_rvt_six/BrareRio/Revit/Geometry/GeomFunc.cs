@@ -231,9 +231,12 @@ namespace BrareRio.Revit.Geometry
             }
             var steps = Math.Max(1, nSeg);
             var chords = new List<double>() { 0.0 };
+            var prev = curve.evaluate(0.0);
             for (int i = 1; i <= steps; ++i)
             {
-                chords.Add(chords.Last() + curve.evaluate((double)i / steps).DistanceTo(curve.evaluate((double)(i - 1) / steps)));
+                var pt = curve.evaluate((double)i / steps);
+                chords.Add(chords.Last() + pt.DistanceTo(prev));
+                prev = pt;
             }
             return dists.Select(d => curve.evaluate(parameterAtLength(chords, len > 0 ? d / len * chords.Last() : 0))).ToList();
         }
