@@ -232,12 +232,7 @@ namespace BrareRio.Revit.Geometry
         public static List<UV> projectPoints2Plane(IList<XYZ> pts, XYZ normal, out Transform toXY)
         {
             var plane = Plane.CreateByNormalAndOrigin(normal, pts.First());
-            var local = Transform.Identity;
-            local.Origin = plane.Origin;
-            local.BasisX = plane.XVec;
-            local.BasisY = plane.YVec;
-            local.BasisZ = plane.Normal;
-            toXY = local.Inverse;
+            toXY = toTransform(plane).Inverse;
             var tr = toXY;
             return pts.Select(pt => tr.OfPoint(pt)).Select(pt => new UV(pt.X, pt.Y)).ToList();
         }

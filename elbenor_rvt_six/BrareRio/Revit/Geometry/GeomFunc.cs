@@ -336,15 +336,7 @@ namespace BrareRio.Revit.Geometry
         public static List<UV> projectCurves2Plane(this IList<Curve> curves, out Transform tr)
         {
             var pts = curves.toPolyline();
-            var plane = Plane.CreateByNormalAndOrigin(GeometryHelper.calculateSurfaceNormal(pts), pts.First());
-            var local = Transform.Identity;
-            local.Origin = plane.Origin;
-            local.BasisX = plane.XVec;
-            local.BasisY = plane.YVec;
-            local.BasisZ = plane.Normal;
-            tr = local.Inverse;
-            var toLocal = tr;
-            return pts.Select(pt => toLocal.OfPoint(pt)).Select(pt => new UV(pt.X, pt.Y)).ToList();
+            return projectPoints2Plane(pts, GeometryHelper.calculateSurfaceNormal(pts), out tr);
         }
 
         /// <summary>
