@@ -159,28 +159,7 @@ namespace BrareRio.Revit.Geometry
         /// </summary>
         public static double getParameterAtDistance(Curve cv, double dist, double p0, double p1, double tol)
         {
-            if (dist <= 0)
-            {
-                return p0;
-            }
-            if (dist >= computeDistanceInCurve(cv, p0, p1, 100))
-            {
-                return p1;
-            }
-            double a = p0, b = p1;
-            while (b - a > tol)
-            {
-                var m = 0.5 * (a + b);
-                if (computeDistanceInCurve(cv, p0, m, 100) < dist)
-                {
-                    a = m;
-                }
-                else
-                {
-                    b = m;
-                }
-            }
-            return 0.5 * (a + b);
+            return getParameterAtDistance(RvtCurve.create(cv), dist, p0, p1, tol);
         }
 
         /// <summary>
