@@ -911,14 +911,7 @@ namespace BrareRio.Revit.Geometry
         /// </summary>
         public static BoundingBoxXYZ getOrientedBoundingBox(this IEnumerable<Curve> curves, Transform frame)
         {
-            var inverse = frame.Inverse;
-            var pts = curves.SelectMany(cv => cv.Tessellate()).Select(inverse.OfPoint).ToList();
-            return new BoundingBoxXYZ()
-            {
-                Transform = frame,
-                Min = new XYZ(pts.Min(pt => pt.X), pts.Min(pt => pt.Y), pts.Min(pt => pt.Z)),
-                Max = new XYZ(pts.Max(pt => pt.X), pts.Max(pt => pt.Y), pts.Max(pt => pt.Z))
-            };
+            return getOrientedBoundingBox(curves.SelectMany(cv => cv.Tessellate()), frame);
         }
 
         /// <summary>
