@@ -197,7 +197,15 @@ namespace BrareRio.Geometry
         /// </summary>
         internal void evalRaw(double t, Point3d pt, Vector3d deriv)
         {
-            var dom = domain();
+            evalRaw(domain(), t, pt, deriv);
+        }
+
+        /// <summary>
+        /// The same on the domain dom: the curve's domain, or its natural domain for a station
+        /// read before the trimming.
+        /// </summary>
+        private void evalRaw(Interval dom, double t, Point3d pt, Vector3d deriv)
+        {
             var end = t < dom.start() ? dom.start() : t > dom.end() ? dom.end() : t;
             evaluate(m_reversed ? m_reverseSum - end : end, pt, deriv);
             if (m_reversed)
@@ -269,9 +277,7 @@ namespace BrareRio.Geometry
         {
             if (mode == EvaluationMode.UntrimmedStation && m_trim != null && !m_trim.contains(t))
             {
-                var whole = duplicate();
-                whole.m_trim = null;
-                whole.evalRaw(t, pt, deriv);
+                evalRaw(naturalDomain(), t, pt, deriv);
                 return;
             }
             evalRaw(t, pt, deriv);
@@ -515,11 +521,14 @@ namespace BrareRio.Geometry
             };
             var stations = getPolygonStations(dom.start(), dom.end(), 1e-3 * Math.Max(1.0, dom.length() / 100));
             int best = 0;
+            double bestDist = distSq(stations[0]);
             for (int i = 1; i < stations.Count; ++i)
             {
-                if (distSq(stations[i]) < distSq(stations[best]))
+                var di = distSq(stations[i]);
+                if (di < bestDist)
                 {
                     best = i;
+                    bestDist = di;
                 }
             }
             var lo = stations[Math.Max(best - 1, 0)];
@@ -556,9 +565,12 @@ namespace BrareRio.Geometry
             Func<double, double> f = t => plane.signedDistanceTo(pointAt(t));
             var stations = getPolygonStations(dom.start(), dom.end(), 1e-3 * Math.Max(1.0, dom.length() / 100));
             var roots = new List<double>();
+            double fb = 0;
             for (int i = 0; i + 1 < stations.Count; ++i)
             {
-                double a = stations[i], b = stations[i + 1], fa = f(a), fb = f(b);
+                // The end of one chord is the start of the next: its distance is carried over.
+                double a = stations[i], b = stations[i + 1], fa = i == 0 ? f(a) : fb;
+                fb = f(b);
                 if (fa == 0)
                 {
                     roots.Add(a);

@@ -159,28 +159,7 @@ namespace BrareRio.Revit.Geometry
         /// </summary>
         public static double getParameterAtDistance(Curve cv, double dist, double p0, double p1, double tol)
         {
-            if (dist <= 0)
-            {
-                return p0;
-            }
-            if (dist >= computeDistanceInCurve(cv, p0, p1, 100))
-            {
-                return p1;
-            }
-            double a = p0, b = p1;
-            while (b - a > tol)
-            {
-                var m = 0.5 * (a + b);
-                if (computeDistanceInCurve(cv, p0, m, 100) < dist)
-                {
-                    a = m;
-                }
-                else
-                {
-                    b = m;
-                }
-            }
-            return 0.5 * (a + b);
+            return getParameterAtDistance(RvtCurve.create(cv), dist, p0, p1, tol);
         }
 
         /// <summary>
@@ -231,9 +210,12 @@ namespace BrareRio.Revit.Geometry
             }
             var steps = Math.Max(1, nSeg);
             var chords = new List<double>() { 0.0 };
+            var prev = curve.evaluate(0.0);
             for (int i = 1; i <= steps; ++i)
             {
-                chords.Add(chords.Last() + curve.evaluate((double)i / steps).DistanceTo(curve.evaluate((double)(i - 1) / steps)));
+                var pt = curve.evaluate((double)i / steps);
+                chords.Add(chords.Last() + pt.DistanceTo(prev));
+                prev = pt;
             }
             return dists.Select(d => curve.evaluate(parameterAtLength(chords, len > 0 ? d / len * chords.Last() : 0))).ToList();
         }
@@ -333,15 +315,7 @@ namespace BrareRio.Revit.Geometry
         public static List<UV> projectCurves2Plane(this IList<Curve> curves, out Transform tr)
         {
             var pts = curves.toPolyline();
-            var plane = Plane.CreateByNormalAndOrigin(GeometryHelper.calculateSurfaceNormal(pts), pts.First());
-            var local = Transform.Identity;
-            local.Origin = plane.Origin;
-            local.BasisX = plane.XVec;
-            local.BasisY = plane.YVec;
-            local.BasisZ = plane.Normal;
-            tr = local.Inverse;
-            var toLocal = tr;
-            return pts.Select(pt => toLocal.OfPoint(pt)).Select(pt => new UV(pt.X, pt.Y)).ToList();
+            return projectPoints2Plane(pts, GeometryHelper.calculateSurfaceNormal(pts), out tr);
         }
 
         /// <summary>
@@ -570,28 +544,8 @@ namespace BrareRio.Revit.Geometry
         #endregion
 
         #region The geometry kernel's values
-        // Conversions between Revit values and the kernel's, and the out-parameter forms of the
-        // kernel's curve queries.
-
-        public static Point3d ToPoint(this XYZ pt)
-        {
-            return new Point3d(pt.X, pt.Y, pt.Z);
-        }
-
-        public static Vector3d ToVector(this XYZ v)
-        {
-            return new Vector3d(v.X, v.Y, v.Z);
-        }
-
-        public static XYZ ToXYZ(this Point3d pt)
-        {
-            return new XYZ(pt.x(), pt.y(), pt.z());
-        }
-
-        public static XYZ ToXYZ(this Vector3d v)
-        {
-            return new XYZ(v.x(), v.y(), v.z());
-        }
+        // The out-parameter forms of the kernel's curve queries (PointConverter converts between
+        // Revit values and the kernel's).
 
         /// <summary>
         /// The station of the curve point nearest pt and its distance; false when there is none.
@@ -612,31 +566,6 @@ namespace BrareRio.Revit.Geometry
             station = 0;
             other = 0;
             return curve.intersectWith(plane, ref station, ref other);
-        }
-
-        /// <summary>
-        /// The frame of the curve at the station as a Revit transform: the tangent as BasisX, the
-        /// frame's y and z axes reversed as BasisY and BasisZ (so a frame whose z points down has
-        /// BasisZ up). vertical turns it about its origin until BasisZ is the global Z. Null
-        /// when the station lies outside the curve.
-        /// </summary>
-        public static Transform getDerivativesAtStation(this Curve3d curve, double station, bool vertical)
-        {
-            var frame = new Xform();
-            if (!curve.eval(station, frame))
-            {
-                return null;
-            }
-            var res = Transform.Identity;
-            res.Origin = frame.origin().ToXYZ();
-            res.BasisX = frame.x_axis().ToXYZ();
-            res.BasisY = -frame.y_axis().ToXYZ();
-            res.BasisZ = -frame.z_axis().ToXYZ();
-            if (vertical)
-            {
-                res = GeomFunc.matchTransformation(res.BasisZ, XYZ.BasisZ, res.Origin).Multiply(res);
-            }
-            return res;
         }
         #endregion
 
@@ -982,14 +911,7 @@ namespace BrareRio.Revit.Geometry
         /// </summary>
         public static BoundingBoxXYZ getOrientedBoundingBox(this IEnumerable<Curve> curves, Transform frame)
         {
-            var inverse = frame.Inverse;
-            var pts = curves.SelectMany(cv => cv.Tessellate()).Select(inverse.OfPoint).ToList();
-            return new BoundingBoxXYZ()
-            {
-                Transform = frame,
-                Min = new XYZ(pts.Min(pt => pt.X), pts.Min(pt => pt.Y), pts.Min(pt => pt.Z)),
-                Max = new XYZ(pts.Max(pt => pt.X), pts.Max(pt => pt.Y), pts.Max(pt => pt.Z))
-            };
+            return getOrientedBoundingBox(curves.SelectMany(cv => cv.Tessellate()), frame);
         }
 
         /// <summary>
