@@ -248,17 +248,8 @@ namespace BrareRio.Revit.Infra.Dialogs
         /// </summary>
         private static List<GeometryObject> polyline(List<XYZ> points)
         {
-            var lines = new List<GeometryObject>();
-            XYZ last = null;
-            foreach (var point in points)
-            {
-                if (last != null && last.DistanceTo(point) <= BrareRio.Revit.Geometry.GeomFunc.ShortCurveTolerance)
-                    continue;
-                if (last != null)
-                    lines.Add(Line.CreateBound(last, point));
-                last = point;
-            }
-            return lines;
+            var kept = BrareRio.Revit.Geometry.GeomFunc.preprocessAccordingRevitCurveTolerance(points, BrareRio.Revit.Geometry.GeomFunc.ShortCurveTolerance);
+            return new List<GeometryObject>(BrareRio.Revit.Geometry.GeomFunc.xyzSet2curveSet(kept));
         }
 
         protected static void setShape(DirectShape shape, List<GeometryObject> geometry)
