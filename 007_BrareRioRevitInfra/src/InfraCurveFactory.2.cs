@@ -473,7 +473,7 @@ namespace BrareRio.Revit.Infra
       }
 
       #region private
-      static List<PointInCurve> getPointsAtStastions(Curve3d curve, IEnumerable<double> parameters)
+      internal static List<PointInCurve> getPointsAtStastions(Curve3d curve, IEnumerable<double> parameters)
       {
          var ret = new List<PointInCurve>();
          foreach (var param in parameters)

@@ -30,7 +30,7 @@ namespace BrareRio.Revit.Infra.Dialogs
         /// <summary>
         /// The line drawn last, as station and point.
         /// </summary>
-        private List<Tuple<double, XYZ>> m_drawn = new List<Tuple<double, XYZ>>();
+        private List<InfraCurveFactory.PointInCurve> m_drawn = new List<InfraCurveFactory.PointInCurve>();
 
         private bool m_profile;
 
@@ -167,10 +167,10 @@ namespace BrareRio.Revit.Infra.Dialogs
         protected void drawAxis(BrareRio.Geometry.Curve3d curve, List<Placement> placements)
         {
             m_profile = m_data.ViewMode.HasFlag(ModelInteractionData.Mode.Elevation);
-            m_drawn = curve == null ? new List<Tuple<double, XYZ>>() : sample(curve).Select(it => Tuple.Create(it.Item1,
-                m_profile ? new XYZ(it.Item1, 0.0, it.Item2.Z)
-                : m_data.Mode3D ? it.Item2 : new XYZ(it.Item2.X, it.Item2.Y, 0.0))).ToList();
-            setShape(m_data.Host, polyline(m_drawn.Select(it => it.Item2).ToList()));
+            m_drawn = curve == null ? new List<InfraCurveFactory.PointInCurve>() : InfraCurveFactory.getPointsAtStastions(curve, stations(curve));
+            m_drawn.ForEach(it => it.Point = m_profile ? new XYZ(it.Station, 0.0, it.Point.Z)
+                : m_data.Mode3D ? it.Point : new XYZ(it.Point.X, it.Point.Y, 0.0));
+            setShape(m_data.Host, polyline(m_drawn.Select(it => it.Point).ToList()));
 
             var marks = new List<GeometryObject>();
             if (m_data.ViewMode.HasFlag(ModelInteractionData.Mode.Placements) && placements != null)
@@ -186,10 +186,9 @@ namespace BrareRio.Revit.Infra.Dialogs
         private void drawProfile(Variable variable, double scale)
         {
             m_profile = true;
-            var points = variable == null ? null : InfraCurveFactory.getPointsAtStastions(variable, scale);
-            m_drawn = points == null ? new List<Tuple<double, XYZ>>()
-                : points.Select(it => Tuple.Create(it.Station, new XYZ(it.Point.X, 0.0, it.Point.Y))).ToList();
-            setShape(m_data.Host, polyline(m_drawn.Select(it => it.Item2).ToList()));
+            m_drawn = variable == null ? new List<InfraCurveFactory.PointInCurve>() : InfraCurveFactory.getPointsAtStastions(variable, scale);
+            m_drawn.ForEach(it => it.Point = new XYZ(it.Point.X, 0.0, it.Point.Y));
+            setShape(m_data.Host, polyline(m_drawn.Select(it => it.Point).ToList()));
             setShape(m_data.AdditionalGeometry, new List<GeometryObject>());
             setShape(m_data.Annotations, new List<GeometryObject>());
             orientView(XYZ.BasisY);
@@ -216,9 +215,9 @@ namespace BrareRio.Revit.Infra.Dialogs
         {
             if (!m_drawn.Any())
                 return new List<GeometryObject>();
-            var point = m_drawn.OrderBy(it => Math.Abs(it.Item1 - station)).First().Item2;
-            var min = new XYZ(m_drawn.Min(it => it.Item2.X), m_drawn.Min(it => it.Item2.Y), m_drawn.Min(it => it.Item2.Z));
-            var max = new XYZ(m_drawn.Max(it => it.Item2.X), m_drawn.Max(it => it.Item2.Y), m_drawn.Max(it => it.Item2.Z));
+            var point = m_drawn.OrderBy(it => Math.Abs(it.Station - station)).First().Point;
+            var min = new XYZ(m_drawn.Min(it => it.Point.X), m_drawn.Min(it => it.Point.Y), m_drawn.Min(it => it.Point.Z));
+            var max = new XYZ(m_drawn.Max(it => it.Point.X), m_drawn.Max(it => it.Point.Y), m_drawn.Max(it => it.Point.Z));
             double size = Math.Max(min.DistanceTo(max) / 40.0, 1.0);
             var across = m_profile ? XYZ.BasisZ : XYZ.BasisY;
             var marks = polyline(new List<XYZ> { point - size * XYZ.BasisX, point + size * XYZ.BasisX });
@@ -226,21 +225,15 @@ namespace BrareRio.Revit.Infra.Dialogs
             return marks;
         }
 
-        private static List<Tuple<double, XYZ>> sample(BrareRio.Geometry.Curve3d curve)
+        /// <summary>
+        /// The stations drawn: c_samples + 1 evenly over the curve's domain, its ends included.
+        /// </summary>
+        private static IEnumerable<double> stations(BrareRio.Geometry.Curve3d curve)
         {
-            var samples = new List<Tuple<double, XYZ>>();
             var domain = curve.domain();
             double start = domain.minVal();
             double end = domain.maxVal();
-            for (int i = 0; i <= c_samples; i++)
-            {
-                double station = start + (end - start) * i / c_samples;
-                var point = new BrareRio.Geometry.Point3d();
-                var tangent = new BrareRio.Geometry.Vector3d();
-                if (curve.eval(station, point, tangent))
-                    samples.Add(Tuple.Create(station, new XYZ(point.x(), point.y(), point.z())));
-            }
-            return samples;
+            return Enumerable.Range(0, c_samples + 1).Select(i => start + (end - start) * i / c_samples);
         }
 
         /// <summary>
