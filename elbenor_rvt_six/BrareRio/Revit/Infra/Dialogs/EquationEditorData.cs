@@ -1,12 +1,9 @@
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
-
 namespace BrareRio.Revit.Infra.Dialogs
 {
   /// <summary>
   /// The equation edited in the equation editor and the result of its last check.
   /// </summary>
-  public class EquationEditorData : INotifyPropertyChanged
+  public class EquationEditorData : DataNotifyPropertyBase
   {
     /// <summary>
     /// NotValidated until a check has been run.
@@ -31,12 +28,6 @@ namespace BrareRio.Revit.Infra.Dialogs
     {
       get { return m_status; }
       set { m_status = value; OnPropertyChanged(); }
-    }
-
-    public event PropertyChangedEventHandler PropertyChanged;
-    protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-    {
-      PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
   }
 }

@@ -1,13 +1,10 @@
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
-
 namespace BrareRio.Revit.Infra.Dialogs
 {
   /// <summary>
   /// What every axis import dialog hands on to its reader: whether an existing axis may and shall
   /// be updated, and the coordinate system the imported points are given in.
   /// </summary>
-  public class ExternalAxisImportData : INotifyPropertyChanged
+  public class ExternalAxisImportData : DataNotifyPropertyBase
   {
     bool m_CanUpdate;
     public bool CanUpdate
@@ -28,12 +25,6 @@ namespace BrareRio.Revit.Infra.Dialogs
     {
       get { return m_SelectedPosition; }
       set { m_SelectedPosition = value; OnPropertyChanged(); }
-    }
-
-    public event PropertyChangedEventHandler PropertyChanged;
-    protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-    {
-      PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
   }
 }

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using brarerio.model.bridge;
 using BrareRio.Analysis.Import.Dialogs;
 using static BrareRio.Revit.Reinforcement.Dialogs.RebarLayoutProperties;
@@ -13,7 +11,7 @@ namespace BrareRio.Revit.Infra.Dialogs
   /// Stationing settings of the view, grid, elevation point and component creators: where items
   /// are placed along the axis and how they are oriented. RawData gives them as stationing.
   /// </summary>
-  public class IxViewCreatorData : INotifyPropertyChanged
+  public class IxViewCreatorData : DataNotifyPropertyBase
   {
     bool m_considerPlacements;
     bool m_considerEnvelope;
@@ -155,12 +153,6 @@ namespace BrareRio.Revit.Infra.Dialogs
         ApplyRotations = ApplyRotations,
         Orientation = OrientationMode
       };
-    }
-
-    public event PropertyChangedEventHandler PropertyChanged;
-    protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-    {
-      PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
   }
 }

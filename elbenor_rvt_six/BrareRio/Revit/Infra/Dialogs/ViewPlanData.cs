@@ -1,6 +1,4 @@
 using System.Collections.ObjectModel;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace BrareRio.Revit.Infra.Dialogs
 {
@@ -8,7 +6,7 @@ namespace BrareRio.Revit.Infra.Dialogs
   /// Settings of the plan view created for an axis: its view template and which annotations are
   /// created with it.
   /// </summary>
-  public class ViewPlanData : INotifyPropertyChanged
+  public class ViewPlanData : DataNotifyPropertyBase
   {
     ViewFamilyType m_selectedTemplate;
     bool m_stationDetails;
@@ -48,12 +46,6 @@ namespace BrareRio.Revit.Infra.Dialogs
     {
       get { return m_stationingIncrement; }
       set { m_stationingIncrement = value; OnPropertyChanged(); }
-    }
-
-    public event PropertyChangedEventHandler PropertyChanged;
-    protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-    {
-      PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
   }
 }
