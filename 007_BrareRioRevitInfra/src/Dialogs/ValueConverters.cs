@@ -83,7 +83,6 @@ namespace BrareRio.Revit.Infra.Dialogs
       if (value == null || !(value is T))
         return string.Empty;
 
-      T rawval = (T)value;
       string val = EnumNames.declaredName((Enum)value);
 
       // The label key is the enum type name plus the value's own (first declared) name, for
