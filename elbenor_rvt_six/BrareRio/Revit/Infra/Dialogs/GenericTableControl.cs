@@ -172,8 +172,9 @@ namespace BrareRio.Revit.Infra.Dialogs
 
         /// <summary>
         /// Pastes text with one row a line and tab-separated cells into the editable columns, in the
-        /// order shown, from the current row on; rows past the last one are added. A cell whose text
-        /// does not read as a value of its column is left as it is.
+        /// order shown, from the current row on; rows past the last one are added, or, when the table
+        /// lets no rows be added, the lines past it are dropped. A cell whose text does not read as a
+        /// value of its column is left as it is.
         /// </summary>
         protected virtual void Paste_OnExecuted(object sender, ExecutedRoutedEventArgs e)
         {
@@ -187,6 +188,8 @@ namespace BrareRio.Revit.Infra.Dialogs
             {
                 if (row >= m_data.Content.Count)
                 {
+                    if (!TableContent.CanUserAddRows)
+                        break;
                     var added = new T();
                     added.PropertyChanged += onRowChanged;
                     m_data.Content.Add(added);
