@@ -1,8 +1,3 @@
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Text;
-
 namespace BrareRio.DB
 {
     public partial class CdbErrorMessages
@@ -19,33 +14,24 @@ namespace BrareRio.DB
         /// </summary>
         public void readErrors(ICdb cdb)
         {
-            var kwls = new HashSet<int>();
-            cdb.getKeysForKwh(c_errorKwh, kwls);
-
             var error = new CdbErrorData();
-            foreach (int kwl in kwls.OrderBy(k => k))
+            CdbRawDataHelper.readRecords(cdb, c_errorKwh, (kwl, reader) =>
             {
-                byte[] data = CdbRawDataHelper.readRawDataFromCDB(cdb, c_errorKwh, kwl);
-                if (data == null)
-                    continue;
-                using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
+                error.m_level = reader.ReadInt32();
+                error.m_errorNum = reader.ReadInt32();
+                error.m_programName = reader.ReadString();
+                error.m_txt = reader.ReadString();
+                for (int count = reader.ReadInt32(); count > 0; count--)
                 {
-                    error.m_level = reader.ReadInt32();
-                    error.m_errorNum = reader.ReadInt32();
-                    error.m_programName = reader.ReadString();
-                    error.m_txt = reader.ReadString();
-                    for (int count = reader.ReadInt32(); count > 0; count--)
-                    {
-                        var elem = new CdbErrorData.ElemData();
-                        elem.m_type = reader.ReadInt32();
-                        elem.m_num = reader.ReadInt32();
-                        elem.m_GUID = reader.ReadString();
-                        error.m_elementList.Add(elem);
-                    }
+                    var elem = new CdbErrorData.ElemData();
+                    elem.m_type = reader.ReadInt32();
+                    elem.m_num = reader.ReadInt32();
+                    elem.m_GUID = reader.ReadString();
+                    error.m_elementList.Add(elem);
                 }
                 error.m_empty = false;
                 addError(ref error);
-            }
+            });
         }
     }
 }

@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
 namespace BrareRio.DB
 {
     public partial class CdbRawDataHelper
@@ -19,6 +25,24 @@ namespace BrareRio.DB
                     return null;
             }
             return data;
+        }
+
+        /// <summary>
+        /// Reads every record under the high key, in low-key order, each with a UTF-8 reader of its
+        /// bytes; a record that cannot be read is skipped.
+        /// </summary>
+        public static void readRecords(ICdb cdb, int kwh, Action<int, BinaryReader> read)
+        {
+            var kwls = new HashSet<int>();
+            cdb.getKeysForKwh(kwh, kwls);
+            foreach (int kwl in kwls.OrderBy(k => k))
+            {
+                byte[] data = readRawDataFromCDB(cdb, kwh, kwl);
+                if (data == null)
+                    continue;
+                using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
+                    read(kwl, reader);
+            }
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -75,14 +74,7 @@ namespace BrareRio.Analysis.Import
         return false;
 
       var model = new BridgeDataList();
-      var kwls = new HashSet<int>();
-      CdbSystem.getKeysForKwh(c_axisKwh, kwls);
-      foreach (int kwl in kwls.OrderBy(k => k))
-      {
-        byte[] data = CdbRawDataHelper.readRawDataFromCDB(CdbSystem, c_axisKwh, kwl);
-        if (data != null)
-          model.bridge_data.datalist.Add(readAxis(data));
-      }
+      CdbRawDataHelper.readRecords(CdbSystem, c_axisKwh, (kwl, reader) => model.bridge_data.datalist.Add(readAxis(reader)));
 
       Converter = SystemConverter.create(m_document, XYZ.BasisZ, CabdModel.getCoordinateSystem(m_document));
 
@@ -96,54 +88,51 @@ namespace BrareRio.Analysis.Import
       return true;
     }
 
-    internal static BridgeExtrusionData readAxis(byte[] data)
+    internal static BridgeExtrusionData readAxis(BinaryReader reader)
     {
       var axis = new BridgeExtrusionData();
-      using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
+      string readString() => Encoding.UTF8.GetString(reader.ReadBytes(reader.ReadInt32()));
+
+      reader.ReadInt32();
+      axis.uid = readString();
+      reader.ReadBytes(3 * sizeof(float));
+      axis.axis_curve.geometry.plan_view.station = reader.ReadSingle();
+      reader.ReadSingle();
+
+      // Each point's station is kept with its height as a point of the elevation view.
+      for (int count = reader.ReadInt32(); count > 0; count--)
       {
-        string readString() => Encoding.UTF8.GetString(reader.ReadBytes(reader.ReadInt32()));
+        var station = reader.ReadSingle();
+        axis.axis_curve.points.Add(new Point3d { x = reader.ReadSingle(), y = reader.ReadSingle(), z = reader.ReadSingle() });
+        axis.axis_curve.geometry.elevation_view.points.Add(new ElevationViewPoint { station = station, height = axis.axis_curve.points.Last().z });
+      }
 
-        reader.ReadInt32();
-        axis.uid = readString();
-        reader.ReadBytes(3 * sizeof(float));
-        axis.axis_curve.geometry.plan_view.station = reader.ReadSingle();
-        reader.ReadSingle();
+      for (int count = reader.ReadInt32(); count > 0; count--)
+      {
+        var placement = new brarerio.model.bridge.Placement { uid = readString(), id = readString(), station = reader.ReadSingle() };
+        placement.type = (brarerio.model.bridge.Type)reader.ReadInt32();
+        placement.layout_direction = reader.ReadSingle();
+        placement.local_xform.x = reader.ReadSingle();
+        placement.local_xform.y = reader.ReadSingle();
+        placement.local_xform.z = reader.ReadSingle();
+        axis.placements.Add(placement);
+      }
 
-        // Each point's station is kept with its height as a point of the elevation view.
-        for (int count = reader.ReadInt32(); count > 0; count--)
+      // Each point of a variable comes on its own; the points are gathered by the variable's name.
+      for (int count = reader.ReadInt32(); count > 0; count--)
+      {
+        string name = readString();
+        var point = new VariableProgression { station = reader.ReadSingle(), progression = (Progression)reader.ReadInt32() };
+        int unit = reader.ReadInt32();
+        point.value = reader.ReadSingle();
+        point.inclination = reader.ReadSingle();
+        var variable = axis.variables.FirstOrDefault(v => v.name == name);
+        if (variable == null)
         {
-          var station = reader.ReadSingle();
-          axis.axis_curve.points.Add(new Point3d { x = reader.ReadSingle(), y = reader.ReadSingle(), z = reader.ReadSingle() });
-          axis.axis_curve.geometry.elevation_view.points.Add(new ElevationViewPoint { station = station, height = axis.axis_curve.points.Last().z });
+          variable = new Variable { name = name, unit = unit };
+          axis.variables.Add(variable);
         }
-
-        for (int count = reader.ReadInt32(); count > 0; count--)
-        {
-          var placement = new brarerio.model.bridge.Placement { uid = readString(), id = readString(), station = reader.ReadSingle() };
-          placement.type = (brarerio.model.bridge.Type)reader.ReadInt32();
-          placement.layout_direction = reader.ReadSingle();
-          placement.local_xform.x = reader.ReadSingle();
-          placement.local_xform.y = reader.ReadSingle();
-          placement.local_xform.z = reader.ReadSingle();
-          axis.placements.Add(placement);
-        }
-
-        // Each point of a variable comes on its own; the points are gathered by the variable's name.
-        for (int count = reader.ReadInt32(); count > 0; count--)
-        {
-          string name = readString();
-          var point = new VariableProgression { station = reader.ReadSingle(), progression = (Progression)reader.ReadInt32() };
-          int unit = reader.ReadInt32();
-          point.value = reader.ReadSingle();
-          point.inclination = reader.ReadSingle();
-          var variable = axis.variables.FirstOrDefault(v => v.name == name);
-          if (variable == null)
-          {
-            variable = new Variable { name = name, unit = unit };
-            axis.variables.Add(variable);
-          }
-          variable.points.Add(point);
-        }
+        variable.points.Add(point);
       }
       return axis;
     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Autodesk.Revit.DB;
 using BrareRio.Analysis.Import.Dialogs;
 using BrareRio.DB;
@@ -103,18 +102,11 @@ namespace BrareRio.Analysis.Import
         if (cdb.open(sourceFile) != CdbError.NONE)
           return null;
 
-        var numbers = new HashSet<int>();
-        cdb.getKeysForKwh(kwh, numbers);
-        foreach (int number in numbers.OrderBy(n => n))
+        CdbRawDataHelper.readRecords(cdb, kwh, (number, reader) =>
         {
-          byte[] data = CdbRawDataHelper.readRawDataFromCDB(cdb, kwh, number);
-          if (data == null)
-            continue;
-          (string name, int? selected) row;
-          using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
-            row = readRow(reader);
+          (string name, int? selected) row = readRow(reader);
           table.Items.Add(new MappingItem(new MappingIdentifier(number, row.name), new HashSet<int>(targets), row.selected));
-        }
+        });
       }
       return table;
     }

@@ -304,16 +304,11 @@ namespace BrareRio.Analysis.Import
         public Dictionary<string, List<CdbPlacement>> getPlacements()
         {
             var placements = new Dictionary<string, List<CdbPlacement>>();
-            var kwls = new HashSet<int>();
-            m_cdb.getKeysForKwh(CadbExtractor.c_axisKwh, kwls);
-            foreach (int kwl in kwls.OrderBy(k => k))
+            CdbRawDataHelper.readRecords(m_cdb, CadbExtractor.c_axisKwh, (kwl, reader) =>
             {
-                byte[] data = CdbRawDataHelper.readRawDataFromCDB(m_cdb, CadbExtractor.c_axisKwh, kwl);
-                if (data == null)
-                    continue;
-                var axis = CadbExtractor.readAxis(data);
+                var axis = CadbExtractor.readAxis(reader);
                 placements[axis.uid] = axis.placements.Select(pl => new CdbPlacement { Id = pl.id, Station = pl.station }).ToList();
-            }
+            });
             return placements;
         }
 
@@ -360,15 +355,8 @@ namespace BrareRio.Analysis.Import
         /// </summary>
         private List<T> readRecords<T>(int kwh, System.Func<int, BinaryReader, T> read)
         {
-            var kwls = new HashSet<int>();
-            m_cdb.getKeysForKwh(kwh, kwls);
             var records = new List<T>();
-            foreach (int kwl in kwls.OrderBy(k => k))
-            {
-                T record = readRecord(kwh, kwl, reader => read(kwl, reader));
-                if (record != null)
-                    records.Add(record);
-            }
+            CdbRawDataHelper.readRecords(m_cdb, kwh, (kwl, reader) => records.Add(read(kwl, reader)));
             return records;
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using Autodesk.Revit.DB;
 using BrareRio.Analysis;
@@ -84,14 +83,14 @@ namespace BrareRio.Revit.Infra
                     Log?.log(TaskType.ProcessData, $"{InfraResources.Instance.Provider.GetString("SIX_ERROR_CDB_IMPORT_NO_SYSTEM_DATA_CDB")} {source}", ProcessLogger.Level.Error);
                     return false;
                 }
-                readRecords(cdb, CabdExportEngine.c_sectionKwh, (kwl, reader) =>
+                CdbRawDataHelper.readRecords(cdb, CabdExportEngine.c_sectionKwh, (kwl, reader) =>
                 {
                     int material = reader.ReadInt32();
                     reader.ReadString();
                     m_sections[kwl] = Tuple.Create(material, readPolygons(reader.ReadString()));
                 });
-                readRecords(cdb, CabdExportEngine.c_nodeKwh, (kwl, reader) => m_nodes[kwl] = Utils.Units.m2ft(reader.ReadDouble()));
-                readRecords(cdb, CabdExportEngine.c_structuralLineKwh, (kwl, reader) =>
+                CdbRawDataHelper.readRecords(cdb, CabdExportEngine.c_nodeKwh, (kwl, reader) => m_nodes[kwl] = Utils.Units.m2ft(reader.ReadDouble()));
+                CdbRawDataHelper.readRecords(cdb, CabdExportEngine.c_structuralLineKwh, (kwl, reader) =>
                 {
                     string guid = reader.ReadString();
                     reader.ReadInt32();
@@ -106,9 +105,9 @@ namespace BrareRio.Revit.Infra
                     int number(int group) => int.Parse(match.Groups[group].Value);
                     m_lines.Add(new StructuralLine { Id = kwl, Guid = guid, StartNode = number(2), EndNode = number(3), Axis = match.Groups[4].Value, Section = number(5), Type = type });
                 });
-                readRecords(cdb, CadbExtractor.c_axisKwh, (kwl, reader) =>
+                CdbRawDataHelper.readRecords(cdb, CadbExtractor.c_axisKwh, (kwl, reader) =>
                 {
-                    var axis = CadbExtractor.readAxis(((MemoryStream)reader.BaseStream).ToArray());
+                    var axis = CadbExtractor.readAxis(reader);
                     m_axisSources[axis.uid] = new CdbAxisReader.AxisSourceData { Id = axis.uid, Curve = axis.axis_curve, Placements = axis.placements, Variables = axis.variables };
                 });
             }
@@ -310,20 +309,6 @@ namespace BrareRio.Revit.Infra
                     current.Add(new UV(double.Parse(vertex.Groups[1].Value, CabdExportEngine.CulturalInfo), double.Parse(vertex.Groups[2].Value, CabdExportEngine.CulturalInfo)));
             }
             return polygons.Where(p => p.Count > 2).ToList();
-        }
-
-        private static void readRecords(ICdb cdb, int kwh, Action<int, BinaryReader> read)
-        {
-            var kwls = new HashSet<int>();
-            cdb.getKeysForKwh(kwh, kwls);
-            foreach (int kwl in kwls.OrderBy(k => k))
-            {
-                byte[] data = CdbRawDataHelper.readRawDataFromCDB(cdb, kwh, kwl);
-                if (data == null)
-                    continue;
-                using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
-                    read(kwl, reader);
-            }
         }
     }
 }
