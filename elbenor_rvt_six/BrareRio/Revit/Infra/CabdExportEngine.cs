@@ -53,7 +53,7 @@ namespace BrareRio.Revit.Infra
 
         public const int c_sectionKwh = 2;
         public const int c_systemInfoKwh = 10;
-        public const int c_structuralLineKwh = 21;
+        public const int c_structuralLineKwh = SystemCdb.c_structuralLineKwh;
         public const int c_nodeKwh = 23;
 
         private readonly CabdExportData m_data;
