@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 
@@ -37,11 +35,7 @@ namespace BrareRio.DBUtils
             if (!entity.IsValid())
                 entity = new Entity(schema);
             var map = entity.Get<IDictionary<string, string>>(c_field) ?? new Dictionary<string, string>();
-            using (var stream = new MemoryStream())
-            {
-                new BinaryFormatter().Serialize(stream, value);
-                map[key] = Convert.ToBase64String(stream.ToArray());
-            }
+            map[key] = SerializationHelper.serializeToBase64(value);
             entity.Set(c_field, map);
             m_element.SetEntity(entity);
         }
@@ -56,13 +50,7 @@ namespace BrareRio.DBUtils
             var map = readMap();
             if (map == null || !map.TryGetValue(key, out var text))
                 return false;
-            using (var stream = new MemoryStream(Convert.FromBase64String(text)))
-            {
-                if (!(new BinaryFormatter().Deserialize(stream) is T stored))
-                    return false;
-                value = stored;
-                return true;
-            }
+            return SerializationHelper.deserializeFromBase64(text, out value);
         }
 
         public void removeFromDictionary(string key)
