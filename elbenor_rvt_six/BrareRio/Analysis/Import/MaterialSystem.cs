@@ -5,6 +5,7 @@ using Autodesk.Revit.DB;
 using BrareRio.Analysis.Import.Dialogs;
 using BrareRio.DB;
 using BrareRio.DBUtils;
+using BrareRio.Revit;
 
 namespace BrareRio.Analysis.Import
 {
@@ -38,7 +39,7 @@ namespace BrareRio.Analysis.Import
     /// </summary>
     public List<Material> getStructuralMaterials()
     {
-      return new FilteredElementCollector(m_document).OfClass(typeof(Material)).Cast<Material>()
+      return m_document.collectElements<Material>()
         .Where(m => MaterialHelper.getMaterialProperties(m, out MaterialProperties properties))
         .OrderBy(m => m.Name).ToList();
     }
@@ -49,7 +50,7 @@ namespace BrareRio.Analysis.Import
     /// </summary>
     public ElementId getMatchingMaterial(Material source)
     {
-      var match = new FilteredElementCollector(m_document).OfClass(typeof(Material)).Cast<Material>().FirstOrDefault(m => m.Name == source.Name);
+      var match = Common.getElement<Material>(m_document, source.Name);
       if (match != null)
         return match.Id;
 
