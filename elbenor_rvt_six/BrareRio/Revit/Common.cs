@@ -93,8 +93,7 @@ namespace BrareRio.Revit
         /// </summary>
         public static string makeValidFileName(string name, string replacement)
         {
-            var invalid = System.IO.Path.GetInvalidFileNameChars();
-            return string.Concat(name.Select(c => invalid.Contains(c) ? replacement : c.ToString()));
+            return StringExtensions.makeValidFileName(name, replacement);
         }
 
         /// <summary>
