@@ -106,7 +106,7 @@ namespace BrareRio.Revit.ExtensionMethods
         /// </summary>
         public static XYZ center(this BoundingBoxXYZ box)
         {
-            return box.Transform.OfPoint((box.Min + box.Max) * 0.5);
+            return DBUtils.GeometryHelper.calculateBboxCG(box);
         }
 
         /// <summary>
@@ -120,10 +120,7 @@ namespace BrareRio.Revit.ExtensionMethods
 
         private static IEnumerable<XYZ> corners(BoundingBoxXYZ box)
         {
-            for (int i = 0; i < 8; ++i)
-            {
-                yield return box.Transform.OfPoint(new XYZ((i & 1) == 0 ? box.Min.X : box.Max.X, (i & 2) == 0 ? box.Min.Y : box.Max.Y, (i & 4) == 0 ? box.Min.Z : box.Max.Z));
-            }
+            return new DBUtils.BoundingBox(box).getCornerPoints(true);
         }
 
         /// <summary>
