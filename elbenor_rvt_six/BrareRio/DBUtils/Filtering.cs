@@ -22,7 +22,7 @@ namespace BrareRio.DBUtils
         /// </summary>
         public static ICollection<Element> getElementsInView(Document doc, View view)
         {
-            return new FilteredElementCollector(doc, view.Id).WhereElementIsNotElementType().ToElements();
+            return view.collectElements();
         }
     }
 }

@@ -85,7 +85,7 @@ namespace BrareRio.Revit
         /// </summary>
         public static List<Element> collectKeyScheduleElements(ViewSchedule view)
         {
-            return new FilteredElementCollector(view.Document, view.Id).WhereElementIsNotElementType().ToList();
+            return DBUtils.DocumentHelper.collectElements(view);
         }
 
         /// <summary>
