@@ -48,7 +48,7 @@ namespace BrareRio.DBUtils
         /// </summary>
         public static Transform getProjectCoordinatesTransformation(this Document doc)
         {
-            return Transform.CreateTranslation(BasePoint.GetProjectBasePoint(doc).Position * c_metresPerFoot);
+            return Transform.CreateTranslation(Utils.Units.fromInternal(BasePoint.GetProjectBasePoint(doc).Position));
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace BrareRio.DBUtils
         public static Transform getSharedCoordinatesTransformation(this Document doc)
         {
             var transform = doc.ActiveProjectLocation.GetTotalTransform();
-            transform.Origin = transform.Origin * c_metresPerFoot;
+            transform.Origin = Utils.Units.fromInternal(transform.Origin);
             return transform;
         }
 
@@ -107,8 +107,6 @@ namespace BrareRio.DBUtils
         {
             return getElement(doc, reference) as T;
         }
-
-        private const double c_metresPerFoot = 0.3048;
 
         /// <summary>
         /// Null when the document has no element of type T with that id.

@@ -12,12 +12,12 @@ namespace BrareRio.DBUtils
         /// <summary>
         /// Revit keeps stresses in kg/(ft·s²): 1 N/mm² is 304800 of them.
         /// </summary>
-        private const double c_stressPerMegapascal = 1.0e6 * 0.3048;
+        private const double c_stressPerMegapascal = 1.0e6 * Utils.Units.FT_2_M_FAC;
 
         /// <summary>
         /// Revit keeps densities in kg/ft³: 1 kg/ft³ is 35.3147 kg/m³.
         /// </summary>
-        private const double c_densityPerInternal = 1.0 / (0.3048 * 0.3048 * 0.3048);
+        private const double c_densityPerInternal = 1.0 / (Utils.Units.FT_2_M_FAC * Utils.Units.FT_2_M_FAC * Utils.Units.FT_2_M_FAC);
 
         /// <summary>
         /// The structural material of the element, else its material, each looked up on the element
