@@ -291,7 +291,7 @@ namespace BrareRio.DBUtils
         /// </summary>
         public static bool isPointInPlanarRegion(this XYZ pt, IList<Curve> curves, XYZ normal = null, double tol = c_tol)
         {
-            return isPointInPlanarRegion(pt, toPolygon(curves), normal);
+            return isPointInPlanarRegion(pt, toPolygon(curves), normal, tol);
         }
         /// <summary>
         /// A model curve in the document for each curve, on a sketch plane through the curve
