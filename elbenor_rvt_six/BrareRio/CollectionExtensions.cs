@@ -50,12 +50,8 @@ namespace BrareRio
             }
         }
 
-        public static void Swap<T>(this List<T> list, int index1, int index2)
-        {
-            var temp = list[index1];
-            list[index1] = list[index2];
-            list[index2] = temp;
-        }
+        public static void Swap<T>(this List<T> list, int index1, int index2) =>
+            Revit.ExtensionMethods.ExtensionMethods.Swap(list, index1, index2);
 
         /// <summary>
         /// The first item with the largest key; an empty source throws.
@@ -65,13 +61,8 @@ namespace BrareRio
             return source.OrderByDescending(key).First();
         }
 
-        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
-        {
-            foreach (var item in source)
-            {
-                action(item);
-            }
-        }
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action) =>
+            Revit.ExtensionMethods.ExtensionMethods.ForEach(source, action);
 
         /// <summary>
         /// The items up to and including the first that meets the predicate; all of them when none
