@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Autodesk.Revit.DB;
 using BrareRio.Analysis.Import.Dialogs;
 using BrareRio.DB;
 using BrareRio.DBUtils;
+using BrareRio.Revit;
 
 namespace BrareRio.Analysis.Import
 {
@@ -39,7 +39,7 @@ namespace BrareRio.Analysis.Import
     /// </summary>
     public List<Material> getStructuralMaterials()
     {
-      return new FilteredElementCollector(m_document).OfClass(typeof(Material)).Cast<Material>()
+      return m_document.collectElements<Material>()
         .Where(m => MaterialHelper.getMaterialProperties(m, out MaterialProperties properties))
         .OrderBy(m => m.Name).ToList();
     }
@@ -50,7 +50,7 @@ namespace BrareRio.Analysis.Import
     /// </summary>
     public ElementId getMatchingMaterial(Material source)
     {
-      var match = new FilteredElementCollector(m_document).OfClass(typeof(Material)).Cast<Material>().FirstOrDefault(m => m.Name == source.Name);
+      var match = Common.getElement<Material>(m_document, source.Name);
       if (match != null)
         return match.Id;
 
@@ -103,18 +103,11 @@ namespace BrareRio.Analysis.Import
         if (cdb.open(sourceFile) != CdbError.NONE)
           return null;
 
-        var numbers = new HashSet<int>();
-        cdb.getKeysForKwh(kwh, numbers);
-        foreach (int number in numbers.OrderBy(n => n))
+        CdbRawDataHelper.readRecords(cdb, kwh, (number, reader) =>
         {
-          byte[] data = CdbRawDataHelper.readRawDataFromCDB(cdb, kwh, number);
-          if (data == null)
-            continue;
-          (string name, int? selected) row;
-          using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
-            row = readRow(reader);
+          (string name, int? selected) row = readRow(reader);
           table.Items.Add(new MappingItem(new MappingIdentifier(number, row.name), new HashSet<int>(targets), row.selected));
-        }
+        });
       }
       return table;
     }
