@@ -324,17 +324,6 @@ namespace BrareRio.Tests
             Assert.Equal(0, axis.placements.First().station, 6);
         }
 
-        static Result subExecute(ExternalCommandBase command, UIDocument ui, ref string message)
-        {
-            var uiApplication = new UIApplication(ui.Document.Application) { ActiveUIDocument = ui };
-            BrareRio.Application.Instance.RevitUIApplication = uiApplication;
-            var arguments = new object[] { new ExternalCommandData(uiApplication), message, new ElementSet() };
-            var result = (Result)typeof(ExternalCommandBase).GetMethod("subExecute", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(command, arguments);
-            message = (string)arguments[1];
-            return result;
-        }
-
         [Fact]
         public void TheAxisCurveEditorMapsTheSelectedAxisCurveIntoAFamilyDocument()
         {
@@ -349,10 +338,10 @@ namespace BrareRio.Tests
 
             // An axis of plan and elevation data is no free curve: selected alone, the command fails.
             ui.Selection.SetElementIds(new[] { axisElement(doc, lineAndArc()).Id });
-            Assert.Equal(Result.Failed, subExecute(new AxisCurveEditorCmd(), ui, ref message));
+            Assert.Equal(Result.Failed, GirderJobHelpers.runBehindLicence(new AxisCurveEditorCmd(), ui, ref message));
 
             ui.Selection.SetElementIds(new[] { axis.Id });
-            Assert.Equal(Result.Succeeded, subExecute(new AxisCurveEditorCmd(), ui, ref message));
+            Assert.Equal(Result.Succeeded, GirderJobHelpers.runBehindLicence(new AxisCurveEditorCmd(), ui, ref message));
 
             // The editor is the active document now; its curve by points runs along the axis.
             var editor = BrareRio.Application.Instance.RevitUIDocument.Document;
@@ -375,7 +364,7 @@ namespace BrareRio.Tests
             string message = "";
 
             // Run as the host runs it: the editor the command opens is the active document, and the add-in's.
-            Assert.Equal(Result.Succeeded, subExecute(new AxisCurveEditorCmd(), project.ActiveUIDocument, ref message));
+            Assert.Equal(Result.Succeeded, GirderJobHelpers.runBehindLicence(new AxisCurveEditorCmd(), project.ActiveUIDocument, ref message));
             var editor = BrareRio.Application.Instance.RevitDocument;
             Assert.Same(BrareRio.Application.Instance.RevitUIDocument.Document, editor);
             Assert.True(editor.IsFamilyDocument);
@@ -400,7 +389,7 @@ namespace BrareRio.Tests
             ui.Selection.SetReferences(new[] { new Reference(axis) });
             string message = "";
 
-            Assert.Equal(Result.Succeeded, subExecute(new DisconnectAxis(), ui, ref message));
+            Assert.Equal(Result.Succeeded, GirderJobHelpers.runBehindLicence(new DisconnectAxis(), ui, ref message));
 
             var disconnected = AxisModeler.readAxisData(axis);
             Assert.NotEqual("A1", disconnected.uid);
