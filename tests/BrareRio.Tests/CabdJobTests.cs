@@ -210,18 +210,6 @@ namespace BrareRio.Tests
             }
         }
 
-        static string newLogLines(Action action)
-        {
-            var log = Application.Instance.LogFilePath;
-            var start = File.Exists(log) ? new FileInfo(log).Length : 0;
-            action();
-            using (var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                stream.Seek(start, SeekOrigin.Begin);
-                return new StreamReader(stream).ReadToEnd();
-            }
-        }
-
         [Fact]
         public void TheTaskReportListsEachElementDoneAndEachOneSkipped()
         {
@@ -231,7 +219,7 @@ namespace BrareRio.Tests
             mapping.ElementCategories[(int)ElementType.Beam_NoEcc] = (int)BuiltInCategory.OST_StructuralFraming;
             mapping.Materials[1] = material(document, "Concrete").Id.IntegerValue;
 
-            string report = newLogLines(() =>
+            string report = TestHost.newLogLines(() =>
             {
                 using (var manager = importer(document, mapping))
                 {
@@ -256,7 +244,7 @@ namespace BrareRio.Tests
                 Assert.Equal(CdbError.NONE, cdb.del(10, 0));
             }
             var document = newDocument("Target");
-            string report = newLogLines(() =>
+            string report = TestHost.newLogLines(() =>
             {
                 using (var manager = importer(document, new CabdModel.MappingSet()))
                 {

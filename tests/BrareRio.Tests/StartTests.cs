@@ -29,25 +29,13 @@ namespace BrareRio.Tests
             }
         }
 
-        static string newLogLines(System.Action action)
-        {
-            var log = Application.Instance.LogFilePath;
-            var start = File.Exists(log) ? new FileInfo(log).Length : 0;
-            action();
-            using (var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                stream.Seek(start, SeekOrigin.Begin);
-                return new StreamReader(stream).ReadToEnd();
-            }
-        }
-
         [Fact]
         public void LoadingAMissingLibraryGivesNullAndALogLine()
         {
             var missing = Path.Combine(Path.GetTempPath(), "no_such_library_six.dll");
             var app = new LoadingApplication(missing);
 
-            var log = newLogLines(() => app.OnStartup(new UIControlledApplication(new ControlledApplication())));
+            var log = TestHost.newLogLines(() => app.OnStartup(new UIControlledApplication(new ControlledApplication())));
 
             Assert.Null(app.Loaded);
             Assert.Contains("Library not found: " + missing, log);
@@ -59,7 +47,7 @@ namespace BrareRio.Tests
             var addIn = typeof(ExternalApplicationBase).Assembly;
             var app = new LoadingApplication(addIn.Location);
 
-            var log = newLogLines(() => app.OnStartup(new UIControlledApplication(new ControlledApplication())));
+            var log = TestHost.newLogLines(() => app.OnStartup(new UIControlledApplication(new ControlledApplication())));
 
             Assert.Same(addIn, app.Loaded);
             Assert.Contains("Library initialized: BrareRio.Revit.Infra.Infra_dll.AssemblyInitializer", log);

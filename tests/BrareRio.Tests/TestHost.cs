@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -28,6 +29,19 @@ namespace BrareRio.Tests
                 doc.ActiveView = View3D.CreateIsometric(doc, new FilteredElementCollector(doc).OfClass(typeof(ViewFamilyType))
                     .Cast<ViewFamilyType>().First(t => t.ViewFamily == ViewFamily.ThreeDimensional).Id);
             return new UIApplication(doc.Application) { ActiveUIDocument = new UIDocument(doc) };
+        }
+
+        /// <summary>The lines the action added to the add-in's log.</summary>
+        public static string newLogLines(System.Action action)
+        {
+            var log = BrareRio.Application.Instance.LogFilePath;
+            var start = File.Exists(log) ? new FileInfo(log).Length : 0;
+            action();
+            using (var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(start, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
         }
     }
 }
