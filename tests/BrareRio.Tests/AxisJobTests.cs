@@ -164,19 +164,11 @@ namespace BrareRio.Tests
         {
             var path = file(".cdb");
             File.Delete(path);
-            var exported = InfraCurveFactory.ToMeters(axis);
-            var curve = (BrareRio.Geometry.IFCurve3d)InfraCurveFactory.computeSofGeoCurve(exported.geometry);
-            string id = exported.id.decodeAxisId();
-            curve.setProperties((int)ExportAxis.AxisType.Lane, id, new BrareRio.Geometry.Vector3d(0, 0, -1));
-            var placements = new BrareRio.Geometry.Placement_value_vector();
-            foreach (var p in exported.placements)
-                placements.Add(new BrareRio.Geometry.Placement_value(p.uid, BrareRio.Geometry.IFCurve3d.createPlacement((float)p.station, (int)p.type, 0, 0, 0, 0, p.id)));
-            curve.setPlacements(placements);
             using (var cdb = new BrareRio.DB.FileCdb())
             {
                 cdb.open(path);
                 Assert.True(new BrarerioInterface(cdb).Initialize(-3));
-                Assert.Equal(0, curve.writeCdb(cdb.getIndex(), 3, BrarerioInterface.packId(id)));
+                Assert.Equal(0, writeAxisRecord(axis, cdb));
             }
             return path;
         }

@@ -45,5 +45,23 @@ namespace BrareRio.Tests
                 access.serializeToDictionary(AssociatedAxisDefinition.Sof_Key, assocData);
             return ds;
         }
+
+        /// <summary>
+        /// The axis record as ExportAxis writes it to the open analysis database: the axis in meters,
+        /// a lane under its packed id, its placements at their stations. Gives what writeCdb gives
+        /// (0 when written).
+        /// </summary>
+        public static int writeAxisRecord(brarerio.model.bridge.Axis axis, BrareRio.DB.FileCdb cdb)
+        {
+            var exported = InfraCurveFactory.ToMeters(axis);
+            var curve = (BrareRio.Geometry.IFCurve3d)InfraCurveFactory.computeSofGeoCurve(exported.geometry);
+            string id = exported.id.decodeAxisId();
+            curve.setProperties((int)ExportAxis.AxisType.Lane, id, PointConverter.ToVector(InfraCurveFactory.SofGeoCoordinateSystem.BasisZ));
+            var placements = new BrareRio.Geometry.Placement_value_vector();
+            foreach (var p in exported.placements)
+                placements.Add(new BrareRio.Geometry.Placement_value(p.uid, BrareRio.Geometry.IFCurve3d.createPlacement((float)p.station, (int)p.type, 0, 0, 0, 0, p.id)));
+            curve.setPlacements(placements);
+            return curve.writeCdb(cdb.getIndex(), BrareRio.Analysis.Import.CadbExtractor.c_axisKwh, BrarerioInterface.packId(id));
+        }
     }
 }

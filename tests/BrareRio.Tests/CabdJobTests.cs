@@ -6,7 +6,6 @@ using Autodesk.Revit.DB;
 using BrareRio.Analysis.Import;
 using BrareRio.DB;
 using BrareRio.DBUtils;
-using BrareRio.Geometry;
 using BrareRio.Revit.Infra;
 using Xunit;
 using ElementType = BrareRio.Analysis.Export.ElementType;
@@ -67,18 +66,10 @@ namespace BrareRio.Tests
             var document = newDocument("Source");
             var axis = new List<XYZ> { XYZ.Zero, new XYZ(c_length, 0, 0) }.ToAxisDefinition(ParametrizationMode.DistanceOnCurve, document);
 
-            var exportAxis = InfraCurveFactory.ToMeters(axis);
-            var curve = (IFCurve3d)InfraCurveFactory.computeSofGeoCurve(exportAxis.geometry);
-            string id = exportAxis.id.decodeAxisId();
-            curve.setProperties(10, id, PointConverter.ToVector(InfraCurveFactory.SofGeoCoordinateSystem.BasisZ));
-            var placements = new Placement_value_vector();
-            foreach (var p in exportAxis.placements)
-                placements.Add(new Placement_value(p.uid, IFCurve3d.createPlacement((float)p.station, (int)p.type, 0, 0, 0, 0, p.id)));
-            curve.setPlacements(placements);
             using (var cdb = new FileCdb())
             {
                 Assert.Equal(CdbError.NONE, cdb.open(CdbPath));
-                Assert.Equal(0, curve.writeCdb(cdb.getIndex(), CadbExtractor.c_axisKwh, BrarerioInterface.packId(id)));
+                Assert.Equal(0, AxisTestData.writeAxisRecord(axis, cdb));
             }
 
             var engine = new CabdExportEngine(new CabdExportEngine.CabdExportData { Document = document, Axis = axis, CdbPath = CdbPath });
