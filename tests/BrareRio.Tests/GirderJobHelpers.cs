@@ -4,6 +4,7 @@ using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using BrareRio.Revit.Infra;
+using Xunit;
 
 namespace BrareRio.Tests
 {
@@ -83,8 +84,9 @@ namespace BrareRio.Tests
             return (FamilySymbol)doc.GetElement(loaded.GetFamilySymbolIds().First());
         }
 
-        /// <summary>A box from min to max, the solid of a direct shape (a deck).</summary>
-        public static DirectShape box(Document doc, XYZ min, XYZ max)
+        /// <summary>A box from min to max built face by face, each loop counter-clockwise about the
+        /// outward normal.</summary>
+        public static Solid boxSolid(XYZ min, XYZ max)
         {
             var b = new BRepBuilder(BRepType.OpenShell);
             XYZ corner(int i) => p((i & 1) == 0 ? min.X : max.X, (i >> 1 & 1) == 0 ? min.Y : max.Y, (i >> 2) == 0 ? min.Z : max.Z);
@@ -98,9 +100,15 @@ namespace BrareRio.Tests
                 b.FinishLoop(loop);
                 b.FinishFace(face);
             }
-            b.Finish();
+            Assert.Equal(BRepBuilderOutcome.Success, b.Finish());
+            return b.GetResult();
+        }
+
+        /// <summary>A box from min to max, the solid of a direct shape (a deck).</summary>
+        public static DirectShape box(Document doc, XYZ min, XYZ max)
+        {
             var shape = DirectShape.CreateElement(doc, new ElementId(BuiltInCategory.OST_GenericModel));
-            shape.SetShape(new List<GeometryObject> { b.GetResult() });
+            shape.SetShape(new List<GeometryObject> { boxSolid(min, max) });
             return shape;
         }
 

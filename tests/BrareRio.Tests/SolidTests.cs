@@ -15,32 +15,12 @@ namespace BrareRio.Tests
 
         static void near(XYZ expected, XYZ actual) => Assert.True(expected.IsAlmostEqualTo(actual, 1e-6));
 
-        /// <summary>A box from the origin to (x, y, z) built face by face, each loop counter-clockwise
-        /// about the outward normal.</summary>
-        static Solid box(double x, double y, double z)
-        {
-            var b = new BRepBuilder(BRepType.OpenShell);
-            XYZ corner(int i) => p((i & 1) * x, (i >> 1 & 1) * y, (i >> 2) * z);
-            foreach (var q in new[] { new[] { 0, 2, 3, 1 }, new[] { 4, 5, 7, 6 }, new[] { 0, 1, 5, 4 }, new[] { 2, 6, 7, 3 }, new[] { 0, 4, 6, 2 }, new[] { 1, 3, 7, 5 } })
-            {
-                var pts = q.Select(corner).ToList();
-                var face = b.AddFace(BRepBuilderSurfaceGeometry.Create(Plane.CreateByNormalAndOrigin((pts[1] - pts[0]).CrossProduct(pts[2] - pts[1]), pts[0]), null), false);
-                var loop = b.AddLoop(face);
-                for (var i = 0; i < 4; ++i)
-                    b.AddCoEdge(loop, b.AddEdge(BRepBuilderEdgeGeometry.Create(Line.CreateBound(pts[i], pts[(i + 1) % 4]))), false);
-                b.FinishLoop(loop);
-                b.FinishFace(face);
-            }
-            Assert.Equal(BRepBuilderOutcome.Success, b.Finish());
-            return b.GetResult();
-        }
-
         static Face faceWithNormal(Solid s, XYZ n) => s.Faces.Cast<PlanarFace>().First(f => f.FaceNormal.IsAlmostEqualTo(n));
 
         [Fact]
         public void SofFaceReadsLoopsNormalAndCentreAndIntersectsEdges()
         {
-            var top = new Sof_Face<Face>(faceWithNormal(box(10, 2, 1), XYZ.BasisZ));
+            var top = new Sof_Face<Face>(faceWithNormal(GirderJobHelpers.boxSolid(XYZ.Zero, p(10, 2, 1)), XYZ.BasisZ));
 
             Assert.Equal(Sof_Face<Face>.FaceType.PlanarFace, top.TypeOfFace);
             Assert.Equal(20, top.Area, 9);
@@ -75,7 +55,7 @@ namespace BrareRio.Tests
         [Fact]
         public void SolidAnalyserCutsProfilesAlongTheGuidingCurve()
         {
-            var solid = box(10, 2, 1);
+            var solid = GirderJobHelpers.boxSolid(XYZ.Zero, p(10, 2, 1));
             // The arc's tangent at its apex runs along X, so the middle cut is a plain section.
             var axis = RvtCurve.create(Arc.Create(p(0, 1, 0.5), p(10, 1, 0.5), p(5, 1.5, 0.5)));
 
@@ -111,7 +91,7 @@ namespace BrareRio.Tests
         public void PickHelperTakesTheDirectionOfAStraightEdgeAndAsksAgainForACurvedOne()
         {
             var doc = new Document();
-            var solid = box(10, 2, 1);
+            var solid = GirderJobHelpers.boxSolid(XYZ.Zero, p(10, 2, 1));
             var halfDisc = GeomFunc.createFaceAsSolid(new List<Curve> { Arc.Create(p(0, 0, 5), p(2, 0, 5), p(1, 1, 5)), Line.CreateBound(p(2, 0, 5), p(0, 0, 5)) }, null, ElementId.InvalidElementId);
             DirectShape.CreateElement(doc, new ElementId(BuiltInCategory.OST_Lines)).SetShape(new List<GeometryObject> { solid, halfDisc });
             var uiDoc = new UIDocument(doc);
