@@ -317,52 +317,33 @@ namespace BrareRio.Tests
         }
 
         [Fact]
-        public void TheAxisCurveEditorMapsTheSelectedAxisCurveIntoAFamilyDocument()
+        public void TheAxisCurveEditorMapsTheSelectedAxisCurveIntoAFamilyDocumentAndWritesItBackWhenTheProjectViewIsActivatedAgain()
         {
             var doc = new Document();
-            var templates = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "axis_job_templates")).FullName;
-            File.WriteAllText(Path.Combine(templates, "Metric Generic Model.rft"), "");
-            doc.Application.FamilyTemplatePath = templates;
-            var points = new System.Collections.Generic.List<XYZ> { new XYZ(0, 0, 0), new XYZ(50, 10, 0), new XYZ(100, 0, 2) };
-            var axis = axisElement(doc, InfraCurveFactory.ToAxisDefinition(points, null, doc));
-            var ui = new UIDocument(doc);
+            GirderJobHelpers.withTemplates(doc);
+            var axis = axisElement(doc, InfraCurveFactory.ToAxisDefinition(new System.Collections.Generic.List<XYZ> { XYZ.Zero, new XYZ(50, 10, 0), new XYZ(100, 0, 2) }, null, doc));
+            var ui = TestHost.show(doc).ActiveUIDocument;
             string message = "";
 
             // An axis of plan and elevation data is no free curve: selected alone, the command fails.
             ui.Selection.SetElementIds(new[] { axisElement(doc, lineAndArc()).Id });
             Assert.Equal(Result.Failed, GirderJobHelpers.runBehindLicence(new AxisCurveEditorCmd(), ui, ref message));
 
+            // Run as the host runs it: the editor the command opens is the active document, and the add-in's.
             ui.Selection.SetElementIds(new[] { axis.Id });
             Assert.Equal(Result.Succeeded, GirderJobHelpers.runBehindLicence(new AxisCurveEditorCmd(), ui, ref message));
-
-            // The editor is the active document now; its curve by points runs along the axis.
-            var editor = BrareRio.Application.Instance.RevitUIDocument.Document;
+            var editor = BrareRio.Application.Instance.RevitDocument;
+            Assert.Same(BrareRio.Application.Instance.RevitUIDocument.Document, editor);
             Assert.True(editor.IsFamilyDocument);
+
+            // Its curve by points runs along the axis.
             var curve = new FilteredElementCollector(editor).OfClass(typeof(CurveByPoints)).Cast<CurveByPoints>().Single();
             near(0, 0, 0, curve.GeometryCurve.GetEndPoint(0));
             near(100, 0, 2, curve.GeometryCurve.GetEndPoint(1));
             new BrareRio.DBUtils.ProjectDictionaryAccess(editor).deserializeFromDictionary(AxisCurveEditorData.Sof_Key, out AxisCurveEditorData data);
             Assert.Equal(curve.UniqueId, data.CurveMap[axis.UniqueId]);
-        }
-
-        [Fact]
-        public void TheAxisCurveEditorWritesTheCurveBackWhenTheProjectViewIsActivatedAgain()
-        {
-            var doc = new Document();
-            GirderJobHelpers.withTemplates(doc);
-            var axis = axisElement(doc, InfraCurveFactory.ToAxisDefinition(new System.Collections.Generic.List<XYZ> { XYZ.Zero, new XYZ(50, 10, 0), new XYZ(100, 0, 2) }, null, doc));
-            var project = TestHost.show(doc);
-            project.ActiveUIDocument.Selection.SetElementIds(new[] { axis.Id });
-            string message = "";
-
-            // Run as the host runs it: the editor the command opens is the active document, and the add-in's.
-            Assert.Equal(Result.Succeeded, GirderJobHelpers.runBehindLicence(new AxisCurveEditorCmd(), project.ActiveUIDocument, ref message));
-            var editor = BrareRio.Application.Instance.RevitDocument;
-            Assert.Same(BrareRio.Application.Instance.RevitUIDocument.Document, editor);
-            Assert.True(editor.IsFamilyDocument);
 
             // The user lifts the curve in the editor, then activates the project's view again.
-            var curve = new FilteredElementCollector(editor).OfClass(typeof(CurveByPoints)).Single();
             ElementTransformUtils.MoveElement(editor, curve.Id, new XYZ(0, 0, 5));
             TestHost.show(doc);
 
