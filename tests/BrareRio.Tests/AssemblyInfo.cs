@@ -1,3 +1,3 @@
-// The tests share the add-in's log, its data folder, the registry and the host state of the
-// stand-ins, so they run one after another.
+// The tests share the add-in's log, its data folder, the registry, the console (the stand-in's
+// task dialogs) and the host state of the stand-ins, so they run one after another.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]

@@ -10,12 +10,6 @@ using Xunit;
 
 namespace BrareRio.Tests
 {
-    /// <summary>The tool tests read the console (the stand-in's task dialogs) and the add-in's log
-    /// and registry settings, so they run alone.</summary>
-    [CollectionDefinition(nameof(ToolJobTests), DisableParallelization = true)]
-    public class ToolJobCollection { }
-
-    [Collection(nameof(ToolJobTests))]
     public class ToolJobTests
     {
         static XYZ p(double x, double y, double z = 0) => new XYZ(x, y, z);
