@@ -30,19 +30,13 @@ namespace BrareRio.Tests
 
         /// <summary>
         /// The axis element, as AxisModeler.run makes it: the alignment's curve in a direct shape of
-        /// the axis category, the axis data as JSON and the other definitions in its dictionary.
+        /// the axis category, the axis data as JSON in its dictionary.
         /// </summary>
-        public static DirectShape axisElement(Document doc, brarerio.model.bridge.Axis axis,
-            SupplementaryAxisDefinition supData = null, AssociatedAxisDefinition assocData = null)
+        public static DirectShape axisElement(Document doc, brarerio.model.bridge.Axis axis)
         {
             var curve = InfraCurveFactory.toGeoCurve(InfraCurveFactory.computeSofGeoCurve(axis.geometry), true);
             var ds = curve.createModelAsDirectShape(doc, AxisFactory.AxisCategory, StructuralHelper.s_AppID, AxisFactory.GeoID, "Axis " + axis.uid);
-            var access = new InfraElementDictionaryAccess(ds);
-            access.serializeToDictionary(AxisModeler.s_AxisModelData, AxisModeler.serializeToJson(axis));
-            if (supData != null)
-                access.serializeToDictionary(SupplementaryAxisDefinition.Sof_Key, supData);
-            if (assocData != null)
-                access.serializeToDictionary(AssociatedAxisDefinition.Sof_Key, assocData);
+            new InfraElementDictionaryAccess(ds).serializeToDictionary(AxisModeler.s_AxisModelData, AxisModeler.serializeToJson(axis));
             return ds;
         }
 
