@@ -7,8 +7,9 @@ using BrareRio.Revit.Infra;
 namespace BrareRio.Tests
 {
     /// <summary>
-    /// Axes for the tests. The axis commands (AxisModeler and its subclasses) cannot be made under
-    /// Mono, so an axis element is made here the way AxisModeler.run makes it.
+    /// Axes for the tests: axis data, and an axis element made the way AxisModeler.run makes it
+    /// (GirderJobHelpers.AxisMaker runs AxisModeler.run itself; the commands derived from EditAxis
+    /// do not load under Mono, see README, "Jobs: girders, rail, truss, tendons" (c)).
     /// </summary>
     static class AxisTestData
     {

@@ -34,7 +34,7 @@ namespace BrareRio.Tests
         }
 
         // The axis element as AxisModeler.run makes it from its data: a direct shape of the axis
-        // curve holding the axis data (an AxisModeler cannot be made under Mono: its vtable names WPF).
+        // curve holding the axis data.
         static DirectShape makeAxis(Document doc, Axis data)
         {
             var curve = InfraCurveFactory.toGeoCurve(InfraCurveFactory.computeSofGeoCurve(data.geometry), true);
