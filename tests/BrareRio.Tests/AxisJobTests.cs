@@ -164,19 +164,11 @@ namespace BrareRio.Tests
         {
             var path = file(".cdb");
             File.Delete(path);
-            var exported = InfraCurveFactory.ToMeters(axis);
-            var curve = (BrareRio.Geometry.IFCurve3d)InfraCurveFactory.computeSofGeoCurve(exported.geometry);
-            string id = exported.id.decodeAxisId();
-            curve.setProperties((int)ExportAxis.AxisType.Lane, id, new BrareRio.Geometry.Vector3d(0, 0, -1));
-            var placements = new BrareRio.Geometry.Placement_value_vector();
-            foreach (var p in exported.placements)
-                placements.Add(new BrareRio.Geometry.Placement_value(p.uid, BrareRio.Geometry.IFCurve3d.createPlacement((float)p.station, (int)p.type, 0, 0, 0, 0, p.id)));
-            curve.setPlacements(placements);
             using (var cdb = new BrareRio.DB.FileCdb())
             {
                 cdb.open(path);
                 Assert.True(new BrarerioInterface(cdb).Initialize(-3));
-                Assert.Equal(0, curve.writeCdb(cdb.getIndex(), 3, BrarerioInterface.packId(id)));
+                Assert.Equal(0, writeAxisRecord(axis, cdb));
             }
             return path;
         }
@@ -324,64 +316,34 @@ namespace BrareRio.Tests
             Assert.Equal(0, axis.placements.First().station, 6);
         }
 
-        static Result subExecute(ExternalCommandBase command, UIDocument ui, ref string message)
-        {
-            var uiApplication = new UIApplication(ui.Document.Application) { ActiveUIDocument = ui };
-            BrareRio.Application.Instance.RevitUIApplication = uiApplication;
-            var arguments = new object[] { new ExternalCommandData(uiApplication), message, new ElementSet() };
-            var result = (Result)typeof(ExternalCommandBase).GetMethod("subExecute", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(command, arguments);
-            message = (string)arguments[1];
-            return result;
-        }
-
         [Fact]
-        public void TheAxisCurveEditorMapsTheSelectedAxisCurveIntoAFamilyDocument()
+        public void TheAxisCurveEditorMapsTheSelectedAxisCurveIntoAFamilyDocumentAndWritesItBackWhenTheProjectViewIsActivatedAgain()
         {
             var doc = new Document();
-            var templates = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "axis_job_templates")).FullName;
-            File.WriteAllText(Path.Combine(templates, "Metric Generic Model.rft"), "");
-            doc.Application.FamilyTemplatePath = templates;
-            var points = new System.Collections.Generic.List<XYZ> { new XYZ(0, 0, 0), new XYZ(50, 10, 0), new XYZ(100, 0, 2) };
-            var axis = axisElement(doc, InfraCurveFactory.ToAxisDefinition(points, null, doc));
-            var ui = new UIDocument(doc);
+            GirderJobHelpers.withTemplates(doc);
+            var axis = axisElement(doc, InfraCurveFactory.ToAxisDefinition(new System.Collections.Generic.List<XYZ> { XYZ.Zero, new XYZ(50, 10, 0), new XYZ(100, 0, 2) }, null, doc));
+            var ui = TestHost.show(doc).ActiveUIDocument;
             string message = "";
 
             // An axis of plan and elevation data is no free curve: selected alone, the command fails.
             ui.Selection.SetElementIds(new[] { axisElement(doc, lineAndArc()).Id });
-            Assert.Equal(Result.Failed, subExecute(new AxisCurveEditorCmd(), ui, ref message));
+            Assert.Equal(Result.Failed, GirderJobHelpers.runBehindLicence(new AxisCurveEditorCmd(), ui, ref message));
 
+            // Run as the host runs it: the editor the command opens is the active document, and the add-in's.
             ui.Selection.SetElementIds(new[] { axis.Id });
-            Assert.Equal(Result.Succeeded, subExecute(new AxisCurveEditorCmd(), ui, ref message));
-
-            // The editor is the active document now; its curve by points runs along the axis.
-            var editor = BrareRio.Application.Instance.RevitUIDocument.Document;
+            Assert.Equal(Result.Succeeded, GirderJobHelpers.runBehindLicence(new AxisCurveEditorCmd(), ui, ref message));
+            var editor = BrareRio.Application.Instance.RevitDocument;
+            Assert.Same(BrareRio.Application.Instance.RevitUIDocument.Document, editor);
             Assert.True(editor.IsFamilyDocument);
+
+            // Its curve by points runs along the axis.
             var curve = new FilteredElementCollector(editor).OfClass(typeof(CurveByPoints)).Cast<CurveByPoints>().Single();
             near(0, 0, 0, curve.GeometryCurve.GetEndPoint(0));
             near(100, 0, 2, curve.GeometryCurve.GetEndPoint(1));
             new BrareRio.DBUtils.ProjectDictionaryAccess(editor).deserializeFromDictionary(AxisCurveEditorData.Sof_Key, out AxisCurveEditorData data);
             Assert.Equal(curve.UniqueId, data.CurveMap[axis.UniqueId]);
-        }
-
-        [Fact]
-        public void TheAxisCurveEditorWritesTheCurveBackWhenTheProjectViewIsActivatedAgain()
-        {
-            var doc = new Document();
-            GirderJobHelpers.withTemplates(doc);
-            var axis = axisElement(doc, InfraCurveFactory.ToAxisDefinition(new System.Collections.Generic.List<XYZ> { XYZ.Zero, new XYZ(50, 10, 0), new XYZ(100, 0, 2) }, null, doc));
-            var project = TestHost.show(doc);
-            project.ActiveUIDocument.Selection.SetElementIds(new[] { axis.Id });
-            string message = "";
-
-            // Run as the host runs it: the editor the command opens is the active document, and the add-in's.
-            Assert.Equal(Result.Succeeded, subExecute(new AxisCurveEditorCmd(), project.ActiveUIDocument, ref message));
-            var editor = BrareRio.Application.Instance.RevitDocument;
-            Assert.Same(BrareRio.Application.Instance.RevitUIDocument.Document, editor);
-            Assert.True(editor.IsFamilyDocument);
 
             // The user lifts the curve in the editor, then activates the project's view again.
-            var curve = new FilteredElementCollector(editor).OfClass(typeof(CurveByPoints)).Single();
             ElementTransformUtils.MoveElement(editor, curve.Id, new XYZ(0, 0, 5));
             TestHost.show(doc);
 
@@ -400,7 +362,7 @@ namespace BrareRio.Tests
             ui.Selection.SetReferences(new[] { new Reference(axis) });
             string message = "";
 
-            Assert.Equal(Result.Succeeded, subExecute(new DisconnectAxis(), ui, ref message));
+            Assert.Equal(Result.Succeeded, GirderJobHelpers.runBehindLicence(new DisconnectAxis(), ui, ref message));
 
             var disconnected = AxisModeler.readAxisData(axis);
             Assert.NotEqual("A1", disconnected.uid);

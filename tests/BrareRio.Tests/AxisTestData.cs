@@ -7,8 +7,9 @@ using BrareRio.Revit.Infra;
 namespace BrareRio.Tests
 {
     /// <summary>
-    /// Axes for the tests. The axis commands (AxisModeler and its subclasses) cannot be made under
-    /// Mono, so an axis element is made here the way AxisModeler.run makes it.
+    /// Axes for the tests: axis data, and an axis element made the way AxisModeler.run makes it
+    /// (GirderJobHelpers.AxisMaker runs AxisModeler.run itself; the commands derived from EditAxis
+    /// do not load under Mono, see README, "Jobs: girders, rail, truss, tendons" (c)).
     /// </summary>
     static class AxisTestData
     {
@@ -30,20 +31,32 @@ namespace BrareRio.Tests
 
         /// <summary>
         /// The axis element, as AxisModeler.run makes it: the alignment's curve in a direct shape of
-        /// the axis category, the axis data as JSON and the other definitions in its dictionary.
+        /// the axis category, the axis data as JSON in its dictionary.
         /// </summary>
-        public static DirectShape axisElement(Document doc, brarerio.model.bridge.Axis axis,
-            SupplementaryAxisDefinition supData = null, AssociatedAxisDefinition assocData = null)
+        public static DirectShape axisElement(Document doc, brarerio.model.bridge.Axis axis)
         {
             var curve = InfraCurveFactory.toGeoCurve(InfraCurveFactory.computeSofGeoCurve(axis.geometry), true);
             var ds = curve.createModelAsDirectShape(doc, AxisFactory.AxisCategory, StructuralHelper.s_AppID, AxisFactory.GeoID, "Axis " + axis.uid);
-            var access = new InfraElementDictionaryAccess(ds);
-            access.serializeToDictionary(AxisModeler.s_AxisModelData, AxisModeler.serializeToJson(axis));
-            if (supData != null)
-                access.serializeToDictionary(SupplementaryAxisDefinition.Sof_Key, supData);
-            if (assocData != null)
-                access.serializeToDictionary(AssociatedAxisDefinition.Sof_Key, assocData);
+            new InfraElementDictionaryAccess(ds).serializeToDictionary(AxisModeler.s_AxisModelData, AxisModeler.serializeToJson(axis));
             return ds;
+        }
+
+        /// <summary>
+        /// The axis record as ExportAxis writes it to the open analysis database: the axis in meters,
+        /// a lane under its packed id, its placements at their stations. Gives what writeCdb gives
+        /// (0 when written).
+        /// </summary>
+        public static int writeAxisRecord(brarerio.model.bridge.Axis axis, BrareRio.DB.FileCdb cdb)
+        {
+            var exported = InfraCurveFactory.ToMeters(axis);
+            var curve = (BrareRio.Geometry.IFCurve3d)InfraCurveFactory.computeSofGeoCurve(exported.geometry);
+            string id = exported.id.decodeAxisId();
+            curve.setProperties((int)ExportAxis.AxisType.Lane, id, PointConverter.ToVector(InfraCurveFactory.SofGeoCoordinateSystem.BasisZ));
+            var placements = new BrareRio.Geometry.Placement_value_vector();
+            foreach (var p in exported.placements)
+                placements.Add(new BrareRio.Geometry.Placement_value(p.uid, BrareRio.Geometry.IFCurve3d.createPlacement((float)p.station, (int)p.type, 0, 0, 0, 0, p.id)));
+            curve.setPlacements(placements);
+            return curve.writeCdb(cdb.getIndex(), BrareRio.Analysis.Import.CadbExtractor.c_axisKwh, BrarerioInterface.packId(id));
         }
     }
 }
