@@ -33,16 +33,6 @@ namespace BrareRio.Tests
             return axis;
         }
 
-        // The axis element as AxisModeler.run makes it from its data: a direct shape of the axis
-        // curve holding the axis data.
-        static DirectShape makeAxis(Document doc, Axis data)
-        {
-            var curve = InfraCurveFactory.toGeoCurve(InfraCurveFactory.computeSofGeoCurve(data.geometry), true);
-            var ds = curve.createModelAsDirectShape(doc, AxisFactory.AxisCategory, StructuralHelper.s_AppID, AxisFactory.GeoID, "Axis " + data.uid);
-            new InfraElementDictionaryAccess(ds).serializeToDictionary(AxisModeler.s_AxisModelData, AxisModeler.serializeToJson(data));
-            return ds;
-        }
-
         static UIDocument projectWithPlanView()
         {
             var doc = new Document();
@@ -97,7 +87,7 @@ namespace BrareRio.Tests
             installDimensionFamily();
             var uiDoc = projectWithPlanView();
             var doc = uiDoc.Document;
-            var axis = makeAxis(doc, axisData());
+            var axis = AxisTestData.axisElement(doc, axisData());
             var straight = gridAcrossAxisAt(doc, 30);
             var onArc = gridAcrossAxisAt(doc, 150);
             var alongside = Grid.Create(doc, Line.CreateBound(new XYZ(0, 50, 0), new XYZ(100, 50, 0)));
@@ -150,7 +140,7 @@ namespace BrareRio.Tests
         {
             installDimensionFamily();
             var uiDoc = projectWithPlanView();
-            makeAxis(uiDoc.Document, axisData());
+            AxisTestData.axisElement(uiDoc.Document, axisData());
             string message = "";
 
             Assert.Equal(Result.Failed, new AxisDimension().run(uiDoc, ref message));
