@@ -1,6 +1,5 @@
 // Stand-in for the Revit API: what both element factories of a document create: the element is
 // stored in the document with what it was given.
-using System.Linq;
 using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.Creation
@@ -73,11 +72,6 @@ namespace Autodesk.Revit.Creation
             instance.Location = location(instance);
             if (instance.Location is LocationPoint lp)
                 instance.m_transform = Transform.CreateTranslation(lp.Point);
-            // The instance parameters of the family, with the values of the symbol's type.
-            var familyManager = symbol.Family.m_familyDocument?.FamilyManager;
-            var type = familyManager?.Types.FirstOrDefault(t => t.Name == symbol.Name);
-            foreach (var parameter in familyManager?.GetParameters().Where(p => p.IsInstance) ?? Enumerable.Empty<FamilyParameter>())
-                instance.setValue(parameter.Definition, parameter.StorageType, type != null && type.m_values.TryGetValue(parameter, out var v) ? v : null);
             return m_document.add(instance);
         }
 
