@@ -14,8 +14,6 @@ namespace Autodesk.Revit.DB
         }
 
         private readonly List<object> m_items = new List<object>();
-        private readonly Dictionary<int, FaceData> m_loopFace = new Dictionary<int, FaceData>();
-        private readonly List<FaceData> m_faces = new List<FaceData>();
         private Solid m_result;
 
         public BRepBuilder(BRepType type) { }
@@ -31,7 +29,6 @@ namespace Autodesk.Revit.DB
         {
             var p = surface.plane;
             var face = new FaceData { Plane = bFaceIsReversed ? Plane.CreateByOriginAndBasis(p.Origin, p.YVec, p.XVec) : p };
-            m_faces.Add(face);
             return add(face);
         }
 
@@ -42,9 +39,7 @@ namespace Autodesk.Revit.DB
             var face = (FaceData)m_items[faceId.id];
             var loop = new List<Curve>();
             face.Loops.Add(loop);
-            var id = add(loop);
-            m_loopFace[id.id] = face;
-            return id;
+            return add(loop);
         }
 
         public BRepBuilderGeometryId AddEdge(BRepBuilderEdgeGeometry edge) => add(edge.curve);
@@ -63,7 +58,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Failure when no face has a loop with edges.</summary>
         public BRepBuilderOutcome Finish()
         {
-            var faces = m_faces.Where(f => f.Loops.Any(l => l.Any())).ToList();
+            var faces = m_items.OfType<FaceData>().Where(f => f.Loops.Any(l => l.Any())).ToList();
             if (!faces.Any())
                 return BRepBuilderOutcome.Failure;
             m_result = new Solid(faces.Select(f => new PlanarFace(f.Plane, f.Loops.Where(l => l.Any()).Cast<IList<Curve>>()) { MaterialElementId = f.Material }));
