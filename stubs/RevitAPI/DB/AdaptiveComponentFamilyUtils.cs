@@ -24,8 +24,9 @@ namespace Autodesk.Revit.DB
                 ? points(familyDocument).Count(p => p.m_adaptiveType == AdaptivePointType.PlacementPoint) : 0;
         }
 
+        /// <summary>The orientation is not kept here (nothing reads it); the element must be a reference point.</summary>
         public static void SetPointOrientationType(Document familyDocument, ElementId refPointId, AdaptivePointOrientationType orientationType) =>
-            ((ReferencePoint)familyDocument.GetElement(refPointId)).m_orientationType = orientationType;
+            _ = (ReferencePoint)familyDocument.GetElement(refPointId);
 
         public static bool IsAdaptivePlacementPoint(Document familyDocument, ElementId refPointId) =>
             (familyDocument.GetElement(refPointId) as ReferencePoint)?.m_adaptiveType == AdaptivePointType.PlacementPoint;

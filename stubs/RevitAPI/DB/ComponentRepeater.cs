@@ -5,15 +5,13 @@ namespace Autodesk.Revit.DB
 {
     public class ComponentRepeater : Element
     {
-        private readonly List<ElementId> m_repeatedIds;
-
-        private ComponentRepeater(IEnumerable<ElementId> repeatedIds) { m_repeatedIds = new List<ElementId>(repeatedIds); }
+        private ComponentRepeater() { }
 
         /// <summary>Adaptive component instances can be repeated.</summary>
         public static bool CanElementBeRepeated(Document document, ElementId elementId) =>
             document.GetElement(elementId) is FamilyInstance instance && AdaptiveComponentInstanceUtils.IsAdaptiveComponentInstance(instance);
 
         public static IList<ComponentRepeater> RepeatElements(Document document, ICollection<ElementId> elementIds) =>
-            new List<ComponentRepeater> { document.add(new ComponentRepeater(elementIds)) };
+            new List<ComponentRepeater> { document.add(new ComponentRepeater()) };
     }
 }

@@ -20,14 +20,8 @@ namespace Autodesk.Revit.DB
 
         public Transform GetTransform() => m_transform;
 
-        private bool m_facingFlipped;
-
-        /// <summary>Turns the instance's facing over; it can always be turned here.</summary>
-        public bool flipFacing()
-        {
-            m_facingFlipped = !m_facingFlipped;
-            return true;
-        }
+        /// <summary>The facing is not kept here (nothing reads it): it can always be turned.</summary>
+        public bool flipFacing() => true;
 
         /// <summary>Nested instances are not made here: none.</summary>
         public ICollection<ElementId> GetSubComponentIds() => new List<ElementId>();

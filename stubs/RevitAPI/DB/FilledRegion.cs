@@ -5,8 +5,6 @@ namespace Autodesk.Revit.DB
 {
     public class FilledRegion : Element
     {
-        private List<CurveLoop> m_boundaries;
-
         private FilledRegion() { }
 
 
@@ -15,7 +13,6 @@ namespace Autodesk.Revit.DB
             {
                 m_typeId = typeId,
                 OwnerViewId = viewId,
-                m_boundaries = new List<CurveLoop>(boundaries),
                 m_categoryId = new ElementId(BuiltInCategory.OST_FilledRegion)
             });
     }

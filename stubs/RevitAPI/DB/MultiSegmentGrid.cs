@@ -10,8 +10,6 @@ namespace Autodesk.Revit.DB
 
         private MultiSegmentGrid() { }
 
-        internal ElementId SketchPlaneId { get; private set; }
-
         /// <summary>The grid's label.</summary>
         public string Text { get; set; } = "";
 
@@ -19,7 +17,7 @@ namespace Autodesk.Revit.DB
 
         public static ElementId Create(Document document, ElementId typeId, CurveLoop curveLoop, ElementId sketchPlaneId)
         {
-            var grid = document.add(new MultiSegmentGrid { m_typeId = typeId, SketchPlaneId = sketchPlaneId });
+            var grid = document.add(new MultiSegmentGrid { m_typeId = typeId });
             grid.m_gridIds.AddRange(curveLoop.Select(c => Grid.create(document, c).Id));
             return grid.Id;
         }

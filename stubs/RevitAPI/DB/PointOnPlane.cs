@@ -3,11 +3,8 @@ namespace Autodesk.Revit.DB
 {
     public class PointOnPlane : PointElementReference
     {
-        private readonly Reference m_planeReference;
-
-        private PointOnPlane(Reference planeReference, XYZ position, XYZ xvec)
+        private PointOnPlane(XYZ position, XYZ xvec)
         {
-            m_planeReference = planeReference;
             Position = position;
             XVec = xvec;
         }
@@ -17,7 +14,7 @@ namespace Autodesk.Revit.DB
         public XYZ XVec { get; set; }
 
         public static PointOnPlane NewPointOnPlane(Document document, Reference planeReference, XYZ position, XYZ xvec) =>
-            new PointOnPlane(planeReference, position, xvec);
+            new PointOnPlane(position, xvec);
 
         internal override XYZ position(Document document) => Position;
     }

@@ -9,7 +9,6 @@ namespace Autodesk.Revit.DB
 
         internal AdaptivePointType? m_adaptiveType;
         internal int m_placementNumber;
-        internal AdaptivePointOrientationType m_orientationType = AdaptivePointOrientationType.ToHost;
 
         public XYZ Position
         {

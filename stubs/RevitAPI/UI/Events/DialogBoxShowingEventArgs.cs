@@ -9,12 +9,7 @@ namespace Autodesk.Revit.UI.Events
 
         public string DialogId { get; }
 
-        internal int? m_overriddenResult;
-
-        public bool OverrideResult(int resultCode)
-        {
-            m_overriddenResult = resultCode;
-            return true;
-        }
+        /// <summary>The result is not kept here (nothing reads it): it can always be overridden.</summary>
+        public bool OverrideResult(int resultCode) => true;
     }
 }
