@@ -1,5 +1,5 @@
 // Stand-in for the Revit API: the application handed to an add-in at start, raising the document
-// events; the host's part (the host example or a test) tells it when a document is saved or closed.
+// events; the host's part (the host example or a test) tells it when a document is closed.
 using System;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
@@ -30,22 +30,7 @@ namespace Autodesk.Revit.ApplicationServices
                 m_viewActivated?.Invoke(this, new UI.Events.ViewActivatedEventArgs(previous, current));
         }
 
-        /// <summary>The host's part: the document is being saved.</summary>
-        public void saveDocument(Document document)
-        {
-            DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(document));
-        }
-
         public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
-
-        /// <summary>The host's part: the document is saved under a new name, and was, or failed to be;
-        /// a handler that cancels the saving stops it before it is done.</summary>
-        public void saveDocumentAs(Document document, RevitAPIEventStatus status)
-        {
-            var saving = new DocumentSavingAsEventArgs(document);
-            DocumentSavingAs?.Invoke(this, saving);
-            DocumentSavedAs?.Invoke(this, new DocumentSavedAsEventArgs(document, saving.isCancelled ? RevitAPIEventStatus.Cancelled : status));
-        }
 
         /// <summary>The host's part: the document is closing, then closed, or failed to close.</summary>
         public void closeDocument(Document document, RevitAPIEventStatus status)

@@ -50,10 +50,5 @@ namespace Autodesk.Revit.UI
         public List<RibbonPanel> GetRibbonPanels(Tab tab) => GetRibbonPanels(c_addInsTab);
 
         public List<RibbonPanel> GetRibbonPanels(string tabName) => m_panels.Where(p => p.Key == tabName).Select(p => p.Value).ToList();
-
-        /// <summary>
-        /// What the host does when it has nothing else to do: it raises Idling.
-        /// </summary>
-        public void raiseIdling(UIApplication application) => Idling?.Invoke(application, new IdlingEventArgs());
     }
 }

@@ -5,8 +5,6 @@ namespace Autodesk.Revit.DB.Events
 {
     public class DocumentClosedEventArgs : EventArgs
     {
-        public DocumentClosedEventArgs(RevitAPIEventStatus status) : this(0, status) { }
-
         public DocumentClosedEventArgs(int documentId, RevitAPIEventStatus status)
         {
             DocumentId = documentId;
