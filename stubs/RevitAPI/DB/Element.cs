@@ -31,10 +31,8 @@ namespace Autodesk.Revit.DB
 
         public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
 
-        internal Structure.AnalyticalModel m_analyticalModel;
-
-        /// <summary>Null when the element has no analytical model.</summary>
-        public Structure.AnalyticalModel GetAnalyticalModel() => m_analyticalModel;
+        /// <summary>Null: no element is given an analytical model here.</summary>
+        public Structure.AnalyticalModel GetAnalyticalModel() => null;
 
         public Document Document { get; set; }
 
