@@ -90,10 +90,15 @@ namespace Autodesk.Revit.DB
         {
             const int n = 128;
             var best = 0;
+            var bestDistance = evaluate(m_p0 + (m_p1 - m_p0) * best / n).DistanceTo(point);
             for (var i = 1; i <= n; ++i)
             {
-                if (evaluate(m_p0 + (m_p1 - m_p0) * i / n).DistanceTo(point) < evaluate(m_p0 + (m_p1 - m_p0) * best / n).DistanceTo(point))
+                var distance = evaluate(m_p0 + (m_p1 - m_p0) * i / n).DistanceTo(point);
+                if (distance < bestDistance)
+                {
                     best = i;
+                    bestDistance = distance;
+                }
             }
             // Golden-section search in the intervals beside the nearest sample.
             double a = m_p0 + (m_p1 - m_p0) * Math.Max(0, best - 1) / n, b = m_p0 + (m_p1 - m_p0) * Math.Min(n, best + 1) / n;
