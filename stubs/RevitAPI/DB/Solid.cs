@@ -60,10 +60,11 @@ namespace Autodesk.Revit.DB
         /// <summary>The origin for a solid without volume.</summary>
         public XYZ ComputeCentroid()
         {
-            var volume = Volume;
+            var tets = tetrahedra().ToList();
+            var volume = tets.Sum(t => t.Item1);
             if (System.Math.Abs(volume) <= 1e-15)
                 return XYZ.Zero;
-            return tetrahedra().Aggregate(XYZ.Zero, (sum, t) => sum + t.Item2 * t.Item1) / volume;
+            return tets.Aggregate(XYZ.Zero, (sum, t) => sum + t.Item2 * t.Item1) / volume;
         }
 
         public BoundingBoxXYZ GetBoundingBox()
