@@ -7,7 +7,11 @@ namespace Autodesk.Revit.DB
 {
     public static class GeometryCreationUtilities
     {
-        private static List<XYZ> corners(CurveLoop loop) => loop.SelectMany(cv => cv.Tessellate().Take(cv.Tessellate().Count - 1)).ToList();
+        private static List<XYZ> corners(CurveLoop loop) => loop.SelectMany(cv =>
+        {
+            var pts = cv.Tessellate();
+            return pts.Take(pts.Count - 1);
+        }).ToList();
 
         /// <summary>A four-point facet, split in two triangles when it is not planar.</summary>
         private static IEnumerable<Face> facet(XYZ a, XYZ b, XYZ c, XYZ d)
