@@ -82,7 +82,7 @@ namespace Autodesk.Revit.DB
             {
                 // Rows of the inverse of the matrix with columns X, Y, Z are the cross products of
                 // the columns divided by the determinant.
-                var det = BasisX.DotProduct(BasisY.CrossProduct(BasisZ));
+                var det = Determinant;
                 var r0 = BasisY.CrossProduct(BasisZ) / det;
                 var r1 = BasisZ.CrossProduct(BasisX) / det;
                 var r2 = BasisX.CrossProduct(BasisY) / det;
