@@ -41,8 +41,7 @@ namespace Autodesk.Revit.DB
                 throw new ArgumentException("The family has a parameter of this name already.", nameof(parameterName));
             var parameter = new FamilyParameter(new InternalDefinition(parameterName, BuiltInParameter.INVALID) { UnitType = unitTypeOf(parameterType) },
                 storageTypeOf(parameterType), isInstance);
-            m_parameters.Add(parameter);
-            return parameter;
+            return add(parameter);
         }
 
         /// <summary>The built-in parameter of the family; it is added when first asked for.</summary>
