@@ -96,13 +96,7 @@ namespace Autodesk.Revit.DB
                 pts.Add(lp.Point);
             else if (Location is LocationCurve lc)
                 pts.AddRange(lc.Curve.Tessellate());
-            if (pts.Count == 0)
-                return null;
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(pts.Min(q => q.X), pts.Min(q => q.Y), pts.Min(q => q.Z)),
-                Max = new XYZ(pts.Max(q => q.X), pts.Max(q => q.Y), pts.Max(q => q.Z))
-            };
+            return BoundingBoxXYZ.around(pts);
         }
 
         /// <summary>The first parameter of this name, null when the element has none.</summary>

@@ -70,13 +70,7 @@ namespace Autodesk.Revit.DB
         public BoundingBoxXYZ GetBoundingBox()
         {
             var pts = edges().SelectMany(e => e.Tessellate()).ToList();
-            if (!pts.Any())
-                return new BoundingBoxXYZ();
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(pts.Min(p => p.X), pts.Min(p => p.Y), pts.Min(p => p.Z)),
-                Max = new XYZ(pts.Max(p => p.X), pts.Max(p => p.Y), pts.Max(p => p.Z))
-            };
+            return BoundingBoxXYZ.around(pts) ?? new BoundingBoxXYZ();
         }
 
         internal List<Face> faces => m_faces;

@@ -172,15 +172,7 @@ namespace Autodesk.Revit.DB.Structure
             var pts = Enumerable.Range(0, NumberOfBarPositions)
                 .SelectMany(i => GetCenterlineCurves(false, true, true, MultiplanarOption.IncludeAllMultiplanarCurves, i))
                 .SelectMany(cv => cv.Tessellate()).ToList();
-            if (!pts.Any())
-            {
-                return null;
-            }
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(pts.Min(p => p.X), pts.Min(p => p.Y), pts.Min(p => p.Z)),
-                Max = new XYZ(pts.Max(p => p.X), pts.Max(p => p.Y), pts.Max(p => p.Z))
-            };
+            return BoundingBoxXYZ.around(pts);
         }
 
         public bool IsRebarFreeForm() => m_isFreeForm;
