@@ -29,9 +29,7 @@ namespace Autodesk.Revit.DB
             var pts = m_curves.SelectMany(cv => cv.Tessellate()).ToList();
             if (pts.Count < 3)
                 return null;
-            var normal = XYZ.Zero;
-            for (var i = 0; i < pts.Count; ++i)
-                normal = normal + pts[i].CrossProduct(pts[(i + 1) % pts.Count]);
+            var normal = PlanarFace.polygonNormal(pts);
             if (normal.IsZeroLength())
             {
                 // An open chain: any two directions that span a plane.

@@ -37,15 +37,23 @@ namespace Autodesk.Revit.DB
                 pts.RemoveAt(pts.Count - 1);
             if (pts.Count < 3)
                 return null;
-            var normal = XYZ.Zero;
-            for (var i = 0; i < pts.Count; ++i)
-                normal = normal + pts[i].CrossProduct(pts[(i + 1) % pts.Count]);
+            var normal = polygonNormal(pts);
             if (normal.IsZeroLength())
                 return null;
             var x = (pts[1] - pts[0]).Normalize();
             var plane = Plane.CreateByOriginAndBasis(pts[0], x, normal.Normalize().CrossProduct(x));
             var curves = pts.Select((p, i) => (Curve)Line.CreateBound(p, pts[(i + 1) % pts.Count])).ToList();
             return new PlanarFace(plane, new[] { curves });
+        }
+
+        /// <summary>The sum of the cross products of successive points, the last with the first:
+        /// normal to the polygon they close, zero when they span no plane.</summary>
+        internal static XYZ polygonNormal(List<XYZ> pts)
+        {
+            var normal = XYZ.Zero;
+            for (var i = 0; i < pts.Count; ++i)
+                normal = normal + pts[i].CrossProduct(pts[(i + 1) % pts.Count]);
+            return normal;
         }
 
         internal Plane plane => m_plane;
