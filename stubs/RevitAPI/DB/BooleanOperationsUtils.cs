@@ -46,9 +46,8 @@ namespace Autodesk.Revit.DB
             foreach (var face in solid.faces.OfType<PlanarFace>())
             {
                 var loops = new List<IList<Curve>>();
-                foreach (var loop in face.loops)
+                foreach (var pts in face.loopPoints)
                 {
-                    var pts = loop.SelectMany(cv => cv.Tessellate().Skip(1)).ToList();
                     var kept = new List<XYZ>();
                     for (var i = 0; i < pts.Count; ++i)
                     {

@@ -23,7 +23,7 @@ namespace Autodesk.Revit.DB
                     edges.add(new Edge(cv, this));
                 m_edgeLoops.add(edges);
             }
-            m_polygons = m_loops.Select(l => l.SelectMany(cv => cv.Tessellate().Skip(1)).Select(toUV).ToList()).ToList();
+            m_polygons = loopPoints.Select(pts => pts.Select(toUV).ToList()).ToList();
         }
 
         /// <summary>A face through the points (repeats dropped), null for fewer than three.</summary>
@@ -59,6 +59,10 @@ namespace Autodesk.Revit.DB
         internal Plane plane => m_plane;
 
         internal List<List<Curve>> loops => m_loops;
+
+        /// <summary>The points of each loop, tessellated when asked for: each curve's points without
+        /// its start, where the curve before it ends.</summary>
+        internal IEnumerable<List<XYZ>> loopPoints => m_loops.Select(l => l.SelectMany(cv => cv.Tessellate().Skip(1)).ToList());
 
         public XYZ FaceNormal => m_plane.Normal;
 

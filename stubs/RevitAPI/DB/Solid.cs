@@ -44,9 +44,8 @@ namespace Autodesk.Revit.DB
         private IEnumerable<Tuple<double, XYZ>> tetrahedra()
         {
             foreach (var face in m_faces.OfType<PlanarFace>())
-                foreach (var loop in face.loops)
+                foreach (var pts in face.loopPoints)
                 {
-                    var pts = loop.SelectMany(cv => cv.Tessellate().Skip(1)).ToList();
                     for (var i = 1; i + 1 < pts.Count; ++i)
                         yield return Tuple.Create(pts[0].DotProduct(pts[i].CrossProduct(pts[i + 1])) / 6, (pts[0] + pts[i] + pts[i + 1]) / 4);
                 }
