@@ -17,8 +17,7 @@ namespace Autodesk.Revit.DB
 
         internal override XYZ position(Document document)
         {
-            var curve = m_edgeReference?.geometryObject as Curve ?? (m_edgeReference?.geometryObject as Edge)?.AsCurve()
-                ?? (document.GetElement(m_edgeReference?.ElementId) as CurveElement)?.GeometryCurve;
+            var curve = m_edgeReference?.curve(document);
             if (curve == null)
                 return null;
             var value = LocationOnCurve.MeasureFrom == PointOnCurveMeasureFrom.End ? 1 - LocationOnCurve.MeasurementValue : LocationOnCurve.MeasurementValue;

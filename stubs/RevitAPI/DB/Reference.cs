@@ -41,11 +41,16 @@ namespace Autodesk.Revit.DB
         internal Reference endPoint(int index) =>
             new Reference(ElementId, geometryObject, $"{m_stable}/{index}", ElementReferenceType.REFERENCE_TYPE_NONE) { m_end = index };
 
+        /// <summary>The curve referenced: the curve or the edge's curve, else the curve of the curve
+        /// element referenced; null for others.</summary>
+        internal Curve curve(Document document) =>
+            geometryObject as Curve ?? (geometryObject as Edge)?.AsCurve() ?? (document.GetElement(ElementId) as CurveElement)?.GeometryCurve;
+
         /// <summary>A point of what is referenced: the end point, a point of the curve, edge or face,
         /// or the element's own point; null when there is none.</summary>
         internal XYZ point(Document document)
         {
-            var curve = geometryObject as Curve ?? (geometryObject as Edge)?.AsCurve();
+            var curve = this.curve(document);
             if (curve != null)
                 return curve.GetEndPoint(m_end < 0 ? 0 : m_end);
             if (geometryObject is PlanarFace face)
@@ -54,7 +59,6 @@ namespace Autodesk.Revit.DB
             {
                 case ReferencePoint p: return p.Position;
                 case ReferencePlane p: return p.BubbleEnd;
-                case CurveElement c: return c.GeometryCurve?.GetEndPoint(m_end < 0 ? 0 : m_end);
                 case Grid g: return g.Curve.GetEndPoint(0);
                 case Element e when e.Location is LocationPoint lp: return lp.Point;
                 case Element e when e.Location is LocationCurve lc: return lc.Curve.GetEndPoint(0);
