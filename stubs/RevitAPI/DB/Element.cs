@@ -31,10 +31,8 @@ namespace Autodesk.Revit.DB
 
         public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
 
-        internal Structure.AnalyticalModel m_analyticalModel;
-
-        /// <summary>Null when the element has no analytical model.</summary>
-        public Structure.AnalyticalModel GetAnalyticalModel() => m_analyticalModel;
+        /// <summary>Null: no element is given an analytical model here.</summary>
+        public Structure.AnalyticalModel GetAnalyticalModel() => null;
 
         public Document Document { get; set; }
 
@@ -98,13 +96,7 @@ namespace Autodesk.Revit.DB
                 pts.Add(lp.Point);
             else if (Location is LocationCurve lc)
                 pts.AddRange(lc.Curve.Tessellate());
-            if (pts.Count == 0)
-                return null;
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(pts.Min(q => q.X), pts.Min(q => q.Y), pts.Min(q => q.Z)),
-                Max = new XYZ(pts.Max(q => q.X), pts.Max(q => q.Y), pts.Max(q => q.Z))
-            };
+            return BoundingBoxXYZ.around(pts);
         }
 
         /// <summary>The first parameter of this name, null when the element has none.</summary>

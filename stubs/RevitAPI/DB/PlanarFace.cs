@@ -23,7 +23,7 @@ namespace Autodesk.Revit.DB
                     edges.add(new Edge(cv, this));
                 m_edgeLoops.add(edges);
             }
-            m_polygons = m_loops.Select(l => l.SelectMany(cv => cv.Tessellate().Skip(1)).Select(toUV).ToList()).ToList();
+            m_polygons = loopPoints.Select(pts => pts.Select(toUV).ToList()).ToList();
         }
 
         /// <summary>A face through the points (repeats dropped), null for fewer than three.</summary>
@@ -37,9 +37,7 @@ namespace Autodesk.Revit.DB
                 pts.RemoveAt(pts.Count - 1);
             if (pts.Count < 3)
                 return null;
-            var normal = XYZ.Zero;
-            for (var i = 0; i < pts.Count; ++i)
-                normal = normal + pts[i].CrossProduct(pts[(i + 1) % pts.Count]);
+            var normal = polygonNormal(pts);
             if (normal.IsZeroLength())
                 return null;
             var x = (pts[1] - pts[0]).Normalize();
@@ -48,9 +46,23 @@ namespace Autodesk.Revit.DB
             return new PlanarFace(plane, new[] { curves });
         }
 
+        /// <summary>The sum of the cross products of successive points, the last with the first:
+        /// normal to the polygon they close, zero when they span no plane.</summary>
+        internal static XYZ polygonNormal(List<XYZ> pts)
+        {
+            var normal = XYZ.Zero;
+            for (var i = 0; i < pts.Count; ++i)
+                normal = normal + pts[i].CrossProduct(pts[(i + 1) % pts.Count]);
+            return normal;
+        }
+
         internal Plane plane => m_plane;
 
         internal List<List<Curve>> loops => m_loops;
+
+        /// <summary>The points of each loop, tessellated when asked for: each curve's points without
+        /// its start, where the curve before it ends.</summary>
+        internal IEnumerable<List<XYZ>> loopPoints => m_loops.Select(l => l.SelectMany(cv => cv.Tessellate().Skip(1)).ToList());
 
         public XYZ FaceNormal => m_plane.Normal;
 

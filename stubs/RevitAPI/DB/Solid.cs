@@ -44,9 +44,8 @@ namespace Autodesk.Revit.DB
         private IEnumerable<Tuple<double, XYZ>> tetrahedra()
         {
             foreach (var face in m_faces.OfType<PlanarFace>())
-                foreach (var loop in face.loops)
+                foreach (var pts in face.loopPoints)
                 {
-                    var pts = loop.SelectMany(cv => cv.Tessellate().Skip(1)).ToList();
                     for (var i = 1; i + 1 < pts.Count; ++i)
                         yield return Tuple.Create(pts[0].DotProduct(pts[i].CrossProduct(pts[i + 1])) / 6, (pts[0] + pts[i] + pts[i + 1]) / 4);
                 }
@@ -60,22 +59,17 @@ namespace Autodesk.Revit.DB
         /// <summary>The origin for a solid without volume.</summary>
         public XYZ ComputeCentroid()
         {
-            var volume = Volume;
+            var tets = tetrahedra().ToList();
+            var volume = tets.Sum(t => t.Item1);
             if (System.Math.Abs(volume) <= 1e-15)
                 return XYZ.Zero;
-            return tetrahedra().Aggregate(XYZ.Zero, (sum, t) => sum + t.Item2 * t.Item1) / volume;
+            return tets.Aggregate(XYZ.Zero, (sum, t) => sum + t.Item2 * t.Item1) / volume;
         }
 
         public BoundingBoxXYZ GetBoundingBox()
         {
             var pts = edges().SelectMany(e => e.Tessellate()).ToList();
-            if (!pts.Any())
-                return new BoundingBoxXYZ();
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(pts.Min(p => p.X), pts.Min(p => p.Y), pts.Min(p => p.Z)),
-                Max = new XYZ(pts.Max(p => p.X), pts.Max(p => p.Y), pts.Max(p => p.Z))
-            };
+            return BoundingBoxXYZ.around(pts) ?? new BoundingBoxXYZ();
         }
 
         internal List<Face> faces => m_faces;
