@@ -7,7 +7,6 @@ namespace Autodesk.Revit.DB
     {
         private FilledRegion() { }
 
-
         public static FilledRegion Create(Document document, ElementId typeId, ElementId viewId, IList<CurveLoop> boundaries) =>
             document.add(new FilledRegion
             {
