@@ -138,6 +138,7 @@ namespace BrareRio.Revit.Dialogs
 
         #region Propertys
         public CdbSelectionData m_dlgData;
+        private System.Collections.Generic.List<string> m_itemPaths = new System.Collections.Generic.List<string>();
         #endregion
 
         #region Constructor
@@ -154,11 +155,12 @@ namespace BrareRio.Revit.Dialogs
             // names.
             comboBox1.DropDownStyle = ComboBoxStyle.DropDownList;
 
-            // Only file names are shown. getCdbPath maps a name back to the first path with that
-            // name, so two cdbs with the same name in different folders resolve to the same path.
+            // Only file names are shown. The full path of each entry is kept in m_itemPaths at the
+            // same index, so getCdbPath resolves the selected entry to its own path.
             foreach (string cdbPath in m_dlgData.RelatedSystems)
             {
                 String fileName = Path.GetFileName(cdbPath);
+                m_itemPaths.Add(cdbPath);
                 comboBox1.Items.Add(fileName);
             }
 
@@ -237,17 +239,24 @@ namespace BrareRio.Revit.Dialogs
                 // Registered before the name is added, so getCdbPath can resolve the new entry
                 // through RelatedSystems.
                 m_dlgData.addExternCdb(this.openFileDialog1.FileName);
+                m_itemPaths.Add(this.openFileDialog1.FileName);
                 int indexi = comboBox1.Items.Add(Path.GetFileName(this.openFileDialog1.FileName));
                 comboBox1.SelectedItem = comboBox1.Items[indexi];
             }
         }
 
         /// <summary>
-        /// Returns the first related path whose file name matches exactly (case-sensitive), or
-        /// "NotFound".
+        /// Returns the path of the selected entry if its name matches, otherwise the first related
+        /// path whose file name matches exactly (case-sensitive), or "NotFound".
         /// </summary>
         private string getCdbPath(string cdbName)
         {
+            int selIndex = comboBox1.SelectedIndex;
+            if (selIndex >= 0 && selIndex < m_itemPaths.Count
+                && comboBox1.Items[selIndex].ToString() == cdbName)
+            {
+                return m_itemPaths[selIndex];
+            }
             foreach (string cdbPath in m_dlgData.RelatedSystems)
             {
                 String fileName = Path.GetFileName(cdbPath);
