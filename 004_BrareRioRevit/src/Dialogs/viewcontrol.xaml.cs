@@ -124,7 +124,7 @@ namespace BrareRio.Revit.Dialogs
                     }
                     else
                     {
-                        return triangles;
+                        continue;
                     }
 
                 }
@@ -163,8 +163,11 @@ namespace BrareRio.Revit.Dialogs
 
             }
             // bbox covers all collected solids; drawing and camera placement both read it.
-            bbox.set_Bounds(0, outline.MinimumPoint);
-            bbox.set_Bounds(1, outline.MaximumPoint);
+            if (outline != null)
+            {
+                bbox.set_Bounds(0, outline.MinimumPoint);
+                bbox.set_Bounds(1, outline.MaximumPoint);
+            }
             return triangles;
         }
         private void drawTriangles()
