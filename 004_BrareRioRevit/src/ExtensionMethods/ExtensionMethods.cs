@@ -73,8 +73,7 @@ namespace BrareRio.Revit.ExtensionMethods
   }
 
   /// <summary>
-  /// Tolerance comparer; the stored m_tol is not passed on, so the default tolerance of isGreater
-  /// and isLess applies.
+  /// Tolerance comparer; the stored m_tol is passed on to isGreater and isLess.
   /// </summary>
   public class DoubleComparer : IComparer<double>
   {
@@ -87,11 +86,11 @@ namespace BrareRio.Revit.ExtensionMethods
 
     public int Compare(double a, double b)
     {
-      if (SC.isGreater(a, b))
+      if (SC.isGreater(a, b, m_tol))
       {
         return 1;
       }
-      else if (SC.isLess(a,b))
+      else if (SC.isLess(a, b, m_tol))
       {
         return -1;
       }
@@ -156,7 +155,8 @@ namespace BrareRio.Revit.ExtensionMethods
 
     public int GetHashCode(Curve val)
     {
-      return val.GetHashCode();
+      // Tolerance-based equality cannot be bucketed safely, so all curves share one hash.
+      return 0;
     }
   }
  }
