@@ -1,4 +1,3 @@
-using static BrareRio.Application;
 using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
@@ -13,26 +12,9 @@ namespace BrareRio.Revit.Geometry {
             return a.DistanceTo(b) <= m_tol;
         }
         public int GetHashCode(XYZ val) {
-            if (val == null) {
-                return 0;
-            }
-            long x, y, z;
-            try {
-                // Hashes by rounding each coordinate to the nearest whole unit. Points within tol
-                // that straddle a .5 boundary land in different buckets, so Distinct may keep
-                // both.
-                x = checked((long)Math.Round(val.X, 0));
-                y = checked((long)Math.Round(val.Y, 0));
-                z = checked((long)Math.Round(val.Z, 0));
-            } catch (OverflowException e) {
-                Instance.logError("CurveStationcomparer.mapToGrid() caued an overflow.", e);
-                // Coordinates too large for a long all hash to the same value, so such points
-                // still compare through Equals.
-                x = long.MaxValue;
-                y = long.MaxValue;
-                z = long.MaxValue;
-            }
-            return (int)(x ^ (x >> 32) ^ y ^ (y >> 32) ^ z ^ (z >> 32));
+            // Points within tol can lie on both sides of any grid line, so every point hashes
+            // alike and Equals decides.
+            return 0;
         }
     }
 }
