@@ -84,7 +84,7 @@ namespace BrareRio.Revit.Geometry
 			if (m_curves.Any() && !cv.GetEndPoint(0).IsAlmostEqualTo(m_points.Last())) return false;
 				m_curves.Add(cv);
 				var tmpPnts = cv.Tessellate();
-				m_points.AddRange(tmpPnts);
+				m_points.AddRange(m_curves.Count > 1 ? tmpPnts.Skip(1) : tmpPnts);
 				foreach (var point in tmpPnts)
 				{
 						GeometryExtensions.insert(m_bBox, point, true);
@@ -102,9 +102,10 @@ namespace BrareRio.Revit.Geometry
 			if (m_curves.Any() && !srcCurves.First().GetEndPoint(0).IsAlmostEqualTo(m_points.Last())) return false;
 				m_curves.AddRange(srcCurves);
 				var pnts = points ?? CurveGeometryHelper.toPolyline(srcCurves);
-				// The first point repeats the current last point. It is dropped here, and the list
-				// passed in is changed by this, so a caller's own list loses its first entry.
-				pnts.RemoveAt(0);
+				// When this chain already has points, the first point repeats the current last point.
+				// It is dropped here, and the list passed in is changed by this, so a caller's own
+				// list loses its first entry.
+				if (m_points.Any()) pnts.RemoveAt(0);
 				m_points.AddRange(pnts);
 				foreach (var point in pnts)
 				{
@@ -184,10 +185,14 @@ namespace BrareRio.Revit.Geometry
 
 			var newPline = CreateNewInstance();
 			newPline.m_curves = cv;
-			// The point list and box are shared with this instance, not reversed, so the new
-			// chain's points and end points still run in the old direction.
-			newPline.m_points = m_points;
-			newPline.m_bBox = m_bBox;
+			// The point list and box are copied from this instance, and the points are reversed
+			// to follow the reversed curves.
+			newPline.m_points = new List<XYZ>(m_points);
+			newPline.m_points.Reverse();
+			newPline.m_bBox = new BoundingBoxXYZ();
+			newPline.m_bBox.Max = m_bBox.Max;
+			newPline.m_bBox.Min = m_bBox.Min;
+			newPline.m_bBox.Transform = m_bBox.Transform;
 			return newPline;
 		}
 
