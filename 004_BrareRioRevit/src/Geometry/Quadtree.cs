@@ -122,9 +122,9 @@ namespace BrareRio.Revit.Geometry
      */
     public void remove(Qdtype item)
     {
-      // A node without children returns early, so items held by a leaf node are never removed
+      // A node with neither children nor items returns early, as there is nothing to remove
       // here.
-      if (!HasNodes) { return; }
+      if (!HasNodes && !HasItems) { return; }
       foreach (var node in m_nodes)
       {
         node.remove(item);
@@ -228,9 +228,8 @@ namespace BrareRio.Revit.Geometry
         if (node.m_boundary.contains(pt, tol) || node.m_boundary.intersects(pt, tol))
         {
           found.AddRange(node.findAdjacents(pt, tol));
-          // Only the first matching child is searched, so a point on a shared border finds items
-          // of only one side.
-          break;
+          // Every matching child is searched, so a point on a shared border finds items of each
+          // side.
         }
       }
       return found;
