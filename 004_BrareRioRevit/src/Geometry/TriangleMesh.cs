@@ -83,8 +83,8 @@ namespace BrareRio.Revit.Geometry
     }
 
     /// <summary>
-    /// Built once on first use and never rebuilt, so later vertex changes through setVertexAt or
-    /// replaceAt are not reflected.
+    /// Built on first use and cleared by initTriangle, so later vertex changes through setVertexAt or
+    /// replaceAt are reflected only after initTriangle.
     /// </summary>
     private List<Curve> Lines
     {
@@ -441,15 +441,15 @@ namespace BrareRio.Revit.Geometry
         return false;
       }
       
-      // The new vertex goes to position 0, not idx, so the other corners shift and the neighbour
-      // slots no longer match their edges.
+      // The new vertex takes position idx, so the other corners and the neighbour slots keep their
+      // places.
       m_vertex.RemoveAt(idx);
       m_vertexIdx.RemoveAt(idx);
       m_values.RemoveAt(idx);
 
-      m_vertex.Insert(0, pt);
-      m_vertexIdx.Insert(0, pt_idx);
-      m_values.Insert(0, val);
+      m_vertex.Insert(idx, pt);
+      m_vertexIdx.Insert(idx, pt_idx);
+      m_values.Insert(idx, val);
 
       return true;
     }
@@ -483,6 +483,7 @@ namespace BrareRio.Revit.Geometry
       }
       
       m_isValid = true;
+      m_lines = null;
       
       initProperties();
     }
@@ -506,8 +507,8 @@ namespace BrareRio.Revit.Geometry
     /// </summary>
     public void checkOrientation()
     {
-      // Swapping corners 1 and 2 reverses the winding. Neighbours swap only when set, but slot 0
-      // (edge 0-1) then really belongs to edge 0-2, while slots 1 and 2 are exchanged.
+      // Swapping corners 1 and 2 reverses the winding. Neighbours swap only when set; slots 0 and 2
+      // are exchanged since edges 0-1 and 2-0 trade places.
       if (SC.isLess(m_area, 0))
       {
         m_vertex.Swap(1, 2);
@@ -515,7 +516,7 @@ namespace BrareRio.Revit.Geometry
         m_values.Swap(1, 2);
         if (m_hasAdjacents)
         {
-          m_adjacentTr.Swap(1, 2);
+          m_adjacentTr.Swap(0, 2);
         }
         
         m_area = -m_area;
@@ -710,13 +711,12 @@ namespace BrareRio.Revit.Geometry
       // the point has been found on one of the Triangle vertices. We therefore know the value at this location:
       if (idx >= 0)
       {
-        return m_values[idx];
+        return new[] { a, b, c }[idx];
       }
 
       var loc = toLocalCoordinates(pt);
 
-      // a, b and c replace the stored values in the sum, but a corner hit still returns the stored
-      // value.
+      // a, b and c replace the stored values in the sum and at a corner hit.
       return a * loc[0] + b * loc[1] + c * loc[2];
     }
 
@@ -762,7 +762,7 @@ namespace BrareRio.Revit.Geometry
       if (SC.isLess(m_area, 0))
       {
         // Reorders a clockwise triangle so the formula, which uses the unsigned area, gets
-        // counter-clockwise corners; loc[1] and loc[2] then refer to swapped corners. A zero area
+        // counter-clockwise corners; loc[1] and loc[2] are swapped back below. A zero area
         // gives infinite or undefined results.
         l.Swap(1, 2);
       }
@@ -775,6 +775,13 @@ namespace BrareRio.Revit.Geometry
       loc[0] = (1 + ((l[1].V - l[2].V) * pLoc.U + (l[2].U - l[1].U) * pLoc.V) * v) / 3;
       loc[1] = (1 + ((l[2].V - l[0].V) * pLoc.U + (l[0].U - l[2].U) * pLoc.V) * v) / 3;
       loc[2] = (1 + ((l[0].V - l[1].V) * pLoc.U + (l[1].U - l[0].U) * pLoc.V) * v) / 3;
+
+      if (SC.isLess(m_area, 0))
+      {
+        var tmp = loc[1];
+        loc[1] = loc[2];
+        loc[2] = tmp;
+      }
 
       return loc;
     }
