@@ -113,6 +113,7 @@ namespace BrareRio.Revit.Reinforcement
             ffRebar = Rebar.CreateFreeForm(m_revitDocument, m_rebarType, m_hostElement, new List<IList<Curve>> { GeomFunc.curves2lines(curves) }, out validToCreate);
             if (null == ffRebar || validToCreate != RebarFreeFormValidationResult.Success) {
               Application.Instance.logError("Cannot create rebar using simplified curves: " + validToCreate.ToString());
+              ffRebar = null;
               trans.RollBack();
             } else {
               Application.Instance.logMessage("Rebar was generated using simplified Curves");
