@@ -129,7 +129,7 @@ namespace BrareRio.Revit.Geometry
 
       // For an arc, the projected end may come out below the projected start when the extended
       // circle's parameter wraps past 2π. When the start projects onto the circle's end (2π), it
-      // is moved to 0. Otherwise the two values are swapped so the start stays below the end.
+      // is moved to 0. Otherwise a full turn is added to the end so the start stays below the end.
       if (m_isArc && m_exStr > m_exEnd) 
       {
         if (Math.isAlmostEqualTo(m_exStr, m_exCurve.GetEndParameter(1), GeomFunc.GeomFunc_EPS)) 
@@ -138,9 +138,7 @@ namespace BrareRio.Revit.Geometry
           return;
         } 
         
-        double exStr = m_exStr;
-        m_exStr = m_exEnd;
-        m_exEnd = exStr;
+        m_exEnd += 2 * System.Math.PI;
       }
     }
 
@@ -262,8 +260,8 @@ namespace BrareRio.Revit.Geometry
           intResults.Add(r);
 
         // With several hits, as from a line cutting a full circle, the one nearest the end of this
-        // extended curve is kept, since that is where this curve joins the next one.
-        XYZ pt = m_exCurve.GetEndPoint(1);
+        // offset curve is kept, since that is where this curve joins the next one.
+        XYZ pt = m_curve.GetEndPoint(1);
         result = intResults.MinBy(it => it.XYZPoint.DistanceTo(pt));
       }
 
