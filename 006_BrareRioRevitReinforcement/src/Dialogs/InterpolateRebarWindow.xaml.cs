@@ -192,7 +192,14 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
         {
             // Setting DialogResult already closes a modal window; Close also covers the non-modal
             // case.
-            DialogResult = false;
+            try
+            {
+                DialogResult = false;
+            }
+            catch (InvalidOperationException)
+            {
+                // Not shown as a dialog; Close below ends the window.
+            }
             Close();
             return;
         }
