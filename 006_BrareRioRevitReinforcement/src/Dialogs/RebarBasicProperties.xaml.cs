@@ -64,12 +64,13 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 m_rebarTypes = findRebarTypes();
             }
             /// <summary>
-            /// Copies only the units, offset and First/Last. The selected index starts at 0 and the
-            /// bar type list reloads when it is first accessed.
+            /// Copies the units, selected index, offset and First/Last. The bar type list reloads
+            /// when it is first accessed.
             /// </summary>
             public RebarBasicPropertiesItem(RebarBasicPropertiesItem other)
             {
                 m_units = other.m_units;
+                m_selectedRebarTypeIndex = other.m_selectedRebarTypeIndex;
                 m_offset = other.m_offset;
                 First = other.First;
                 Last = other.Last;
