@@ -77,13 +77,15 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 m_rebarTypes = findRebarTypes();
             }
             /// <summary>
-            /// Copies layout, quantity, distance, units, angle, offset and the quantity flag only;
-            /// justification, cover, bar type index and the bar type list stay at their defaults,
+            /// Copies layout, justification, cover, quantity, distance, units, angle, offset and the
+            /// quantity flag only; bar type index and the bar type list stay at their defaults,
             /// and the list is fetched again on first use of RebarTypeSource or SelectedRebarType.
             /// </summary>
             public SurfaceReinforcementPropertiesItem(SurfaceReinforcementPropertiesItem other)
             {
                 SelectedLayoutIndex = other.SelectedLayoutIndex;
+                SelectedJustificationIndex = other.SelectedJustificationIndex;
+                WithCover = other.WithCover;
                 m_quantity = other.m_quantity;
                 m_distance = other.m_distance;
                 m_units = other.m_units;
