@@ -274,7 +274,7 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
          // Set m_rebar before any preview is drawn; the drawing and selection code read it without
          // a null check.
          m_rebar = rebar;
-         m_revitDocument = m_rebar.Document;
+         m_revitDocument = m_rebar != null ? m_rebar.Document : null;
          m_UIDocument = Application.Instance.RevitUIDocument;
          m_hideParent = hideWindow;
          // The item starts from whatever the two child panels hold now, with no transverse
