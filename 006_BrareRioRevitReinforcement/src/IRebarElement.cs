@@ -761,7 +761,7 @@ namespace BrareRio.Revit.Reinforcement
                             }
                             if (!suppressHooks && suppressBendRadius && ReinforcementHelper.hasHooks(this))
                             {
-                                double rad = this.BendData(index).BarDiameter * 0.5 + this.BendData(index).HookBendRadius;
+                                double rad = this.BendData(iItem).BarDiameter * 0.5 + this.BendData(iItem).HookBendRadius;
                                 ret = ReinforcementHelper.removeBendRadius(ret, rad);
 
                             }
