@@ -256,7 +256,9 @@ namespace BrareRio.Revit.Reinforcement
             // which rounds to 3, so the result is 1.5 instead of 1.0.
             double result = d + 0.0000000001 * Math.Sign(d);
             if (roundmeth == RoundingMethod.Up)
-                result = d - 0.0000000001 * Math.Sign(d);
+                result = d - 0.0000000001;
+            else if (roundmeth == RoundingMethod.Down)
+                result = d + 0.0000000001;
 
             if (r == 0)
                 return d;
