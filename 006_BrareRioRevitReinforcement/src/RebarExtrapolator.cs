@@ -120,7 +120,7 @@ namespace BrareRio.Revit.Reinforcement
             // The face dependencies need m_normal_0 and m_curves_0 already flipped by
             // preprocessGeometry, so the two steps must stay in this order.
             if (m_isPreprocessed)
-                findFaceDependencies(m_geoPlane);
+                m_isPreprocessed = findFaceDependencies(m_geoPlane);
             
             return m_isPreprocessed;
         }
@@ -379,15 +379,15 @@ namespace BrareRio.Revit.Reinforcement
                 return false;
             }
 
-            if (!IsValid)
-            {
-                SR.Common.showErrorMsg("Input data is not valid", "Extrapolate Rebar");
-                return false;
-            }
             // Preprocessing runs on demand when it has not been done yet.
             if (!m_isPreprocessed && !preprocess())
             {
                 SR.Common.showErrorMsg("Cannot preprocess rebar geometry", "Extrapolate Rebar");
+                return false;
+            }
+            if (!IsValid)
+            {
+                SR.Common.showErrorMsg("Input data is not valid", "Extrapolate Rebar");
                 return false;
             }            
             profileSet = createProfilesAlongSolid(m_geoHost, m_dCurve, m_layout, out parameters, out rebarNormals);
