@@ -782,6 +782,14 @@ namespace BrareRio.Revit.Reinforcement
       if (!m_isValid || m_is3dShape) //m_is3dShape is not implemented yet
         return false;
 
+      if (!m_isInitialized)
+      {
+        preprocess2DRebarGeometry();
+      }
+
+      if (!m_isValid || !m_isInitialized)
+        return false;
+
       var ofsts = new List<Curve>(this.m_offsetCurves_1);
       ofsts.AddRange(m_offsetCurves_2);
 
