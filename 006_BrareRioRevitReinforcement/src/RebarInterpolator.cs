@@ -400,6 +400,8 @@ namespace BrareRio.Revit.Reinforcement
       m_isPreprocessed = false;
       m_nAuxiliaryCurves = 0;
       IsGeometryValid = false;
+      m_normal_0 = null;
+      m_normal_1 = null;
       extractRebarData();
       preprocess();
     }
