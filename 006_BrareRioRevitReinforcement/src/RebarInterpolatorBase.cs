@@ -341,7 +341,7 @@ namespace BrareRio.Revit.Reinforcement
             // The arc's mid point is pushed along the chord's perpendicular by the length of the
             // box's Max vector, then projected into the profile plane. This bulges the arc well
             // away from the middle curves.
-            var midPt = DBUtils.GeometryHelper.orthoProjectIntoPlane(pl, (lastPt + firstPt + dirPt * bBox.Max.GetLength())); 
+            var midPt = DBUtils.GeometryHelper.orthoProjectIntoPlane(pl, ((lastPt + firstPt) * 0.5 + dirPt * bBox.Max.GetLength())); 
             Arc filletArc = Arc.Create(lastPt, firstPt, midPt);
             bool doesArcCrossMidCurve = middleCurve.Any(cv => cv.Intersect(filletArc) != SetComparisonResult.Disjoint);
             if (doesArcCrossMidCurve == false)
@@ -682,6 +682,11 @@ namespace BrareRio.Revit.Reinforcement
             // at /40.
             var minPath = getElementDevelopmentPath(tSolid, bPlane, true, R3plane.XY, degMax, prec);
             var minPath2 = getElementDevelopmentPath(tSolid, bPlane, true, R3plane.YZ, degMax, prec);
+            if (minPath == null || minPath2 == null)
+            {
+                Application.Instance.logError("Cannot define Element Development Curve");
+                return null;
+            }
             if (minPath.Count == minPath2.Count)
             {
                 degMax = 40.0;
@@ -1168,8 +1173,8 @@ namespace BrareRio.Revit.Reinforcement
             var mln = Line.CreateUnbound(pt, (arc.Center - pt).Normalize());
             IntersectionResultArray results;
             var res = mln.Intersect(arc, out results);
-            // Null here makes the caller keep the original points.
-            if (res != SetComparisonResult.Overlap) { return null; }
+            // The original point is kept when the probe line misses the arc.
+            if (res != SetComparisonResult.Overlap) { return pt; }
 
             return results[0].XYZPoint;
         }
