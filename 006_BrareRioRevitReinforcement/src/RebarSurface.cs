@@ -585,7 +585,7 @@ namespace BrareRio.Revit.Reinforcement
         //cut curves
         private Curve applyOffset(UV uv, Curve curve, XYZ normal, double offsetZ, double offsetS, bool first, bool last)
         {
-            Curve result = BrareRio.Utils.Math.isEqual(offsetZ, 0) ? curve : curve.CreateOffset(offsetZ, normal);
+            Curve result = BrareRio.Utils.Math.isEqual(offsetZ, 0) ? curve.Clone() : curve.CreateOffset(offsetZ, normal);
             // The sign of the lateral offset is dropped here. Its direction is chosen below from
             // the face geometry.
             offsetS = Math.Abs(offsetS);
