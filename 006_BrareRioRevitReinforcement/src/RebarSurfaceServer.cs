@@ -398,10 +398,11 @@ namespace BrareRio.Revit.Reinforcement {
 			}
 			var curves = data.GetBarGeometry(0);
 			var py = PolyCurve.create(curves);
-			// Start, custom handle 1 and end sit at parameters 0, 0.5 and 1 of the first bar's
-			// joined curve.
+			// Start, custom handle 1, custom handle 2 and end sit at parameters 0, 0.5, 1 and 1
+			// of the first bar's joined curve.
 			data.SetPosition(0, py.evaluate(0));
 			data.SetPosition(1, py.evaluate(0.5));
+			data.SetPosition(OverallHandleTag, py.evaluate(1));
 			data.SetPosition(3, py.evaluate(1));
 
 			return true;
