@@ -376,7 +376,7 @@ namespace BrareRio.Revit.Reinforcement
 
         public RebarTree findParentNode(Rebar tBar)
         {   // findAdjacents need finding end of Tree
-            if (Depth >= m_maxDepth) return this;
+            if (Depth >= m_maxDepth - 1) return this;
             if (!HasNodes) return null;
             RebarTree node = getNode(tBar);
             if (node == null) return null;
