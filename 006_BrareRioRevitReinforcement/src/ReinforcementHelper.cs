@@ -1017,6 +1017,7 @@ namespace BrareRio.Revit.Reinforcement
             }
             if (botPts.Count > 1)
             {
+                botPts.Reverse();
                 List<RvtDB.Curve> botCurves = GeomFunc.xyzSet2curveSet(botPts.preprocessAccordingRevitCurveTolerance(), false);
                 flrPlanArea.AddRange(botCurves);
             }
