@@ -189,6 +189,7 @@ namespace BrareRio.Revit.Reinforcement {
                         if (freeFormRebar == null || validity != RebarFreeFormValidationResult.Success)
                         {
                             Application.Instance.logError("Cannot create rebar using simplified curves: " + validity.ToString());
+                            freeFormRebar = null;
                             ts.RollBack();
                         }
                         else
@@ -267,6 +268,8 @@ namespace BrareRio.Revit.Reinforcement {
             catch (Exception ex)
             {
                 Debug.rvt_assert(false, ex.Message);
+
+                freeFormRebar = null;
 
                 // create a direct shape model geometry instead
                 if (curves != null)
