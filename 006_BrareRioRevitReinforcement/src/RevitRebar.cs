@@ -160,7 +160,7 @@ namespace BrareRio.Revit.Reinforcement
         public RevitRebar(RebarInSystem bar)
         {
             this.m_revitDocument = bar.Document;
-            this.m_hostElement = this.m_revitDocument.getElement<Rebar>(bar.GetHostId());
+            this.m_hostElement = this.m_revitDocument.getElement(bar.GetHostId());
             this.m_rebarShape = this.m_revitDocument.getElement<RebarShape>(bar.RebarShapeId);
             this.m_rebarType = this.m_revitDocument.getElement<RebarBarType>(bar.GetTypeId());
             this.m_curvesArray = bar.GetCenterlineCurves(false, true, true);
@@ -370,7 +370,7 @@ namespace BrareRio.Revit.Reinforcement
                     {
                         Application.Instance.logWarning("Created Rebar is corrupted and it will be deleted. The Rebar will be deleted and created again as FreeForm");
                         // delete Rebar
-                        this.m_revitDocument.Delete(instance.Id);
+                        if (instance != null) this.m_revitDocument.Delete(instance.Id);
                         // create as FreeForm
                         var fabBar = new RevitSingleIRebar(m_revitDocument, m_hostElement, m_rebarType, crvs, m_distributionPath, normal, m_diameter, 1, m_spacing, m_rebarStyle, false);
                         fabBar.setHookAt(0, this.m_startHook, this.m_hookOrientation1);
@@ -381,7 +381,7 @@ namespace BrareRio.Revit.Reinforcement
                             Application.Instance.logMessage("Cannot create Rebar as FreeForm");
                         }
 
-                        instance = irebar.Rebar;
+                        instance = irebar?.Rebar;
                     }
                 }
                 catch (Exception ex)
@@ -400,6 +400,7 @@ namespace BrareRio.Revit.Reinforcement
                     if (irebar != null)
                     {
                         Application.Instance.logMessage($"Rebar create as RebarContainer BrareRio_FreeForm {irebar.Element.Id.IntegerValue} -> {ex.Message}");
+                        instance = irebar.Rebar;
                     }
                 }
             }
