@@ -196,7 +196,7 @@ namespace BrareRio.Revit.Infra
         if (fDoc != null && !rvtDoc.IsFamilyDocument)
         {
           String pathName = fDoc.PathName;
-          fDoc.Close(true);
+          fDoc.Close(false);
         }
       }
 
