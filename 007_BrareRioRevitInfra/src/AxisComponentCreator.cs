@@ -37,6 +37,7 @@ namespace BrareRio.Revit.Infra
         protected Element m_component; 
         protected ParametricModelGenerationOptions m_op;
         private static SystemConverter m_sysConverter;
+        private static Document m_sysConverterDocument;
         protected List<ReferencedAxis> m_relatedAxisIds;
         protected Dictionary<string, FieldFunction> m_parameterFields;
         protected double? m_extension;
@@ -47,14 +48,15 @@ namespace BrareRio.Revit.Infra
         {
             get 
             {
-                // The converter is static, so it is built once from whichever document first reads
-                // this property and is then shared by every instance.
-                if (m_sysConverter == null)
+                // The converter is static and shared by every instance; it is built again whenever
+                // this property is read for a different document.
+                if (m_sysConverter == null || m_sysConverterDocument == null || m_sysConverterDocument.IsValidObject == false || m_sysConverterDocument.Equals(m_revitDocument) == false)
                 {
                     // Family documents use the work coordinate system; project documents take the
                     // system from the imported model.
                     CoordinateSystemType sys = m_revitDocument.IsFamilyDocument ? CoordinateSystemType.CST_WORK : Analysis.Import.CabdModel.getCoordinateSystem(m_revitDocument);
                     m_sysConverter = SystemConverter.create(m_revitDocument, XYZ.BasisZ, sys);
+                    m_sysConverterDocument = m_revitDocument;
                 }
 
                 return m_sysConverter;
