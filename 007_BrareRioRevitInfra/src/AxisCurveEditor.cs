@@ -129,6 +129,8 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         private Dictionary<int, List<Solid>> getRelatedGeometry()
         {
+            if (AxisGeometry == null)
+                return null;
             List<XYZ> pointList = AxisGeometry.getPolygonalApproximation().Select(pt => pt.ToXYZ()).ToList();
             BoundingBoxXYZ bb = GeomFunc.getOrientedBoundingBox(pointList, Transform.Identity);
             List<ElementId> elements = GeomFunc.findIntersecElements(m_revitDocument, bb);
