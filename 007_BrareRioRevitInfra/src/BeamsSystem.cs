@@ -233,8 +233,13 @@ namespace BrareRio.Revit.Infra
             this.m_relatedAxisIds = searchRelatedAxis();
 
             // The component data comes from the first span that has a beams system; none having
-            // one leaves it null and the next line throws.
+            // one cancels the command.
             this.m_componentData = m_relatedElements.FirstOrDefault(re => re.BeamsSystem != null)?.BeamsSystem;
+            if (this.m_componentData == null)
+            {
+                message += InfraResources.Instance.Provider.GetString("SIX_GIRDER_SYSTEM_ERROR_NO_DATA");
+                return Result.Cancelled;
+            }
             this.m_componentData.Segment.UpdateFromAxis(m_axisData);
             if (m_isDependentAxis)
                 this.m_componentData.DependentAxis = this.m_dependentAxis;
@@ -408,6 +413,8 @@ namespace BrareRio.Revit.Infra
             if (m_relatedElements == null || m_beams == null)
                 return Result.Cancelled;
 
+            Dictionary<string, List<Tuple<FamilyInstance, BeamInSpanDefinition>>> references = GirderSystem.CollectExistingBeams(m_revitDocument);
+
             // References to the span element are removed from every selected beam before the
             // per-span loop clears their span data.
             GirderSystem.RemoveReferencesToSpanElement(
@@ -450,9 +457,13 @@ namespace BrareRio.Revit.Infra
                     GirderSystem.SetBeamsSytemData(item.BeamsSystem, item.Element);
 
                     // A span element is deleted only when no beam definition in its beams system
-                    // still has Create set; the flags were just cleared for the dropped beams, so
-                    // a span keeps its element while any other beam remains to be created.
-                    if (!beams.Any(d => d.Create))
+                    // still has Create set and no other beam of the span remains in the model; the
+                    // flags were just cleared for the dropped beams, so a span keeps its element
+                    // while any other beam remains.
+                    List<Tuple<FamilyInstance, BeamInSpanDefinition>> existing;
+                    bool othersRemain = references.TryGetValue(item.Definition.Id, out existing)
+                        && existing.Any(fi => !drop.Any(d => d.Item1.Id.Equals(fi.Item1.Id)));
+                    if (!beams.Any(d => d.Create) && !othersRemain)
                         m_revitDocument.Delete(item.Element.Id);
                 }
             }
