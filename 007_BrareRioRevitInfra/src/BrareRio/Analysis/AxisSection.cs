@@ -100,7 +100,7 @@ namespace BrareRio.Analysis
             }
             var section = new AxisSection
             {
-                m_nodes = nodes,
+                m_nodes = nodes.Select(pt => cSys.Inverse.OfPoint(pt)).ToList(),
                 m_nPt = origin,
                 m_xForm = cSys,
                 m_boundary = boundary,
@@ -512,11 +512,11 @@ namespace BrareRio.Analysis
                         break;
                     case CabdModel.ParametricCrossSectionMode.ReferencePointPlanes:
                         // Associating element parameters needs a current family type, so one is
-                        // created when the template has none. If instanceName is null, the type
-                        // name comes out null as well.
+                        // created when the template has none. If instanceName is empty, the
+                        // document title is used as the type name.
                         if (fDoc.FamilyManager.CurrentType == null)
                         {
-                            var typeName = Path.GetFileNameWithoutExtension(instanceName);
+                            var typeName = string.IsNullOrWhiteSpace(instanceName) ? fDoc.Title : Path.GetFileNameWithoutExtension(instanceName);
                             var initilTy = fDoc.FamilyManager.NewType(typeName);
                             fDoc.FamilyManager.CurrentType = initilTy;
                         }
