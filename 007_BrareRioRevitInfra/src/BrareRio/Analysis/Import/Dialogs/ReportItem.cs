@@ -37,6 +37,7 @@ namespace BrareRio.Analysis.Import.Dialogs
     {
       Source = source;
       m_progress = 0;
+      Color = c_col;
     }
 
     /// <summary>
