@@ -127,9 +127,9 @@ namespace BrareRio.Analysis.Import.Dialogs
 
         private void OnButtonOKClick(object sender, RoutedEventArgs e)
         {
-            // Setting Completed here also overwrites Aborted or Failed for anyone reading the
-            // status after the close.
-            m_data.Status =  ComputationStatus.Completed;
+            // Marks the run Completed unless it was aborted or failed, so anyone reading the
+            // status after the close sees the final outcome.
+            m_data.finish();
             Close();
         }
 
