@@ -116,8 +116,8 @@ namespace BrareRio.Analysis
 
             if (verticalSections != null && verticalSections.Value && !webXForm.BasisZ.isParallel(gravityDirection))
             {
-                Transform verticalForm = GeomFunc.matchTransformation(xForm.BasisX, gravityDirection, xForm.Origin);
-                xForm = verticalForm.Multiply(xForm);
+                Transform verticalForm = GeomFunc.matchTransformation(webXForm.BasisZ, -gravityDirection, webXForm.Origin);
+                webXForm = verticalForm.Multiply(webXForm);
             }
 
             // Unlike createAtAxis, the uid is stored as given, even when it is empty.
