@@ -811,6 +811,12 @@ namespace BrareRio.Analysis
         {
           Application.Instance.logWarning(
             $"Cannot generate Adaptive geometry for Structural Curve {m_id} - {it.scv.Id}. {ex.Message} \n {ex.StackTrace}" );
+          if ( ! combineElements && doc != null )
+          {
+            if ( doc.IsValidObject )
+              doc.Close( false );
+            doc = null;
+          }
         }
       }
 
@@ -870,9 +876,9 @@ namespace BrareRio.Analysis
 
     XYZ evalOnHorizontalProjection(Double s)
     {
-      if (m_alignment == null)
-        return m_axis.evaluate(s);
-      var der = InfraCurveFactory.getDerivativesAtStation(m_alignment, s);
+      if (m_halg == null)
+        return m_h.evaluate(s);
+      var der = InfraCurveFactory.getDerivativesAtStation(m_halg, s);
       return der.Origin;
     }
 
@@ -1048,7 +1054,7 @@ namespace BrareRio.Analysis
         m_id,
         m_axis.createReversed(),
         m_h.createReversed(),
-        m_scvs.Select(cv => cv.clone() as StructuralCurve).Reverse().ToList(),
+        m_scvs.Select(cv => cv.createReversed() as StructuralCurve).Reverse().ToList(),
         m_placements.Select(pl => pl.clone()).ToList(),
         Type
       );
