@@ -783,7 +783,10 @@ namespace BrareRio.Analysis
                 }
                 else
                 {
-                    scvDocument.Close(false);
+                    if (scvDocument.IsValidObject)
+                    {
+                        scvDocument.Close(false);
+                    }
                     scvDocument = null;
                 }
             }
