@@ -376,7 +376,7 @@ namespace BrareRio.Revit.Infra
             raw.Station = sc.Station;
             // A section counts as supplemental when a supplementary placement lies within c_tol of
             // its station, which is the only way the section's origin can be recovered later.
-            raw.IsSupplemental = m_definition.Locations.PlacementIds.Any(pl => pl.Value.IsSuplementary && pl.Value.Station.isEqual(sc.Station, c_tol));
+            raw.IsSupplemental = m_definition.Locations.PlacementIds.Any(pl => pl.Value.IsSuplementary && mapToDependentAxis(pl.Value.Station).isEqual(sc.Station, c_tol));
 
             InfraElementDictionaryAccess infraDictionary = new InfraElementDictionaryAccess(target);
             infraDictionary.serializeToDictionary(ComponentArraySerializableDefinition.Sof_Key, raw);
