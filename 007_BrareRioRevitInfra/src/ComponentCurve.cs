@@ -62,7 +62,7 @@ namespace BrareRio.Revit.Infra {
 				var curveLoops = GeomFunc.defineCurveLoops( curves );
 				// Every collected curve must land in some loop and no loop may be a single curve.
 				// Otherwise the outline is incomplete, so no partial reference set is returned.
-				if ( curveLoops == null ||
+				if ( curveLoops == null || !curveLoops.Any() ||
 					curveLoops.Sum(lp => lp.Count) != curves.Count ||
 					curveLoops.Any(lp => lp.Count < 2) ) {
 					return null;
