@@ -258,12 +258,8 @@ namespace BrareRio.Revit.Infra
             }
 
             var secoundaryHostDef = AxisModeler.readAssociatedAxisData(secondaryHostAxisElement);
-            // Same loop check as for the constrained axis: the secondary host must not already
-            // depend on the first host.
-            if (secoundaryHostDef != null && HasAssociatedAxisCircularReferences(hostAxis.uid, secoundaryHostDef.HostAxis, secoundaryHostDef.SecondaryHostAxis))
-            {
-                message += InfraResources.Instance.Provider.GetString("SIX_AXIS_ERROR_CIRCULAR_REFERENCES"); return Result.Failed;
-            }
+            // Both host definitions are kept for the loop check against an update target.
+            var hostDef = AxisModeler.readAssociatedAxisData(m_element);
 
             AxisModeler.setLocation(secondaryHostAxis, secondaryHostAxisElement, null);
 
@@ -301,6 +297,14 @@ namespace BrareRio.Revit.Infra
                 {
                     message += InfraResources.Instance.Provider.GetString("SIX_AXIS_ERROR_NO_DATA");
                     return Result.Failed;
+                }
+
+                // Same loop check as for the constrained axis: neither host may already depend
+                // on the axis being updated.
+                if ((hostDef != null && HasAssociatedAxisCircularReferences(m_axisData.uid, hostDef.HostAxis, hostDef.SecondaryHostAxis))
+                    || (secoundaryHostDef != null && HasAssociatedAxisCircularReferences(m_axisData.uid, secoundaryHostDef.HostAxis, secoundaryHostDef.SecondaryHostAxis)))
+                {
+                    message += InfraResources.Instance.Provider.GetString("SIX_AXIS_ERROR_CIRCULAR_REFERENCES"); return Result.Failed;
                 }
 
                 AxisModeler.setLocation(m_axisData, m_element, null);
