@@ -225,11 +225,6 @@ namespace BrareRio.Revit.Infra
             // the unsheared loop.
             if (curves.Any(cv => !(cv is Line)))
                 return null;
-            // An identity placement transform returns the input list itself, so nothing is sheared
-            // for that placement.
-            if (csys.IsIdentity)
-                return curves;
-
             Transform trafo = Transform.Identity;
             if (deformedSys == null)
             {
@@ -249,6 +244,10 @@ namespace BrareRio.Revit.Infra
             {
                 trafo = GeomFunc.computeShearMatrix(csys, deformedSys);
             }
+            // A shear that reduces to identity returns the input list itself, so nothing is
+            // sheared for that placement.
+            if (trafo.IsIdentity)
+                return curves;
 
             // The shear is built in the instance's local axes, so it is conjugated by csys: points
             // go to local space, get sheared, and are mapped back to model space.
