@@ -127,12 +127,12 @@ namespace BrareRio.Revit.Infra
             {
                 Content = "Offset U [m]:"
             };
-            // The default "10,0" uses a decimal comma; double.TryParse reads it with the current
-            // culture, so under a dot-decimal culture it parses as 100 instead of 10.
+            // The default is formatted with the current culture, the same culture double.TryParse
+            // reads it with.
             System.Windows.Controls.TextBox TxtBxParameter = new System.Windows.Controls.TextBox()
             {
                 MinWidth = 200,
-                Text = "10,0"
+                Text = (10.0).ToString( "F1", System.Globalization.CultureInfo.CurrentCulture )
             };
 
 
