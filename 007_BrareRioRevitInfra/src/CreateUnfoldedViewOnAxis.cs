@@ -522,6 +522,7 @@ namespace BrareRio.Revit.Infra
 
                 if (null == geoAlignment)
                     return null;
+                IGeoCurve fwdAlignment = geoAlignment;
 
                 // The reversal is applied after the conversion, so the base surface runs in the
                 // direction chosen from the picked point.
@@ -537,7 +538,7 @@ namespace BrareRio.Revit.Infra
                 m_substract = baseFace.Item2;
                 
                 // For the approximation solid
-                PolyCurve approxExtendedAlignment = PolyCurve.create(GeomFunc.toLines(GeomFunc.toCurve(geoAlignment, c_tol, false, 0.001),
+                PolyCurve approxExtendedAlignment = PolyCurve.create(GeomFunc.toLines(GeomFunc.toCurve(fwdAlignment, c_tol, false, 0.001),
                     System.Math.Abs(tol) + c_tol_poligonalApprox, false));
                 // When the simplified line chain can't be built or has more than
                 // c_simplified_geo_upper_limit_curves pieces, the approximation solid is skipped.
