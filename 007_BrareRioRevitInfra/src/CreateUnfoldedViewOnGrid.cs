@@ -136,9 +136,8 @@ namespace BrareRio.Revit.Infra
 				}
 
 				faces.AddRange(buildFaceOnGrid(msGrid, createCutSolid:true));
-				// The polycurve is built from segments in the order the grid returns them, without
-				// the contiguity step used for the faces.
-				baseCurve = PolyCurve.create( curves );
+				// The polycurve is built from the segments made contiguous, as for the faces.
+				baseCurve = PolyCurve.create( CurveGeometryHelper.makeContiguous(curves)?.ToList() ?? curves );
 			}
 
 			// Returning null when no surface face could be built makes the caller treat it the
