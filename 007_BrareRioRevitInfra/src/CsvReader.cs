@@ -451,8 +451,13 @@ namespace BrareRio.Revit.Infra
                 string[] values = line.Split(separator);
                 if (values.Any() && !double.TryParse(values.First(), s_numberStyle, format ?? CsvReader.s_culturalInfo, out var _))
                 {
-                    // Here a numeric first line does not add any columns.
+                    // A first line whose first value is not a number is taken as the header.
                     foreach (var col in values) dtable.Columns.Add(col.Trim());
+                }
+                else
+                {
+                    for (int i = 0; i < values.Length; i++) dtable.Columns.Add(i.ToString());
+                    dtable.Rows.Add(values);
                 }
                 for (; reader.Peek() > -1;)
                 {
