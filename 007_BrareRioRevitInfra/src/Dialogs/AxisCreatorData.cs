@@ -164,6 +164,7 @@ namespace BrareRio.Revit.Infra.Dialogs
 
             // Placements
             Alignment.Placements.Parameters.Content.Clear();
+            if (source.placements != null)
             foreach (var p in source.placements) {
                 // Placements without a uid get a new one. This writes into the caller's source
                 // object.
@@ -177,7 +178,7 @@ namespace BrareRio.Revit.Infra.Dialogs
             }
             // Orientation is taken only from the first placement. If that placement has none,
             // OrthogonalPlacements keeps its previous value.
-            if (source.placements.Any())
+            if (source.placements != null && source.placements.Any())
             {
                 brarerio.model.bridge.PlacementOrientation? orientation = source.placements.First().default_orientation;
                 if (orientation.HasValue)
