@@ -168,7 +168,10 @@ namespace BrareRio.Revit.Infra.Dialogs {
         public double StationRange {
             get {
                 // StartPlacement and EndPlacement are null when there are no placements, so
-                // reading this then throws.
+                // the range is then 0.
+                if (StartPlacement == null || EndPlacement == null) {
+                    return 0.0;
+                }
                 double range = Math.Abs(EndPlacement.station - StartPlacement.station);
                 // The range is converted to display units, scaled by c_TickFactor and rounded to
                 // one decimal. For example, 250 display units between the placements give 25.0.
