@@ -29,7 +29,8 @@ namespace BrareRio.Revit.Infra.Dialogs {
             get { return m_StartAxis; }
             set {
                 m_StartAxis = value;
-                m_raw.StartAxisId = m_StartAxis.Id;
+                if (m_StartAxis != null)
+                    m_raw.StartAxisId = m_StartAxis.Id;
                 OnPropertyChanged(@"StartAxis"); 
             }
         }
@@ -37,7 +38,8 @@ namespace BrareRio.Revit.Infra.Dialogs {
             get { return m_EndAxis; }
             set {
                 m_EndAxis = value;
-                m_raw.EndAxisId = m_EndAxis.Id;
+                if (m_EndAxis != null)
+                    m_raw.EndAxisId = m_EndAxis.Id;
                 OnPropertyChanged(@"EndAxis");
             }
         }
@@ -68,8 +70,8 @@ namespace BrareRio.Revit.Infra.Dialogs {
                 return;
             m_raw = data;
             this.AxisSource = new ObservableCollection<ReferencedAxis>(dependentAxes);
-            // With an empty axis list both lookups give null, and the setter then throws on
-            // reading the id.
+            // With an empty axis list both lookups give null, and the setter then keeps the
+            // stored id.
             this.StartAxis = AxisSource.FirstOrDefault(ra => ra.Id == data.StartAxisId) ?? AxisSource.FirstOrDefault();
             this.EndAxis = AxisSource.FirstOrDefault(ra => ra.Id == data.EndAxisId) ?? AxisSource.FirstOrDefault();
 
