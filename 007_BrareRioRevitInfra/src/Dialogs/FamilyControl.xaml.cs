@@ -56,6 +56,8 @@ namespace BrareRio.Revit.Infra.Dialogs
             InitializeComponent();
             m_data = dat;
             this.DataContext = m_data;
+            FamilyBox.Data   = m_data;
+            paramTable.OnParameterChanged += updateFamilyParameter;
             ActiveFamilyDocument = null;
         }
 
@@ -211,6 +213,8 @@ namespace BrareRio.Revit.Infra.Dialogs
         {
             // The same symbol keeps the document already open, so parameter edits made there are
             // not lost.
+            if (fam == null)
+                return false;
             if (ActiveFamilyDocument != null && fam.Id == ActiveFamilyDocument.Item1)
                 return true;
             
