@@ -274,7 +274,7 @@ namespace BrareRio.Revit.Infra.Dialogs
 
         foreach (double parameter in params_)
         {
-          var pol = new PointLocationOnCurve(PointOnCurveMeasurementType.SegmentLength, parameter, PointOnCurveMeasureFrom.End);
+          var pol = new PointLocationOnCurve(PointOnCurveMeasurementType.NormalizedCurveParameter, parameter, PointOnCurveMeasureFrom.Beginning);
 
           // for some strange reason .. the point on edge is only needed during the loft form creation process
           var ptOnEdge = rvtDoc.Application.Create.NewPointOnEdge(cv.Reference, pol);
@@ -411,6 +411,8 @@ namespace BrareRio.Revit.Infra.Dialogs
 
       var startCurve = m_currentCurves.Item1;
       var endCurve = m_currentCurves.Item2;
+      if (startCurve == null || endCurve == null)
+        return;
 
       var st = defineMarkAt(startCurve.GeometryCurve, 0, GirderData.Offsets.Start.OffsetXValue,
         startCurve.IsReversed);
