@@ -372,12 +372,12 @@ namespace BrareRio.Revit.Infra.Dialogs
             // i.
             var stations = InfraCurveFactory.getStastions(RawData()).Skip(1).ToList();
             // Pads stations with 0.0 while the table has more rows than stations. The loop below
-            // runs over stations, so a list longer than the table would index past the last row.
-            while(Parameters.Content.Count < stations.Count())
+            // runs over the table rows, so extra stations are ignored.
+            while(stations.Count < Parameters.Content.Count)
             {
                 stations.Add(0.0);
             }
-            for (int i = 0; i < stations.Count; i++)
+            for (int i = 0; i < Parameters.Content.Count; i++)
             {
                 if (!BrareRio.Utils.Math.isEqual(stations[i], Parameters.Content[i].GetStationValue(), 0.0001))
                 {
