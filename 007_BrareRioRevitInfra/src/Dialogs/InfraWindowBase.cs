@@ -94,7 +94,14 @@ namespace BrareRio.Revit.Infra.Dialogs
     {
       // Setting DialogResult already closes a modal dialog; Close also covers a window shown
       // modelessly.
-      DialogResult = false;
+      try
+      {
+        DialogResult = false;
+      }
+      catch (System.InvalidOperationException)
+      {
+        // The window was not shown as a modal dialog.
+      }
       Close();
     }
   }
