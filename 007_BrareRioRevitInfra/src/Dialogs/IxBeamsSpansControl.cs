@@ -227,10 +227,10 @@ namespace BrareRio.Revit.Infra.Dialogs
          {
             return;
          }
-         // BeamList is bound to m_data.BeamItems the first time only and grouped by Span; later
-         // calls refill the same collection.
+         // BeamList is bound to m_data.BeamItems whenever that collection is not yet bound and
+         // grouped by Span; later calls refill the same collection.
          var allItems = BeamList.ItemsSource as System.Collections.ObjectModel.ObservableCollection<BeamInSpanItem>;
-         if ( null == allItems)
+         if ( !ReferenceEquals( allItems, m_data.BeamItems))
          {
             allItems = m_data.BeamItems;
             BeamList.ItemsSource = allItems;
