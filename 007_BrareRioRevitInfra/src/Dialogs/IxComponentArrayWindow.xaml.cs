@@ -55,7 +55,7 @@ namespace BrareRio.Revit.Infra.Dialogs
                 m_data.IxComponent.load(def);
                 m_data.IxComponent.StationingtData.load(def.Locations, true);
             }
-            else if (source.placements.Any())
+            else if (source != null && source.placements.Any())
             {
                 // Only the first placement's orientation is read. Bridging means orthogonal
                 // sections.
