@@ -38,7 +38,7 @@ namespace BrareRio.Revit.Infra.Dialogs
 
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            bool onlyOneUniqueAlingment = true;
+            bool onlyOneUniqueAlingment = false;
             // Only grouped items can get MultiProfile; any non-group item gets UniProfile.
             if (item is CollectionViewGroup cvg)
             {
