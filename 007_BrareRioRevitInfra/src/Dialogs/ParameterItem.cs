@@ -60,7 +60,9 @@ namespace BrareRio.Revit.Infra.Dialogs
       {
         // The change is announced whether or not parsing succeeded, so the display refreshes from
         // whatever m_value now holds.
-        UnitFormatHelper.TryParse(getUnits(),m_unitType, value, out m_value);
+        double parsed;
+        if (UnitFormatHelper.TryParse(getUnits(),m_unitType, value, out parsed))
+          m_value = parsed;
         this.NotifyPropertyChanged("ParamValueString");
       }
     }
