@@ -45,9 +45,10 @@ namespace BrareRio.Revit.Infra.Dialogs
       get { return BrareRio.Revit.UnitFormatHelper.Format(getUnits(), UnitType.UT_Length, m_offset, true, true); }  // Gets the user's preferred Valued formatted under their preferred display units
       set
       {
-        // When parsing fails, whatever TryParse writes to the out value replaces the stored
-        // offset.
-        BrareRio.Revit.UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out m_offset);
+        // When parsing fails, the stored offset keeps its previous value.
+        double offset;
+        if (BrareRio.Revit.UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out offset))
+          m_offset = offset;
         this.OnPropertyChanged("Offset");
       }  // Sets the user's preferred Valued formatted under their preferred display units
 
@@ -61,7 +62,9 @@ namespace BrareRio.Revit.Infra.Dialogs
 
       set
       {
-        BrareRio.Revit.UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out m_interDist);
+        double interDist;
+        if (BrareRio.Revit.UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out interDist))
+          m_interDist = interDist;
         // Raises the change on the double property rather than on InterDist, so bindings to
         // InterDist are not refreshed.
         this.OnPropertyChanged("InterpolationDistance");
