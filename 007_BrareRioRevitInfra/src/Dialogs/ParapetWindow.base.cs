@@ -24,12 +24,12 @@ namespace BrareRio.Revit.Infra.Dialogs {
             Initialize();
             var symbols = families.getFamilySymbols();
             m_revitDocument = families.FirstOrDefault()?.Document ?? Application.Instance.RevitDocument;
-            // The default selection is the symbol whose family is named BrareRio_Parapet_Profile.
+            // The default selection is the symbol whose family is named BrareRio_Parapet_Profile, else the first symbol.
             var index = symbols.FindIndex(fm => fm.Family.Name == "BrareRio_Parapet_Profile");
 
             m_data = new ParapetData() { FamilyLabel= "Parapet Profile:",
                                          FamiliesSource = new System.Collections.ObjectModel.ObservableCollection<FamilySymbol>(symbols),
-                                         SelectedFamily = symbols[index],
+                                         SelectedFamily = index >= 0 ? symbols[index] : symbols.FirstOrDefault(),
                                          Materials = getValidMaterials()
                                        }
             ;
