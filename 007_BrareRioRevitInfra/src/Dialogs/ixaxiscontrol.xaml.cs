@@ -87,14 +87,14 @@ namespace BrareRio.Revit.Infra.Dialogs
             }
             // Placement stations sorted and extended to the horizontal alignment's first and last
             // stations, e.g. placements {20, 80} on stations 0..100 give {0, 20, 80, 100}. An
-            // empty placement list makes First() throw.
+            // empty placement list gives just the first and last stations.
             System.Collections.Generic.List<double> getVarStations()
             {
                 var list = AlignmentDefinition.Data.Placements.Parameters.Content.Select(v=>v.Station)
                     .OrderBy(st => st)
                     .ToList();
                 var stations = InfraCurveFactory.getStastions(AlignmentDefinition.Data.Horizontal.RawData());
-                if (Math.isGreater(list.First(), stations.First())) list.Insert(0, stations.First());
+                if (list.Count == 0 || Math.isGreater(list.First(), stations.First())) list.Insert(0, stations.First());
                 if (Math.isLess(list.Last(), stations.Last())) list.Add(stations.Last());
                 return list;
             }
