@@ -173,7 +173,9 @@ namespace BrareRio.Revit.Infra {
                     return null;
                 // For components tied only through a repeater parameter, the host axis is looked
                 // up among the referenced axes by the segment's axis uid.
-                var axis = isAxis ? m_axisData : m_referencedAxes.FirstOrDefault(ra => ra.IsAxis && ra.Id == componentData.Segment.Axis.uid).Axis;
+                var axis = isAxis ? m_axisData : m_referencedAxes.FirstOrDefault(ra => ra.IsAxis && ra.Id == componentData.Segment.Axis.uid)?.Axis;
+                if (axis == null)
+                    return null;
 
                 // Read Repeater
                 var repeatData = StructuralComponentRepeater.ReadRepeatData(it);
