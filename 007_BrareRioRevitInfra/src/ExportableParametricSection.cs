@@ -105,7 +105,7 @@ namespace BrareRio.Revit.Infra
 
                     var pointLoops = DefineShapeCurves(pointSet, isOuter, localZ);
 
-                    if (pointLoops != null)
+                    if (pointLoops.Any())
                         loopSection.Add(pointLoops);
 
                     isOuter = false;
