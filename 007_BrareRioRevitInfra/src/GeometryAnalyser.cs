@@ -167,6 +167,9 @@ namespace BrareRio.Revit.Infra
 			// more points is taken as the main plane for the fine walk.
 			var ptsXplanar = getElementDevelopmentPath(tSolid, bPlane, true, R3plane.XY, minNum);
 			var ptsYplanar = getElementDevelopmentPath(tSolid, bPlane, true, R3plane.YZ, minNum);
+			if (ptsXplanar == null || ptsYplanar == null) {
+				return null;
+			}
 			var mainPlane = ptsXplanar.Count >= ptsYplanar.Count ? R3plane.XY : R3plane.YZ;
 
 			var pts = getElementDevelopmentPath(tSolid, bPlane, true, mainPlane, nSubSet);
@@ -207,8 +210,8 @@ namespace BrareRio.Revit.Infra
 			// half-diagonal with nSubSet 20 gives 0.5 ft steps.
 			var hWidth = bBox.halfwidth(true).GetLength() / nSubSet;
 			var initFace = GeomFunc.defineFaceAt(tSolid, bPlane);
-			// A null return here propagates to getElementDevelopmentCurve, which reads Count on it
-			// without a check.
+			// A null return here propagates to getElementDevelopmentCurve, which then returns no
+			// curve.
 			if (initFace == null)
 				return null;
 			var firstFace = new Sof_Face<Face>(initFace);
