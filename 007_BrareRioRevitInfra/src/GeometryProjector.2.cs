@@ -183,7 +183,7 @@ namespace BrareRio.Revit.Infra
                     if (BoundingBox == null || BoundingBox.intersects(fuv))
                     {
                       var res = hostFace.Intersect(f, out var curve);
-                      if (res != FaceIntersectionFaceResult.Intersecting)
+                      if (res == FaceIntersectionFaceResult.Intersecting)
                         curves.Add(curve);
                     }
                   }
