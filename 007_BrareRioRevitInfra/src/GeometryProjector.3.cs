@@ -195,11 +195,13 @@ namespace BrareRio.Revit.Infra
             var bcbox0 = new BoundingBoxXYZ(){Max = fc.Evaluate(bbox0.Max)};
             bcbox0.Min = bcbox0.Max;
             bcbox0.insert(fc.Evaluate(bbox0.Min));
+            foreach (var v in fc.Triangulate().Vertices) bcbox0.insert(v);
 
             var bbox1 = other.GetBoundingBox();
             var bcbox1 = new BoundingBoxXYZ() { Max = other.Evaluate(bbox1.Max) };
             bcbox1.Min = bcbox1.Max;
             bcbox1.insert(other.Evaluate(bbox1.Min));
+            foreach (var v in other.Triangulate().Vertices) bcbox1.insert(v);
 
             // The coarse 3D box test uses a larger tolerance. The test is then refined by plan
             // outlines projected onto Z = 0, so overlap in height alone is not enough.
@@ -399,6 +401,7 @@ namespace BrareRio.Revit.Infra
                             faces.Add(res);
                         }
                     }
+                    if (m_mode == ProjectionMethod.CurveBasedSolidIntersection) break;
                     continue;
                 }
                 var approxO = m_mode == ProjectionMethod.SolidSubstraction ?
@@ -407,6 +410,7 @@ namespace BrareRio.Revit.Infra
                 {
                     modelProj.AddRange(approxO);
                 }
+                if (m_mode == ProjectionMethod.CurveBasedSolidIntersection) break;
             }
             var selected= new Dictionary<ProjectionType, IEnumerable<GeometryObject>>();
             if (modelProj.Any())
