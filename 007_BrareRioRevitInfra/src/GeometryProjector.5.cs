@@ -266,9 +266,9 @@ namespace BrareRio.Revit.Infra
 
                 foreach (var lp in curveLoops)
                 {
-                    // Two or fewer curves cannot bound an area worth filling, so such loops are
+                    // A single curve cannot bound an area worth filling, so such loops are
                     // skipped.
-                    if (lp.Count <= 2)
+                    if (lp.Count < 2)
                         continue;
 
                     var closedCv = CurveGeometryHelper.makeContiguous(lp, 1e-9);
