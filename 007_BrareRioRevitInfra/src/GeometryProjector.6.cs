@@ -403,8 +403,8 @@ namespace BrareRio.Revit.Infra
                                 Point3d _ptR3 = new Point3d();
                                 Vector3d _ptTan3 = new Vector3d();
                                 cCurve.eval(point.station + (0.50 * secantRight), _ptR3, _ptTan3);
-                                Rvt.Arc arc1 = Rvt.Arc.Create(lineIn.GetEndPoint(1), _ptR2.ToXYZ(), _ptR.ToXYZ());
-                                Rvt.Arc arc2 = Rvt.Arc.Create(_ptR2.ToXYZ(), lineOut.GetEndPoint(0), _ptR3.ToXYZ());
+                                Rvt.Arc arc1 = Rvt.Arc.Create(lineIn.GetEndPoint(1), new Rvt.XYZ(_ptR2.x() + station_base, _ptR2.y(), _ptR2.z()), new Rvt.XYZ(_ptR.x() + station_base, _ptR.y(), _ptR.z()));
+                                Rvt.Arc arc2 = Rvt.Arc.Create(new Rvt.XYZ(_ptR2.x() + station_base, _ptR2.y(), _ptR2.z()), lineOut.GetEndPoint(0), new Rvt.XYZ(_ptR3.x() + station_base, _ptR3.y(), _ptR3.z()));
                                 geomCurve.append(lineIn);
                                 geomCurve.append(arc1);
                                 geomCurve.append(arc2);
