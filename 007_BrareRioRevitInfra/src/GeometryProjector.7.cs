@@ -198,19 +198,19 @@ namespace BrareRio.Revit.Infra
 
         /// <summary>
         /// Returns the Y span of the end points of every bound projected curve, or 100 when no
-        /// entry holds any curves.
+        /// entry holds any bound curves.
         /// </summary>
         private double getHeigth()
         {
             BoundingBoxXYZ bbx = new BoundingBoxXYZ();
             // The box is seeded from a real curve point rather than the default box extents, so
             // its limits come only from projected geometry.
-            var kvp            = Geo.FirstOrDefault(it => it.Value.Item1.Any());
+            var kvp            = Geo.FirstOrDefault(it => it.Value.Item1.Any(crvs => crvs.Any(cv => cv.IsBound)));
             if (kvp.Value == null)
             {
                 return 100.0;
             }
-            XYZ left           = kvp.Value.Item1.First().First().GetEndPoint(0);
+            XYZ left           = kvp.Value.Item1.First(crvs => crvs.Any(cv => cv.IsBound)).First(cv => cv.IsBound).GetEndPoint(0);
             bbx.Max            = left;
             bbx.Min            = left;
             foreach(var item in Geo)
