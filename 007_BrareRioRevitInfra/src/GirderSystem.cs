@@ -415,14 +415,13 @@ namespace BrareRio.Revit.Infra
       if (existing == null)
         return ids;
 
-      // Existing beams at indices past the new curve count are removed; this assumes the existing
-      // list is ordered by index.
+      // Existing beams at indices past the new curve count are removed.
       if (ds.Beams.Count < existing.Count)
       {
         //beam count has changed. delete extra
-        for (int ie = ds.Beams.Count; ie < existing.Count; ie++)
+        foreach (var extra in existing.Where(it => it.Item2.Index >= ds.Beams.Count))
         {
-          m_revitDocument.Delete(existing[ie].Item1.Id);
+          m_revitDocument.Delete(extra.Item1.Id);
         }
       }
 
@@ -1327,7 +1326,7 @@ namespace BrareRio.Revit.Infra
         {
           // The trim interval is shifted into the sub-curve's local parameters by taking off the
           // sub-curve domain start.
-          var idom = new BrareRio.Geometry.Interval(start - dm.start(), end - dm.start());
+          var idom = new BrareRio.Geometry.Interval(System.Math.Max(start, dm.start()) - dm.start(), System.Math.Min(end, dm.end()) - dm.start());
           poly2.push_back(cr.trim(idom).duplicate());
         }
         else
