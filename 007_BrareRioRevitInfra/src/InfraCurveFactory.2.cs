@@ -385,9 +385,9 @@ namespace BrareRio.Revit.Infra
          foreach (var param in vdata.points.OrderBy(s => s.station))
          {
             var pt = new Point3d(param.station, param.value * yscale, 0);
-            // Inclinations at or below c_eps, or missing, give an empty tangent, which keeps 1 /
-            // inclination from dividing by zero or by a negative value.
-            var vector = param.inclination.HasValue && param.inclination.Value.isGreater(c_eps) ?
+            // Inclinations within c_eps of zero, or missing, give an empty tangent, which keeps 1 /
+            // inclination from dividing by zero.
+            var vector = param.inclination.HasValue && param.inclination.Value.abs().isGreater(c_eps) ?
                            new Vector3d(1.0, 1.0 / param.inclination.Value, 0) : new Vector3d();
 
             ret.Add(new PointInCurve()
