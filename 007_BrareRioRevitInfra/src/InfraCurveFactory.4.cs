@@ -255,7 +255,9 @@ namespace BrareRio.Revit.Infra
             // The station range is the plan start station plus the summed lengths of its curve
             // segments; the elevation profile is not passed, so no vertical kinks split this
             // curve.
-            var res = computeDependentCurvePoints(algnmt, u, v, pv.station, pv.station + pv.curves.Sum(cv => cv.length), null, axis.placements);
+            var res = hasAlignmentData(pv)
+                ? computeDependentCurvePoints(algnmt, u, v, pv.station, pv.station + pv.curves.Sum(cv => cv.length), null, axis.placements)
+                : computeDependentCurvePoints(algnmt, u, v, dom.min, dom.max, null, axis.placements);
             if (res == null)
                 return null;
             var curves = new List<Curve>();
@@ -306,10 +308,9 @@ namespace BrareRio.Revit.Infra
                     var wpt = new Point3d();
                     var wdrs = new Vector3d();
                     algnmt.eval(pt.Item1, wpt, wdrs);
-                    // The profile height is the axis z plus the distance to the offset point. This
-                    // distance is never negative, so a negative v gives a height above the axis,
-                    // not below it.
-                    double z = wpt.z() + pt.Item2.DistanceTo(new XYZ(wpt.x(), wpt.y(), wpt.z()));
+                    // The profile height is the axis z plus the distance to the offset point, signed
+                    // by whether the offset point lies above or below the axis.
+                    double z = wpt.z() + Math.Sign(pt.Item2.Z - wpt.z()) * pt.Item2.DistanceTo(new XYZ(wpt.x(), wpt.y(), wpt.z()));
                     // The 2D profile uses the station as x and the height as y, for example
                     // station 120 with z 15 plus 2 gives (120, 17).
                     return new XYZ(pt.Item1, z, 0);
