@@ -325,7 +325,8 @@ namespace BrareRio.Revit.Infra {
 				}
 
 				var z = getStartElevation(vdata);
-				addElevationView(maker, vdata, z, continuityCorrection: true);
+				if (vdata != null)
+					addElevationView(maker, vdata, z, continuityCorrection: true);
 
 				var geo = maker.create(c_OrientationOfGravity);
 				if (geo == null)
