@@ -689,10 +689,12 @@ namespace BrareRio.Revit.Infra
                 Application.Instance.logError("Cannot get Preview Image for family symbol " + symbol.FamilyName + " - " + symbol.Name);
                 return null;
             }
+            IntPtr hBitmap = IntPtr.Zero;
             try
             {
-                // GetHbitmap creates a GDI handle that is not released here.
-                var source = Imaging.CreateBitmapSourceFromHBitmap(image.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                // GetHbitmap creates a GDI handle that is released once the source is built.
+                hBitmap = image.GetHbitmap();
+                var source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 return source;
             }
             catch (Exception e)
@@ -700,7 +702,18 @@ namespace BrareRio.Revit.Infra
                 Application.Instance.logError("Cannot Create BitmapSource for family " + symbol.FamilyName + " - " + symbol.Name + "\n" + e.Message);
                 return null;
             }
+            finally
+            {
+                if (hBitmap != IntPtr.Zero)
+                {
+                    DeleteObject(hBitmap);
+                }
+                image.Dispose();
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         public static Family getFamilies(Document rvtDoc, string familyName)
         {
