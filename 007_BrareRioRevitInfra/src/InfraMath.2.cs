@@ -36,6 +36,7 @@ namespace BrareRio.Revit.Infra {
 			// Skips trailing points that coincide with the first, so a closed loop does not give a
 			// zero-length base segment.
 			while(lastPoint > 0 && Get(items, 0).IsAlmostEqualTo(Get(items, lastPoint), tol)) { lastPoint--; }
+			if(!pointIndexsToKeep.Contains(lastPoint)) { pointIndexsToKeep.Add(lastPoint); }
 			Reduct(items, Get, 0, lastPoint, tol, ref pointIndexsToKeep);
 
 			var points = new List<T>();
