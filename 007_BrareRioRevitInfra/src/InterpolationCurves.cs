@@ -215,7 +215,7 @@ namespace BrareRio.Revit.Infra
             var text = new System.Windows.Controls.TextBox()
             {
                 MinWidth = 200,
-                Text = "1,0"
+                Text = 1.0.ToString("F1")
             };
             root.Children.Add(ico);
             root.Children.Add(lbl);
