@@ -761,6 +761,7 @@ namespace BrareRio.Revit.Infra
             else if (profile.Any(cv => !cv.IsValidObject))
             {
                 Application.Instance.logWarning($"Parameter {name} in FamilyType {fm.CurrentType.Name} could not be evaluated at {(BrareRio.Utils.Units.ft2m(val.Value + epsValue))}.");
+                fm.Set(p, val.Value);
                 return null;
             }
 
