@@ -229,8 +229,10 @@ namespace BrareRio.Revit.Infra {
                 res[i][1] = new AdaptiveComponentLocation { Parameter = res[i + 1].Parameter(0), Pt = res[i + 1].Pt(0), Xform = res[i + 1].Xform(0) };
             }
             // Removes the last point, which has no successor and has already become the previous
-            // panel's end. With no points at all, RemoveAt(-1) throws.
-            res.RemoveAt(res.Count - 1);
+            // panel's end. With no points at all, the empty list is returned.
+            if (res.Count > 0) {
+                res.RemoveAt(res.Count - 1);
+            }
             return res;
         }
 
