@@ -579,12 +579,12 @@ namespace BrareRio.Revit.Infra {
             schedule.Definition.GetField(0).ColumnHeading = s_elevationScheduleParameter;
             var valParameter = s_requiredParametersLateralOffset;
             var fields = createTableParameters(schedule, valParameter, true, false);
-            if(fields == null || fields.Count <  s_requiredParametersLateralOffset || !fields.ContainsKey(s_LateralOffset_PointId_Key)) {
+            if(fields == null || fields.Count <  s_requiredParametersLateralOffset || !fields.ContainsKey(s_LateralOffset_PointId_Key) || !Enumerable.Range(0, s_requiredParametersLateralOffset).All(fields.ContainsKey)) {
                 Application.Instance.logError("ShopDrawingEngine: cannot create schedule parameters");
                 return null;
             }
-            // Keys 0 to 3 are present here because the count check and the point id check above
-            // passed for a four-parameter request.
+            // Keys 0 to 3 are present here because the key checks above passed for a
+            // four-parameter request.
             for(var i=0; i< s_requiredParametersLateralOffset; i++) {
                 fields[i].Item4.ColumnHeading = s_lateralOffset_parameters[i];
             }
