@@ -148,11 +148,11 @@ namespace BrareRio.Revit.Infra
             Func<Point3d, XYZ> toXYZ = (geo) => new XYZ(geo.x(), geo.y(), geo.z());
             // When any axis variable carries points, the range is narrowed to the stations covered
             // by the variables named in the formula. It is still clipped to the axis interval, and
-            // it stays the full axis interval if none of those variables exist.
+            // it stays the full axis interval if none of those variables has points.
             if (m_axis.variables.Any((v) => v.points.Any()))
             {
                 HashSet<string> eqVars = ComposedVariable.GetVariableNames(variable.formula);
-                List<Bridge.Variable> inEq = m_axis.variables.Where((v) => eqVars.Contains(v.name)).ToList();
+                List<Bridge.Variable> inEq = m_axis.variables.Where((v) => eqVars.Contains(v.name) && v.points.Any()).ToList();
                 intrvl = inEq.Any()
                     ? new Interval(Math.Max(inEq.Min((v) => v.points.Min((p) => p.station)), axisIntrvl.minVal()),
                         Math.Min(inEq.Max((v) => v.points.Max((p) => p.station)), axisIntrvl.maxVal()))
@@ -354,6 +354,7 @@ namespace BrareRio.Revit.Infra
                         // it is not possible to add such point at the start or end cause that break the linear progression at the start, and the function used to fix those is going to make them Progression none.
                         double st = InfraCurveFactory.mapToDependentAxis(alignment, mainAx, pt.station);
                         Autodesk.Revit.DB.Transform sys = InfraCurveFactory.getDerivativesAtStation(alignment, st, false);
+                        if (sys is null) continue;
                         stations.Add(new CurveStation() { Parameter = st, Point = sys.Origin, C0 = true });
                     }
                 }
@@ -514,7 +515,7 @@ namespace BrareRio.Revit.Infra
                     // A placement station becomes the new start reference for the following
                     // stations, and the end reference is looked up again.
                     curveStationStart = station;
-                    CurveStation pl_end = stations.FirstOrDefault((it) => InfraCurveFactory.hasPlacementDistortion(it));
+                    CurveStation pl_end = stations.FirstOrDefault((it) => it.Parameter > station.Parameter && InfraCurveFactory.hasPlacementDistortion(it));
                     curveStationEnd = pl_end ?? new CurveStation()
                     {
                         Parameter = InfraCurveFactory.mapToDependentAxis(alignment, mainAx, m_placements.Item2.station),
