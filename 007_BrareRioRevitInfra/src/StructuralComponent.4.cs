@@ -304,6 +304,12 @@ namespace BrareRio.Revit.Infra
                 catch (Exception e)
                 {
                     Application.Instance.logWarning($"Cannot generate Adaptive geometry for Structural Curve {AxisId} - {Name}. {e.Message} \n {e.StackTrace.ToString()}");
+                    if (!m_op.CombineElements && scvDocument != null)
+                    {
+                        if (scvDocument.IsValidObject)
+                            scvDocument.Close(false);
+                        scvDocument = null;
+                    }
                 }
             }
 
@@ -459,7 +465,7 @@ namespace BrareRio.Revit.Infra
                 firstPlacement = new CurveStation()
                 {
                     Parameter = InfraCurveFactory.mapToDependentAxis(alignment, m_alignment, m_placements.Item1.station),
-                    Point = firstTransform.Origin,
+                    Point = firstTransform?.Origin,
                     Psys = firstTransform,
                     Csys = firstCsys,
                     PlacamentRotation = InfraCurveFactory.hasPlacementDistortion(m_placements.Item1),
@@ -471,7 +477,7 @@ namespace BrareRio.Revit.Infra
                                 ?? new CurveStation()
                                 {
                                     Parameter = InfraCurveFactory.mapToDependentAxis(alignment, m_alignment, m_placements.Item2.station),
-                                    Point = lastTransform.Origin,
+                                    Point = lastTransform?.Origin,
                                     Psys = lastTransform,
                                     Csys = lastCsys,
                                     PlacamentRotation = InfraCurveFactory.hasPlacementDistortion(m_placements.Item2),
