@@ -342,9 +342,10 @@ namespace BrareRio.Revit.Infra
                     // The previous plane is hit along the local Y axis, up or down, to find how
                     // far this section's vertical extent is from it. If the hit lies within the
                     // profile extension, the sections would overlap.
-                    if (prevPlane.intersect(origin, up, ref t) || prevPlane.intersect(origin, down, ref t))
+                    bool hitUp = prevPlane.intersect(origin, up, ref t);
+                    if (hitUp || prevPlane.intersect(origin, down, ref t))
                     {
-                        double dist = (loc.Origin + loc.Xform.BasisY * t).DistanceTo(prev.Item1.Origin);
+                        double dist = (loc.Origin + loc.Xform.BasisY * (hitUp ? t : -t)).DistanceTo(prev.Item1.Origin);
                         if (Math.Abs(t) <= distance || dist <= distance)
                         {
                             startNewSection();
