@@ -400,9 +400,9 @@ namespace BrareRio.Revit.Infra
                 Placement start_pl = p0.Duplicate(),
                           end_pl = p1.Duplicate();
                 // Sub-part stations replace the copied stations; they come from the mapped
-                // interval, so they are dependent-axis stations.
-                start_pl.station = s0;
-                end_pl.station = s1;
+                // interval, so they are mapped back to main-axis stations.
+                start_pl.station = mapFromDependentAxis(s0);
+                end_pl.station = mapFromDependentAxis(s1);
 
                 return CreateItem(start_pl, end_pl, new Func<int, SegmentAtRepeat>(i =>
                 {
