@@ -383,9 +383,9 @@ namespace BrareRio.Revit.Infra
             if( !m_items.Any() )
                 return Autodesk.Revit.UI.Result.Succeeded;
 
-            // Items are paired with elements by position, so each serialized definition is written
-            // back to the element at the same index of the selection.
-            foreach( var item in m_items.Zip( m_elements, (i, e) => new { i, e } ) )
+            // Items are paired with elements by id, so each serialized definition is written
+            // back to the element it was read from.
+            foreach( var item in m_items.Select( i => new { i, e = m_elements.First( el => el.Id.Equals( i.Key ) ) } ) )
             {
                 var sser = serialize( item.i.Value.Id, item.i.Value );
                 if( sser == null )
