@@ -88,9 +88,9 @@ namespace BrareRio.Revit.Infra
                     var offsetParameter = dimensionSymbol.LookupParameter(
 
                         "Label_DimensionLine_offset");
-                    // The sign is taken from Y only: a curve point below the chord midpoint makes
-                    // the offset negative.
-                    if (middlePoint.Y > projectPoint.Y)
+                    // The sign is taken relative to the chord direction: a curve point to the right
+                    // of the chord, seen from the view, makes the offset negative.
+                    if ((p1 - p0).CrossProduct(projectPoint - middlePoint).DotProduct(m_activeView.ViewDirection) < 0)
                     {
                         offset = -offset;
                     }
