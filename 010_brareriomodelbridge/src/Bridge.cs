@@ -256,11 +256,11 @@ namespace brarerio.model.bridge
     {
         /// <summary>
         /// These two members have no Bond.Type nullable tag, unlike the other double? fields. How
-        /// Bond maps a bare double? here rests on its own rules. No default is set, so formula
-        /// starts out null rather than "".
+        /// Bond maps a bare double? here rests on its own rules. formula defaults to "", so it
+        /// starts out empty rather than null.
         /// </summary>
         [Id(0)] public double? value { get; set; }
-        [Id(1)] public string formula { get; set; }
+        [Id(1)] public string formula { get; set; } = "";
 
         public ValueOrFormula() : this("brarerio.model.bridge.ValueOrFormula", "ValueOrFormula") { }
         protected ValueOrFormula(string fullName, string name) { }
@@ -272,7 +272,7 @@ namespace brarerio.model.bridge
         [Id(0)] public string id { get; set; } = "";
         /// <summary>
         /// New instances are created here so every CSPoint has non-null u and v. Each
-        /// ValueOrFormula inside still starts with a null value and a null formula.
+        /// ValueOrFormula inside still starts with a null value and an empty formula.
         /// </summary>
         [Id(1)] public ValueOrFormula u { get; set; } = new ValueOrFormula();
         [Id(2)] public ValueOrFormula v { get; set; } = new ValueOrFormula();
