@@ -45,11 +45,11 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
             }
 
             /// <summary>
-            /// Copies only the arrangement and kind; the bar type index is left at 0 and the list
-            /// is reloaded on first use.
+            /// Copies the arrangement, kind and bar type index; the list is reloaded on first use.
             /// </summary>
             public TendonPropertiesItem(TendonPropertiesItem other)
             {
+                m_selectedRebarTypeIndex = other.m_selectedRebarTypeIndex;
                 Single = other.Single;
                 CreateTendon = other.CreateTendon;
             }
