@@ -77,15 +77,16 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 m_rebarTypes = findRebarTypes();
             }
             /// <summary>
-            /// Copies layout, justification, cover, quantity, distance, units, angle, offset and the
-            /// quantity flag only; bar type index and the bar type list stay at their defaults,
-            /// and the list is fetched again on first use of RebarTypeSource or SelectedRebarType.
+            /// Copies layout, justification, cover, bar type index, quantity, distance, units, angle,
+            /// offset and the quantity flag only; the bar type list is not copied and is fetched
+            /// again on first use of RebarTypeSource or SelectedRebarType.
             /// </summary>
             public SurfaceReinforcementPropertiesItem(SurfaceReinforcementPropertiesItem other)
             {
                 SelectedLayoutIndex = other.SelectedLayoutIndex;
                 SelectedJustificationIndex = other.SelectedJustificationIndex;
                 WithCover = other.WithCover;
+                m_selectedRebarTypeIndex = other.m_selectedRebarTypeIndex;
                 m_quantity = other.m_quantity;
                 m_distance = other.m_distance;
                 m_units = other.m_units;
