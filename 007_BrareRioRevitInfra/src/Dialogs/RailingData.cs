@@ -60,7 +60,8 @@ namespace BrareRio.Revit.Infra.Dialogs {
             set {
                 // The change is announced even if the text did not parse, so bound controls
                 // re-read the formatted value.
-                UnitFormatHelper.TryParse(getUnits(), UnitType.UT_Length, value, out m_offset);
+                if (UnitFormatHelper.TryParse(getUnits(), UnitType.UT_Length, value, out double offset))
+                    m_offset = offset;
                 NotifyPropertyChanged("Offset");
             }
         }
@@ -72,7 +73,8 @@ namespace BrareRio.Revit.Infra.Dialogs {
                 return UnitFormatHelper.Format(getUnits(), UnitType.UT_Length, m_indent, true, true);
             }
             set {
-                UnitFormatHelper.TryParse(getUnits(), UnitType.UT_Length, value, out m_indent);
+                if (UnitFormatHelper.TryParse(getUnits(), UnitType.UT_Length, value, out double indent))
+                    m_indent = indent;
                 NotifyPropertyChanged("Indent");
             }
         }
@@ -84,7 +86,8 @@ namespace BrareRio.Revit.Infra.Dialogs {
                 return UnitFormatHelper.Format(getUnits(), UnitType.UT_Length, m_interDist, true, true);
             }
             set {
-                UnitFormatHelper.TryParse(getUnits(), UnitType.UT_Length, value, out m_interDist);
+                if (UnitFormatHelper.TryParse(getUnits(), UnitType.UT_Length, value, out double interDist))
+                    m_interDist = interDist;
                 NotifyPropertyChanged("InterpolationDistance");
             }
         }
