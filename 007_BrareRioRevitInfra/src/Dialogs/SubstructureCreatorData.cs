@@ -121,10 +121,10 @@ namespace BrareRio.Revit.Infra.Dialogs
             }
             set
             {
-                // When parsing fails the result of TryParse is ignored, and the field gets
-                // whatever TryParse writes to its out parameter. The change is raised even then,
+                // When parsing fails the field keeps its value. The change is raised even then,
                 // so the box shows the formatted stored value again.
-                UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Angle, value, out m_rotationAngle);
+                if (UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Angle, value, out double angle))
+                    m_rotationAngle = angle;
                 OnPropertyChanged(nameof(RotationAngle));
             }
         }
@@ -153,7 +153,8 @@ namespace BrareRio.Revit.Infra.Dialogs
             }
             set
             {
-                UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out m_OffsetX);
+                if (UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out double offset))
+                    m_OffsetX = offset;
                 OnPropertyChanged(nameof(OffsetX));
             }
         }
@@ -179,7 +180,8 @@ namespace BrareRio.Revit.Infra.Dialogs
             }
             set
             {
-                UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out m_OffsetY);
+                if (UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out double offset))
+                    m_OffsetY = offset;
                 OnPropertyChanged(nameof(OffsetY));
             }
         }
@@ -204,7 +206,8 @@ namespace BrareRio.Revit.Infra.Dialogs
             }
             set
             {
-                UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out m_OffsetZ);
+                if (UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out double offset))
+                    m_OffsetZ = offset;
                 OnPropertyChanged(nameof(OffsetZ));
             }
         }
