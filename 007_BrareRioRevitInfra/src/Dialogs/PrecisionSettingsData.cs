@@ -87,9 +87,9 @@ namespace BrareRio.Revit.Infra.Dialogs
                 return UnitFormatHelper.Format(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, m_absoluteTol, true); 
             }
             set { 
-                // The parse result is written straight into the field, so the outcome of text that
-                // fails to parse depends on what TryParse leaves in its out value.
-                UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out m_absoluteTol);
+                // Text that fails to parse leaves the stored tolerance unchanged.
+                if (UnitFormatHelper.TryParse(getUnits(), Autodesk.Revit.DB.UnitType.UT_Length, value, out double tol))
+                    m_absoluteTol = tol;
                 OnPropertyChanged("AbsoluteTol");
             }
         }
