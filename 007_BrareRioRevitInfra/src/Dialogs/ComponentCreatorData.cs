@@ -142,9 +142,10 @@ namespace BrareRio.Revit.Infra.Dialogs {
         public string MaxInterpolationDist {
             get => UnitFormatHelper.Format(getUnits(), UnitType.UT_Length, m_maxInterpolationDist, true, true);
             set {
-                // When parsing fails, TryParse writes its out value into the field, so invalid
-                // text can replace the distance. The change is raised in either case.
-                UnitFormatHelper.TryParse(getUnits(), UnitType.UT_Length, value, out m_maxInterpolationDist);
+                // When parsing fails the distance keeps its value. The change is raised in either
+                // case.
+                if (UnitFormatHelper.TryParse(getUnits(), UnitType.UT_Length, value, out double result))
+                    m_maxInterpolationDist = result;
                 OnPropertyChanged(nameof(MaxInterpolationDist));
             }
         }
