@@ -258,6 +258,19 @@ namespace BrareRio.Tests
             });
         }
 
+        /// <summary>
+        /// A row of the family parameter table in the parapet and railing dialogs, whose value
+        /// ParapetWindow.getData hands on to the family: a mistyped value leaves it as it was.
+        /// </summary>
+        [Fact]
+        public void AFamilyParameterTheUserMistypesKeepsItsValue()
+        {
+            project();
+            var row = new ParameterItem("Height", 4.0);
+            row.ParamValueString = "four";
+            Assert.Equal(4.0, row.ParamValue);
+        }
+
         /// <summary>A bar type, as the project's template holds them.</summary>
         static RebarBarType barType(Document doc, string name)
         {
