@@ -288,7 +288,7 @@ namespace BrareRio.Revit.Infra
             var has_alignment = hasAlignmentData(pv);
             Curve3d algnmt = has_alignment ?
                 computeSofGeoCurve(pv, axis.geometry.elevation_view) :
-                computeSofGeoCurve(axis.geometry.curve, pv.station);
+                computeSofGeoCurve(axis.geometry.curve, pv?.station ?? 0d);
             if (algnmt == null)
                 return null;
             var dom = new { max = algnmt.domain().maxVal(), min = algnmt.domain().minVal() };
