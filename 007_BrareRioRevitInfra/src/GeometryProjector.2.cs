@@ -174,11 +174,12 @@ namespace BrareRio.Revit.Infra
                     if (Abort) break;
                     var fbb = f.GetBoundingBox();
                     var fuv = new Autodesk.Revit.DB.BoundingBoxXYZ();
-                    // The face's UV box is evaluated at its two corners to get a rough 3D box for
-                    // the clip test. A curved face can extend beyond these two points.
+                    // The face's UV box is evaluated at its two corners, and the points of its
+                    // triangulation are added, to get a rough 3D box for the clip test.
                     fuv.Max = f.Evaluate(fbb.Max);
                     fuv.Min = fuv.Max;
                     fuv.insert(f.Evaluate(fbb.Min));
+                    foreach (var v in f.Triangulate().Vertices) fuv.insert(v);
 
                     if (BoundingBox == null || BoundingBox.intersects(fuv))
                     {
