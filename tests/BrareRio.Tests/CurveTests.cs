@@ -112,5 +112,15 @@ namespace BrareRio.Tests
             Assert.Equal(3, line.valueAt(1), 9);
             Assert.Equal(0, new sLine2d(new UV(1, 1), new UV(1, 5)).valueAt(1));
         }
+
+        [Fact]
+        public void SimplifyingAClosedPolylineKeepsTheCornerBeforeItsEnd()
+        {
+            var square = new List<XYZ> { p(0, 0), p(10, 0), p(10, 10), p(0, 10), p(0, 0) };
+
+            var kept = BrareRio.Revit.Infra.InfraMath.SimplifyInterpolation(square, 0.01);
+
+            Assert.Equal(square, kept);
+        }
     }
 }
