@@ -134,18 +134,23 @@ namespace BrareRio.Revit.Infra
 
                 if (m_relatedElements != null && m_relatedElements.Any())
                 {
-                    var range = m_axisData.geometry.computeSofGeoCurve().domain();
+                    var main = m_axisData.geometry.computeSofGeoCurve();
+                    var range = main.domain();
+                    // On a dependent axis the stored station lies on the dependent curve; it is
+                    // mapped back to the main-axis station that placements carry.
+                    var dependent = def.DependentAxis == null ? null : InfraCurveFactory.computeSofDependentCurve(m_axisData, def.DependentAxis.Offsets[DependentAxisDefinition.OffsetDirection.U], def.DependentAxis.Offsets[DependentAxisDefinition.OffsetDirection.V], main);
 
                     foreach (var elem in m_relatedElements)
                     {
+                        double onMain = dependent == null || !elem.Definition.IsSupplemental ? elem.Definition.Station : InfraCurveFactory.mapFromDependentAxis(main, dependent, elem.Definition.Station, BrareRio.Geometry.Curve3d.EvaluationMode.kExact);
                         // Only supplemental elements whose station lies inside the axis curve
                         // domain get a placement. Others are dropped silently.
-                        if (elem.Definition.IsSupplemental && range.contains(elem.Definition.Station))
+                        if (elem.Definition.IsSupplemental && range.contains(onMain))
                         {
                             // Supplementary placements borrow the id and uid of the nearest axis
                             // placement by station. With no placements, a fresh "P" placement with
                             // a new Guid uid is used instead.
-                            brarerio.model.bridge.Placement station = m_axisData.placements.Any() ? m_axisData.placements.MinBy(pl => Math.Abs(pl.station - elem.Definition.Station)) : new brarerio.model.bridge.Placement { id = "P", uid = Guid.NewGuid().ToString() };
+                            brarerio.model.bridge.Placement station = m_axisData.placements.Any() ? m_axisData.placements.MinBy(pl => Math.Abs(pl.station - onMain)) : new brarerio.model.bridge.Placement { id = "P", uid = Guid.NewGuid().ToString() };
                             // n counts the supplementary placements added so far, so the suffixes
                             // are unique within this run. For example, two supplements nearest to
                             // uid "a" get "a-0" and "a-1".
@@ -156,7 +161,7 @@ namespace BrareRio.Revit.Infra
                                 Axis = m_axisData.getAxisName(),
                                 Name = $"{station.id}-{n}",
                                 Uid = $"{station.uid}-{n}",
-                                Station = elem.Definition.Station,
+                                Station = onMain,
                                 Export = true,
                                 IsSuplementary = true
                             };
