@@ -187,5 +187,30 @@ namespace BrareRio.Tests
             Assert.Equal(40, runs[0].Last().Station, 3);
             Assert.Equal(40, runs[1].First().Station, 3);
         }
+
+        /// <summary>
+        /// A parameter composed of axis variables, one of them still without points, splits at the
+        /// kink of the other (StructuralComponent.addContinuityPoints took the range of each named
+        /// variable's points, and the empty one had none).
+        /// </summary>
+        [Fact]
+        public void ComposedParameterSplitsAtTheKinkOfItsVariableWhenAnotherOfItsVariablesHasNoPoints()
+        {
+            var main = axis("A1", 0, 0, 100);
+            var depth = new brarerio.model.bridge.Variable { name = "Depth" };
+            foreach (var point in new[] { 0.0, 40.0, 100.0 })
+                depth.points.Add(new brarerio.model.bridge.VariableProgression { station = point, value = point == 40 ? 3 : 2 });
+            main.variables.Add(depth);
+            main.variables.Add(new brarerio.model.bridge.Variable { name = "Haunch" });
+            var segment = new BridgeSegment { Axis = main, start_placement = main.placements[0], end_placement = main.placements[1] };
+            segment.Parameters.Add(new SectionParameter { name = "Height", type = ParameterVariation.Profiled, variable = new brarerio.model.bridge.Variable { name = "Height", formula = "#Depth + #Haunch" } });
+            var component = StructuralComponent.CreateComponent(new ComponentDefinition { Segment = segment, SectionOnDiscontinuities = true }, new ParametricModelGenerationOptions { Name = "Deck" });
+
+            var runs = (List<List<BrareRio.Analysis.SectionLocation>>)typeof(StructuralComponent).GetMethod("createPseudoSections", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(component, new object[] { InfraCurveFactory.computeSofGeoCurve(main.geometry), segment.Parameters, new BrareRio.Geometry.Interval(0, 100), false, main.placements });
+
+            Assert.Equal(2, runs.Count);
+            Assert.Equal(40, runs[0].Last().Station, 3);
+        }
     }
 }
