@@ -136,6 +136,18 @@ namespace BrareRio.Tests
         }
 
         [Fact]
+        public void ACurvedDimensionDrawnRightToLeftHasItsLabelOnTheSideTheCurveBulgesTo()
+        {
+            installDimensionFamily();
+            var doc = projectWithPlanView().Document;
+
+            // An arc through (5, 2) drawn from (10, 0) to (0, 0): the bulge lies to the right of the chord.
+            new DimensionCreationHandler(doc.ActiveView).Generate(Arc.Create(new XYZ(10, 0, 0), new XYZ(0, 0, 0), new XYZ(5, 2, 0)), 10);
+
+            Assert.Equal(-2, Assert.Single(dimensions(doc)).LookupParameter("Label_DimensionLine_offset").AsDouble(), 6);
+        }
+
+        [Fact]
         public void DimensionJobsWithNothingPickedFailAndMakeNothing()
         {
             installDimensionFamily();
