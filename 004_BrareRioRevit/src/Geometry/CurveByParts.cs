@@ -65,7 +65,7 @@ namespace BrareRio.Revit.Geometry
 		{
 				m_curves.Add(cv);
 				var tmpPnts = cv.Tessellate();
-				m_points.AddRange(tmpPnts);
+				m_points.AddRange(m_points.Any() && tmpPnts.First().IsAlmostEqualTo(m_points.Last(), GeomFunc.GeomFunc_EPS2) ? tmpPnts.Skip(1) : tmpPnts);
 				foreach (var point in tmpPnts)
 				{
 						GeometryExtensions.insert(m_bBox, point, true);
