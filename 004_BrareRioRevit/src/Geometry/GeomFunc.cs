@@ -383,7 +383,9 @@ namespace BrareRio.Revit.Geometry {
             }
 
             public int GetHashCode(XYZ val) {
-                return GeomFunc.generateHashCode(val, m_localTol);
+                // Points within tol can fall in neighbouring grid cells, so the hash is constant
+                // and Equals decides.
+                return 0;
             }
         }
         
