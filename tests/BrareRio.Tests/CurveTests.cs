@@ -43,6 +43,16 @@ namespace BrareRio.Tests
         }
 
         [Fact]
+        public void AppendingACurveToAPolyCurveAddsTheJunctionPointOnce()
+        {
+            var pc = PolyCurve.create(new List<Curve> { Line.CreateBound(p(0, 0), p(2, 0)) });
+            Assert.True(pc.append(Line.CreateBound(p(2, 0), p(2, 3))));
+
+            Assert.Equal(3, pc.Points.Count());
+            Assert.Equal(2, pc.approximateLines().Count);
+        }
+
+        [Fact]
         public void RemovingCollinearSegmentsAlsoTestsTheSeamOfAClosedChain()
         {
             // The seam (1,0) lies in the middle of the bottom edge of a 2x2 square.
