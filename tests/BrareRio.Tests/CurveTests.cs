@@ -53,6 +53,16 @@ namespace BrareRio.Tests
         }
 
         [Fact]
+        public void AReversedPolyCurveStartsWhereTheOldOneEnded()
+        {
+            var pc = PolyCurve.create(new List<Curve> { Line.CreateBound(p(0, 0), p(2, 0)), Line.CreateBound(p(2, 0), p(2, 3)) });
+            var reversed = pc.createReversed();
+
+            near(p(2, 3), reversed.getEndPoint(0));
+            near(p(0, 0), reversed.getEndPoint(1));
+        }
+
+        [Fact]
         public void RemovingCollinearSegmentsAlsoTestsTheSeamOfAClosedChain()
         {
             // The seam (1,0) lies in the middle of the bottom edge of a 2x2 square.
