@@ -76,8 +76,8 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 Last = other.Last;
             }
             /// <summary>
-            /// Text shown in the project's length units. A value that fails to parse is not
-            /// rejected: TryParse writes its out value into m_offset anyway.
+            /// Text shown in the project's length units. A value that fails to parse leaves the
+            /// offset as it was.
             /// </summary>
             public string Offset
             {
@@ -87,7 +87,8 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 }
                 set
                 {
-                    UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Length, value, out m_offset);
+                    if (UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Length, value, out double offset))
+                        m_offset = offset;
                 }
             }
 

@@ -142,9 +142,9 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 }
                 set
                 {
-                    // A text that does not parse sets the offset to 0, and nothing validates this
-                    // property.
-                    UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Length, value, out m_offset);
+                    // A text that does not parse leaves the offset as it was.
+                    if (UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Length, value, out double offset))
+                        m_offset = offset;
                 }
 
             }
@@ -169,9 +169,10 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 }
                 set
                 {
-                    // The angle is parsed in the document's angle units; an entry that fails sets
-                    // it to 0.
-                    UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Angle, value, out m_angle);
+                    // The angle is parsed in the document's angle units; an entry that fails
+                    // leaves it as it was.
+                    if (UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Angle, value, out double angle))
+                        m_angle = angle;
                 }
             }
             /// <summary>
