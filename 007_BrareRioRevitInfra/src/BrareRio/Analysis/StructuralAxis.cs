@@ -1112,13 +1112,9 @@ namespace BrareRio.Analysis
 
       public bool Equals( StructuralCurve a, StructuralCurve b ) => a.hasSameLocation( b );
 
-      public int GetHashCode( StructuralCurve val )
-      {
-        if ( val == null )
-          return 0;
-        XYZ pt = val.getEndPoint( 0 );
-        return GeomFunc.generateHashCode( pt, m_tol );
-      }
+      // Curves at the same location within the tolerance can have start points on both sides of
+      // a grid line, so every curve hashes alike and Equals decides.
+      public int GetHashCode( StructuralCurve val ) => 0;
     }
   }
 }
