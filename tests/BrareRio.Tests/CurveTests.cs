@@ -43,6 +43,26 @@ namespace BrareRio.Tests
         }
 
         [Fact]
+        public void AppendingACurveToAPolyCurveAddsTheJunctionPointOnce()
+        {
+            var pc = PolyCurve.create(new List<Curve> { Line.CreateBound(p(0, 0), p(2, 0)) });
+            Assert.True(pc.append(Line.CreateBound(p(2, 0), p(2, 3))));
+
+            Assert.Equal(3, pc.Points.Count());
+            Assert.Equal(2, pc.approximateLines().Count);
+        }
+
+        [Fact]
+        public void AReversedPolyCurveStartsWhereTheOldOneEnded()
+        {
+            var pc = PolyCurve.create(new List<Curve> { Line.CreateBound(p(0, 0), p(2, 0)), Line.CreateBound(p(2, 0), p(2, 3)) });
+            var reversed = pc.createReversed();
+
+            near(p(2, 3), reversed.getEndPoint(0));
+            near(p(0, 0), reversed.getEndPoint(1));
+        }
+
+        [Fact]
         public void RemovingCollinearSegmentsAlsoTestsTheSeamOfAClosedChain()
         {
             // The seam (1,0) lies in the middle of the bottom edge of a 2x2 square.
@@ -111,6 +131,16 @@ namespace BrareRio.Tests
             var line = new sLine2d(new UV(0, 1), new UV(2, 5));
             Assert.Equal(3, line.valueAt(1), 9);
             Assert.Equal(0, new sLine2d(new UV(1, 1), new UV(1, 5)).valueAt(1));
+        }
+
+        [Fact]
+        public void SimplifyingAClosedPolylineKeepsTheCornerBeforeItsEnd()
+        {
+            var square = new List<XYZ> { p(0, 0), p(10, 0), p(10, 10), p(0, 10), p(0, 0) };
+
+            var kept = BrareRio.Revit.Infra.InfraMath.SimplifyInterpolation(square, 0.01);
+
+            Assert.Equal(square, kept);
         }
     }
 }

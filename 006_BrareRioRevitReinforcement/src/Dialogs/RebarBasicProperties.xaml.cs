@@ -64,19 +64,20 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 m_rebarTypes = findRebarTypes();
             }
             /// <summary>
-            /// Copies only the units, offset and First/Last. The selected index starts at 0 and the
-            /// bar type list reloads when it is first accessed.
+            /// Copies the units, selected index, offset and First/Last. The bar type list reloads
+            /// when it is first accessed.
             /// </summary>
             public RebarBasicPropertiesItem(RebarBasicPropertiesItem other)
             {
                 m_units = other.m_units;
+                m_selectedRebarTypeIndex = other.m_selectedRebarTypeIndex;
                 m_offset = other.m_offset;
                 First = other.First;
                 Last = other.Last;
             }
             /// <summary>
-            /// Text shown in the project's length units. A value that fails to parse is not
-            /// rejected: TryParse writes its out value into m_offset anyway.
+            /// Text shown in the project's length units. A value that fails to parse leaves the
+            /// offset as it was.
             /// </summary>
             public string Offset
             {
@@ -86,7 +87,8 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 }
                 set
                 {
-                    UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Length, value, out m_offset);
+                    if (UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Length, value, out double offset))
+                        m_offset = offset;
                 }
             }
 

@@ -77,13 +77,16 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 m_rebarTypes = findRebarTypes();
             }
             /// <summary>
-            /// Copies layout, quantity, distance, units, angle, offset and the quantity flag only;
-            /// justification, cover, bar type index and the bar type list stay at their defaults,
-            /// and the list is fetched again on first use of RebarTypeSource or SelectedRebarType.
+            /// Copies layout, justification, cover, bar type index, quantity, distance, units, angle,
+            /// offset and the quantity flag only; the bar type list is not copied and is fetched
+            /// again on first use of RebarTypeSource or SelectedRebarType.
             /// </summary>
             public SurfaceReinforcementPropertiesItem(SurfaceReinforcementPropertiesItem other)
             {
                 SelectedLayoutIndex = other.SelectedLayoutIndex;
+                SelectedJustificationIndex = other.SelectedJustificationIndex;
+                WithCover = other.WithCover;
+                m_selectedRebarTypeIndex = other.m_selectedRebarTypeIndex;
                 m_quantity = other.m_quantity;
                 m_distance = other.m_distance;
                 m_units = other.m_units;
@@ -139,9 +142,9 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 }
                 set
                 {
-                    // A text that does not parse sets the offset to 0, and nothing validates this
-                    // property.
-                    UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Length, value, out m_offset);
+                    // A text that does not parse leaves the offset as it was.
+                    if (UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Length, value, out double offset))
+                        m_offset = offset;
                 }
 
             }
@@ -166,9 +169,10 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
                 }
                 set
                 {
-                    // The angle is parsed in the document's angle units; an entry that fails sets
-                    // it to 0.
-                    UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Angle, value, out m_angle);
+                    // The angle is parsed in the document's angle units; an entry that fails
+                    // leaves it as it was.
+                    if (UnitFormatUtils.TryParse(getUnits(), UnitType.UT_Angle, value, out double angle))
+                        m_angle = angle;
                 }
             }
             /// <summary>
