@@ -10,6 +10,7 @@ using BrareRio.Geometry;
 using static BrareRio.Utils.Math;
 using B = brarerio.model;
 using BG = brarerio.model.geometry;
+using TolUtilities = BrareRio.Utils.Math;
 using BB = brarerio.model.bridge;
 
 

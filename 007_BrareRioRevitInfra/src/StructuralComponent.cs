@@ -18,6 +18,8 @@ using Placement = brarerio.model.bridge.Placement;
 
 namespace BrareRio.Revit.Infra
 {
+    using SectionFunc = Func<BrareRio.Geometry.Point3d, ElevationSection>;
+
     public partial class StructuralComponent : TaskReporter
     {
         private BridgeSegment m_segment;
