@@ -1,37 +1,30 @@
+using System.Collections.Generic;
+
 namespace BrareRio.DB
 {
     public partial class CdbErrorMessages
     {
-        /// <summary>
-        /// The high key of the error records. Each record is one message: level, number (ints),
-        /// program name, text (strings), the count of elements, then each element's type, number
-        /// (ints) and GUID (string); strings are length-prefixed UTF-8.
-        /// </summary>
-        public const int c_errorKwh = 6;
+        public CdbErrorMessages()
+        {
+            m_errorDataList = new List<CdbErrorData>();
+        }
+
+        public IList<CdbErrorData> getErrors()
+        {
+            return m_errorDataList;
+        }
 
         /// <summary>
-        /// Adds the error records of the Cdb, in low-key order, to the errors.
+        /// Stores the filled instance, then hands the caller a fresh one through ref, so the stored
+        /// entry is not changed by later writes.
         /// </summary>
-        public void readErrors(ICdb cdb)
+        private void addError(ref CdbErrorData error)
         {
-            var error = new CdbErrorData();
-            CdbRawDataHelper.readRecords(cdb, c_errorKwh, (kwl, reader) =>
-            {
-                error.m_level = reader.ReadInt32();
-                error.m_errorNum = reader.ReadInt32();
-                error.m_programName = reader.ReadString();
-                error.m_txt = reader.ReadString();
-                for (int count = reader.ReadInt32(); count > 0; count--)
-                {
-                    var elem = new CdbErrorData.ElemData();
-                    elem.m_type = reader.ReadInt32();
-                    elem.m_num = reader.ReadInt32();
-                    elem.m_GUID = reader.ReadString();
-                    error.m_elementList.Add(elem);
-                }
-                error.m_empty = false;
-                addError(ref error);
-            });
+            m_errorDataList.Add(error);
+            error = new CdbErrorData();
         }
+
+        // Member variables
+        private List<CdbErrorData> m_errorDataList;
     }
 }

@@ -1,968 +1,493 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using Autodesk.Revit.DB;
+using BrareRio.Utils;
+using System;
+using System.Linq;
+using System.Collections.Generic;
+
 using BrareRio.DBUtils;
-using BrareRio.Geometry;
+using BrareRio.Utils;
 
-namespace BrareRio.Revit.Geometry
-{
-    public static partial class GeomFunc
-    {
-        #region Points and curves
+namespace BrareRio.Revit.Geometry {
+    public static partial class GeomFunc {
+       
+       
+       
+        public static readonly double GeomFunc_EPS = 1e-08;
+        public static readonly double GeomFunc_EPS2 = 1e-4;
+        public static readonly double GeomFunc_EPS_ANGLE = .001;
+        public static readonly double GeomFunc_MinTol = .01;
+        public static readonly double ShortCurveTolerance = 2.5602645572916664E-03;
+        public static readonly double RebarShapeTolerance = 8.2020997375328083E-02;
+        public static readonly double MaxDimension = 30000.0;
+                
         /// <summary>
-        /// Drops each point that lies within tol of the last point kept, so the first point always
-        /// stays and the last may go.
+        /// Orders points by Z, then Y, then X, with each coordinate compared through isEqual so
+        /// that near-equal values tie.
         /// </summary>
-        public static List<XYZ> preprocessAccordingRevitCurveTolerance(this List<XYZ> pts, double tol = 2.5602645572916664E-03)
-        {
-            var res = new List<XYZ>();
-            foreach (var pt in pts)
-            {
-                if (!res.Any() || !res.Last().IsAlmostEqualTo(pt, tol))
-                {
-                    res.Add(pt);
+        public class XYZHeightComparer : IComparer<XYZ> {
+            int IComparer<XYZ>.Compare(XYZ first, XYZ second) {
+                if (first.Z.isEqual(second.Z)) {
+                    if (first.Y.isEqual(second.Y)) {
+                        if (first.X.isEqual(second.X)) {
+                            return 0;
+                        } else {
+                            return first.X > second.X ? 1 : -1;
+                        }
+                    } else {
+                        return first.Y > second.Y ? 1 : -1;
+                    }
+                } else {
+                    return first.Z > second.Z ? 1 : -1;
                 }
             }
-            return res;
         }
-
+        
+        
         /// <summary>
-        /// Drops each inner point that lies within tol of the line from the last point kept to the
-        /// next point; the first and last points stay.
+        /// Project points in to a nearest planar curve/line (used to compensate Revit inaccuracy)
         /// </summary>
-        public static List<XYZ> removeCollinerarPoints(List<XYZ> pts, double tol)
-        {
-            if (pts.Count < 3)
-            {
-                return new List<XYZ>(pts);
-            }
-            var res = new List<XYZ>() { pts.First() };
-            for (int i = 1; i < pts.Count - 1; ++i)
-            {
-                var dir = (pts[i + 1] - res.Last()).Normalize();
-                if ((pts[i] - res.Last()).CrossProduct(dir).GetLength() > tol || dir.IsZeroLength())
-                {
-                    res.Add(pts[i]);
+        /// <param name="curves">List of curves to be projected to plane</param>
+        /// <param name="plane">plane, to which curves will be projected</param>
+        /// <param name="tol">tolerance that will be used for comparison of closed points</param>
+        public static List<Curve> ProjectToPlane(List<Curve> curves, Plane plane, double tol = 1e-08) {
+            var ret = new List<Curve>();
+            var comparer = new PointXYZComparer(tol);
+            
+            foreach (var curve in curves) {
+                var points = curve.Tessellate();
+                // Tessellated points are projected onto the plane, then points within tol of one
+                // another are merged before a curve is fitted.
+                var pts = points
+                  .Select(pt => DBUtils.GeometryHelper.orthoProjectIntoPlane(plane, pt))
+                  .ToList()
+                  .Distinct(comparer).ToList();
+                // A curve that collapses to one point after projection, for example one
+                // perpendicular to the plane, is skipped.
+                if (pts.Count >= 2) {
+                    var line = approximateCurve(pts, tol, false, 0.001);
+                    if (line != null) {
+                        ret.Add(line);
+                    }                    
                 }
             }
-            res.Add(pts.Last());
-            return res;
-        }
-
-        /// <summary>
-        /// Lines from each point to the next; closed adds the line back to the first point.
-        /// </summary>
-        public static List<Curve> xyzSet2curveSet(IList<XYZ> pts, bool closed = false)
-        {
-            return CurveGeometryHelper.toCurveSet(pts, closed);
-        }
-
-        /// <summary>
-        /// The points of the curves in turn (see toPolyline).
-        /// </summary>
-        public static List<XYZ> curveSet2xyzSet(this IList<Curve> curves)
-        {
-            return curves.toPolyline();
-        }
-
-        /// <summary>
-        /// Every point lies within tol of the line through the first and the last point.
-        /// </summary>
-        public static bool isAlmostLine(this List<XYZ> pts, double tol)
-        {
-            if (pts.Count < 2 || pts.First().IsAlmostEqualTo(pts.Last(), tol))
-            {
-                return false;
-            }
-            var dir = (pts.Last() - pts.First()).Normalize();
-            return pts.All(pt => (pt - pts.First()).CrossProduct(dir).GetLength() <= tol);
-        }
-
-        /// <summary>
-        /// Every point lies within tol of the arc from the first through the middle to the last
-        /// point.
-        /// </summary>
-        public static bool isAlmostArc(this List<XYZ> pts, double tol)
-        {
-            if (pts.Count < 3 || pts.isAlmostLine(tol) || pts.First().IsAlmostEqualTo(pts.Last(), tol))
-            {
-                return false;
-            }
-            var arc = Arc.Create(pts.First(), pts.Last(), pts[pts.Count / 2]);
-            return pts.All(pt => arc.Distance(pt) <= tol);
-        }
-
-        /// <summary>
-        /// Points closer than tol are merged. A run that is straight or circular within precision
-        /// gives a line or an arc, any other a spline through the points (closed when periodic).
-        /// Null for fewer than two points.
-        /// </summary>
-        public static Curve approximateCurve(this List<XYZ> points, double tol, bool periodic, double precision)
-        {
-            var pts = points.preprocessAccordingRevitCurveTolerance(tol);
-            if (pts.Count < 2)
-            {
+            // Returns null rather than an empty list when no curve survives projection.
+            if (!ret.Any()) {
                 return null;
             }
-            if (!periodic && (pts.Count == 2 || pts.isAlmostLine(precision)))
-            {
-                return Line.CreateBound(pts.First(), pts.Last());
-            }
-            if (!periodic && pts.isAlmostArc(precision))
-            {
-                return Arc.Create(pts.First(), pts.Last(), pts[pts.Count / 2]);
-            }
-            return HermiteSpline.Create(pts, periodic);
+            return ret;
         }
 
-        public static Curve toCurve(this IGeoCurve curve, double tol = 1e-08, bool periodic = false, double precision = 0.001)
-        {
-            return curve.tessellate().ToList().approximateCurve(tol, periodic, precision);
-        }
-
-        public static CurveLoop toCurveLoop(IGeoCurve curve)
-        {
-            return curve.toCurveLoop();
-        }
-
-        /// <summary>
-        /// Length of the chord polyline through nSteps + 1 points evenly spaced in normalized
-        /// parameter from p0 to p1.
-        /// </summary>
-        public static double computeDistanceInCurve(Curve cv, double p0, double p1, int nSteps)
-        {
-            return chordLength(p => cv.Evaluate(p, true), p0, p1, nSteps);
-        }
-
-        public static double computeDistanceInCurve(IGeoCurve cv, double p0, double p1, int nSteps = 100)
-        {
-            return chordLength(cv.evaluate, p0, p1, nSteps);
-        }
-
-        private static double chordLength(Func<double, XYZ> eval, double p0, double p1, int nSteps)
-        {
-            double res = 0;
-            var prev = eval(p0);
-            for (int i = 1; i <= nSteps; ++i)
-            {
-                var pt = eval(p0 + (p1 - p0) * i / nSteps);
-                res += prev.DistanceTo(pt);
-                prev = pt;
-            }
-            return res;
-        }
-
-        /// <summary>
-        /// The normalized parameter in [p0, p1] at which the length along the curve from p0 is
-        /// dist, found by bisection to tol.
-        /// </summary>
-        public static double getParameterAtDistance(Curve cv, double dist, double p0, double p1, double tol)
-        {
-            return getParameterAtDistance(RvtCurve.create(cv), dist, p0, p1, tol);
-        }
-
-        /// <summary>
-        /// Points along the curve by the rule's layout: Fixed gives both ends, FixedNumber that
-        /// many points evenly spaced, FixedDistance a point every Distance from the start (the end
-        /// too with BorderItems), MaximumSpacing and MinimumSpacing the fewest and the most even
-        /// gaps no longer and no shorter than Distance, both ends included. Distances are measured
-        /// along the curve on nSeg chords, and compared within tol.
-        /// </summary>
-        public static List<XYZ> getCurvePoints(IGeoCurve curve, DistributionRule rule, double tol = 1e-08, int nSeg = 1000)
-        {
-            var len = curve.length();
-            var dists = new List<double>();
-            switch (rule.LayoutRule)
-            {
-                case SpacingRuleLayout.FixedNumber:
-                    for (int i = 0; i < rule.NumberOfItems; ++i)
-                    {
-                        dists.Add(rule.NumberOfItems == 1 ? 0 : len * i / (rule.NumberOfItems - 1));
-                    }
-                    break;
-                case SpacingRuleLayout.FixedDistance:
-                    for (double d = 0; d <= len + tol; d += rule.Distance)
-                    {
-                        dists.Add(Math.Min(d, len));
-                    }
-                    if (rule.BorderItems && len - dists.Last() > tol)
-                    {
-                        dists.Add(len);
-                    }
-                    break;
-                case SpacingRuleLayout.MaximumSpacing:
-                case SpacingRuleLayout.MinimumSpacing:
-                    var ratio = len / rule.Distance;
-                    var n = rule.LayoutRule == SpacingRuleLayout.MaximumSpacing
-                        ? Math.Ceiling(ratio - tol)
-                        : Math.Floor(ratio + tol);
-                    n = Math.Max(1, n);
-                    for (int i = 0; i <= n; ++i)
-                    {
-                        dists.Add(len * i / n);
-                    }
-                    break;
-                default:
-                    dists.Add(0);
-                    dists.Add(len);
-                    break;
-            }
-            var steps = Math.Max(1, nSeg);
-            var chords = new List<double>() { 0.0 };
-            var prev = curve.evaluate(0.0);
-            for (int i = 1; i <= steps; ++i)
-            {
-                var pt = curve.evaluate((double)i / steps);
-                chords.Add(chords.Last() + pt.DistanceTo(prev));
-                prev = pt;
-            }
-            return dists.Select(d => curve.evaluate(parameterAtLength(chords, len > 0 ? d / len * chords.Last() : 0))).ToList();
-        }
-
-        /// <summary>
-        /// The normalized parameter at which the chords, cumulated from the start, reach the length.
-        /// </summary>
-        private static double parameterAtLength(List<double> chords, double length)
-        {
-            int steps = chords.Count - 1;
-            for (int i = 1; i <= steps; ++i)
-            {
-                if (chords[i] >= length || i == steps)
-                {
-                    var part = chords[i] - chords[i - 1];
-                    var f = part > 0 ? Math.Min(1.0, Math.Max(0.0, (length - chords[i - 1]) / part)) : 0.0;
-                    return (i - 1 + f) / steps;
-                }
-            }
-            return 0.0;
-        }
-
-        /// <summary>
-        /// Starts the closed chain at the curve whose start point is nearest pt.
-        /// </summary>
-        public static IList<Curve> arrangeWRTpoint(IList<Curve> curves, XYZ pt)
-        {
-            var nearest = curves.MinBy(c => c.GetEndPoint(0).DistanceTo(pt));
-            var first = curves.IndexOf(nearest);
-            return curves.Skip(first).Concat(curves.Take(first)).ToList();
-        }
-        #endregion
-
-        #region Vectors and transforms
-        /// <summary>
-        /// The directions are nearer to parallel (either sense) than to perpendicular.
-        /// </summary>
-        public static bool hasSameOrientation(this XYZ a, XYZ b)
-        {
-            return Math.Abs(a.Normalize().DotProduct(b.Normalize())) >= Math.Sqrt(0.5);
-        }
-
-        /// <summary>
-        /// The directions make an acute angle: their dot product exceeds tol.
-        /// </summary>
-        public static bool hasSameSense(this XYZ a, XYZ b, double tol = 0)
-        {
-            return a.DotProduct(b) > tol;
-        }
-
-        public static bool IsSameDirection(UV a, UV b)
-        {
-            return !a.IsZeroLength() && !b.IsZeroLength() && a.Normalize().DotProduct(b.Normalize()) > 1 - 1e-6;
-        }
-
-        /// <summary>
-        /// The rotation about origin that turns from onto to; opposite directions give a half turn
-        /// about an axis normal to from.
-        /// </summary>
-        public static Transform matchTransformation(XYZ from, XYZ to, XYZ origin)
-        {
-            var f = from.Normalize();
-            var t = to.Normalize();
-            var axis = f.CrossProduct(t);
-            if (axis.IsZeroLength())
-            {
-                if (hasSameSense(f, t))
-                {
-                    return Transform.Identity;
-                }
-                axis = (Math.Abs(f.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX).CrossProduct(f);
-                return Transform.CreateRotationAtPoint(axis, Math.PI, origin);
-            }
-            return Transform.CreateRotationAtPoint(axis, f.AngleTo(t), origin);
-        }
-
-        /// <summary>
-        /// Hash of the point snapped to a grid of size tol.
-        /// </summary>
-        public static int generateHashCode(XYZ pt, double tol)
-        {
-            unchecked
-            {
-                var x = (long)Math.Round(pt.X / tol);
-                var y = (long)Math.Round(pt.Y / tol);
-                var z = (long)Math.Round(pt.Z / tol);
-                return (int)((x * 397 ^ y) * 397 ^ z);
-            }
-        }
-        #endregion
-
-        #region Plane geometry
-        /// <summary>
-        /// The curves' polyline in the coordinates of its own plane; tr maps the world into them
-        /// (its inverse maps them back).
-        /// </summary>
-        public static List<UV> projectCurves2Plane(this IList<Curve> curves, out Transform tr)
-        {
-            var pts = curves.toPolyline();
-            return projectPoints2Plane(pts, GeometryHelper.calculateSurfaceNormal(pts), out tr);
-        }
-
-        /// <summary>
-        /// Area centroid of the polygon; the mean of its points when it has no area.
-        /// </summary>
-        public static UV calculateCenterOfGravityOf2DPolygon(List<UV> pts)
-        {
-            double area = 0, u = 0, v = 0;
-            for (int i = 0; i < pts.Count; ++i)
-            {
-                var p = pts[i];
-                var q = pts[(i + 1) % pts.Count];
-                var cross = p.U * q.V - q.U * p.V;
-                area += 0.5 * cross;
-                u += (p.U + q.U) * cross;
-                v += (p.V + q.V) * cross;
-            }
-            if (Math.Abs(area) <= GeomFunc_EPS)
-            {
-                return new UV(pts.Average(p => p.U), pts.Average(p => p.V));
-            }
-            return new UV(u / (6 * area), v / (6 * area));
-        }
-        #endregion
-
-        #region Faces and solids
-        /// <summary>
-        /// A point inside the face: the one at fraction LoD of its UV bounding box, else the grid
-        /// point nearest to it on ever finer grids; null when none is found.
-        /// </summary>
-        public static UV getPointUVonFace(Face face, double LoD = 0.5)
-        {
-            var bb = face.GetBoundingBox();
-            var target = new UV(bb.Min.U + LoD * (bb.Max.U - bb.Min.U), bb.Min.V + LoD * (bb.Max.V - bb.Min.V));
-            if (face.IsInside(target))
-            {
-                return target;
-            }
-            for (int n = 2; n <= 64; n *= 2)
-            {
-                var found = Enumerable.Range(0, n * n)
-                    .Select(k => new UV(bb.Min.U + (k % n + 0.5) / n * (bb.Max.U - bb.Min.U), bb.Min.V + (k / n + 0.5) / n * (bb.Max.V - bb.Min.V)))
-                    .Where(face.IsInside)
-                    .OrderBy(uv => uv.DistanceTo(target))
-                    .FirstOrDefault();
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
-
-        /// <summary>
-        /// The section of the solid in the plane, as the face that closes the part in front of the
-        /// plane; its normal is the plane's normal reversed. Null when the plane misses the solid.
-        /// </summary>
-        public static Face defineFaceAt(Solid solid, Plane plane)
-        {
-            var part = BooleanOperationsUtils.CutWithHalfSpace(solid, plane);
-            if (part == null)
-            {
+        public static Curve ProjectToPlane(Curve cv, Plane plane, double tol = 1e-08) {
+            var comparer = new PointXYZComparer(tol);
+            var points = cv.Tessellate();
+            var pts = points
+              .Select(pt => DBUtils.GeometryHelper.orthoProjectIntoPlane(plane, pt))
+              .ToList()
+              .Distinct(comparer).ToList();
+            if (pts.Count < 2) {
                 return null;
             }
-            foreach (Face fc in part.Faces)
-            {
-                var pf = fc as PlanarFace;
-                if (pf != null && pf.FaceNormal.IsAlmostEqualTo(-plane.Normal, GeomFunc_EPS) &&
-                    Math.Abs((pf.Origin - plane.Origin).DotProduct(plane.Normal)) <= GeomFunc_EPS)
-                {
-                    return fc;
+            var line = approximateCurve(pts, tol, false, 0.001);
+            if (line == null) {
+                return null;
+            }
+            return line;
+        }
+
+        public static Transform computeDeformstionMatrix(
+            Transform csys, Transform shear) {
+            // An identity shear stays identity under conjugation, so the matrix products and the
+            // inverse are skipped.
+            if (shear.IsIdentity) {
+                return shear;
+            }
+            // Conjugates the shear by csys so the deformation, defined in local coordinates, acts
+            // in world coordinates: world to local, shear, back to world.
+            var m = csys.Multiply(shear.Multiply(csys.Inverse));
+            return m;
+        }
+        
+        /// <summary>
+        /// Non-adaptive instances, instances with no placement points and unresolvable points all
+        /// fall back to csys unchanged.
+        /// </summary>
+        public static Transform computeTransformationToOrigin(
+            FamilyInstance item, Transform csys = null) {
+            csys = csys ?? item.GetTotalTransform();            
+            if (!AdaptiveComponentInstanceUtils.IsAdaptiveComponentInstance(item)) {
+                return csys;
+            }
+            var referencePointIds = 
+                AdaptiveComponentInstanceUtils.GetInstancePlacementPointElementRefIds(item);
+            if (!referencePointIds.Any()) {
+                return csys;
+            }
+            var referencePoint = 
+                item.Document.getElement<ReferencePoint>(referencePointIds.First());
+            if (referencePoint == null) {
+                return csys;
+            }
+            // The first placement point, expressed in the instance's local frame, gives the offset
+            // of that point from the family origin.
+            var origin = csys.Inverse.OfPoint(referencePoint.Position);
+            // Offsets under 1e-4 count as zero, so csys is returned unchanged instead of being
+            // composed with a near-identity translation.
+            if (origin.IsAlmostEqualTo(XYZ.Zero, GeomFunc_EPS2)) {
+                return csys;            
+            }
+            var warpTransform = Transform.CreateTranslation(origin);
+            // Right-multiplying applies the translation in local coordinates first, so the
+            // returned transform maps the local origin onto the first placement point.
+            csys = csys.Multiply(warpTransform);
+            return csys;
+        }
+
+        /// <summary>
+        /// Returns only the local offset of the first placement point, and Identity in every case
+        /// where computeTransformationToOrigin would return csys unchanged.
+        /// </summary>
+        public static Transform computeTransformationFromOrigin(
+            FamilyInstance item, Transform csys = null) {
+            csys = csys ?? item.GetTotalTransform();
+            if (!AdaptiveComponentInstanceUtils.IsAdaptiveComponentInstance(item)) {
+                return Transform.Identity;
+            }
+            var referencePointIds = 
+                AdaptiveComponentInstanceUtils.GetInstancePlacementPointElementRefIds(item);
+            if (!referencePointIds.Any()) {
+                return Transform.Identity;
+            }
+            var referencePoint = 
+                item.Document.getElement<ReferencePoint>(referencePointIds.First());
+            if (referencePoint == null) {
+                return Transform.Identity;
+            }
+            var origin = csys.Inverse.OfPoint(referencePoint.Position);
+            if (origin.IsAlmostEqualTo(XYZ.Zero, GeomFunc_EPS2)) {
+                return Transform.Identity;            
+            }
+            var warpTransform = Transform.CreateTranslation(origin);
+            return warpTransform;
+        }
+
+        /// <summary>
+        /// Samples nPts points evenly spaced in normalized parameter from start to end; fewer than
+        /// two points gives an empty list. For example, nPts = 5 gives parameters 0, 0.25, 0.5,
+        /// 0.75 and 1.
+        /// </summary>
+        public static List<XYZ> getPoints(Curve curve, int nPts) {
+            if (nPts < 2) {
+                return new List<XYZ>();
+            }
+            var p0 = curve.ComputeNormalizedParameter(curve.GetEndParameter(0));
+            var p1 = curve.ComputeNormalizedParameter(curve.GetEndParameter(1));
+            // Dividing by nPts - 1 makes the last sample land exactly on the end parameter.
+            var d = (p1 - p0) / (nPts - 1);
+            var ret = new List<XYZ>();
+            for (var i = 0; i < nPts; ++i) {
+                var dAtI = p0 + i * d;
+                var pt = curve.Evaluate(dAtI, true);
+                ret.Add(pt);
+            }
+            return ret;
+        }
+                
+        /// <summary>
+        /// Same tolerant ordering as XYZHeightComparer but with the keys in X, Y, Z priority.
+        /// </summary>
+        public class XYZlengthComparer : IComparer<XYZ> {
+            int IComparer<XYZ>.Compare(XYZ first, XYZ second) {
+                if (first.X.isEqual(second.X)) {
+                    if (first.Y.isEqual(second.Y)) {
+                        if (first.Z.isEqual(second.Z)) {
+                            return 0;
+                        } else {
+                            return first.Z > second.Z ? 1 : -1;
+                        }
+                    } else {
+                        return first.Y > second.Y ? 1 : -1;
+                    }
+                } else {
+                    return first.X > second.X ? 1 : -1;
                 }
             }
-            return null;
         }
-
-        /// <summary>
-        /// The section of the solid in the plane taken from the part behind the plane, so its
-        /// normal is the plane's normal. The solid is held in memory, so the document is not
-        /// needed for the cut, and the cut reaches the whole solid, whatever size the caller
-        /// gives it.
-        /// </summary>
-        public static Face defineSolidFaceAt(Document doc, Solid solid, Plane plane, double size = 0)
-        {
-            return defineFaceAt(solid, Plane.CreateByNormalAndOrigin(-plane.Normal, plane.Origin));
-        }
-
-        /// <summary>
-        /// The faces that the point lies on within tol.
-        /// </summary>
-        public static List<Face> findALLsolidFacesWithPoint(Solid solid, XYZ pt, double tol)
-        {
-            var res = new List<Face>();
-            foreach (Face fc in solid.Faces)
-            {
-                var ir = fc.Project(pt);
-                if (ir != null && ir.Distance <= tol)
-                {
-                    res.Add(fc);
+        
+        public static List<Mesh> collectMeshGeometry(this GeometryElement geoElement) {
+            var meshList = new List<Mesh>();
+            foreach (var item in geoElement) {
+                if (item is Mesh) {
+                    meshList.Add(item as Mesh);
                 }
             }
-            return res;
+            return meshList;
         }
 
         /// <summary>
-        /// The faces whose normal, at the centre of their UV box, points along normal.
+        /// Meshes are merged into one open-shell BRep, and an empty list still goes through Finish.
         /// </summary>
-        public static List<Face> findALLsolidFacesWithNormal(Solid solid, XYZ normal)
-        {
-            var res = new List<Face>();
-            foreach (Face fc in solid.Faces)
-            {
-                if (fc.ComputeNormal(Sof_Face<Face>.calculateFaceCG(fc)).isCodirectional(normal))
-                {
-                    res.Add(fc);
-                }
-            }
-            return res;
-        }
-
-        public static Face createFace(IList<XYZ> poly)
-        {
-            return createFace(xyzSet2curveSet(poly, true));
-        }
-
-        public static Face createFace(IList<Curve> curves)
-        {
-            return createFace(new List<IList<Curve>>() { curves });
-        }
-
-        public static Face createFace(IList<CurveLoop> loops)
-        {
-            return createFace(loops.Select(l => (IList<Curve>)l.ToList()).ToList());
-        }
-
-        /// <summary>
-        /// A planar face bounded by the loops, in the plane of the first; null when that loop has
-        /// no area.
-        /// </summary>
-        public static Face createFace(IList<IList<Curve>> loops)
-        {
-            var plane = fitPlane(loops.First());
-            return plane == null ? null : firstFace(createPlanarSolid(loops, plane, ElementId.InvalidElementId));
-        }
-
-        public static Face createFaceUsingBRep(IList<Curve> curves, Plane plane)
-        {
-            return firstFace(createPlanarSolid(new List<IList<Curve>>() { curves }, plane, ElementId.InvalidElementId));
-        }
-
-        /// <summary>
-        /// A solid of one planar face bounded by the curves, in plane or, without one, in the
-        /// curves' own plane.
-        /// </summary>
-        public static Solid createFaceAsSolid(List<Curve> curves, Plane plane, ElementId matId = null)
-        {
-            plane = plane ?? fitPlane(curves);
-            return plane == null ? null : createPlanarSolid(new List<IList<Curve>>() { curves }, plane, matId ?? ElementId.InvalidElementId);
-        }
-
-        private static Plane fitPlane(IList<Curve> curves)
-        {
-            var pts = curves.toPolyline();
-            var normal = GeometryHelper.calculateSurfaceNormal(pts);
-            return normal.IsZeroLength() ? null : Plane.CreateByNormalAndOrigin(normal, pts.First());
-        }
-
-        private static Solid createPlanarSolid(IList<IList<Curve>> loops, Plane plane, ElementId matId)
-        {
+        public static Solid toSolid(this List<Mesh> meshes) {
+            // Each triangle becomes its own planar face with its own edges and no shared topology,
+            // so the shell is open; Failure from Finish gives null.
             var brepBuilder = new BRepBuilder(BRepType.OpenShell);
-            var faceId = brepBuilder.AddFace(BRepBuilderSurfaceGeometry.Create(plane, null), false);
-            brepBuilder.SetFaceMaterialId(faceId, matId);
-            foreach (var loop in loops)
-            {
-                var loopId = brepBuilder.AddLoop(faceId);
-                foreach (var cv in loop)
-                {
-                    brepBuilder.AddCoEdge(loopId, brepBuilder.AddEdge(BRepBuilderEdgeGeometry.Create(cv)), false);
-                }
-                brepBuilder.FinishLoop(loopId);
-            }
-            brepBuilder.FinishFace(faceId);
-            if (brepBuilder.Finish() == BRepBuilderOutcome.Failure)
-            {
-                return null;
-            }
-            return brepBuilder.GetResult();
-        }
-
-        private static Face firstFace(Solid solid)
-        {
-            if (solid == null)
-            {
-                return null;
-            }
-            foreach (Face fc in solid.Faces)
-            {
-                return fc;
-            }
-            return null;
-        }
-        #endregion
-
-        #region Document
-        /// <summary>
-        /// Shows the curves in the document as lines.
-        /// </summary>
-        public static void createModelCurves(List<Curve> curves, Document doc)
-        {
-            curves.drawCurves(doc);
-        }
-
-        /// <summary>
-        /// The curves as the shape of a new direct shape of the category, named by name.
-        /// </summary>
-        public static DirectShape createModelCurvesAsDirectShape(this IEnumerable<Curve> curves, Document doc, BuiltInCategory category = BuiltInCategory.OST_Lines,
-            string appId = "ApplicationId", string appDataId = "Id_", string name = "")
-        {
-            var ds = DirectShape.CreateElement(doc, new ElementId(category));
-            ds.ApplicationId = appId;
-            ds.ApplicationDataId = appDataId;
-            ds.Name = name;
-            ds.SetShape(curves.Cast<GeometryObject>().ToList());
-            return ds;
-        }
-        #endregion
-
-        #region The geometry kernel's values
-        // The out-parameter forms of the kernel's curve queries (PointConverter converts between
-        // Revit values and the kernel's).
-
-        /// <summary>
-        /// The station of the curve point nearest pt and its distance; false when there is none.
-        /// </summary>
-        public static bool nearest(this Curve3d curve, Point3d pt, out double station, out double dist)
-        {
-            station = 0;
-            dist = 0;
-            return curve.nearest(pt, ref station, ref dist);
-        }
-
-        /// <summary>
-        /// The station where the curve crosses the plane and the distance left to it there;
-        /// false when it does not reach the plane.
-        /// </summary>
-        public static bool intersectWith(this Curve3d curve, InfinitePlane plane, out double station, out double other)
-        {
-            station = 0;
-            other = 0;
-            return curve.intersectWith(plane, ref station, ref other);
-        }
-        #endregion
-
-        #region Reinforcement curves
-        /// <summary>
-        /// An orthonormal frame at the origin whose X axis is the direction.
-        /// </summary>
-        public static Transform createOrthoNormalSystem(this XYZ direction)
-        {
-            var x = direction.Normalize();
-            var y = (Math.Abs(x.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX).CrossProduct(x).Normalize();
-            var res = Transform.Identity;
-            res.BasisX = x;
-            res.BasisY = y;
-            res.BasisZ = x.CrossProduct(y);
-            return res;
-        }
-
-        /// <summary>
-        /// The point moved by dist along the direction.
-        /// </summary>
-        public static XYZ OffsetPoint(XYZ pt, XYZ direction, double dist)
-        {
-            return pt + direction.Normalize() * dist;
-        }
-
-        /// <summary>
-        /// All points lie within tol of one plane; three or fewer, or points on one line, always do.
-        /// </summary>
-        public static bool arePointsCoplanar(IList<XYZ> pts, double tol)
-        {
-            if (pts.Count <= 3)
-            {
-                return true;
-            }
-            var p0 = pts.First();
-            var p1 = pts.MaxBy(pt => pt.DistanceTo(p0));
-            var dir = (p1 - p0).Normalize();
-            var p2 = pts.MaxBy(pt => (pt - p0).CrossProduct(dir).GetLength());
-            var normal = (p1 - p0).CrossProduct(p2 - p0);
-            if (dir.IsZeroLength() || (p2 - p0).CrossProduct(dir).GetLength() <= tol || normal.IsZeroLength())
-            {
-                return true;
-            }
-            normal = normal.Normalize();
-            return pts.All(pt => Math.Abs((pt - p0).DotProduct(normal)) <= tol);
-        }
-
-        /// <summary>
-        /// The tessellation points of all curves lie within tol of one plane.
-        /// </summary>
-        public static bool areCurvesCoplanar(this IList<Curve> curves, double tol = 1e-08)
-        {
-            return arePointsCoplanar(curves.SelectMany(cv => cv.Tessellate()).ToList(), tol);
-        }
-
-        /// <summary>
-        /// The lines lie on one straight line; a missing line fails.
-        /// </summary>
-        public static bool areCollinear(IEnumerable<Line> lines, double tol = 1e-08)
-        {
-            var list = lines.ToList();
-            if (list.Any(ln => ln == null))
-            {
-                return false;
-            }
-            if (!list.Any())
-            {
-                return true;
-            }
-            var origin = list.First().GetEndPoint(0);
-            var dir = list.First().Direction;
-            return list.All(ln => ln.Direction.CrossProduct(dir).GetLength() <= tol &&
-                Enumerable.Range(0, 2).All(i => (ln.GetEndPoint(i) - origin).CrossProduct(dir).GetLength() <= tol));
-        }
-
-        /// <summary>
-        /// The curve lies within tol of its chord, and the chord is relLength times the curve's
-        /// length within lengthTol of it.
-        /// </summary>
-        public static bool isAlmostLine(this Curve cv, double tol, double relLength, double lengthTol)
-        {
-            var chord = cv.GetEndPoint(0).DistanceTo(cv.GetEndPoint(1));
-            return Math.Abs(chord - relLength * cv.Length) <= lengthTol * Math.Max(1.0, cv.Length) &&
-                cv.Tessellate().ToList().isAlmostLine(tol);
-        }
-
-        /// <summary>
-        /// Each curve replaced by the lines through its tessellation points.
-        /// </summary>
-        public static List<Curve> curves2lines(this IList<Curve> curves)
-        {
-            return xyzSet2curveSet(curves.toPolyline().preprocessAccordingRevitCurveTolerance(ShortCurveTolerance));
-        }
-
-        /// <summary>
-        /// Lines that keep within tol (a share of each curve's length when relative) of the
-        /// curves; lines stay as they are.
-        /// </summary>
-        public static IList<Curve> toLines(this IList<Curve> curves, double tol, bool isRelative)
-        {
-            var res = new List<Curve>();
-            foreach (var cv in curves)
-            {
-                res.AddRange(toLines(cv, tol, isRelative));
-            }
-            return res;
-        }
-
-        public static IList<Curve> toLines(this Curve curve, double tol, bool isRelative)
-        {
-            if (curve is Line)
-            {
-                return new List<Curve>() { curve };
-            }
-            var dev = isRelative ? tol * curve.Length : tol;
-            var parms = new List<double>() { 0.0, 1.0 };
-            for (int i = 0; i + 1 < parms.Count && parms.Count < 4096;)
-            {
-                double a = parms[i], b = parms[i + 1];
-                XYZ pa = curve.Evaluate(a, true), pb = curve.Evaluate(b, true), mid = curve.Evaluate(0.5 * (a + b), true);
-                var chord = (pb - pa).Normalize();
-                var deviation = chord.IsZeroLength() ? mid.DistanceTo(pa) : (mid - pa).CrossProduct(chord).GetLength();
-                if (deviation > dev && mid.DistanceTo(pa) > ShortCurveTolerance)
-                {
-                    parms.Insert(i + 1, 0.5 * (a + b));
-                }
-                else
-                {
-                    ++i;
-                }
-            }
-            return xyzSet2curveSet(parms.Select(t => curve.Evaluate(t, true)).ToList().preprocessAccordingRevitCurveTolerance(ShortCurveTolerance));
-        }
-
-        /// <summary>
-        /// Joins each run of neighbouring lines that lie on one straight line into one line.
-        /// </summary>
-        public static List<Curve> removeCollinerarCurves(List<Curve> curves, double tol = 1e-08)
-        {
-            var res = new List<Curve>();
-            foreach (var cv in curves)
-            {
-                var last = res.LastOrDefault() as Line;
-                if (last != null && cv is Line && areCollinear(new[] { last, (Line)cv }, tol) &&
-                    last.GetEndPoint(1).IsAlmostEqualTo(cv.GetEndPoint(0), tol) && last.Direction.DotProduct(((Line)cv).Direction) > 0)
-                {
-                    res[res.Count - 1] = Line.CreateBound(last.GetEndPoint(0), cv.GetEndPoint(1));
-                }
-                else
-                {
-                    res.Add(cv);
-                }
-            }
-            return res;
-        }
-
-        public static IList<Curve> removeCollinerarCurves(this IList<Curve> curves, double tol = 1e-08)
-        {
-            return removeCollinerarCurves(curves.ToList(), tol);
-        }
-
-        /// <summary>
-        /// Lines and arcs that keep within tol (a share of each curve's length when relative) of
-        /// the curves; lines and arcs stay as they are, other curves are split into the longest
-        /// runs of their points that a line or an arc follows.
-        /// </summary>
-        public static List<Curve> toBasicCurves(this IList<Curve> curves, double tol, bool isRelative)
-        {
-            var res = new List<Curve>();
-            foreach (var cv in curves)
-            {
-                res.AddRange(toBasicCurves(cv, tol, isRelative));
-            }
-            return res;
-        }
-
-        public static List<Curve> toBasicCurves(this Curve curve, double tol, bool isRelative)
-        {
-            if (curve is Line || curve is Arc)
-            {
-                return new List<Curve>() { curve };
-            }
-            var dev = Math.Max(isRelative ? tol * curve.Length : tol, GeomFunc_EPS);
-            var pts = toLines(curve, 0.1 * dev, false).toPolyline();
-            var res = new List<Curve>();
-            int start = 0;
-            while (start < pts.Count - 1)
-            {
-                int end = start + 1;
-                Curve best = Line.CreateBound(pts[start], pts[end]);
-                for (int k = start + 2; k < pts.Count; ++k)
-                {
-                    var run = pts.GetRange(start, k - start + 1);
-                    if (run.isAlmostLine(dev))
-                    {
-                        best = Line.CreateBound(run.First(), run.Last());
-                    }
-                    else if (run.isAlmostArc(dev))
-                    {
-                        best = Arc.Create(run.First(), run.Last(), run[run.Count / 2]);
-                    }
-                    else
-                    {
-                        break;
-                    }
-                    end = k;
-                }
-                res.Add(best);
-                start = end;
-            }
-            return res;
-        }
-
-        /// <summary>
-        /// A curve through each set of points (see approximateCurve); with tryInPlane, a set that
-        /// lies within inPlaneTol of a plane is first moved into it.
-        /// </summary>
-        public static List<Curve> approximateCurves(List<List<XYZ>> pointSets, double tol, bool tryInPlane, double inPlaneTol)
-        {
-            var res = new List<Curve>();
-            foreach (var set in pointSets)
-            {
-                var pts = set;
-                if (tryInPlane && set.Count > 2 && arePointsCoplanar(set, inPlaneTol))
-                {
-                    var normal = GeometryHelper.calculateSurfaceNormal(set);
-                    if (!normal.IsZeroLength())
-                    {
-                        pts = orthoProjectIntoPlane(set, Plane.CreateByNormalAndOrigin(normal, set.First()));
+            foreach (var mesh in meshes) {
+                var triangles = new List<SubTriangle>(mesh.NumTriangles);
+                
+                var vertices = new List<XYZ>(mesh.Vertices);
+                var pts = vertices.AsReadOnly();
+                for (var i = 0; i < mesh.NumTriangles; ++i) {
+                    var tr = mesh.get_Triangle(i);
+                    var p1 = pts[(int)tr.get_Index(0)];
+                    var p2 = pts[(int)tr.get_Index(1)];
+                    var p3 = pts[(int)tr.get_Index(2)];
+                    // A triangle with any edge at or below ShortCurveTolerance is dropped, because
+                    // such an edge is too short to become a BRep edge.
+                    var found  = BrareRio.Utils.Math.isLessOrEqual(p1.DistanceTo(p2), ShortCurveTolerance) ||
+                        BrareRio.Utils.Math.isLessOrEqual(p1.DistanceTo(p3), ShortCurveTolerance) || 
+                        BrareRio.Utils.Math.isLessOrEqual(p2.DistanceTo(p3), ShortCurveTolerance);
+                    // exclude too short lines
+                    if (!found) {
+                        var subTriangle = new SubTriangle(
+                          pts, (int)tr.get_Index(0), (int)tr.get_Index(1), (int)tr.get_Index(2));
+                        if (subTriangle.IsValid) {
+                            subTriangle.initSubTriangle();
+                            triangles.Add(subTriangle);
+                        } else {
+                            // Invalid sub-triangles are skipped, so the result can have holes
+                            // where degenerate triangles were.
+                            continue;
+                        }
                     }
                 }
-                var cv = pts.approximateCurve(tol, false, Math.Max(tol, inPlaneTol));
-                if (cv != null)
-                {
-                    res.Add(cv);
+                foreach (var subTriangle in triangles) {
+                    var faceBuilder = BRepBuilderSurfaceGeometry.Create(
+                      subTriangle.Plane, subTriangle.getLocalBoundingBox());
+                    var faceId = brepBuilder.AddFace(faceBuilder, false);
+                    var outerLoopId = brepBuilder.AddLoop(faceId);
+                    var lines = subTriangle.getBoundary();
+                    var geomIds = new List<BRepBuilderGeometryId>();
+                    foreach (var line in lines) {
+                        var edgeGeom = BRepBuilderEdgeGeometry.Create(line);
+                        var edgeGeomId = brepBuilder.AddEdge(edgeGeom);
+                        geomIds.Add(edgeGeomId);
+                    }
+                    foreach (var geomId in geomIds) {
+                        brepBuilder.AddCoEdge(outerLoopId, geomId, false);
+                    }
+                    brepBuilder.FinishLoop(outerLoopId);
+                    brepBuilder.FinishFace(faceId);
                 }
             }
-            return res;
-        }
-
-        public static List<XYZ> orthoProjectIntoPlane(List<XYZ> pts, Plane plane)
-        {
-            return pts.Select(pt => GeometryHelper.orthoProjectIntoPlane(plane, pt)).ToList();
-        }
-
-        /// <summary>
-        /// The curves moved into the plane normal to normal through the start of the first.
-        /// </summary>
-        public static IList<Curve> computeSequenceIn2Dspace(IList<Curve> curves, XYZ normal)
-        {
-            if (!curves.Any() || normal == null || normal.IsZeroLength())
-            {
-                return curves;
-            }
-            return ProjectToPlane(curves.ToList(), Plane.CreateByNormalAndOrigin(normal, curves.First().GetEndPoint(0)));
-        }
-        #endregion
-
-        #region Fillets
-        /// <summary>
-        /// The corner where the two lines meet, found on their infinite lines; null when they are
-        /// parallel.
-        /// </summary>
-        private static XYZ cornerOf(Line ln0, Line ln1)
-        {
-            XYZ d0 = ln0.Direction, d1 = ln1.Direction, w = ln0.GetEndPoint(0) - ln1.GetEndPoint(0);
-            double b = d0.DotProduct(d1), det = 1 - b * b;
-            if (det <= GeomFunc_EPS)
-            {
+            var outcome = brepBuilder.Finish();
+            if (outcome == BRepBuilderOutcome.Failure) {
                 return null;
             }
-            double t = (b * d1.DotProduct(w) - d0.DotProduct(w)) / det;
-            return ln0.GetEndPoint(0) + d0 * t;
-        }
-
-        /// <summary>
-        /// The lengths of the straight parts that a fillet of the given radius leaves of the two
-        /// lines meeting at a corner; null when they are not two lines or run in one direction.
-        /// </summary>
-        public static List<double> computefilletArcLengths(Curve cv0, Curve cv1, double radius, XYZ normal)
-        {
-            var ln0 = cv0 as Line;
-            var ln1 = cv1 as Line;
-            var corner = ln0 == null || ln1 == null ? null : cornerOf(ln0, ln1);
-            if (corner == null)
-            {
-                return null;
-            }
-            var angle = ln0.Direction.AngleTo(ln1.Direction);
-            var cut = radius * Math.Tan(0.5 * angle);
-            return new List<double>() { ln0.GetEndPoint(0).DistanceTo(corner) - cut, corner.DistanceTo(ln1.GetEndPoint(1)) - cut };
-        }
-
-        /// <summary>
-        /// The two lines meeting at a corner, shortened, with the arc of the given radius that
-        /// joins them tangentially between; null when they are not two lines, run in one direction
-        /// or are too short for the arc (a rest of tol at most, Revit's shortest curve by default).
-        /// </summary>
-        public static List<Curve> filletArc(Curve cv0, Curve cv1, double radius, XYZ normal, double tol = 2.5602645572916664E-03)
-        {
-            var lengths = computefilletArcLengths(cv0, cv1, radius, normal);
-            if (lengths == null || lengths.Any(len => len <= tol) || radius <= GeomFunc_EPS)
-            {
-                return null;
-            }
-            Line ln0 = (Line)cv0, ln1 = (Line)cv1;
-            var corner = cornerOf(ln0, ln1);
-            var cut = radius * Math.Tan(0.5 * ln0.Direction.AngleTo(ln1.Direction));
-            var p0 = corner - ln0.Direction * cut;
-            var p1 = corner + ln1.Direction * cut;
-            var bisector = (ln1.Direction - ln0.Direction).Normalize();
-            var center = corner + bisector * Math.Sqrt(cut * cut + radius * radius);
-            var mid = center + (corner - center).Normalize() * radius;
-            return new List<Curve>() { Line.CreateBound(ln0.GetEndPoint(0), p0), Arc.Create(p0, p1, mid), Line.CreateBound(p1, ln1.GetEndPoint(1)) };
-        }
-
-        public static List<Curve> roundIntersection(Line ln0, Line ln1, double radius)
-        {
-            return filletArc(ln0, ln1, radius, null);
-        }
-
-        /// <summary>
-        /// The lines before and after the arc, run on to meet at their corner; null when they are
-        /// not lines or are parallel.
-        /// </summary>
-        public static List<Curve> unfilletArc(Curve prev, Arc arc, Curve next)
-        {
-            var ln0 = prev as Line;
-            var ln1 = next as Line;
-            var corner = ln0 == null || ln1 == null || arc == null ? null : cornerOf(ln0, ln1);
-            if (corner == null)
-            {
-                return null;
-            }
-            return new List<Curve>() { Line.CreateBound(ln0.GetEndPoint(0), corner), Line.CreateBound(corner, ln1.GetEndPoint(1)) };
-        }
-        #endregion
-
-        #region Boxes, solids and transforms
-        /// <summary>
-        /// The box, in the frame's coordinates, around the curves' tessellation points.
-        /// </summary>
-        public static BoundingBoxXYZ getOrientedBoundingBox(this IEnumerable<Curve> curves, Transform frame)
-        {
-            return getOrientedBoundingBox(curves.SelectMany(cv => cv.Tessellate()), frame);
-        }
-
-        /// <summary>
-        /// The sides of the box's bottom rectangle in world coordinates; sides too short for a line
-        /// are left out.
-        /// </summary>
-        public static List<Line> getBoundingBoxBorders(BoundingBoxXYZ box)
-        {
-            var z = box.Min.Z;
-            var corners = new List<XYZ>()
-            {
-                new XYZ(box.Min.X, box.Min.Y, z), new XYZ(box.Max.X, box.Min.Y, z),
-                new XYZ(box.Max.X, box.Max.Y, z), new XYZ(box.Min.X, box.Max.Y, z)
-            }.Select(box.Transform.OfPoint).ToList();
-            var res = new List<Line>();
-            for (int i = 0; i < corners.Count; ++i)
-            {
-                var next = corners[(i + 1) % corners.Count];
-                if (corners[i].DistanceTo(next) > ShortCurveTolerance)
-                {
-                    res.Add(Line.CreateBound(corners[i], next));
-                }
-            }
+            var res = brepBuilder.GetResult();            
             return res;
         }
 
         /// <summary>
-        /// A solid with a hole through it: some face has more than one edge loop.
+        /// Same triangle-to-face conversion as the mesh overload, applied to every shell component.
         /// </summary>
-        public static bool isHollowSolid(Solid solid)
-        {
-            return solid.Faces.Cast<Face>().Any(fc => fc.EdgeLoops.Size > 1);
+        public static Solid toSolid(TriangulatedSolidOrShell mesh) {
+            var brepBuilder = new BRepBuilder(BRepType.OpenShell);
+            for (var x = 0; x < mesh.ShellComponentCount; ++x) {
+                var shell = mesh.GetShellComponent(x);
+                var triangles = new List<SubTriangle>(shell.TriangleCount);
+                var vertices = new List<XYZ>(shell.VertexCount);
+                for (var i = 0; i < shell.VertexCount; ++i) {
+                    vertices.Add(shell.GetVertex(i));
+                }
+                var pts = vertices.AsReadOnly();
+                for (var i = 0; i < shell.TriangleCount; ++i) {
+                    var tr = shell.GetTriangle(i);
+                    var p1 = pts[tr.VertexIndex0];
+                    var p2 = pts[tr.VertexIndex1];
+                    var p3 = pts[tr.VertexIndex2];
+                    var found = BrareRio.Utils.Math.isLessOrEqual(p1.DistanceTo(p2), ShortCurveTolerance) ||
+                        BrareRio.Utils.Math.isLessOrEqual(p1.DistanceTo(p3), ShortCurveTolerance) ||
+                        BrareRio.Utils.Math.isLessOrEqual(p2.DistanceTo(p3), ShortCurveTolerance);
+                    // exclude too short lines
+                    if (!found) {
+                        var subTriangle = new SubTriangle(
+                          pts, tr.VertexIndex0, tr.VertexIndex1, tr.VertexIndex2);
+                        if (subTriangle.IsValid) {
+                            subTriangle.initSubTriangle();
+                            triangles.Add(subTriangle);
+                        } else {
+                            continue;
+                        }
+                    }
+                }
+                foreach (var subTriangle in triangles) {
+                    var faceBuilder = BRepBuilderSurfaceGeometry.Create(
+                      subTriangle.Plane, subTriangle.getLocalBoundingBox());
+                    var faceId = brepBuilder.AddFace(faceBuilder, false);
+                    var outerLoopId = brepBuilder.AddLoop(faceId);
+                    var lines = subTriangle.getBoundary();
+                    var geomIds = new List<BRepBuilderGeometryId>();
+                    foreach (var line in lines) {
+                        var edgeGeom = BRepBuilderEdgeGeometry.Create(line);
+                        var edgeGeomId = brepBuilder.AddEdge(edgeGeom);
+                        geomIds.Add(edgeGeomId);
+                    }
+                    foreach (var geomId in geomIds) {
+                        brepBuilder.AddCoEdge(outerLoopId, geomId, false);
+                    }
+                    brepBuilder.FinishLoop(outerLoopId);
+                    brepBuilder.FinishFace(faceId);
+                }
+  
+            }
+            var outcome = brepBuilder.Finish();
+            if (outcome == BRepBuilderOutcome.Failure) {
+                return null;
+            }
+            var res = brepBuilder.GetResult();
+            return res;
         }
 
+        private class CopyMaterialNamesHandler : IDuplicateTypeNamesHandler {
+            public DuplicateTypeAction OnDuplicateTypeNamesFound(DuplicateTypeNamesHandlerArgs args) {
+                return DuplicateTypeAction.UseDestinationTypes;
+            }
+        }
+        
+        #region Math Helper
+        public class SofEqualityComparer : IEqualityComparer<double> {
+            private double m_localTol;
+            public SofEqualityComparer(double tol) {
+                m_localTol = tol;
+            }
+            public bool Equals(double x, double y) {
+                return x.isAlmostEqualTo(y, m_localTol);
+            }
+            /// <summary>
+            /// The hash rounds to four decimals, so two values equal within tol but on opposite
+            /// sides of a rounding boundary can hash differently.
+            /// </summary>
+            public int GetHashCode(double val) {
+                var res = System.Math.Round(val, 4).GetHashCode();
+                return res;
+            }
+        }
+        
+        public class SofXYZcomparer : IEqualityComparer<XYZ> {
+            private double m_localTol;
+            public SofXYZcomparer(double tol = 1e-6) {
+                m_localTol = tol;
+            }
+
+            public bool Equals(XYZ a, XYZ b) {
+                return a.IsAlmostEqualTo(b, m_localTol);
+            }
+
+            public int GetHashCode(XYZ val) {
+                // Points within tol can fall in neighbouring grid cells, so the hash is constant
+                // and Equals decides.
+                return 0;
+            }
+        }
+        
+        public class SofUVcomparer : IEqualityComparer<UV> {
+            private double m_localTol;
+            public SofUVcomparer(double tol = 1e-4) {
+                m_localTol = tol;
+            }
+            
+            public bool Equals(UV a, UV b) {
+                return a.IsAlmostEqualTo(b, m_localTol);
+            }
+
+            public int GetHashCode(UV val) {
+                // A constant hash puts every UV in one bucket, so Distinct and HashSet fall back
+                // to pairwise Equals, which is quadratic.
+                return 0;
+            }
+        }
+        #endregion
+        #region Geometry Creation
         /// <summary>
-        /// The face of the solid whose reference has the stable representation; null when none
-        /// has.
+        /// Draws a 5-unit square in the YZ plane plus three revolved arrows, one along each basis
+        /// vector. Each Frame puts the arrow axis in its third vector, which is why zMatId goes
+        /// with the first arrow.
         /// </summary>
-        public static Face searchFaceInSolid(Document doc, Solid solid, string stableRepresentation)
-        {
-            return solid.Faces.Cast<Face>().FirstOrDefault(fc => fc.Reference != null && fc.Reference.ConvertToStableRepresentation(doc) == stableRepresentation);
+        public static List<GeometryObject> CreateCoordinateSystemGeometry(
+            Transform sys,
+            ElementId faceMatId = null,
+            ElementId xMatId = null, 
+            ElementId yMatId = null, 
+            ElementId zMatId = null ) {
+            var size = .5;
+            var s1 = createPlanarFace(
+                sys.Origin, sys.BasisY, sys.BasisZ, 5.0, 
+                faceMatId ?? ElementId.InvalidElementId);
+            var s2 = create3DAxis(
+              new Frame(sys.Origin, sys.BasisX, sys.BasisY, sys.BasisZ), size,
+              zMatId ?? ElementId.InvalidElementId);
+            var s3 = create3DAxis(
+              new Frame(sys.Origin, sys.BasisY, sys.BasisZ, sys.BasisX), size,
+              xMatId ?? ElementId.InvalidElementId);
+            var s4 = create3DAxis(
+              new Frame(sys.Origin, sys.BasisZ, sys.BasisX, sys.BasisY), size,
+              yMatId ?? ElementId.InvalidElementId);
+            var ret = new List<GeometryObject>() { s1, s2, s3, s4 };
+            return ret;
         }
 
-        /// <summary>
-        /// The motion that turns the Z axis of from onto that of to and moves its origin onto to's
-        /// origin.
-        /// </summary>
-        public static Transform matchTransformationWrtZ(Transform from, Transform to)
-        {
-            var rotation = matchTransformation(from.BasisZ, to.BasisZ, XYZ.Zero);
-            return Transform.CreateTranslation(to.Origin - rotation.OfPoint(from.Origin)).Multiply(rotation);
+        private static Solid createPlanarFace(
+            XYZ origin, XYZ dir1, XYZ dir2,  double size = 10.0, ElementId matId = null) {
+            dir1 = dir1.Normalize();
+            dir2 = dir2.Normalize();
+            var p1 = origin + size * dir1 + size * dir2;
+            var p2 = origin - size * dir1 + size * dir2;
+            var p3 = origin - size * dir1 - size * dir2;
+            var p4 = origin + size * dir1 - size * dir2;
+            // Repeating p1 at the end lets Incremental produce the fourth edge that closes the
+            // loop.
+            var pts = new List<XYZ>() {p1, p2, p3, p4, p1};
+            var curves = pts.Incremental(Line.CreateBound).Cast<Curve>().ToList();
+            return createFaceAsSolid(curves, null, matId);
+        }
+
+        private static Solid create3DAxis(Frame frame, double size, ElementId matId ) {
+            //init
+            var lambda =  .5 * size;
+            var headLength  = 3.0 * size;
+            var shaftRadius  = 0.1 * size;
+            var shaftLength  = 6.0 * size;
+            var originOffset = 0.0;
+
+            //produce coordinates
+            frame.Origin = frame.Origin + frame.BasisZ * (originOffset);
+            var p1 = frame.Origin;
+            var p2 = p1 + shaftRadius * frame.BasisX;
+            var p3 = p2 + shaftLength * frame.BasisZ;
+            var p4 = p3 + (lambda - shaftRadius) * frame.BasisX;
+            // The tip returns to the axis, so p5 to p1 runs along the axis and the profile
+            // revolves into a closed solid.
+            var p5 = p4 + headLength * frame.BasisZ - lambda * frame.BasisX;
+            
+            //create the "Axis" as outer loop            
+            var l1 = Line.CreateBound(p1, p2);
+            var l2 = Line.CreateBound(p2, p3);
+            var l3 = Line.CreateBound(p3, p4);
+            var l4 = Line.CreateBound(p4, p5);
+            var l5 = Line.CreateBound(p5, p1);
+            var outloop = new CurveLoop();            
+            outloop.Append(l1 );
+            outloop.Append(l2 );
+            outloop.Append(l3 );
+            outloop.Append(l4 );
+            outloop.Append(l5 );
+            var loopList = new List<CurveLoop>() { outloop };
+
+            // rotate  the Axis around the lhs
+            var p = new SolidOptions(matId, ElementId.InvalidElementId);
+            var resultSolid = GeometryCreationUtilities.CreateRevolvedGeometry(
+                frame, loopList, 0.0, 2 * System.Math.PI, p);
+            return resultSolid;
+
         }
         #endregion
     }
