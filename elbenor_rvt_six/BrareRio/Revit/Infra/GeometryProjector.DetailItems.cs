@@ -102,8 +102,9 @@ namespace BrareRio.Revit.Infra
             log_mod("Create Projected Geometry as Detail Items.");
             List<ElementId> elids = new List<ElementId>();
             updateProgress(ProcessManager.TaskType.CreateElements, 1);
-            // In parallel mode all elements go into one combined detail family named after the
-            // view id; otherwise one family is built per element.
+            // In parallel mode (the "Optimize" option) no family is built: the curves of all
+            // elements are drawn as detail lines and filled regions straight into this view, and
+            // only for a view looking along -Y; otherwise one detail family is built per element.
             if (Parallel)
             {
                 log_mod("Creating Detail Items for elements in " + view.Name);
