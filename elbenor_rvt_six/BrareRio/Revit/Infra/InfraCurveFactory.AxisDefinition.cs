@@ -72,8 +72,8 @@ namespace BrareRio.Revit.Infra
             // distance.
             var const_knots = mode == ParametrizationMode.UniformDistribution ? null : points.Select(pt => pt.Item3).ToList();
             var geom = Geo.CurveFactory.NurbsByInterpolation(points.Select(pt => pt.Item1).ToList(), null, const_knots);
-            var basutZ = SofGeoCoordinateSystem.BasisZ;
-            geom.setLocalZ(new BrareRio.Geometry.Vector3d(basutZ.X, basutZ.Y, basutZ.Z));
+            var basisZ = SofGeoCoordinateSystem.BasisZ;
+            geom.setLocalZ(new BrareRio.Geometry.Vector3d(basisZ.X, basisZ.Y, basisZ.Z));
             return geom;
         }
 
@@ -89,8 +89,8 @@ namespace BrareRio.Revit.Infra
                 return null;
 
             var geom = Geo.CurveFactory.NurbsByInterpolation(points.Select(pt => pt.Item1).ToList(), null, points.Select(pt => pt.Item3).ToList());
-            var basutZ = SofGeoCoordinateSystem.BasisZ;
-            geom.setLocalZ(new BrareRio.Geometry.Vector3d(basutZ.X, basutZ.Y, basutZ.Z));
+            var basisZ = SofGeoCoordinateSystem.BasisZ;
+            geom.setLocalZ(new BrareRio.Geometry.Vector3d(basisZ.X, basisZ.Y, basisZ.Z));
             return geom;
         }
 
@@ -131,11 +131,11 @@ namespace BrareRio.Revit.Infra
                 var end = geometryArc.endPoint();
 
                 var mid = new Point3d();
-                var mdtg = new BrareRio.Geometry.Vector3d();
+                var midTangent = new BrareRio.Geometry.Vector3d();
                 // The third arc point is evaluated at the middle of the parameter domain. This
                 // ensures the stored arc passes through a point strictly between its ends, which
                 // fixes which way it bends.
-                geometryArc.eval(geometryArc.domain().mid(), mid, mdtg);
+                geometryArc.eval(geometryArc.domain().mid(), mid, midTangent);
                 kind = CurveKind.CK_Arc;
                 curve = new AnyCurve
                 {

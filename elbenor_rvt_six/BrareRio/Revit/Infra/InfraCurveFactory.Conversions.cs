@@ -29,7 +29,7 @@ namespace BrareRio.Revit.Infra
         /// <returns>The newly created instance of the <see cref="AnyCurve"/> class.</returns>
         public static AnyCurve Duplicate(AnyCurve geometry)
         {
-            AnyCurve amy = null;
+            AnyCurve copy = null;
             CurveKind kind;
             switch (kind = getKind(geometry))
             {
@@ -40,9 +40,9 @@ namespace BrareRio.Revit.Infra
                 kind = CurveKind.LINE;
                 Point3d point3d = new Point3d() { x = from.x, y = from.y, z = from.z };
                 Point3d point3d1 = new Point3d() { x = to.x, y = to.y, z = to.z };
-                AnyCurve amy1 = new AnyCurve();
-                amy1.line = new Line() { kind = kind, from = point3d, to = point3d1 };
-                amy = amy1;
+                AnyCurve lineCopy = new AnyCurve();
+                lineCopy.line = new Line() { kind = kind, from = point3d, to = point3d1 };
+                copy = lineCopy;
                 break;
 
                 case CurveKind.ARC:
@@ -54,9 +54,9 @@ namespace BrareRio.Revit.Infra
                 Point3d point3d4 = new Point3d() { x = point3d2.x, y = point3d2.y, z = point3d2.z };
                 Point3d point3d5 = new Point3d() { x = point3d3.x, y = point3d3.y, z = point3d3.z };
                 Point3d point3d6 = new Point3d() { x = third_point.x, y = third_point.y, z = third_point.z };
-                AnyCurve amy2 = new AnyCurve();
-                amy2.arc = new Arc() { kind = kind, from = point3d4, to = point3d5, third_point = point3d6 };
-                amy = amy2;
+                AnyCurve arcCopy = new AnyCurve();
+                arcCopy.arc = new Arc() { kind = kind, from = point3d4, to = point3d5, third_point = point3d6 };
+                copy = arcCopy;
                 break;
 
                 default:
@@ -66,12 +66,12 @@ namespace BrareRio.Revit.Infra
                 List<Point3d> control_points = dBNurb.control_points;
                 List<double> knots = dBNurb.knots;
                 List<double> weights = dBNurb.weights;
-                AnyCurve amy3 = new AnyCurve();
-                amy3.nurbs = new NurbsCurve() { kind = kind, degree = degree, control_points = new List<Point3d>(control_points), knots = new List<double>(knots), weights = new List<double>(weights) };
-                amy = amy3;
+                AnyCurve nurbsCopy = new AnyCurve();
+                nurbsCopy.nurbs = new NurbsCurve() { kind = kind, degree = degree, control_points = new List<Point3d>(control_points), knots = new List<double>(knots), weights = new List<double>(weights) };
+                copy = nurbsCopy;
                 break;
             }
-            return amy;
+            return copy;
         }
 
         public static Axis ToAxisDefinition(this AxisGeometry axisGeometry, PlacementOrientation md = PlacementOrientation.RIGHT, Document rvtDoc = null)

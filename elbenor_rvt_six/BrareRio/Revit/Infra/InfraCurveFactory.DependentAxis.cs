@@ -306,8 +306,8 @@ namespace BrareRio.Revit.Infra
                 var interpPts = itm.Select((pt) =>
                 {
                     var wpt = new Point3d();
-                    var wdrs = new Vector3d();
-                    algnmt.eval(pt.Item1, wpt, wdrs);
+                    var tangent = new Vector3d();
+                    algnmt.eval(pt.Item1, wpt, tangent);
                     // The profile height is the axis z plus the distance to the offset point, signed
                     // by whether the offset point lies above or below the axis.
                     double z = wpt.z() + Math.Sign(pt.Item2.Z - wpt.z()) * pt.Item2.DistanceTo(new XYZ(wpt.x(), wpt.y(), wpt.z()));
@@ -340,13 +340,13 @@ namespace BrareRio.Revit.Infra
         }
         public static double mapToDependentAxis(Curve3d target, Curve3d sourceAxis, double p)
         {
-            var wfr = new Xform();
+            var frame = new Xform();
             // transfer param from 2D to new 3D axis              
-            if (!sourceAxis.eval(p, wfr))
+            if (!sourceAxis.eval(p, frame))
                 return p;
             // The mapped parameter is where the target crosses the plane normal to the source
             // tangent at p.
-            InfinitePlane infPlane = new InfinitePlane(wfr.origin(), wfr.x_axis());
+            InfinitePlane infPlane = new InfinitePlane(frame.origin(), frame.x_axis());
             double utlVal = 0.0;
             double dummyValue = 0.0;
            
@@ -365,10 +365,10 @@ namespace BrareRio.Revit.Infra
         public static RvtTrans mapToDependentAxis(Curve3d target, Curve3d sourceAxis, Placement placement)
         {
             var pdash = mapToDependentAxis(target, sourceAxis, placement.station);
-            var wfr = new Xform();
-            if (!target.eval(pdash, wfr))
+            var frame = new Xform();
+            if (!target.eval(pdash, frame))
                 return null;
-            var trans = toRvtTransform(wfr);
+            var trans = toRvtTransform(frame);
             // Rotations of the placement are applied to the target frame, so the placement keeps
             // its distortion on the dependent axis.
             trans = applyPlacementRotations(trans, placement);
@@ -385,9 +385,9 @@ namespace BrareRio.Revit.Infra
         /// <returns></returns>
         public static double mapFromDependentAxis(Curve3d target, Curve3d sourceAxis, double p, Curve3d.EvaluationMode mode = Curve3d.EvaluationMode.k_byParam)
         {
-            var wfr = new Xform();
+            var frame = new Xform();
             // transfer param from dpendent axis to original axis                     
-            if (!sourceAxis.eval(p, wfr))
+            if (!sourceAxis.eval(p, frame))
                 return p;
 
             double foundUt = 0.0;
@@ -395,7 +395,7 @@ namespace BrareRio.Revit.Infra
 
             // The nearest point on the target to the source point at p is used; when none is
             // found, the same linear scaling as the forward mapping applies.
-            if (!target.nearest(wfr.origin(), ref foundUt, ref dummyV, mode))
+            if (!target.nearest(frame.origin(), ref foundUt, ref dummyV, mode))
             {
                 BrareRio.Application.Instance.logWarning("mapInFromAxis: Cannot find intersection on target curve, linear scale of interval will be used.");
                 var domA = sourceAxis.domain();
