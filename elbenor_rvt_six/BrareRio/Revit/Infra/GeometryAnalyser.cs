@@ -790,11 +790,11 @@ namespace BrareRio.Revit.Infra
 				}
 			}
 
-			var sourFace = new Sof_Face<Face>(fTarget);
-			var tFrame = sourFace.ComputeDerivatives(sourFace.getPointUVonFace(0.5));
+			var targetFace = new Sof_Face<Face>(fTarget);
+			var tFrame = targetFace.ComputeDerivatives(targetFace.getPointUVonFace(0.5));
 			var basisRef = tFrame.BasisX.Normalize();
 			var normDir = tFrame.BasisZ.Normalize();
-			return Tuple.Create(sourFace.OuterCurves, basisRef, normDir);
+			return Tuple.Create(targetFace.OuterCurves, basisRef, normDir);
 		}
 
 		#region Static
@@ -859,11 +859,11 @@ namespace BrareRio.Revit.Infra
 				return null;
 			}
 
-			var sourFace = new Sof_Face<Face>(findTarget);
-			var tFrame = sourFace.ComputeDerivatives(sourFace.getPointUVonFace(0.5));
+			var targetFace = new Sof_Face<Face>(findTarget);
+			var tFrame = targetFace.ComputeDerivatives(targetFace.getPointUVonFace(0.5));
 			var basisRef = tFrame.BasisX.Normalize();
 			var normDir = tFrame.BasisZ.Normalize();
-			return Tuple.Create(sourFace.OuterCurves, basisRef, normDir);
+			return Tuple.Create(targetFace.OuterCurves, basisRef, normDir);
 		}
 		#endregion Static
 

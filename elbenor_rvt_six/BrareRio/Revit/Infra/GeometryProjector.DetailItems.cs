@@ -29,7 +29,7 @@ namespace BrareRio.Revit.Infra
             // Walks the sampled metric points in order, summing chord lengths between consecutive
             // samples; the result approximates arc length from the first sample up to eParam, not
             // from sParam.
-            double tol = 0.0;
+            double length = 0.0;
             // First() throws if m_metric is empty, so at least one sample must exist before this
             // is called.
             Tuple<double, Geometry.Point3d> last = m_metric.First();
@@ -43,13 +43,13 @@ namespace BrareRio.Revit.Infra
                     Geometry.Point3d ep = new Geometry.Point3d();
                     Geometry.Vector3d bvec = new Geometry.Vector3d();
                     m_alignment.eval(eParam, ep, bvec);
-                    tol+= (ep - last.Item2).length();
+                    length+= (ep - last.Item2).length();
                     break;
                 }
-                tol += (item.Item2 - last.Item2).length();
+                length += (item.Item2 - last.Item2).length();
                 last = item;
             }
-            return tol;
+            return length;
         }
 
         #region Selection Operations
