@@ -1157,8 +1157,8 @@ namespace BrareRio.Revit.Infra {
                         connector = source;
                     }
                     else {
-                        var rilate = getRelatedAxis(first ? ax.Definition.SecondaryHostAxis : ax.Definition.HostAxis, AllDirectShapes);
-                        if (rilate == null) {
+                        var relatedAxis = getRelatedAxis(first ? ax.Definition.SecondaryHostAxis : ax.Definition.HostAxis, AllDirectShapes);
+                        if (relatedAxis == null) {
                             Application.Instance.logWarning("Cannot find associated axis " + (first ? ax.Definition.SecondaryHostAxis : ax.Definition.HostAxis));
                             // An unresolved partner axis is marked as handled and gets no editor,
                             // so this associated axis is not recomputed.
@@ -1168,8 +1168,8 @@ namespace BrareRio.Revit.Infra {
 
                         connector = new ExtendenAxis()
                         {
-                            Axis = rilate.Item2,
-                            Supplementary = readSupplementaryAxisData(rilate.Item1)
+                            Axis = relatedAxis.Item2,
+                            Supplementary = readSupplementaryAxisData(relatedAxis.Item1)
                         };
                     }
 

@@ -325,23 +325,23 @@ namespace BrareRio.Revit.Infra
         {
             if (ax != null) Axis = ax;
             if (Axis == null || !PlacementIds.Any()) return;
-            var temp = new Dictionary<string, AlignmentOptions.PlacementItem>();
+            var placementsByUid = new Dictionary<string, AlignmentOptions.PlacementItem>();
             foreach (var placement in PlacementIds)
             {
-                var temp2 = Axis.placements.FirstOrDefault(pl => pl.HasEqualId(placement.Value));
-                if (temp2 != null)
+                var axisPlacement = Axis.placements.FirstOrDefault(pl => pl.HasEqualId(placement.Value));
+                if (axisPlacement != null)
                 {
-                    placement.Value.Name = temp2.id;
-                    placement.Value.Uid = temp2.uid;
-                    placement.Value.Station = temp2.station;
+                    placement.Value.Name = axisPlacement.id;
+                    placement.Value.Uid = axisPlacement.uid;
+                    placement.Value.Station = axisPlacement.station;
                 }
 
                 // A placement no longer on the axis keeps its stored name, uid and station under
                 // its old key, so it is never dropped here.
-                temp[temp2?.uid ?? placement.Key] = placement.Value;
+                placementsByUid[axisPlacement?.uid ?? placement.Key] = placement.Value;
             }
 
-            PlacementIds = temp;
+            PlacementIds = placementsByUid;
         }
 
         /// <summary>
