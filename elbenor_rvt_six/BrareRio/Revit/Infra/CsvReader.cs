@@ -212,7 +212,7 @@ namespace BrareRio.Revit.Infra
                 // Maps a station linearly from the existing axis domain onto the new interval. For
                 // example, existing [0, 100] and new [10, 60] turn s = 120 into 10 + 50 * 1.2 =
                 // 70.
-                double cha(double s) => intrvl.I0 + intrvl.length() * (s - exIntrvl.I0) / exIntrvl.length();
+                double mapStation(double s) => intrvl.I0 + intrvl.length() * (s - exIntrvl.I0) / exIntrvl.length();
 
                 // Placements inside the new interval keep their station. Only those that fall
                 // outside are remapped.
@@ -220,7 +220,7 @@ namespace BrareRio.Revit.Infra
                 {
                     if (!intrvl.contains(place.station))
                     {
-                        place.station = cha(place.station);
+                        place.station = mapStation(place.station);
                     }
                 }
                 // A variable is remapped only if none of its points lie in the new interval. All
@@ -229,7 +229,7 @@ namespace BrareRio.Revit.Infra
                 {
                     if (!varijables.points.Any(pt => intrvl.contains(pt.station)))
                     {
-                        varijables.points.ForEach(pt => pt.station = cha(pt.station));
+                        varijables.points.ForEach(pt => pt.station = mapStation(pt.station));
                     }
                 }
             }

@@ -420,39 +420,39 @@ namespace BrareRio.Revit.Infra
             var revitDocument = tangentLine.Document;
             var view = GetActiveView(revitDocument);
 
-            Line magicLine;
-            if ((magicLine = CreateMagicLine(tangentLine).GeometryCurve as Line) == null)
+            Line perpendicularLine;
+            if ((perpendicularLine = CreatePerpendicularLine(tangentLine).GeometryCurve as Line) == null)
             {
                 return;
             }
 
             var references = new ReferenceArray();
-            references.Append(magicLine.Reference);
+            references.Append(perpendicularLine.Reference);
             references.Append(perpendicularReferencePlane.GetReference());
 
-            var d = revitDocument.FamilyCreate.NewDimension(view, Line.CreateUnbound(magicLine.GetEndPoint(1), ((Line) tangentLine.GeometryCurve).Direction), references);
+            var d = revitDocument.FamilyCreate.NewDimension(view, Line.CreateUnbound(perpendicularLine.GetEndPoint(1), ((Line) tangentLine.GeometryCurve).Direction), references);
             d.IsLocked = true;
         }
 
-        private static DetailLine CreateMagicLine(CurveElement tangentLine)
+        private static DetailLine CreatePerpendicularLine(CurveElement tangentLine)
         {
             var revitDocument = tangentLine.Document;
             var view = GetActiveView(revitDocument);
 
             var tangentCurve = tangentLine.GeometryCurve as Line;
 
-            var magicLine = Duplicate<DetailLine>(tangentLine);
+            var perpendicularLine = Duplicate<DetailLine>(tangentLine);
             if (tangentCurve != null)
             {
                 // Rotates the tangent direction by a quarter turn about the view normal, giving a
                 // unit-length line at right angles at the tangent's end point.
                 var transform = Transform.CreateRotationAtPoint(view.ViewDirection, System.Math.PI / 2.0, tangentCurve.GetEndPoint(1));
 
-                magicLine.GeometryCurve = Line.CreateBound(tangentCurve.GetEndPoint(1), tangentCurve.GetEndPoint(1) + transform.OfVector(tangentCurve.Direction));
+                perpendicularLine.GeometryCurve = Line.CreateBound(tangentCurve.GetEndPoint(1), tangentCurve.GetEndPoint(1) + transform.OfVector(tangentCurve.Direction));
             }
             revitDocument.Regenerate();
 
-            return magicLine;
+            return perpendicularLine;
         }
 
         private static ReferencePlane CreateReferencePlane(Curve curve, Document familyDocument, double angle, int end)
