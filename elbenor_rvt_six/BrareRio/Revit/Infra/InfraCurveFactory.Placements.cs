@@ -268,8 +268,7 @@ namespace BrareRio.Revit.Infra
         {
             // Same flip as toRvtTransform: x is kept, y and z change sign, so vectors agree with
             // transforms built there.
-            var rvtVec = new XYZ(vec.x(), -vec.y(), -vec.z());
-            return rvtVec;
+            return new XYZ(vec.x(), -vec.y(), -vec.z());
         }
 
         /// <summary>

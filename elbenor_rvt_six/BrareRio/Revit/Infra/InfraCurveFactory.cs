@@ -88,8 +88,7 @@ namespace BrareRio.Revit.Infra {
 				if (vdata != null)
 					addElevationView(maker, vdata, z, continuityCorrection: true);
 
-				var res = maker.create(c_OrientationOfGravity);
-				return res;
+				return maker.create(c_OrientationOfGravity);
 			}
 		}
 
@@ -152,8 +151,7 @@ namespace BrareRio.Revit.Infra {
 				var z = getStartElevation(vdata);
 				addElevationView(maker, vdata, z, continuityCorrection);
 
-				var res = maker.create(c_OrientationOfGravity);
-				return res;
+				return maker.create(c_OrientationOfGravity);
 			}
 		}
 
@@ -402,8 +400,7 @@ namespace BrareRio.Revit.Infra {
 			if (points == null || !points.Any())
 				return null;
 
-			var res = PolyCurve.create(points);
-			return res;
+			return PolyCurve.create(points);
 		}
 
 
@@ -434,8 +431,7 @@ namespace BrareRio.Revit.Infra {
 						GeomFunc.preprocessAccordingRevitCurveTolerance(
 						tanPoints.Select(pt => pt.Item2).ToList(), c_eps), 1e-8);
 
-			var res = PolyCurve.create(points);
-			return res;
+			return PolyCurve.create(points);
 		}
 
 		public static IGeoCurve computeCurveComposedVariable(B.bridge.Variable vdata, Interval intrvl,
@@ -472,8 +468,7 @@ namespace BrareRio.Revit.Infra {
 		/// Central difference, error of order diff squared; needs fx defined on both sides of xi.
 		/// </summary>
 		private static double derivateCentral(Func<double, double> fx, double xi, double diff) {
-			var res = (fx(xi + diff) - fx(xi - diff)) / (2 * diff);
-			return res;
+			return (fx(xi + diff) - fx(xi - diff)) / (2 * diff);
 		}
 
 
@@ -481,16 +476,14 @@ namespace BrareRio.Revit.Infra {
 		/// One-sided forward difference for use at a left boundary; error of order diff.
 		/// </summary>
 		private static double derivateForward(Func<double, double> fx, double xi, double diff) {
-			var res = (fx(xi + diff) - fx(xi)) / (diff);
-			return res;
+			return (fx(xi + diff) - fx(xi)) / (diff);
 		}
 
 		/// <summary>
 		/// One-sided backward difference for use at a right boundary.
 		/// </summary>
 		private static double derivateBackward(Func<double, double> fx, double xi, double diff) {
-			var res = (fx(xi) - fx(xi - diff)) / diff;
-			return res;
+			return (fx(xi) - fx(xi - diff)) / diff;
 		}
 
 		/// <summary>
@@ -498,8 +491,7 @@ namespace BrareRio.Revit.Infra {
 		/// sensitive to rounding when diff is very small.
 		/// </summary>
 		private static double secondDerivative(Func<double, double> fx, double xi, double diff) {
-			var res = (fx(xi + diff) - 2 * fx(xi) + fx(xi - diff)) / (diff * diff);
-			return res;
+			return (fx(xi + diff) - 2 * fx(xi) + fx(xi - diff)) / (diff * diff);
 		}
 	}
 }
