@@ -395,8 +395,7 @@ namespace BrareRio.Revit.Infra {
         return point;
       }
       var crsTrans = GetCoordinateSystem( coordinateSystem );
-      var axisPoint = crsTrans.OfPoint( point );
-      return axisPoint;
+      return crsTrans.OfPoint( point );
     }
 
     protected XYZ FromSystemCoordinates( XYZ point, AlignmentPosition coordinateSystem ) {
@@ -406,8 +405,7 @@ namespace BrareRio.Revit.Infra {
         return point;
       }
       var crsTrans = GetCoordinateSystem( coordinateSystem );
-      var orgPoint = crsTrans.Inverse.OfPoint( point );
-      return orgPoint;
+      return crsTrans.Inverse.OfPoint( point );
     }
 
     protected XYZ FromSystemDirection( XYZ vec, AlignmentPosition coordinateSystem ) {
@@ -417,8 +415,7 @@ namespace BrareRio.Revit.Infra {
         return vec;
       }
       var crsTrans = GetCoordinateSystem( coordinateSystem );
-      var orgVec = crsTrans.Inverse.OfVector( vec );
-      return orgVec;
+      return crsTrans.Inverse.OfVector( vec );
     }
 
     #endregion
