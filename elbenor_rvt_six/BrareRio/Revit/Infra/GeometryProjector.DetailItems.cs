@@ -230,8 +230,7 @@ namespace BrareRio.Revit.Infra
 
         Tuple<string, Document> createDetailDocument(string name)
         {
-            var doc = m_UIDocument.Application.Application.createFamily(name, InfraExtension.getDetailItemTemplateName());
-            return doc;
+            return m_UIDocument.Application.Application.createFamily(name, InfraExtension.getDetailItemTemplateName());
         }
 
         void createGeometryInDetailFamily(Document fDoc, Tuple<List<List<Curve>>, List<Curve>> geo, Element source)
@@ -411,8 +410,7 @@ namespace BrareRio.Revit.Infra
                 log_mod("Error: view direction does not match with default settings.");
                 return null;
             }
-            var elids = createGeometryInProject(view, geo, report);
-            return elids;
+            return createGeometryInProject(view, geo, report);
         }
 
         #endregion

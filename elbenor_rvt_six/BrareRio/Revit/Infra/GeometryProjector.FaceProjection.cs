@@ -341,8 +341,7 @@ namespace BrareRio.Revit.Infra
             var pc = PolyCurve.create(pts.removeCollinerarPoints(1e-8));
             if (pc == null)
                 return null;
-            var approxO = pc.approximateLines();
-            return approxO;
+            return pc.approximateLines();
         }
 
         private bool liesInFaceInfluenceArea(Face fc, Curve curve, double maxDist)
@@ -537,8 +536,7 @@ namespace BrareRio.Revit.Infra
                 }
             }
             var approxO = pc.approximateLines();
-            var tup = (approxO, fc);
-            return tup;
+            return (approxO, fc);
         }
 
         private List<Curve> computeProjectedGeometry(Autodesk.Revit.DB.Curve inter)
@@ -576,8 +574,7 @@ namespace BrareRio.Revit.Infra
 
             if (pc == null)
                 return null;
-            var approxO = pc.approximateLines();
-            return approxO;
+            return pc.approximateLines();
         }
 
 
@@ -622,8 +619,7 @@ namespace BrareRio.Revit.Infra
             // far-clip lines share one axis.
             var u = ReverseStations ? intrvl.maxVal() - t : t - intrvl.minVal();
 
-            var final = new XYZ(u, pt.Z, 0);
-            return final;
+            return new XYZ(u, pt.Z, 0);
         }
 
         

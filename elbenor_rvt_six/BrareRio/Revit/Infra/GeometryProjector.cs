@@ -372,7 +372,7 @@ namespace BrareRio.Revit.Infra
                 log_geo($"Processing Element : {elId.IntegerValue} - {ele.Name}");
                 // Progress runs from 10 to 90 across the elements; for example, 5 of 20 elements
                 // done gives 10 + 80 * 5 / 20 = 30.
-                updateProgress(ProcessManager.TaskType.ProcessData, 100, (double)(10) + (80 * ((double)(++count)) / idlist.Count));
+                updateProgress(ProcessManager.TaskType.ProcessData, 100, 10 + (80 * ((double)(++count)) / idlist.Count));
             }
             #endregion For huge modles > 3GB the project crashes after load and not due to this method!!!!!
             updateProgress(ProcessManager.TaskType.ProcessData, c_MaxDuplicatedHiddenCurves);
@@ -580,7 +580,7 @@ namespace BrareRio.Revit.Infra
                         // different threads do not interleave.
                         lock (cnt)
                         {
-                            updateProgress(ProcessManager.TaskType.GenerateGeometry, 100, (100) * ((double)(++cnt.K)) / ((double)cnt.T));
+                            updateProgress(ProcessManager.TaskType.GenerateGeometry, 100, (100) * ((double)(++cnt.K)) / cnt.T);
                         }
                         Application.Instance.logMessage($"Projected Geometry compute for element {geo.Key}.");
                     }
@@ -603,7 +603,7 @@ namespace BrareRio.Revit.Infra
                     {
                         geoPairs[geo.Key] = trgSegms;
                     }
-                    updateProgress(ProcessManager.TaskType.GenerateGeometry, 100, (100) * ((double)(++count)) / ((double)m_targetElements.Count));
+                    updateProgress(ProcessManager.TaskType.GenerateGeometry, 100, (100) * ((double)(++count)) / m_targetElements.Count);
                     log_geo($"Projected Geometry compute for element {geo.Key}.");
                 }
             }
@@ -646,8 +646,7 @@ namespace BrareRio.Revit.Infra
         {
             List<Autodesk.Revit.DB.Mesh> meshes = geo.collectMeshGeometry();
             if (!meshes.Any()) { return null; }
-            var sld = meshes.toSolid();
-            return sld;
+            return meshes.toSolid();
         }
     }
 }
