@@ -70,11 +70,11 @@ namespace BrareRio.Revit.Infra {
 
 			// define local coordinates
 			var axis = InfraCurveFactory.SofGeoCoordinateSystem;
-			((IFCurve3d)line).setLocalZ(new Vector3d(axis.BasisZ.X, axis.BasisZ.Y, axis.BasisZ.Z));
+			line.setLocalZ(new Vector3d(axis.BasisZ.X, axis.BasisZ.Y, axis.BasisZ.Z));
 
 			// project start and end to curve
 			line = Line3d.create(projectToCurve(start), projectToCurve(end));
-			((IFCurve3d)line).setLocalZ(new Vector3d(axis.BasisZ.X, axis.BasisZ.Y, axis.BasisZ.Z));
+			line.setLocalZ(new Vector3d(axis.BasisZ.X, axis.BasisZ.Y, axis.BasisZ.Z));
 
 			return line;
 
@@ -102,7 +102,7 @@ namespace BrareRio.Revit.Infra {
 				}
 
 				var x = new Xform();
-				((Curve3d)line).eval((double)pt, x, eval);
+				line.eval((double)pt, x, eval);
 				return x.origin();
 			}
 
