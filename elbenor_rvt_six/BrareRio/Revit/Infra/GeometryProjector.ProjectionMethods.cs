@@ -106,7 +106,7 @@ namespace BrareRio.Revit.Infra
                 result = Autodesk.Revit.DB.BooleanOperationsUtils.ExecuteBooleanOperation(moved, sd, Autodesk.Revit.DB.BooleanOperationsType.Intersect);
                 // The same comparer tolerance (c_tol, 3) is used later to remove duplicate hidden
                 // curves, so edge matching here stays consistent with that.
-                var cmp = new CurveComparer(c_tol, true, 3);
+                var cmp = new CurveComparer(c_tol, true, c_curveComparerPoints);
                 var eCurves = new List<Autodesk.Revit.DB.Curve>();
                 foreach (Autodesk.Revit.DB.Edge ed in moved.Edges)
                   eCurves.Add(ed.AsCurve());
@@ -220,13 +220,13 @@ namespace BrareRio.Revit.Infra
 
       // Parallel work is used only above 8 solids, and never for topography. The shared lists are
       // locked inside getGeometry when parallel is true.
-      if (Parallel && solids.Count > 8 && !m_topography.Contains(geo.Id))
+      if (Parallel && solids.Count > c_objects4ParallelComputation && !m_topography.Contains(geo.Id))
       {
         var po = new ParallelOptions();
         po.MaxDegreeOfParallelism = Environment.ProcessorCount;
         // The token cancels Parallel.ForEach after one hour. Iterations that are already running
         // still finish.
-        var cts = new CancellationTokenSource(TimeSpan.FromSeconds(3600));
+        var cts = new CancellationTokenSource(TimeSpan.FromSeconds(c_taskTimeOut));
         po.CancellationToken = cts.Token;
         System.Threading.Tasks.Parallel.ForEach(solids, po, sd =>
         {
@@ -299,7 +299,7 @@ namespace BrareRio.Revit.Infra
       // Deduplication costs O(n²) comparisons, so it runs only once the list exceeds
       // c_MaxDuplicatedHiddenCurves.
       if (hiddenCurves.Count > c_MaxDuplicatedHiddenCurves)
-        hiddenCurves = hiddenCurves.Distinct(new CurveComparer(c_tol, true, 3)).ToList();
+        hiddenCurves = hiddenCurves.Distinct(new CurveComparer(c_tol, true, c_curveComparerPoints)).ToList();
 
       return new Tuple<List<List<Autodesk.Revit.DB.Curve>>, List<Autodesk.Revit.DB.Curve>>(cutCurves, hiddenCurves);
     }

@@ -553,7 +553,7 @@ namespace BrareRio.Revit.Infra
                 var options = new ParallelOptions
                 {
                     MaxDegreeOfParallelism = System.Environment.ProcessorCount,
-                    CancellationToken = new CancellationTokenSource(TimeSpan.FromSeconds(3600)).Token
+                    CancellationToken = new CancellationTokenSource(TimeSpan.FromSeconds(c_taskTimeOut)).Token
                 };
                 System.Threading.Tasks.Parallel.ForEach(m_targetElements, options, (geo) =>
                 {
