@@ -253,7 +253,7 @@ namespace BrareRio.Revit.Infra
 
         public static Axis ToMeters(Axis axis)
         {
-            return InfraCurveFactory.Scale(axis, 0.3048);
+            return InfraCurveFactory.Scale(axis, Utils.Units.FT_2_M_FAC);
         }
 
         public static Axis Scale(Axis axis, double sk)

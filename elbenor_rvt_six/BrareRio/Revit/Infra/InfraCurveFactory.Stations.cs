@@ -553,7 +553,7 @@ namespace BrareRio.Revit.Infra
 
       #region utils
       internal static IGeoCurve toGeoCurve(this Curve3d algnmt, bool createByInterpolation = true,
-                                           double tol = c_eps, double approxTol = 0.0005, bool considerStations = false)
+                                           double tol = c_eps, double approxTol = c_appx, bool considerStations = false)
       {
          if (algnmt == null)
             return null;
@@ -609,7 +609,7 @@ namespace BrareRio.Revit.Infra
          return ret;
       }
 
-      static IGeoCurve convertByInterpolation(Curve3d algnmt, double tol = c_eps, double approxTol = 0.0005, bool considerStations = false)
+      static IGeoCurve convertByInterpolation(Curve3d algnmt, double tol = c_eps, double approxTol = c_appx, bool considerStations = false)
       {
          // we will use different strategy
          var approx = algnmt.getPolygonalApproximation(approxTol);
