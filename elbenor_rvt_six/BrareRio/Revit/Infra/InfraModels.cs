@@ -372,11 +372,11 @@ namespace BrareRio.Revit.Infra {
           ret = m_revitDocument.getProjectCoordinatesTransformation();
           // The origin is divided by the feet-per-metre factor, as is the shared origin below, so
           // that it matches the scale of the imported file; direction bases are left unchanged.
-          ret.Origin = ret.Origin / 0.3048;
+          ret.Origin = ret.Origin / Utils.Units.FT_2_M_FAC;
           break;
         case CoordinateSystemType.Shared:
           ret = m_revitDocument.getSharedCoordinatesTransformation();
-          ret.Origin = ret.Origin / 0.3048;
+          ret.Origin = ret.Origin / Utils.Units.FT_2_M_FAC;
           break;
         default:
           ret = Transform.Identity;
