@@ -29,7 +29,7 @@ namespace BrareRio.Revit.Infra
             // Walks the sampled metric points in order, summing chord lengths between consecutive
             // samples; the result approximates arc length from the first sample up to eParam, not
             // from sParam.
-            double tol = 0.0;
+            double length = 0.0;
             // First() throws if m_metric is empty, so at least one sample must exist before this
             // is called.
             Tuple<double, Geometry.Point3d> last = m_metric.First();
@@ -43,13 +43,13 @@ namespace BrareRio.Revit.Infra
                     Geometry.Point3d ep = new Geometry.Point3d();
                     Geometry.Vector3d bvec = new Geometry.Vector3d();
                     m_alignment.eval(eParam, ep, bvec);
-                    tol+= (ep - last.Item2).length();
+                    length+= (ep - last.Item2).length();
                     break;
                 }
-                tol += (item.Item2 - last.Item2).length();
+                length += (item.Item2 - last.Item2).length();
                 last = item;
             }
-            return tol;
+            return length;
         }
 
         #region Selection Operations
@@ -102,8 +102,9 @@ namespace BrareRio.Revit.Infra
             log_mod("Create Projected Geometry as Detail Items.");
             List<ElementId> elids = new List<ElementId>();
             updateProgress(ProcessManager.TaskType.CreateElements, 1);
-            // In parallel mode all elements go into one combined detail family named after the
-            // view id; otherwise one family is built per element.
+            // In parallel mode (the "Optimize" option) no family is built: the curves of all
+            // elements are drawn as detail lines and filled regions straight into this view, and
+            // only for a view looking along -Y; otherwise one detail family is built per element.
             if (Parallel)
             {
                 log_mod("Creating Detail Items for elements in " + view.Name);
@@ -229,8 +230,7 @@ namespace BrareRio.Revit.Infra
 
         Tuple<string, Document> createDetailDocument(string name)
         {
-            var doc = m_UIDocument.Application.Application.createFamily(name, InfraExtension.getDetailItemTemplateName());
-            return doc;
+            return m_UIDocument.Application.Application.createFamily(name, InfraExtension.getDetailItemTemplateName());
         }
 
         void createGeometryInDetailFamily(Document fDoc, Tuple<List<List<Curve>>, List<Curve>> geo, Element source)
@@ -410,8 +410,7 @@ namespace BrareRio.Revit.Infra
                 log_mod("Error: view direction does not match with default settings.");
                 return null;
             }
-            var elids = createGeometryInProject(view, geo, report);
-            return elids;
+            return createGeometryInProject(view, geo, report);
         }
 
         #endregion
