@@ -381,7 +381,7 @@
                 var segment = exComponent.Component.Definition.Segment;
                 var fm = fDoc.FamilyManager;
                 ElevationSection undeformed = null;
-                void ain(brarerio.model.bridge.SectionParameter param, bool resetRefereces2Axis = true)
+                void setParameterAtStation(brarerio.model.bridge.SectionParameter param, bool resetRefereces2Axis = true)
                 {
                     FamilyParameter fparam = fm.get_Parameter(param.name);
                     if (fparam == null || fparam.StorageType != StorageType.Double)
@@ -401,7 +401,7 @@
                 }
 
                 foreach (var param in segment.Parameters)
-                    ain(param);
+                    setParameterAtStation(param);
 
                 // Parameters that depend on a referenced axis are processed in the evaluator's
                 // order, after all plain parameters are set, so each sees the section produced by
@@ -420,7 +420,7 @@
                     // referenced-axis parameter, because earlier parameters in the order may
                     // already have moved the profile.
                     undeformed = fDoc.defineSectionFromProfile(cvs.Select(cv => cv.GeometryCurve.Clone()).ToList());
-                    ain(param, false);
+                    setParameterAtStation(param, false);
                 }
 
                 return true;

@@ -35,9 +35,9 @@ namespace BrareRio.Revit.Infra
         /// Sets one double family parameter of the current type from a section parameter at the
         /// current station. Parameters that are missing or not stored as doubles are ignored.
         /// </summary>
-        private static void aiv(brarerio.model.bridge.SectionParameter param, bool resetRefereces2Axis, ref to a)
+        private static void writeParameterAtStation(brarerio.model.bridge.SectionParameter param, bool resetRefereces2Axis, ref ParameterAtStation at)
         {
-            var fmParameter = a.fm.get_Parameter(param.name);
+            var fmParameter = at.fm.get_Parameter(param.name);
             if (fmParameter == null || fmParameter.StorageType != StorageType.Double)
             {
                 // foreign type or unused parameter
@@ -53,16 +53,16 @@ namespace BrareRio.Revit.Infra
             }
             else
             {
-                value = a.evaluator.GetParameterAtStation(a.station, param, a.deformation, 0, a.undeformed);
+                value = at.evaluator.GetParameterAtStation(at.station, param, at.deformation, 0, at.undeformed);
             }
 
             // The value is written only when it differs by more than 1e-8, which avoids needless
             // parameter changes; a null evaluation leaves the parameter unchanged.
-            if (!value.HasValue || Utils.Math.isEqual(a.fm.CurrentType.AsDouble(fmParameter).Value, value.Value, .00000001))
+            if (!value.HasValue || Utils.Math.isEqual(at.fm.CurrentType.AsDouble(fmParameter).Value, value.Value, .00000001))
             {
                 return;
             }
-            a.fm.Set(fmParameter, value.Value);
+            at.fm.Set(fmParameter, value.Value);
 
         }
 

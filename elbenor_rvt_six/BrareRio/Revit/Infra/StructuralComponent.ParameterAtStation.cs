@@ -11,7 +11,7 @@ namespace BrareRio.Revit.Infra
         /// What one family parameter is written with: the family's manager, the evaluator, the
         /// station, the deformation there and the undeformed profile.
         /// </summary>
-        private struct to
+        private struct ParameterAtStation
         {
             public FamilyManager fm;
             public ParameterEvaluator evaluator;
@@ -24,11 +24,11 @@ namespace BrareRio.Revit.Infra
         /// Writes the parameter's value at the station into the current family type; with
         /// resetRefereces2Axis a parameter tied to local axes takes its stored value.
         /// </summary>
-        private static void AddInstruction(brarerio.model.bridge.SectionParameter param, bool resetRefereces2Axis, FamilyManager fm,
+        private static void setParameterAtStation(brarerio.model.bridge.SectionParameter param, bool resetRefereces2Axis, FamilyManager fm,
             ParameterEvaluator evaluator, double station, Transform deformation, ElevationSection undeformed)
         {
-            var a = new to { fm = fm, evaluator = evaluator, station = station, deformation = deformation, undeformed = undeformed };
-            aiv(param, resetRefereces2Axis, ref a);
+            var at = new ParameterAtStation { fm = fm, evaluator = evaluator, station = station, deformation = deformation, undeformed = undeformed };
+            writeParameterAtStation(param, resetRefereces2Axis, ref at);
         }
 
         /// <summary>

@@ -401,7 +401,7 @@ namespace BrareRio.Revit.Infra
             // Plain parameters are written first with profile checking on, before any curve-based
             // parameters are evaluated.
             foreach (var item in parameters)
-                AddInstruction(item, true, fm, evaluator, station, deformation, undeformed);
+                setParameterAtStation(item, true, fm, evaluator, station, deformation, undeformed);
 
             // Parameters that reference an axis are handled in evaluator order. Each one may
             // regenerate the associated curves.
@@ -421,7 +421,7 @@ namespace BrareRio.Revit.Infra
                 // ordered parameter is written.
                 undeformed = vars.Select(cv => cv.GeometryCurve.Clone()).ToList().defineSectionFromProfile();
 
-                AddInstruction(item, checkProfile, fm, evaluator, station, deformation, undeformed);
+                setParameterAtStation(item, checkProfile, fm, evaluator, station, deformation, undeformed);
             }
 
             return true;
