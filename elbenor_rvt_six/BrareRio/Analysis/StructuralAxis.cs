@@ -840,27 +840,27 @@ namespace BrareRio.Analysis
       if ( ! HasGeometry )
         return null;
 
-      List<List<GeometryObject>> grvawLst = new List<List<GeometryObject>>();
+      List<List<GeometryObject>> geometryPerCurve = new List<List<GeometryObject>>();
 
       foreach ( StructuralCurve sCurve in m_scvs )
       {
-        List<GeometryObject> grvaw = new List<GeometryObject>();
+        List<GeometryObject> curveGeometry = new List<GeometryObject>();
 
         Curve cpolyLine = sCurve.approximateCurve();
         if ( cpolyLine != null )
-          grvaw.Add( cpolyLine );
+          curveGeometry.Add( cpolyLine );
 
         var xsecLines = sCurve
           .createSectionGeometry( true )
           .SelectMany( pl => pl.approximateLines() ).ToList();
         if ( xsecLines.Any() )
-          grvaw.AddRange( xsecLines );
+          curveGeometry.AddRange( xsecLines );
 
-        if ( grvaw.Any() )
-          grvawLst.Add( grvaw );
+        if ( curveGeometry.Any() )
+          geometryPerCurve.Add( curveGeometry );
       }
 
-      return grvawLst.Any() ? grvawLst : null;
+      return geometryPerCurve.Any() ? geometryPerCurve : null;
     }
 
     /// <summary>

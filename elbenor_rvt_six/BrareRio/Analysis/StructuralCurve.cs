@@ -776,10 +776,10 @@ namespace BrareRio.Analysis
 
             try
             {
-                var test = createReferenceElementsInFamily(scvDocument, m_sections, op);
-                if (test != null)
+                var references = createReferenceElementsInFamily(scvDocument, m_sections, op);
+                if (references != null)
                 {
-                    updRefPt = test.Item3;
+                    updRefPt = references.Item3;
                 }
                 else
                 {
