@@ -63,18 +63,18 @@ namespace BrareRio.Revit.Infra.Dialogs
 
         private ParameterTable.ParameterTableData generateParameterTable(FamilySymbol fam)
         {
-            ParameterTable.ParameterTableData teret = new ParameterTable.ParameterTableData(InfraResources.Instance.Provider.GetString("SIX_FAMILY_PARAMETER_TABLE_PARAMETER", "Parameter"),
+            ParameterTable.ParameterTableData table = new ParameterTable.ParameterTableData(InfraResources.Instance.Provider.GetString("SIX_FAMILY_PARAMETER_TABLE_PARAMETER", "Parameter"),
                     InfraResources.Instance.Provider.GetString("SIX_FAMILY_PARAMETER_TABLE_VALUE", "Value"));
             // With no family, or a family that fails to open, Items is left as it is and only the
             // headers are set.
             if (fam == null || !checkActiveFamilyDocument(fam))
-                return teret; 
+                return table; 
             Document famDoc = ActiveFamilyDocument.Item2;
             FamilyManager mgr = famDoc.FamilyManager;
             if (mgr.CurrentType == null)
-                return teret;
+                return table;
 
-            teret.Items    = new System.Collections.ObjectModel.ObservableCollection<ParameterItem>();
+            table.Items    = new System.Collections.ObjectModel.ObservableCollection<ParameterItem>();
             var parameters  = mgr.GetParameters();
             foreach (var item in parameters )
             {
@@ -85,11 +85,11 @@ namespace BrareRio.Revit.Infra.Dialogs
                     ParameterItem ti = new ParameterItem(item.Definition.Name, 
                         mgr.CurrentType.AsDouble(item).Value, 
                         item.Definition.UnitType);
-                    teret.Items.Add(ti);
+                    table.Items.Add(ti);
                 }
             }
             
-            return teret;
+            return table;
         }
 
         private void generateActiveFamilyPreview()
