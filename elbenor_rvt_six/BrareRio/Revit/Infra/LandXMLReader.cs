@@ -430,13 +430,13 @@ namespace BrareRio.Revit.Infra
         // Maps a station from the old axis domain onto the new one in proportion. Example: old
         // 0..100 and new 50..250 map station 40 to 50 + 200*0.4 = 130. An old domain of zero
         // length divides by zero.
-        double ddr(double s) { return intrvl.I0 + intrvl.length() * (s - exSofIntrvl.I0) / exSofIntrvl.length(); };
+        double mapStation(double s) { return intrvl.I0 + intrvl.length() * (s - exSofIntrvl.I0) / exSofIntrvl.length(); };
         // placements
         foreach (var pl in axis.placements) {
           // Only placements that fall outside the new domain are remapped; those inside keep their
           // station.
           if (!intrvl.contains(pl.station))
-            pl.station = ddr(pl.station);
+            pl.station = mapStation(pl.station);
         }
         // variables
         foreach (var vr in axis.variables) {
@@ -445,7 +445,7 @@ namespace BrareRio.Revit.Infra
           if (vr.points.Any(pt => intrvl.contains(pt.station))) {
             continue;
           }
-          vr.points.ForEach(pt => pt.station = ddr(pt.station));
+          vr.points.ForEach(pt => pt.station = mapStation(pt.station));
         }
       }
 

@@ -528,17 +528,17 @@ namespace BrareRio.Revit.Infra
                         baseSystem.BasisY = id.BasisY;
                         baseSystem.BasisZ = id.BasisZ;
 
-                        var ifd = Transform.Identity;
-                        ifd.BasisZ = tR_Z.OfVector(id.BasisZ);
-                        ifd.BasisX = tR_X.OfVector(id.BasisX);
-                        ifd.BasisY = ifd.BasisZ.CrossProduct(ifd.BasisX);
+                        var deformedSystem = Transform.Identity;
+                        deformedSystem.BasisZ = tR_Z.OfVector(id.BasisZ);
+                        deformedSystem.BasisX = tR_X.OfVector(id.BasisX);
+                        deformedSystem.BasisY = deformedSystem.BasisZ.CrossProduct(deformedSystem.BasisX);
 
-                        var shear = GeomFunc.computeShearMatrix4DeformedSystems(baseSystem, ifd, vyErr);
+                        var shear = GeomFunc.computeShearMatrix4DeformedSystems(baseSystem, deformedSystem, vyErr);
 
                         deformation = new DeformationMatrix()
                         {
                             BaseSystem = baseSystem,
-                            DeformedSystem = ifd,
+                            DeformedSystem = deformedSystem,
                             Shear = shear
                         };
                         break;
