@@ -1088,8 +1088,7 @@ namespace BrareRio.Analysis
 
     public Boolean project(XYZ pt, out Double parameter)
     {
-      var b = m_axis.project(pt, out parameter);
-      return b;
+      return m_axis.project(pt, out parameter);
     }
 
     public IGeoCurve createBound(Double p0, Double p1) => m_axis.createBound(p0, p1);

@@ -1426,8 +1426,7 @@ namespace BrareRio.Analysis
 
         public bool project(XYZ pt, out double parameter)
         {
-            var val = m_curve.project(pt, out parameter);
-            return val;
+            return m_curve.project(pt, out parameter);
         }
 
         public BrareRio.Revit.Geometry.IGeoCurve createBound(double p0, double p1) { return m_curve.createBound(p0, p1); }

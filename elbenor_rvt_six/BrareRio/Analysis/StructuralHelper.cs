@@ -300,8 +300,7 @@ namespace BrareRio.Analysis
                 if (icd > 0)
                 {
                     var system = new SystemCdb(cdb);
-                    var isThereStructure = system.hasStructuralAreas();
-                    return isThereStructure;
+                    return system.hasStructuralAreas();
                 }
             }
             return false;
@@ -352,8 +351,7 @@ namespace BrareRio.Analysis
                 if (icd > 0)
                 {
                     var system = new SystemCdb(cdb);
-                    var isThereStructure = system.hasStructuralLines();
-                    return isThereStructure;
+                    return system.hasStructuralLines();
                 }
             }
             return false;
