@@ -21,8 +21,7 @@ namespace BrareRio.Revit.Infra
         /// </summary>
         public static brarerio.model.geometry.Point3d apply(brarerio.model.geometry.Point3d pt, Transform xform)
         {
-            var rv = ToModelPoint(xform.OfPoint(ToXYZ(pt)));
-            return rv;
+            return ToModelPoint(xform.OfPoint(ToXYZ(pt)));
         }
     }
 }

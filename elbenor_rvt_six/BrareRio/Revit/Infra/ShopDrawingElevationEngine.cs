@@ -553,16 +553,14 @@ namespace BrareRio.Revit.Infra {
             if (m_coordinateSystem == CoordinateSystemType.CURRENT) return point;
 
             var csys = GetCoordinateSystem(m_coordinateSystem);
-            var pt = csys.OfPoint(point);
-            return pt;
+            return csys.OfPoint(point);
         }
 
         private XYZ FromCurrentCoordinates(XYZ point) {
             if (m_coordinateSystem == CoordinateSystemType.CURRENT) return point;
 
             var csys = GetCoordinateSystem(m_coordinateSystem);
-            var pt = csys.Inverse.OfPoint(point);
-            return pt;
+            return csys.Inverse.OfPoint(point);
         }
 
         public ElementId? createLateralOffsetTable() {

@@ -910,18 +910,15 @@
 
             List<ExtendedComponent> getAllRelatedComponents(Placement pl)
             {
-                var component = m_components.Where(c => c.Intrvl.contains(pl.S)).ToList();
-                return component;
+                return m_components.Where(c => c.Intrvl.contains(pl.S)).ToList();
             }
             ExtendedComponent getRelatedComponent(Placement pl)
             {
-                var component = m_components.FirstOrDefault(c => c.Intrvl.contains(pl.S));
-                return component;
+                return m_components.FirstOrDefault(c => c.Intrvl.contains(pl.S));
             }
             ExtendedComponent getRelatedComponent(double station)
             {
-                var component = m_components.FirstOrDefault(c => c.Intrvl.contains(station));
-                return component;
+                return m_components.FirstOrDefault(c => c.Intrvl.contains(station));
             }
 
             protected List<brarerio.model.bridge.Placement> getRelatetPlacements(ExtendedComponent component)
