@@ -61,7 +61,7 @@ namespace BrareRio.Revit.Infra
             Action<double, double, List<CurveStation>> addExtra = (s0, s1, set) =>
             {
                 double lngth = Math.Abs(s1 - s0);
-                if (lngth < 1e-4)
+                if (lngth < c_eps)
                     return;
 
                 // The number of steps comes from the part of [s0, s1] inside the interval, divided
@@ -166,7 +166,7 @@ namespace BrareRio.Revit.Infra
             Action<double, double, List<CurveStation>> addExtra = (s0, s1, set) =>
             {
                 double lngth = Math.Abs(s1 - s0);
-                if (lngth < 1e-4)
+                if (lngth < c_eps)
                     return;
 
                 double diff = Math.Abs(Math.Min(s1, intrvl.maxVal()) - Math.Max(s0, intrvl.minVal())) / tol;
@@ -248,7 +248,7 @@ namespace BrareRio.Revit.Infra
                         // A vertex with no radius, or one with a near-zero radius, is a sharp
                         // kink, so it becomes a C0 split. A rounded vertex only adds a smooth
                         // station.
-                        bool isTangentDiscontinuity = !vpt.radius.HasValue || Math.Abs(vpt.radius.Value) < 1e-4;
+                        bool isTangentDiscontinuity = !vpt.radius.HasValue || Math.Abs(vpt.radius.Value) < c_eps;
                         stations.Add(new CurveStation() { Parameter = st, Point = sys.Origin, Psys = null, Csys = sys, C0 = isTangentDiscontinuity });
                     }
                 }
@@ -381,7 +381,7 @@ namespace BrareRio.Revit.Infra
             // 0.0001, after the first comparer has kept close breaks apart.
             if (m_considerAllDiscontinuities)
             {
-                CurveStationcomparer newComparer = new CurveStationcomparer(0.0001);
+                CurveStationcomparer newComparer = new CurveStationcomparer(c_tol);
                 stations = stations
                 .OrderBy((it) => it.Parameter)
                 .GroupBy((it) => it, newComparer)

@@ -138,7 +138,7 @@ namespace BrareRio.Revit.Infra
                     // A data set whose stations span less than 0.0001 gives a degenerate interval;
                     // it is logged and skipped without advancing sfix, so progress can stay below
                     // 80 before the final update.
-                    if (Utils.Math.isEqual(intrvl.length(), 0, 0.0001))
+                    if (Utils.Math.isEqual(intrvl.length(), 0, c_tol))
                     {
                         log_process($"Error in Interval definition for data set {sfix}");
                         continue;
@@ -243,7 +243,7 @@ namespace BrareRio.Revit.Infra
 
 
                 var intrvl = Interval.create(script.First().Station, script.Last().Station);
-                if (Utils.Math.isEqual(intrvl.length(), 0, 0.0001))
+                if (Utils.Math.isEqual(intrvl.length(), 0, c_tol))
                 {
                     log_geo($"Error in Interval definition for data set {sfix}");
                     continue;

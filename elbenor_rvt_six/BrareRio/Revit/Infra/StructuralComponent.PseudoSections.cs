@@ -63,7 +63,7 @@ namespace BrareRio.Revit.Infra
                             // A point with no radius, or with a radius under 1E-4, is a sharp
                             // tangent break (C0), so the sections are split there. A rounded
                             // vertical curve is only sampled.
-                            var valueC0 = point.radius != null ? System.Math.Abs((double)point.radius) < 1E-4 : true;
+                            var valueC0 = point.radius != null ? System.Math.Abs((double)point.radius) < c_eps : true;
                             var ni = new CurveStation()
                             {
                                 Parameter = point.station,
@@ -274,7 +274,7 @@ namespace BrareRio.Revit.Infra
 
             if (m_considerAllDiscontinuities)
             {
-                var pseudo_comparer = new CurveStationcomparer(1e-4);
+                var pseudo_comparer = new CurveStationcomparer(c_tol);
                 inc = inc
                     .OrderBy(it => it.Parameter)
                     .GroupBy(it => it, pseudo_comparer)
@@ -293,11 +293,11 @@ namespace BrareRio.Revit.Infra
                 log_process("Some placements are missing due to accuracy settings, forcing to consider them.");
                 var accepted_p = placements.Where(v => !snap.Any(
                         pt => pt.PlacamentId.Transform == v.local_xform &&
-                        BrareRio.Utils.Math.isEqual(pt.PlacamentId.Station, v.station, 1E-04))).ToList();
+                        BrareRio.Utils.Math.isEqual(pt.PlacamentId.Station, v.station, c_tol))).ToList();
 
                 foreach (var pl in accepted_p)
                 {
-                    if (!inc.Any(it => BrareRio.Utils.Math.isEqual(it.Parameter, pl.station, 1E-04)))
+                    if (!inc.Any(it => BrareRio.Utils.Math.isEqual(it.Parameter, pl.station, c_tol)))
                     {
                         var phi = InfraCurveFactory.getPlacementCoordinateSystem(alignment, pl);
                         if (phi != null)
@@ -374,7 +374,7 @@ namespace BrareRio.Revit.Infra
                 if (item.C0
                     && item.Psys != null
                     && item.PlacamentRotation == true
-                    && centroidal.Any(v => BrareRio.Utils.Math.isEqual(v.Parameter, item.Parameter, 1E-04)))
+                    && centroidal.Any(v => BrareRio.Utils.Math.isEqual(v.Parameter, item.Parameter, c_tol)))
                 {
                     adaptedS = item.Parameter - 1E-04;
                     alignment.eval(adaptedS, xForm);

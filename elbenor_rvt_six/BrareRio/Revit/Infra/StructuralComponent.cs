@@ -208,7 +208,7 @@ namespace BrareRio.Revit.Infra
             // the interval 10 to 400.
             var alignmentDom = new BrareRio.Geometry.Interval(Math.Max(m_placements.Item1.station, dom.minVal()), Math.Min(m_placements.Item2.station, dom.maxVal()));
             var trimmedAlignment = m_alignment.duplicate().trim(alignmentDom);
-            this.m_curve = InfraCurveFactory.toGeoCurve(trimmedAlignment, true, 0.0001, 0.0005, false);
+            this.m_curve = InfraCurveFactory.toGeoCurve(trimmedAlignment, true, c_eps, 0.0005, false);
             if (m_curve == null)
                 return false;
 
