@@ -534,11 +534,11 @@ namespace BrareRio.Revit.Infra {
                 // The origin is divided by 0.3048, the number of metres in a foot. For example, an
                 // origin value of 30.48 becomes 100. The result is cached, so the division runs
                 // once per coordinate system.
-                coor.Origin = coor.Origin / 0.3048;
+                coor.Origin = coor.Origin / Utils.Units.FT_2_M_FAC;
                 break;
             case CoordinateSystemType.SHARED:
                 coor = m_revitDocument.getSharedCoordinatesTransformation();
-                coor.Origin = coor.Origin / 0.3048;
+                coor.Origin = coor.Origin / Utils.Units.FT_2_M_FAC;
                 break;
             default:
                 coor = Transform.Identity;

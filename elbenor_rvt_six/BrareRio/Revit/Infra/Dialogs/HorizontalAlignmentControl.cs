@@ -414,7 +414,7 @@ namespace BrareRio.Revit.Infra.Dialogs
                 : DocumentHelper.getSharedCoordinatesTransformation(Application.Instance.RevitDocument);
             // The transform origin is divided by 0.3048, which turns metres into feet, presumably
             // so it matches the feet-based point values. 10 m becomes about 32.81.
-            trans.Origin = trans.Origin / 0.3048;
+            trans.Origin = trans.Origin / Utils.Units.FT_2_M_FAC;
             var startPoint = new XYZ(x, y, 0.0);
             var currentStart = trans.OfPoint(startPoint);
 
@@ -429,7 +429,7 @@ namespace BrareRio.Revit.Infra.Dialogs
             var trans = SelectedCoordinateSystem == CoordinateSystemType.project
                 ? DocumentHelper.getProjectCoordinatesTransformation(Application.Instance.RevitDocument)
                 : DocumentHelper.getSharedCoordinatesTransformation(Application.Instance.RevitDocument);
-            trans.Origin = trans.Origin / 0.3048;
+            trans.Origin = trans.Origin / Utils.Units.FT_2_M_FAC;
             var startPoint = new XYZ(x, y, 0.0);
             var newStart = trans.Inverse.OfPoint(startPoint);
 
@@ -449,7 +449,7 @@ namespace BrareRio.Revit.Infra.Dialogs
             var trans = SelectedCoordinateSystem == CoordinateSystemType.project
                 ? DocumentHelper.getProjectCoordinatesTransformation(Application.Instance.RevitDocument)
                 : DocumentHelper.getSharedCoordinatesTransformation(Application.Instance.RevitDocument);
-            trans.Origin = trans.Origin / 0.3048;
+            trans.Origin = trans.Origin / Utils.Units.FT_2_M_FAC;
             var direction = new XYZ(x, y, 0.0);
             // OfVector skips the translation, so only the rotation reaches directions. The origin
             // scaling above has no effect here.
@@ -466,7 +466,7 @@ namespace BrareRio.Revit.Infra.Dialogs
             var trans = SelectedCoordinateSystem == CoordinateSystemType.project
                 ? DocumentHelper.getProjectCoordinatesTransformation(Application.Instance.RevitDocument)
                 : DocumentHelper.getSharedCoordinatesTransformation(Application.Instance.RevitDocument);
-            trans.Origin = trans.Origin / 0.3048;
+            trans.Origin = trans.Origin / Utils.Units.FT_2_M_FAC;
             var direction = new XYZ(x, y, 0.0);
             var newStart = trans.OfVector(direction);
 

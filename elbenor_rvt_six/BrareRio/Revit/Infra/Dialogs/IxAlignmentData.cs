@@ -72,7 +72,7 @@ namespace BrareRio.Revit.Infra.Dialogs
             var trans = csys == CoordinateSystemType.project
                 ? BrareRio.DBUtils.DocumentHelper.getProjectCoordinatesTransformation(Application.Instance.RevitDocument)
                 : BrareRio.DBUtils.DocumentHelper.getSharedCoordinatesTransformation(Application.Instance.RevitDocument);
-            trans.Origin = trans.Origin / 0.3048;
+            trans.Origin = trans.Origin / Utils.Units.FT_2_M_FAC;
 
             // The model-space height of the chosen system's origin, in feet after the scaling
             // above. It is 0 for model coordinates and in families.
