@@ -400,7 +400,7 @@ namespace BrareRio.Analysis
         /// The section looks along the axis tangent, because the box Z axis is BasisX of the
         /// placement. The default depth is 0.1 × 0.3048 = 0.03048 in internal units.
         /// </summary>
-        public BoundingBoxXYZ createSectionBoundingBox(XYZ insertPt = null, double dim = 10, double depth = 0.1 * 0.3048)
+        public BoundingBoxXYZ createSectionBoundingBox(XYZ insertPt = null, double dim = 10, double depth = 0.1 * Utils.Units.FT_2_M_FAC)
         {
             XYZ pt = (insertPt == null ? m_pt : insertPt);
             Transform boxSys = Transform.Identity;
@@ -453,7 +453,7 @@ namespace BrareRio.Analysis
             return boundingBox;
         }
 
-        public ViewSection createAsSection(Document revitDoc, XYZ insertPt = null, double dim = 10, double depth = 0.1 * 0.3048)
+        public ViewSection createAsSection(Document revitDoc, XYZ insertPt = null, double dim = 10, double depth = 0.1 * Utils.Units.FT_2_M_FAC)
         {
             BoundingBoxXYZ boundingBox = createSectionBoundingBox(insertPt, dim, depth);
 
