@@ -534,11 +534,11 @@ namespace BrareRio.Revit.Infra {
                 // The origin is divided by 0.3048, the number of metres in a foot. For example, an
                 // origin value of 30.48 becomes 100. The result is cached, so the division runs
                 // once per coordinate system.
-                coor.Origin = coor.Origin / 0.3048;
+                coor.Origin = coor.Origin / Utils.Units.FT_2_M_FAC;
                 break;
             case CoordinateSystemType.SHARED:
                 coor = m_revitDocument.getSharedCoordinatesTransformation();
-                coor.Origin = coor.Origin / 0.3048;
+                coor.Origin = coor.Origin / Utils.Units.FT_2_M_FAC;
                 break;
             default:
                 coor = Transform.Identity;
@@ -553,16 +553,14 @@ namespace BrareRio.Revit.Infra {
             if (m_coordinateSystem == CoordinateSystemType.CURRENT) return point;
 
             var csys = GetCoordinateSystem(m_coordinateSystem);
-            var pt = csys.OfPoint(point);
-            return pt;
+            return csys.OfPoint(point);
         }
 
         private XYZ FromCurrentCoordinates(XYZ point) {
             if (m_coordinateSystem == CoordinateSystemType.CURRENT) return point;
 
             var csys = GetCoordinateSystem(m_coordinateSystem);
-            var pt = csys.Inverse.OfPoint(point);
-            return pt;
+            return csys.Inverse.OfPoint(point);
         }
 
         public ElementId? createLateralOffsetTable() {

@@ -208,7 +208,7 @@ namespace BrareRio.Revit.Infra
             // the interval 10 to 400.
             var alignmentDom = new BrareRio.Geometry.Interval(Math.Max(m_placements.Item1.station, dom.minVal()), Math.Min(m_placements.Item2.station, dom.maxVal()));
             var trimmedAlignment = m_alignment.duplicate().trim(alignmentDom);
-            this.m_curve = InfraCurveFactory.toGeoCurve(trimmedAlignment, true, 0.0001, 0.0005, false);
+            this.m_curve = InfraCurveFactory.toGeoCurve(trimmedAlignment, true, c_eps, 0.0005, false);
             if (m_curve == null)
                 return false;
 
@@ -401,7 +401,7 @@ namespace BrareRio.Revit.Infra
             // Plain parameters are written first with profile checking on, before any curve-based
             // parameters are evaluated.
             foreach (var item in parameters)
-                AddInstruction(item, true, fm, evaluator, station, deformation, undeformed);
+                setParameterAtStation(item, true, fm, evaluator, station, deformation, undeformed);
 
             // Parameters that reference an axis are handled in evaluator order. Each one may
             // regenerate the associated curves.
@@ -421,7 +421,7 @@ namespace BrareRio.Revit.Infra
                 // ordered parameter is written.
                 undeformed = vars.Select(cv => cv.GeometryCurve.Clone()).ToList().defineSectionFromProfile();
 
-                AddInstruction(item, checkProfile, fm, evaluator, station, deformation, undeformed);
+                setParameterAtStation(item, checkProfile, fm, evaluator, station, deformation, undeformed);
             }
 
             return true;
