@@ -39,7 +39,7 @@ namespace BrareRio.Revit.Geometry
             getOuterCurves();
         }
 
-        private void test00()
+        private void checkEdgeLoopsContiguous()
         {
             foreach (var it in m_edges)
             {

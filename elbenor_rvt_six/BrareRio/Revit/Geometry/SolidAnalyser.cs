@@ -256,15 +256,15 @@ namespace BrareRio.Revit.Geometry
 
 
             //recover profiles from Face            
-            var upolf = new Sof_Face<Face>(tf);
+            var sofFace = new Sof_Face<Face>(tf);
 
             // The axes are read at the UV point given by 0.5. Item2 is the normalised BasisX and
             // Item3 the normalised BasisZ.
-            var xform = upolf.ComputeDerivatives(upolf.getPointUVonFace(0.5));
+            var xform = sofFace.ComputeDerivatives(sofFace.getPointUVonFace(0.5));
             var x = xform.BasisX.Normalize();
             var z = xform.BasisZ.Normalize();
             
-            return Tuple.Create(upolf.OuterCurves, x, z);           
+            return Tuple.Create(sofFace.OuterCurves, x, z);           
         }
 
 
@@ -327,12 +327,12 @@ namespace BrareRio.Revit.Geometry
             }
 
             //recover profiles from Face            
-            var upolf = new Sof_Face<Face>(sel_fc);
+            var sofFace = new Sof_Face<Face>(sel_fc);
             XYZ x, z;
-            var xform = upolf.ComputeDerivatives(upolf.getPointUVonFace(0.5));
+            var xform = sofFace.ComputeDerivatives(sofFace.getPointUVonFace(0.5));
             x = xform.BasisX.Normalize();
             z = xform.BasisZ.Normalize();
-            return Tuple.Create(upolf.OuterCurves, x, z);
+            return Tuple.Create(sofFace.OuterCurves, x, z);
         }
 
         /// <summary>
@@ -539,8 +539,8 @@ namespace BrareRio.Revit.Geometry
                 }
 
                 //recover profiles from Face            
-                var upolf = new Sof_Face<Face>(tf);
-                var outPrf = isEnd?upolf.OuterCurves.Select(cv=>cv.CreateReversed()).Reverse().ToList():upolf.OuterCurves;
+                var sofFace = new Sof_Face<Face>(tf);
+                var outPrf = isEnd?sofFace.OuterCurves.Select(cv=>cv.CreateReversed()).Reverse().ToList():sofFace.OuterCurves;
 
                 Transform tr;
                 var poxy_ls = GeomFunc.projectCurves2Plane(outPrf, out tr);
