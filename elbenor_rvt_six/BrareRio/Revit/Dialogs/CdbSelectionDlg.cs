@@ -240,8 +240,8 @@ namespace BrareRio.Revit.Dialogs
                 // through RelatedSystems.
                 m_dlgData.addExternCdb(this.openFileDialog1.FileName);
                 m_itemPaths.Add(this.openFileDialog1.FileName);
-                int indexi = comboBox1.Items.Add(Path.GetFileName(this.openFileDialog1.FileName));
-                comboBox1.SelectedItem = comboBox1.Items[indexi];
+                int index = comboBox1.Items.Add(Path.GetFileName(this.openFileDialog1.FileName));
+                comboBox1.SelectedItem = comboBox1.Items[index];
             }
         }
 
