@@ -1243,9 +1243,9 @@ namespace BrareRio.Revit.Reinforcement
             var nxtCvs = getRelatedCurvesOrDefault(tCv.Item1 + 1, profSet, normals);
                         
             var asmbl = currentCvs.Zip(prvCvs.Zip(nxtCvs, (p, n) => new { p, n }), (c, x) => new { c, n = x.n, p = x.p });
-            var gghtr = ptsInCurves.Zip(asmbl, (pts, cvs) => new { pts, c = cvs.c, p = cvs.p, n = cvs.n });
+            var pointsWithCurves = ptsInCurves.Zip(asmbl, (pts, cvs) => new { pts, c = cvs.c, p = cvs.p, n = cvs.n });
 
-            foreach (var it in gghtr)
+            foreach (var it in pointsWithCurves)
             {
                 var filletPts = matchPoints2filletArc(it.pts, it.c, it.p, it.n);
                 if (filletPts != null && filletPts.Count == it.pts.Count) { retVal.Add(filletPts); }
@@ -1329,17 +1329,17 @@ namespace BrareRio.Revit.Reinforcement
 
             // Points are stepped up to `iterations` units to each side. The result keeps normal
             // when the last positive probe stayed inside the box, and otherwise flips it.
-            var yes = testBox.contains(refPt) == true;
+            var insideAlong = testBox.contains(refPt) == true;
             var isHollow = !GeomFunc.isHollowSolid(geoHost) && geoHost.contains(geoHost.ComputeCentroid()) == false;
             for (var i = 1; i <= iterations; i++)
             {
                 refPt = p0 + normal * i;
-                yes = testBox.contains(refPt) == true && (isHollow == true ? geoHost.contains(refPt) : true);
+                insideAlong = testBox.contains(refPt) == true && (isHollow == true ? geoHost.contains(refPt) : true);
                 var refPt2 = p0 - normal * i;
-                var no = testBox.contains(refPt2) == true && (isHollow == true ? geoHost.contains(refPt2) : true);
-                if (no == false || yes == false) { break; }
+                var insideAgainst = testBox.contains(refPt2) == true && (isHollow == true ? geoHost.contains(refPt2) : true);
+                if (insideAgainst == false || insideAlong == false) { break; }
             }
-            var newNormal = yes == true ? normal : -normal;
+            var newNormal = insideAlong == true ? normal : -normal;
             return newNormal;
         }
 

@@ -321,14 +321,14 @@ namespace BrareRio.Revit.Reinforcement
             List<RevitRebar> tmpRebar = new List<RevitRebar>();
             if (createU && m_distributionU != null && m_distributionU.isValid)
             {
-                List<RevitRebar> ursb = createRebarForCurves(m_curvesU, m_distributionU, offsetU, latU);
+                List<RevitRebar> rebars = createRebarForCurves(m_curvesU, m_distributionU, offsetU, latU);
                 // One curve list per bar. An empty result leaves the output empty but not null.
-                if (ursb.Any()) { uCurves.AddRange(ursb.Select(it => (IList<Curve>)it.getCurves())); }
+                if (rebars.Any()) { uCurves.AddRange(rebars.Select(it => (IList<Curve>)it.getCurves())); }
             }
             if (createV && m_distributionV != null && m_distributionV.isValid)
             {
-                List<RevitRebar> ursb = createRebarForCurves(m_curvesV, m_distributionV, offsetV, latV);
-                if (ursb.Any()) { vCurves.AddRange(ursb.Select(it => (IList<Curve>)it.getCurves())); }
+                List<RevitRebar> rebars = createRebarForCurves(m_curvesV, m_distributionV, offsetV, latV);
+                if (rebars.Any()) { vCurves.AddRange(rebars.Select(it => (IList<Curve>)it.getCurves())); }
             }
         }
 
