@@ -635,7 +635,7 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
       /// Converts current dialog properties to the data format of
       /// the reinforcement item.
       /// </summary>
-      public void getData(TransRebarPropertiesItem data)
+      public void setDataAndRedraw(TransRebarPropertiesItem data)
       {
          // Same as setData in the other order, plus a redraw so the preview shows the item's
          // segments.
