@@ -53,8 +53,7 @@ namespace BrareRio.Revit.ExtensionMethods
 
     public int GetHashCode(Element elem)
     {
-      int res = elem.Id.IntegerValue.GetHashCode();
-      return res;
+      return elem.Id.IntegerValue.GetHashCode();
     }
   }
 
@@ -67,8 +66,7 @@ namespace BrareRio.Revit.ExtensionMethods
 
     public int GetHashCode(ElementId id)
     {
-      int res = id.IntegerValue.GetHashCode();
-      return res;
+      return id.IntegerValue.GetHashCode();
     }
   }
 

@@ -52,8 +52,7 @@ namespace BrareRio.Revit.Geometry
         return Line.CreateBound(xyzs.First(), xyzs.Last());
       if (xyzs.isAlmostArc(1e-08))
         return Arc.Create(xyzs.First(), xyzs.Last(), xyzs[xyzs.Count - 2]);
-      var c = xyzs.approximateCurve(1e-08, false, 0.001);
-      return c;
+      return xyzs.approximateCurve(1e-08, false, 0.001);
     }
 
 

@@ -282,8 +282,7 @@ namespace BrareRio.Revit.Geometry {
             if (outcome == BRepBuilderOutcome.Failure) {
                 return null;
             }
-            var res = brepBuilder.GetResult();            
-            return res;
+            return brepBuilder.GetResult();
         }
 
         /// <summary>
@@ -343,8 +342,7 @@ namespace BrareRio.Revit.Geometry {
             if (outcome == BRepBuilderOutcome.Failure) {
                 return null;
             }
-            var res = brepBuilder.GetResult();
-            return res;
+            return brepBuilder.GetResult();
         }
 
         private class CopyMaterialNamesHandler : IDuplicateTypeNamesHandler {
@@ -367,8 +365,7 @@ namespace BrareRio.Revit.Geometry {
             /// sides of a rounding boundary can hash differently.
             /// </summary>
             public int GetHashCode(double val) {
-                var res = System.Math.Round(val, 4).GetHashCode();
-                return res;
+                return System.Math.Round(val, 4).GetHashCode();
             }
         }
         

@@ -350,8 +350,7 @@ namespace BrareRio.Revit.Geometry
 			if (!getLocalParameter(param, out Curve tCv, out double target) || tCv == null)
 				return null;
 
-			var res = tCv.Evaluate(target, true);
-			return res;
+			return tCv.Evaluate(target, true);
 		}
 
 		public Transform computeDerivatives(double param)
@@ -359,8 +358,7 @@ namespace BrareRio.Revit.Geometry
 			if (!getLocalParameter(param, out Curve tCv, out double target) || tCv == null)
 				return null;
 
-			var res = tCv.ComputeDerivatives(target, true);
-			return res;
+			return tCv.ComputeDerivatives(target, true);
 		}
 
 
@@ -528,15 +526,13 @@ namespace BrareRio.Revit.Geometry
 			// Helix segments are refused before a curve loop is built from the chain.
 			if (m_curves.Any(cv => cv is CylindricalHelix)) return null;
 
-						var res = CurveLoop.Create(m_curves);
-						return res;
+						return CurveLoop.Create(m_curves);
 
 		}
 		public Curve approximateCurve()
 		{
 			if (m_points.Count < 2) return null;
-			var cs= GeomFunc.toCurve(this, 1e-08, false, 0.001);
-			return cs;
+			return GeomFunc.toCurve(this, 1e-08, false, 0.001);
 		}
 
 		public Curve asSingleCurve()
