@@ -384,8 +384,7 @@ namespace BrareRio.Revit.Reinforcement
             }
             public int GetHashCode( Rebar elem )
             {
-                int value = elem.Id.IntegerValue.GetHashCode();
-                return value;
+                return elem.Id.IntegerValue.GetHashCode();
             }
         }
 
@@ -400,8 +399,7 @@ namespace BrareRio.Revit.Reinforcement
             }
             public int GetHashCode(SofPairElemBox elem)
             {
-                int value = elem.First.Id.IntegerValue.GetHashCode();
-                return value;
+                return elem.First.Id.IntegerValue.GetHashCode();
             }
         }
     }

@@ -1211,8 +1211,7 @@ namespace BrareRio.Revit.Reinforcement
         private List<Curve> getRelatedCurvesFromProfiles(int tCv, IList<IList<Curve>> profSet)
         {
             var crvs = profSet.Select(it => { if (tCv >= it.Count) { return null; } return it[tCv]; }).Where(it => (it != null));
-            var collStrng = crvs.ToList();
-            return collStrng;
+            return crvs.ToList();
         }
 
         private List<Curve> getRelatedCurvesOrDefault(int tCv, IList<IList<Curve>> profSet, List<XYZ> normals)
@@ -1339,8 +1338,7 @@ namespace BrareRio.Revit.Reinforcement
                 var insideAgainst = testBox.contains(refPt2) == true && (isHollow == true ? geoHost.contains(refPt2) : true);
                 if (insideAgainst == false || insideAlong == false) { break; }
             }
-            var newNormal = insideAlong == true ? normal : -normal;
-            return newNormal;
+            return insideAlong == true ? normal : -normal;
         }
 
 

@@ -481,8 +481,7 @@ namespace BrareRio.Revit.Reinforcement
             {   // need identical HashCode for identical doubles
                 // Rounds to 4 places so that near-equal doubles share a hash. For example, 2.00001
                 // and 2.00004 both hash as 2.0.
-                var tValue = System.Math.Round(val, 4).GetHashCode();
-                return tValue;
+                return System.Math.Round(val, 4).GetHashCode();
             }
 
             private int GetHashCode_xyz(XYZ a)

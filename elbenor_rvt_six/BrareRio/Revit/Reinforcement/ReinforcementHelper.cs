@@ -2301,8 +2301,7 @@ namespace BrareRio.Revit.Reinforcement
 
             public Int32 GetHashCode(Tuple<ReinforcementHelper.ReinforcementGeoData2d, List<RvtDB.Curve>, RvtDB.BoundingBoxXYZ> elem)
             {
-                Int32 hashCode = elem.Item1.barId.IntegerValue.GetHashCode();
-                return hashCode;
+                return elem.Item1.barId.IntegerValue.GetHashCode();
             }
         }
         /// <summary>
