@@ -545,7 +545,7 @@ namespace BrareRio.Revit.Reinforcement
                         return m_rebarInSystem.Volume;
                     case RebarClass.RebarContainer:
                     case RebarClass.FreeFormContainer:
-                        return (double)m_rebarContainer.Sum(it => it.Volume);
+                        return m_rebarContainer.Sum(it => it.Volume);
                     default:
                         throw new Exception("Non supported class");
                 }
@@ -2006,7 +2006,7 @@ namespace BrareRio.Revit.Reinforcement
                         return m_rebarInSystem.TotalLength;
                     case RebarClass.RebarContainer:
                     case RebarClass.FreeFormContainer:
-                        return (double)m_rebarContainer.Sum(it => it.TotalLength);
+                        return m_rebarContainer.Sum(it => it.TotalLength);
                     default:
                         throw new Exception("Non supported class");
                 }
