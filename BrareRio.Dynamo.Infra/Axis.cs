@@ -29,8 +29,7 @@ namespace BrareRio.Dynamo.Infra
 			curves.ForEach(act => arr.Append(act));
 
 			// The true flag asks for unit conversion from Revit internal units.
-			var curve = RevitToProtoCurve.ToProtoType(arr, true);
-			return curve;
+			return RevitToProtoCurve.ToProtoType(arr, true);
 		}
 	}
 }
