@@ -17,8 +17,7 @@ namespace Autodesk.Revit.DB
         {
             var face = document.GetElement(faceReference)?.GetGeometryObjectFromReference(faceReference) as PlanarFace
                 ?? throw new ArgumentException("The reference is not to a planar face of an element.");
-            var surface = document.add(new DividedSurface { m_face = face });
-            return surface;
+            return document.add(new DividedSurface { m_face = face });
         }
 
         public SpacingRule USpacingRule { get; } = new SpacingRule();
