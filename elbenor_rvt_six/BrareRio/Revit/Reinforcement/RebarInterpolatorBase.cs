@@ -699,7 +699,7 @@ namespace BrareRio.Revit.Reinforcement
             var dependencyVector = minPath.Count >= minPath2.Count ? R3plane.XY : R3plane.YZ;
             
             var expPath = getElementDevelopmentPath(tSolid, bPlane, true, dependencyVector, nSubSet, prec);
-            expPath = GeomFunc.removeCollinerarPoints(expPath, 1.0E-4);
+            expPath = GeomFunc.removeCollinerarPoints(expPath, c_xtol);
             // Fewer than two distinct points cannot form a curve.
             if (expPath.Count < 2)
             {
