@@ -462,7 +462,7 @@ namespace BrareRio.Geometry
         /// </summary>
         internal List<double> getPolygonStations(double a, double b, double tol)
         {
-            tol = Math.Max(tol, 1e-9);
+            tol = Math.Max(tol, c_tol);
             var res = new List<double>() { a };
             if (b <= a)
             {
