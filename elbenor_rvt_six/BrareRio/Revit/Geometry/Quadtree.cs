@@ -55,7 +55,7 @@ namespace BrareRio.Revit.Geometry
       else
       {
         // Converts point coordinates from metres to feet before drawing, since 1 ft is 0.3048 m.
-        double finiteDifferenceScaleCoefficient = 1 / 0.3048;
+        double finiteDifferenceScaleCoefficient = 1 / Utils.Units.FT_2_M_FAC;
         var boundCen = m_boundary.center();
         var boundHw = m_boundary.halfwidth();
         var uv0 = boundCen + boundHw;
