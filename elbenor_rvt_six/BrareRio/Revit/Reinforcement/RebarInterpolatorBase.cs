@@ -699,7 +699,7 @@ namespace BrareRio.Revit.Reinforcement
             var dependencyVector = minPath.Count >= minPath2.Count ? R3plane.XY : R3plane.YZ;
             
             var expPath = getElementDevelopmentPath(tSolid, bPlane, true, dependencyVector, nSubSet, prec);
-            expPath = GeomFunc.removeCollinerarPoints(expPath, 1.0E-4);
+            expPath = GeomFunc.removeCollinerarPoints(expPath, c_xtol);
             // Fewer than two distinct points cannot form a curve.
             if (expPath.Count < 2)
             {
@@ -1211,8 +1211,7 @@ namespace BrareRio.Revit.Reinforcement
         private List<Curve> getRelatedCurvesFromProfiles(int tCv, IList<IList<Curve>> profSet)
         {
             var crvs = profSet.Select(it => { if (tCv >= it.Count) { return null; } return it[tCv]; }).Where(it => (it != null));
-            var collStrng = crvs.ToList();
-            return collStrng;
+            return crvs.ToList();
         }
 
         private List<Curve> getRelatedCurvesOrDefault(int tCv, IList<IList<Curve>> profSet, List<XYZ> normals)
@@ -1243,9 +1242,9 @@ namespace BrareRio.Revit.Reinforcement
             var nxtCvs = getRelatedCurvesOrDefault(tCv.Item1 + 1, profSet, normals);
                         
             var asmbl = currentCvs.Zip(prvCvs.Zip(nxtCvs, (p, n) => new { p, n }), (c, x) => new { c, n = x.n, p = x.p });
-            var gghtr = ptsInCurves.Zip(asmbl, (pts, cvs) => new { pts, c = cvs.c, p = cvs.p, n = cvs.n });
+            var pointsWithCurves = ptsInCurves.Zip(asmbl, (pts, cvs) => new { pts, c = cvs.c, p = cvs.p, n = cvs.n });
 
-            foreach (var it in gghtr)
+            foreach (var it in pointsWithCurves)
             {
                 var filletPts = matchPoints2filletArc(it.pts, it.c, it.p, it.n);
                 if (filletPts != null && filletPts.Count == it.pts.Count) { retVal.Add(filletPts); }
@@ -1329,18 +1328,17 @@ namespace BrareRio.Revit.Reinforcement
 
             // Points are stepped up to `iterations` units to each side. The result keeps normal
             // when the last positive probe stayed inside the box, and otherwise flips it.
-            var yes = testBox.contains(refPt) == true;
+            var insideAlong = testBox.contains(refPt) == true;
             var isHollow = !GeomFunc.isHollowSolid(geoHost) && geoHost.contains(geoHost.ComputeCentroid()) == false;
             for (var i = 1; i <= iterations; i++)
             {
                 refPt = p0 + normal * i;
-                yes = testBox.contains(refPt) == true && (isHollow == true ? geoHost.contains(refPt) : true);
+                insideAlong = testBox.contains(refPt) == true && (isHollow == true ? geoHost.contains(refPt) : true);
                 var refPt2 = p0 - normal * i;
-                var no = testBox.contains(refPt2) == true && (isHollow == true ? geoHost.contains(refPt2) : true);
-                if (no == false || yes == false) { break; }
+                var insideAgainst = testBox.contains(refPt2) == true && (isHollow == true ? geoHost.contains(refPt2) : true);
+                if (insideAgainst == false || insideAlong == false) { break; }
             }
-            var newNormal = yes == true ? normal : -normal;
-            return newNormal;
+            return insideAlong == true ? normal : -normal;
         }
 
 
