@@ -632,8 +632,7 @@ namespace BrareRio.Revit.Reinforcement.Dialogs
       }
 
       /// <summary>
-      /// Converts current dialog properties to the data format of
-      /// the reinforcement item.
+      /// Shows the reinforcement item's data in the dialog and redraws its preview.
       /// </summary>
       public void setDataAndRedraw(TransRebarPropertiesItem data)
       {
