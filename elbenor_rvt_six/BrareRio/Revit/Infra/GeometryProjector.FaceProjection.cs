@@ -535,8 +535,7 @@ namespace BrareRio.Revit.Infra
                         fc = null;
                 }
             }
-            var approxO = pc.approximateLines();
-            return (approxO, fc);
+            return (pc.approximateLines(), fc);
         }
 
         private List<Curve> computeProjectedGeometry(Autodesk.Revit.DB.Curve inter)

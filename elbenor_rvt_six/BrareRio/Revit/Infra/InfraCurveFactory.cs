@@ -292,14 +292,12 @@ namespace BrareRio.Revit.Infra {
 
 		public static IGeoCurve computeCurve(B.bridge.AxisGeometry geometry) {
 			var geo = computeSofGeoCurve(geometry);
-			var res = toGeoCurve(geo, createByInterpolation: true, tol: c_eps, approxTol: c_appx, considerStations: false);
-			return res;
+			return toGeoCurve(geo, createByInterpolation: true, tol: c_eps, approxTol: c_appx, considerStations: false);
 		}
 
 		public static IGeoCurve computeCurve(B.bridge.PlanView hdata, B.bridge.ElevationView vdata = null) {
 			var geo = computeSofGeoCurve(hdata, vdata);
-			var res = toGeoCurve(geo, createByInterpolation: true, tol: c_eps, approxTol: c_appx, considerStations: false);
-			return res;
+			return toGeoCurve(geo, createByInterpolation: true, tol: c_eps, approxTol: c_appx, considerStations: false);
 		}
 
 		public static Dictionary<AlignmentMode, IGeoCurve> computeAlignmentCurves(AlignmentMode mode,
