@@ -335,8 +335,7 @@ namespace BrareRio.Revit.Infra
             }
             // The interval ends are mapped one at a time, so a target running the other way gives
             // an interval with min above max.
-            var result = new SOFGeometry.Interval(res.First(), res.Last());
-            return result;
+            return new SOFGeometry.Interval(res.First(), res.Last());
         }
         public static double mapToDependentAxis(Curve3d target, Curve3d sourceAxis, double p)
         {
