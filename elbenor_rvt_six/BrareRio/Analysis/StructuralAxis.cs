@@ -497,7 +497,7 @@ namespace BrareRio.Analysis
     {
       if ( axisSet.Count <= 1 )
         return axisSet;
-      var comparer = new AxisCurvecomparer( 0.001 );
+      var comparer = new AxisCurvecomparer();
       var cgs      = axisSet.GroupBy( it => it, comparer ).Select( it => it.ToList() );
       if ( cgs.All( gp => gp.Count <= 1 ) )
         return axisSet;
@@ -1097,18 +1097,10 @@ namespace BrareRio.Analysis
     public List<Tuple<Double, XYZ>> intersect(Curve other) => m_axis.intersect(other);
 
     /// <summary>
-    /// Groups members by location. The hash uses the start point at the given tolerance, so curves
-    /// equal in location must also hash their start points alike.
+    /// Groups members by location; Equals compares the section origins.
     /// </summary>
     private class AxisCurvecomparer : IEqualityComparer<StructuralCurve>
     {
-      private readonly Double m_tol;
-
-      public AxisCurvecomparer( Double tol )
-      {
-        m_tol = tol;
-      }
-
       public bool Equals( StructuralCurve a, StructuralCurve b ) => a.hasSameLocation( b );
 
       // Curves at the same location within the tolerance can have start points on both sides of
