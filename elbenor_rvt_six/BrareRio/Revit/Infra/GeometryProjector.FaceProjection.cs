@@ -186,22 +186,27 @@ namespace BrareRio.Revit.Infra
         }
 
         /// <summary>
+        /// A rough 3D box of the face: its UV box evaluated at the two corners, with the points of
+        /// its triangulation added.
+        /// </summary>
+        private static BoundingBoxXYZ faceBox(Face face)
+        {
+            var uvBox = face.GetBoundingBox();
+            var box = new BoundingBoxXYZ() { Max = face.Evaluate(uvBox.Max) };
+            box.Min = box.Max;
+            box.insert(face.Evaluate(uvBox.Min));
+            foreach (var v in face.Triangulate().Vertices) box.insert(v);
+            return box;
+        }
+
+        /// <summary>
         /// Returns whether the bounding boxes of fc and other intersect.
         /// Computes bounding boxes at 2D level for better accuracy. 
         /// </summary>
         private bool intersectFaceBoundingBox(Face fc, Face other)
         {
-            var bbox0 = fc.GetBoundingBox();
-            var bcbox0 = new BoundingBoxXYZ(){Max = fc.Evaluate(bbox0.Max)};
-            bcbox0.Min = bcbox0.Max;
-            bcbox0.insert(fc.Evaluate(bbox0.Min));
-            foreach (var v in fc.Triangulate().Vertices) bcbox0.insert(v);
-
-            var bbox1 = other.GetBoundingBox();
-            var bcbox1 = new BoundingBoxXYZ() { Max = other.Evaluate(bbox1.Max) };
-            bcbox1.Min = bcbox1.Max;
-            bcbox1.insert(other.Evaluate(bbox1.Min));
-            foreach (var v in other.Triangulate().Vertices) bcbox1.insert(v);
+            var bcbox0 = faceBox(fc);
+            var bcbox1 = faceBox(other);
 
             // The coarse 3D box test uses a larger tolerance. The test is then refined by plan
             // outlines projected onto Z = 0, so overlap in height alone is not enough.

@@ -172,14 +172,8 @@ namespace BrareRio.Revit.Infra
                   foreach (var f in faces)
                   {
                     if (Abort) break;
-                    var fbb = f.GetBoundingBox();
-                    var fuv = new Autodesk.Revit.DB.BoundingBoxXYZ();
-                    // The face's UV box is evaluated at its two corners, and the points of its
-                    // triangulation are added, to get a rough 3D box for the clip test.
-                    fuv.Max = f.Evaluate(fbb.Max);
-                    fuv.Min = fuv.Max;
-                    fuv.insert(f.Evaluate(fbb.Min));
-                    foreach (var v in f.Triangulate().Vertices) fuv.insert(v);
+                    // A rough 3D box of the face for the clip test.
+                    var fuv = faceBox(f);
 
                     if (BoundingBox == null || BoundingBox.intersects(fuv))
                     {
