@@ -195,6 +195,8 @@ namespace BrareRio.Revit.Infra
                 return null;
             }
             double station_base = axis.geometry.plan_view.station;
+            // Points of the elevation curve start at x = 0; their x plus the start station is the station.
+            Rvt.XYZ atStation(Point3d curvePoint) => new Rvt.XYZ(curvePoint.x() + station_base, curvePoint.y(), curvePoint.z());
             AlignmentCurve3d cCurve = InfraCurveFactory.computeSofGeoCurve(elevationView, station_base, true);
             CurveByParts geomCurve = Revit.Geometry.CurveByParts.create();
             List<VtbSegment> segments = new List<VtbSegment>();
@@ -214,7 +216,7 @@ namespace BrareRio.Revit.Infra
                     tangential.Add(new InfraCurveFactory.PointInCurve()
                     {
                         Station = point.station,
-                        Point = new Rvt.XYZ(pt.x() + station_base, pt.y(), pt.z()),
+                        Point = atStation(pt),
                         Tangent = new Rvt.XYZ(tangent.x(), tangent.y(), tangent.z())
                     });
                 }
@@ -403,8 +405,8 @@ namespace BrareRio.Revit.Infra
                                 Point3d _ptR3 = new Point3d();
                                 Vector3d _ptTan3 = new Vector3d();
                                 cCurve.eval(point.station + (0.50 * secantRight), _ptR3, _ptTan3);
-                                Rvt.Arc arc1 = Rvt.Arc.Create(lineIn.GetEndPoint(1), new Rvt.XYZ(_ptR2.x() + station_base, _ptR2.y(), _ptR2.z()), new Rvt.XYZ(_ptR.x() + station_base, _ptR.y(), _ptR.z()));
-                                Rvt.Arc arc2 = Rvt.Arc.Create(new Rvt.XYZ(_ptR2.x() + station_base, _ptR2.y(), _ptR2.z()), lineOut.GetEndPoint(0), new Rvt.XYZ(_ptR3.x() + station_base, _ptR3.y(), _ptR3.z()));
+                                Rvt.Arc arc1 = Rvt.Arc.Create(lineIn.GetEndPoint(1), atStation(_ptR2), atStation(_ptR));
+                                Rvt.Arc arc2 = Rvt.Arc.Create(atStation(_ptR2), lineOut.GetEndPoint(0), atStation(_ptR3));
                                 geomCurve.append(lineIn);
                                 geomCurve.append(arc1);
                                 geomCurve.append(arc2);
