@@ -172,16 +172,7 @@ namespace BrareRio.Tests
         [Fact]
         public void ComponentSectionsWithSectionsOnDiscontinuitiesSplitAtTheKinkOfAParameter()
         {
-            var main = axis("A1", 0, 0, 100);
-            var variable = new brarerio.model.bridge.Variable { name = "Depth" };
-            foreach (var point in new[] { 0.0, 40.0, 100.0 })
-                variable.points.Add(new brarerio.model.bridge.VariableProgression { station = point, value = point == 40 ? 3 : 2 });
-            var segment = new BridgeSegment { Axis = main, start_placement = main.placements[0], end_placement = main.placements[1] };
-            segment.Parameters.Add(new SectionParameter { name = "Depth", type = ParameterVariation.Profiled, variable = variable });
-            var component = StructuralComponent.CreateComponent(new ComponentDefinition { Segment = segment, SectionOnDiscontinuities = true }, new ParametricModelGenerationOptions { Name = "Deck" });
-
-            var runs = (List<List<BrareRio.Analysis.SectionLocation>>)typeof(StructuralComponent).GetMethod("createPseudoSections", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(component, new object[] { InfraCurveFactory.computeSofGeoCurve(main.geometry), segment.Parameters, new BrareRio.Geometry.Interval(0, 100), false, main.placements });
+            var runs = sectionRuns(axis("A1", 0, 0, 100), new SectionParameter { name = "Depth", type = ParameterVariation.Profiled, variable = depthKinkedAt40() });
 
             Assert.Equal(2, runs.Count);
             Assert.Equal(40, runs[0].Last().Station, 3);
@@ -197,20 +188,35 @@ namespace BrareRio.Tests
         public void ComposedParameterSplitsAtTheKinkOfItsVariableWhenAnotherOfItsVariablesHasNoPoints()
         {
             var main = axis("A1", 0, 0, 100);
-            var depth = new brarerio.model.bridge.Variable { name = "Depth" };
-            foreach (var point in new[] { 0.0, 40.0, 100.0 })
-                depth.points.Add(new brarerio.model.bridge.VariableProgression { station = point, value = point == 40 ? 3 : 2 });
-            main.variables.Add(depth);
+            main.variables.Add(depthKinkedAt40());
             main.variables.Add(new brarerio.model.bridge.Variable { name = "Haunch" });
-            var segment = new BridgeSegment { Axis = main, start_placement = main.placements[0], end_placement = main.placements[1] };
-            segment.Parameters.Add(new SectionParameter { name = "Height", type = ParameterVariation.Profiled, variable = new brarerio.model.bridge.Variable { name = "Height", formula = "#Depth + #Haunch" } });
-            var component = StructuralComponent.CreateComponent(new ComponentDefinition { Segment = segment, SectionOnDiscontinuities = true }, new ParametricModelGenerationOptions { Name = "Deck" });
 
-            var runs = (List<List<BrareRio.Analysis.SectionLocation>>)typeof(StructuralComponent).GetMethod("createPseudoSections", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(component, new object[] { InfraCurveFactory.computeSofGeoCurve(main.geometry), segment.Parameters, new BrareRio.Geometry.Interval(0, 100), false, main.placements });
+            var runs = sectionRuns(main, new SectionParameter { name = "Height", type = ParameterVariation.Profiled, variable = new brarerio.model.bridge.Variable { name = "Height", formula = "#Depth + #Haunch" } });
 
             Assert.Equal(2, runs.Count);
             Assert.Equal(40, runs[0].Last().Station, 3);
+        }
+
+        /// <summary>A depth of 2 over stations 0 to 100 with a kink up to 3 at station 40.</summary>
+        static brarerio.model.bridge.Variable depthKinkedAt40()
+        {
+            var depth = new brarerio.model.bridge.Variable { name = "Depth" };
+            foreach (var point in new[] { 0.0, 40.0, 100.0 })
+                depth.points.Add(new brarerio.model.bridge.VariableProgression { station = point, value = point == 40 ? 3 : 2 });
+            return depth;
+        }
+
+        /// <summary>
+        /// The runs of sections of a component over the whole axis with the one parameter, with
+        /// sections on discontinuities, from createPseudoSections (see above).
+        /// </summary>
+        static List<List<BrareRio.Analysis.SectionLocation>> sectionRuns(brarerio.model.bridge.Axis main, SectionParameter parameter)
+        {
+            var segment = new BridgeSegment { Axis = main, start_placement = main.placements[0], end_placement = main.placements[1] };
+            segment.Parameters.Add(parameter);
+            var component = StructuralComponent.CreateComponent(new ComponentDefinition { Segment = segment, SectionOnDiscontinuities = true }, new ParametricModelGenerationOptions { Name = "Deck" });
+            return (List<List<BrareRio.Analysis.SectionLocation>>)typeof(StructuralComponent).GetMethod("createPseudoSections", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(component, new object[] { InfraCurveFactory.computeSofGeoCurve(main.geometry), segment.Parameters, new BrareRio.Geometry.Interval(0, 100), false, main.placements });
         }
     }
 }
