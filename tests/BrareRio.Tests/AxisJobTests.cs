@@ -75,6 +75,12 @@ namespace BrareRio.Tests
             var curve = InfraCurveFactory.computeCurve(reversed.geometry);
             near(199.3347, -9.9667, 10, curve.getEndPoint(0));
             near(0, 0, 0, curve.getEndPoint(1));
+
+            // An axis given by its curve alone starts along the reversed curve as well.
+            axis.geometry.curve = InfraCurveFactory.ToCurveDefinition(InfraCurveFactory.computeSofGeoCurve(axis.geometry));
+            axis.geometry.plan_view.curves.Clear();
+            var direction = InfraCurveFactory.CreateReversed(axis).geometry.plan_view.origin.direction;
+            Assert.True(direction.x < -0.9, "reversed start direction " + direction.x);
         }
 
         // The heights of the axis' profile at the stations, each with its expected value.

@@ -130,6 +130,7 @@ namespace BrareRio.Tests
         {
             var line = new sLine2d(new UV(0, 1), new UV(2, 5));
             Assert.Equal(3, line.valueAt(1), 9);
+            Assert.Equal(5, new sLine2d(new UV(2, 1), new UV(4, 5)).valueAt(4), 9);
             Assert.Equal(0, new sLine2d(new UV(1, 1), new UV(1, 5)).valueAt(1));
         }
 

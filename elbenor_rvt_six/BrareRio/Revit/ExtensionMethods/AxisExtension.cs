@@ -7,11 +7,12 @@ namespace BrareRio.Revit.ExtensionMethods
     public static class AxisExtension
     {
         /// <summary>
-        /// Computes the 2D transformation of the axis, w/o changing the original axis
+        /// Applies the 2D transformation to the axis itself; callers that keep the original
+        /// transform a clone
         /// </summary>
-        /// <param name="axis">original axis</param>
+        /// <param name="axis">axis to transform</param>
         /// <param name="xForm">transformation</param>
-        /// <returns>transformed axis (new one copied from current), null if error or not compatible transformation</returns>
+        /// <returns>the transformed axis, null if error or not compatible transformation</returns>
         public static brarerio.model.bridge.Axis Xform(this brarerio.model.bridge.Axis axis, Transform xForm)
         {
             if (axis == null || xForm == null)

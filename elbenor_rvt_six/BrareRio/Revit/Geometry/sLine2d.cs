@@ -18,9 +18,7 @@ namespace BrareRio.Revit.Geometry {
             if(double.IsInfinity(m_Slope)) {
                 return 0;
             }
-            // u is added as an offset from the start point, so valueAt(0) returns the start
-            // point's V.
-            return m_startPoint.V + u * m_Slope;
+            return m_startPoint.V + (u - m_startPoint.U) * m_Slope;
         }
 
     }

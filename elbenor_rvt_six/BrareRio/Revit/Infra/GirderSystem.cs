@@ -624,11 +624,11 @@ namespace BrareRio.Revit.Infra
       }
       return true;
     }
-    private double? getValueAtPoint(SectionLocation cs, brarerio.model.bridge.SectionParameter param, SectionLocation geometry)
+    private double? getValueAtPoint(SectionLocation cs, brarerio.model.bridge.SectionParameter param, ElevationSection geometry)
     {
       var station = mapFromDependentAxis(cs.Station);
       var deformed = cs.Deformation != null && !cs.Deformation.IsIdentity ? cs.DeformedOrientation : null;
-      var value = m_evaluator.GetParameterAtStation(station, param, deformed, 0, null);
+      var value = m_evaluator.GetParameterAtStation(station, param, deformed, 0, geometry);
       return value;
     }
     private bool isAngularParameter(brarerio.model.bridge.SectionParameter parameter)

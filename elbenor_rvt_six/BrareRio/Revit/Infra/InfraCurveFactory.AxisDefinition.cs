@@ -384,9 +384,9 @@ namespace BrareRio.Revit.Infra
                 if (!gacrv.reverse())
                     return null;
                 var origin = gacrv.startPoint();
-                // The derivative is taken at domIn on the already reversed curve and then negated
-                // again.
-                var dir = gacrv.getFirstDerivAtParam(domIn).reverse();
+                // The derivative at domIn of the reversed curve already points along the new
+                // direction.
+                var dir = gacrv.getFirstDerivAtParam(domIn);
                 retVal.geometry.plan_view.origin 
                     = new brarerio.model.bridge.PlanViewOrigin{direction = new brarerio.model.geometry.Vector2{x = dir.x(), y = dir.y()}, 
                     point = new brarerio.model.geometry.Point2 {x = origin.x(), y = origin.y() }};

@@ -504,9 +504,8 @@ namespace BrareRio.Revit.Infra
                 };
                 IEnumerable<GeometryObject> geometryObjects = curveCollector.collectGeometryObjects(source.get_Geometry(options));
                 Func<GeometryObject, Autodesk.Revit.DB.Curve> func = (GeometryObject it) => it as Autodesk.Revit.DB.Curve;
-                // Non-curve objects become null entries but still count toward the total. The
-                // element is accepted only when exactly one object is collected, and a single
-                // non-curve object causes a failure further on.
+                // The collector returns curves only. The element is accepted only when exactly one
+                // curve is collected.
                 List<Autodesk.Revit.DB.Curve> list = geometryObjects.Select<GeometryObject, Autodesk.Revit.DB.Curve>(func).ToList();
                 if (list.Count != 1)
                 {

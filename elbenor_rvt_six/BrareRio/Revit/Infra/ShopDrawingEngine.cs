@@ -592,8 +592,8 @@
                     {
                         BrareRio.Application.Instance.logWarning("Cross Section Transformation is not conformal. Cordinate system will be set orthogonal to axis.");
                         res.BasisX = sys.BasisX;
-                        res.BasisZ = sys.BasisY;
-                        res.BasisY = sys.BasisZ;
+                        res.BasisY = sys.BasisY;
+                        res.BasisZ = sys.BasisZ;
                     }
 
                     if (shear)
@@ -1906,6 +1906,7 @@
                             // applied to the viewer in its final position.
                             view.CropBox = toBB;
                             setStationData(itm, view);
+                            updated.Add(view.Id);
                         }
                     }
                 }

@@ -355,7 +355,7 @@ namespace BrareRio.Revit.Infra
             }
             if (endPerpendicularReferencePlane != null)
             {
-                familyDocument.FamilyCreate.NewAlignment(view, perpendicularLine.GetEndPointReference(1), endPerpendicularReferencePlane.GetReference());
+                familyDocument.FamilyCreate.NewAlignment(view, curve.GetEndPointReference(1), endPerpendicularReferencePlane.GetReference());
             }
 
             var startArrowVerticalProtectionReference = startArrow.GetReferenceByName("BrareRio_ArrowVerticalReference");

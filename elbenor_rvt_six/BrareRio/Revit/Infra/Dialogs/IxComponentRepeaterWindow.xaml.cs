@@ -56,14 +56,14 @@ namespace BrareRio.Revit.Infra.Dialogs
                     // A vertical default orientation turns on orthogonal sections.
                     m_data.OrthogonalSections
                       = source.placements.First().default_orientation.Value == PlacementOrientation.PLACEMENT_ORIENTATION_VERTICAL;
-                    var data = new ObservableCollection<PlacementItem>();
-                    m_data.StationingtData.PlacementIds = data;
-                    foreach (var item in IxSubstructureWindow.toPlacementItem(source.getAxisName(), source.placements.OrderBy(pl => pl.station), null))
-                    {
-                        // Every placement starts marked for export.
-                        item.Export = true;
-                        data.Add(item);
-                    }
+                }
+                var data = new ObservableCollection<PlacementItem>();
+                m_data.StationingtData.PlacementIds = data;
+                foreach (var item in IxSubstructureWindow.toPlacementItem(source.getAxisName(), source.placements.OrderBy(pl => pl.station), null))
+                {
+                    // Every placement starts marked for export.
+                    item.Export = true;
+                    data.Add(item);
                 }
             }
             if (relatedAxisIds != null)

@@ -164,13 +164,13 @@ namespace BrareRio.Revit.Infra.Dialogs {
 					                           true,
 					                           true);
             }
-            // A failed parse is not checked, so the offset takes whatever value the parser wrote
-            // to its out argument.
+            // Text that fails to parse leaves the stored offset unchanged.
             set { 
                 var success = UnitFormatHelper.TryParse(getUnits(),
                                                         UnitType.UT_Length, 
                                                         value, out var vValue);
-                m_offset = vValue;
+                if (success)
+                    m_offset = vValue;
                 base.OnPropertyChanged(@"Offset"); 
             }
         }
